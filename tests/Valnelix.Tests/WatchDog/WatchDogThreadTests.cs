@@ -52,6 +52,7 @@ namespace Valnelix.Tests.WatchDog
             {
                 if (!app.HasExited) app.Kill();
                 PWProcess.Unregister(ownid);
+                Directory.Delete(dir, true);
             }
         }
     }
