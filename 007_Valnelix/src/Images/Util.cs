@@ -11,8 +11,6 @@ using System.Threading;
 using System.Text.RegularExpressions;
 
 using Valnelix.Util;
-using Valnelix.Util.Encryptor;
-using Valnelix.Util.Logger;
 using Valnelix.Util.PWEnum;
 
 namespace Valnelix.Images {
@@ -183,6 +181,10 @@ namespace Valnelix.Images {
             return CloneImageList(_GetImageList(size));
         }
 
+        public static ImageList GetImageList(IconSize size) {
+            return GetImageList((int)size);
+        }
+
         /// <summary>
         /// Sizes 10 and 16 come ready made from resources; every other size starts empty and is
         /// filled from the 48-pixel list.
@@ -233,7 +235,7 @@ namespace Valnelix.Images {
             }
         }
 
-        public static String MakeStatusIcon(ImageList imglist, String name, SwitchState status, Boolean islocked) {
+        public static String MakeStatusIcon(this ImageList imglist, String name, SwitchState status, Boolean islocked) {
             return MakeStatusIcon(imglist, name, status, islocked, false);
         }
 
