@@ -15,6 +15,10 @@ namespace Valnelix.Util
 		public DateTime lastdate;
 		public string title;
 		public List<string> legend = new List<string>();
+		public double minvalue;
+		public double maxvalue;
+		public string ylbl;			// value axis title
+		public string valueformat;	// value axis label format
 
 		public PWFormattedDataList(PWEnum.LogDataType dtp)
 			: this(PWEnum.LogPeriodType.None, PWEnum.LogViewType.Undefined, dtp)
