@@ -17,12 +17,12 @@ namespace Valnelix.Util.PWEnum
 		Statistics,
 		Hours,
 		Minutes,
+		OccupationChart = Minutes,
 		OnOff,
 		Gantt,
 		Climate,
 		ClimateChart = Climate,
-		Climate1,
-		OccupationChart,
+		Climate1 = Climate,
 		OccupationRoom,
 	}
 }
