@@ -11,12 +11,9 @@ namespace ChartDirector
 	{
 		public const int Transparent = unchecked((int)0xFF000000);
 		public const int QuadraticFilter = 1;
-		public const int Side = 0;
+		internal const int Side = 0;
 		public const int Stack = 1;
 		public const int Overlay = 2;
-
-		/// <summary>Data value that is not drawn.</summary>
-		public const double NoValue = 1.7e308;
 
 		/// <summary>The stand-in needs no licence; the code is ignored and given back.</summary>
 		public static string setLicenseCode(string code)
@@ -34,6 +31,7 @@ namespace ChartDirector
 			return Color.FromArgb(255 - ((color >> 24) & 0xFF), (color >> 16) & 0xFF, (color >> 8) & 0xFF, color & 0xFF);
 		}
 
+		/// <summary>NaN, infinities and the no-value mark 1.7e308 are not drawn.</summary>
 		internal static bool IsValue(double v)
 		{
 			return !double.IsNaN(v) && !double.IsInfinity(v) && v < 1e300;
