@@ -21,17 +21,11 @@ namespace Valnelix.Util
 		}
 
 		/// <summary>
-		/// "0A1B" gives { 0x0A, 0x1B }; throws FormatException on text that isn't hex.
+		/// The bytes of the text s (UTF-8): an HTTP body, a UDP announce.
 		/// </summary>
 		public static byte[] StrToByteArray(string s)
 		{
-			if ((s.Length & 1) != 0) throw new FormatException("Odd number of hex digits: " + s);
-			byte[] result = new byte[s.Length / 2];
-			for (int i = 0; i < result.Length; i++)
-			{
-				result[i] = byte.Parse(s.Substring(i * 2, 2), NumberStyles.HexNumber);
-			}
-			return result;
+			return Encoding.UTF8.GetBytes(s);
 		}
 
 		/// <summary>
@@ -91,7 +85,12 @@ namespace Valnelix.Util
 		public static string CheckHexStringToString(string s)
 		{
 			if (!IsHex(s) || (s.Length & 1) != 0) return s;
-			return Encoding.ASCII.GetString(StrToByteArray(s));
+			byte[] result = new byte[s.Length / 2];
+			for (int i = 0; i < result.Length; i++)
+			{
+				result[i] = byte.Parse(s.Substring(i * 2, 2), NumberStyles.HexNumber);
+			}
+			return Encoding.ASCII.GetString(result);
 		}
 
 		public static string Reverse(string s)

@@ -11,7 +11,7 @@ namespace Valnelix.Net
 	/// </summary>
 	public class HttpDownload
 	{
-		private Util.IPWPercentageIndicator _Indicator;
+		private Valnelix.Util.IPWPercentageIndicator _Indicator;
 		private HttpDownloadReceiveDataEventArgs _eventArgs;
 		private int _receiveWindow = (4096);	// 4k
 
@@ -21,7 +21,7 @@ namespace Valnelix.Net
 
 		}
 
-		public HttpDownload(Util.IPWPercentageIndicator pvIndicator)
+		public HttpDownload(Valnelix.Util.IPWPercentageIndicator pvIndicator)
 		{
 			_Indicator = pvIndicator;
 

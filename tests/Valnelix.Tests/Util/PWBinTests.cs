@@ -9,8 +9,7 @@ namespace Valnelix.Tests.Util
         [Fact]
         public void HexConversionsRoundTripAndRefuseOtherText()
         {
-            Assert.Equal(new byte[] { 0x00, 0x0D, 0x6F, 0xFF }, PWBin.StrToByteArray("000D6Fff"));
-            Assert.Throws<FormatException>(() => PWBin.StrToByteArray("0G"));
+            Assert.Equal(new byte[] { 0x50, 0x57, 0x46, 0x50 }, PWBin.StrToByteArray("PWFP"));
             Assert.Equal("000D6F0001234567", PWBin.UInt64ToHexString(PWBin.HexStringToUInt64("000D6F0001234567")));
             Assert.Equal("87654321", PWBin.UInt32ToHexString(0x87654321));
             Assert.True(PWBin.IsHex("0aF9"));

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
 using Valnelix.Net.PTE.Objects;
 
-using Calberix.Util;
+using Valnelix.Net.Imaging;
 namespace Valnelix.Net.PTE.Parser
 {
     public class PteParser : Parser
