@@ -63,6 +63,15 @@ namespace Valnelix.Tests.Net
         }
 
         [Fact]
+        public void IncludesFilesAndLibrariesOfTheScriptFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(_lb.Dir, "inc"));
+            File.WriteAllText(Path.Combine(_lb.Dir, "inc", "part.pte"), "[<%= $x %>]");
+            File.WriteAllText(Path.Combine(_lb.Dir, "lib.pte"), "function twice($a)\nreturn $a * 2\n/function\n");
+            Assert.Equal("[in] 8", Render("<% $x = 'in' %><% include 'inc/part.pte' %> <% library 'lib.pte' %><%= twice(4) %>"));
+        }
+
+        [Fact]
         public void CallsEachScriptObject()
         {
             File.WriteAllText(Path.Combine(_lb.Dir, "data.txt"), "42");
@@ -78,18 +87,30 @@ namespace Valnelix.Tests.Net
         }
 
         [Fact]
-        public void ServedPageReadsItsRequest()
+        public void ServedPageReadsItsRequestAndKeepsSessionVariables()
         {
             _lb.Serve(delegate (HttpListenerContext ctx, string sessionid)
             {
-                PteParser parser = NewParser(ctx);
-                parser.Parse("<%= request.method %> <%= request.get['x'] %>");
+                PteParser parser = new PteParser(ctx, sessionid, _lb.Dir, Path.Combine(_lb.Dir, "page.pte"), null);
+                parser.Parse("<% $s = request.session\nif $s.containskey('n')\n$s['n'] = $s['n'] + 1\nelse\n$s['n'] = 1\n/if %>"
+                           + "<%= request.method %> <%= request.get['x'] %> <%= $s['n'] %>");
                 parser.Exit();
                 return Loopback.Answer(ctx, parser.Flush());
             });
-            using (WebClient client = new WebClient())
+            CookieContainer cookies = new CookieContainer();
+            Assert.Equal("GET 5 1", Get(_lb.Url("page.pte?x=5"), cookies));
+            Assert.Equal("GET 6 2", Get(_lb.Url("page.pte?x=6"), cookies));
+            Assert.Equal("GET 7 1", Get(_lb.Url("page.pte?x=7"), new CookieContainer()));
+        }
+
+        private static string Get(string url, CookieContainer cookies)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.CookieContainer = cookies;
+            using (WebResponse res = req.GetResponse())
+            using (StreamReader reader = new StreamReader(res.GetResponseStream()))
             {
-                Assert.Equal("GET 5", client.DownloadString(_lb.Url("page.pte?x=5")));
+                return reader.ReadToEnd();
             }
         }
 
