@@ -21,6 +21,8 @@ namespace Valnelix.Util
 			{
 				XmlReaderSettings settings = new XmlReaderSettings();
 				settings.ValidationType = ValidationType.Schema;
+				// An element the schema doesn't declare is only a warning: count it too.
+				settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
 				using (StringReader sr = new StringReader(xsd))
 				{
 					settings.Schemas.Add(null, XmlReader.Create(sr));

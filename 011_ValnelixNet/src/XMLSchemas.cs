@@ -10,6 +10,8 @@ namespace Valnelix.Net
 	{
 		private const string Head = @"<?xml version=""1.0"" encoding=""utf-8""?><xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"" elementFormDefault=""qualified"">";
 		private const string Tail = @"</xs:schema>";
+		// The token of a reply is made with its Date.
+		private const string DateAttribute = @"<xs:attribute name=""Date"" type=""xs:string"" use=""required""/><xs:anyAttribute processContents=""skip""/>";
 		private const string Any = @"<xs:complexType mixed=""true""><xs:sequence><xs:any minOccurs=""0"" maxOccurs=""unbounded"" processContents=""skip""/></xs:sequence><xs:anyAttribute processContents=""skip""/></xs:complexType>";
 
 		/// <summary>
@@ -29,7 +31,7 @@ namespace Valnelix.Net
 					+ @"<xs:element name=""UpdateServer"" type=""xs:string""/>"
 					+ @"<xs:element name=""UploadServer"" type=""xs:string""/>"
 					+ @"<xs:element name=""Token"" type=""xs:string""/>"
-					+ @"</xs:all><xs:anyAttribute processContents=""skip""/></xs:complexType></xs:element>" + Tail;
+					+ @"</xs:all>" + DateAttribute + "</xs:complexType></xs:element>" + Tail;
 			}
 		}
 
@@ -44,7 +46,7 @@ namespace Valnelix.Net
 					+ @"<xs:element name=""Session"" type=""xs:string""/>"
 					+ @"<xs:element name=""Updates"">" + Any + "</xs:element>"
 					+ @"<xs:element name=""Token"" type=""xs:string""/>"
-					+ @"</xs:all><xs:anyAttribute processContents=""skip""/></xs:complexType></xs:element>" + Tail;
+					+ @"</xs:all>" + DateAttribute + "</xs:complexType></xs:element>" + Tail;
 			}
 		}
 

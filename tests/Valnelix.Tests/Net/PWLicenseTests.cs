@@ -41,9 +41,12 @@ namespace Valnelix.Tests.Net
             Assert.False(license.Validate(_lb.Url("")));
             Assert.Equal(98, license.ErrorCode);
 
-            _reply = "<?xml version=\"1.0\" encoding=\"utf-8\"?><ValidationService><Hash>WEV</Hash></ValidationService>";
-            Assert.False(license.Validate(_lb.Url("")));
-            Assert.Equal("Schema validation failed", license.ErrorMessage);
+            foreach (string reply in new string[] { "<ValidationService Date=\"2026-01-01\"><Hash>WEV</Hash></ValidationService>", "<Other/>" })
+            {
+                _reply = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + reply;
+                Assert.False(license.Validate(_lb.Url("")));
+                Assert.Equal("Schema validation failed", license.ErrorMessage);
+            }
         }
     }
 }

@@ -49,6 +49,7 @@ namespace Valnelix.Tests.Net
             Assert.Equal("1,3,",
                 Render("<% foreach array(1, 2, 3, 4, 5) as $v %><% if $v == 2 %><% continue %><% elseif $v == 4 %><% break %><% /if %><%= $v %>,<% /foreach %>"));
             Assert.Equal("012", Render("<% $i = 0 %><% while $i < 3 %><%= $i %><% $i += 1 %><% /while %>"));
+            Assert.Equal("1245", Render("<% $i = 0; while $i < 5; $i += 1 // next\nif $i == 3; continue; /if; echo $i; /while %>"));
             Assert.Equal("no", Render("<% if 1 > 2 %>yes<% else %>no<% /if %>"));
             Assert.Equal("", Render("<% foreach array() as $v %>never<% /foreach %>"));
         }

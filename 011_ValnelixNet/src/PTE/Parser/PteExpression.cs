@@ -144,17 +144,25 @@ namespace Valnelix.Net.PTE.Parser
 
     void SkipBlanks()
     {
-      while (!_script.AtEnd && char.IsWhiteSpace(_script.CurrentChar))
-        _script.SkipChar();
+      do
+      {
+        while (!_script.AtEnd && char.IsWhiteSpace(_script.CurrentChar))
+          _script.SkipChar();
+      }
+      while (_script.SkipComment());
     }
 
     /// <summary>
-    /// Blanks before an operator: the line end too when inside brackets.
+    /// Blanks and a "//" comment before an operator: the line end too when inside brackets.
     /// </summary>
     void SkipOperatorBlanks()
     {
-      while (!_script.AtEnd && char.IsWhiteSpace(_script.CurrentChar) && (_depth > 0 || _script.CurrentChar != '\n'))
-        _script.SkipChar();
+      do
+      {
+        while (!_script.AtEnd && char.IsWhiteSpace(_script.CurrentChar) && (_depth > 0 || _script.CurrentChar != '\n'))
+          _script.SkipChar();
+      }
+      while (_script.SkipComment() && _depth > 0);
     }
 
     /// <summary>

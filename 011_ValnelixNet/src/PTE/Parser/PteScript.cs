@@ -66,7 +66,7 @@ namespace Valnelix.Net.PTE.Parser
 
     /// <summary>
     /// True at a line end, the end of the text or the block; setting it skips the rest of
-    /// the line (up to "%>").
+    /// the statement: up to a ';' outside quotes, the line end or "%>".
     /// </summary>
     public bool EOLN
     {
@@ -81,9 +81,31 @@ namespace Valnelix.Net.PTE.Parser
           return;
         if (AtEnd)
           throw new PteEOB();
-        while (!AtEnd && CurrentChar != '\n' && AtCloseTag() != _ptr)
+        char quote = '\0';
+        while (!AtEnd && CurrentChar != '\n' && (quote != '\0' || (CurrentChar != ';' && AtCloseTag() != _ptr)))
+        {
+          char c = CurrentChar;
+          if (quote != '\0' && c == '\\')
+            _ptr++;
+          else if (c == quote)
+            quote = '\0';
+          else if (quote == '\0' && (c == '"' || c == '\''))
+            quote = c;
           _ptr++;
+        }
       }
+    }
+
+    /// <summary>
+    /// Steps over a "//" comment up to the line end (or "%>"); false when none is here.
+    /// </summary>
+    public bool SkipComment()
+    {
+      if (CurrentChar != '/' || PeekChar != '/')
+        return false;
+      while (!AtEnd && CurrentChar != '\n' && AtCloseTag() != _ptr)
+        _ptr++;
+      return true;
     }
 
     /// <summary>
@@ -130,13 +152,17 @@ namespace Valnelix.Net.PTE.Parser
     }
 
     /// <summary>
-    /// Skips blanks (not a line end when stopAtEoln); at the end of the text the statement
-    /// block ends (PteEOB).
+    /// Skips blanks and "//" comments (not a line end when stopAtEoln); at the end of the text
+    /// the statement block ends (PteEOB).
     /// </summary>
     public void Trim(bool stopAtEoln)
     {
-      while (!AtEnd && char.IsWhiteSpace(CurrentChar) && !(stopAtEoln && CurrentChar == '\n'))
-        _ptr++;
+      do
+      {
+        while (!AtEnd && char.IsWhiteSpace(CurrentChar) && !(stopAtEoln && CurrentChar == '\n'))
+          _ptr++;
+      }
+      while (SkipComment());
       if (AtEnd)
         throw new PteEOB();
     }
