@@ -334,6 +334,12 @@ namespace Valnelix.Net
 			return result;
 		}
 
+		// Post an upload document; the reply is checked with the upload response schema.
+		public XmlDocument PostRequest(string url, XmlDocument doc)
+		{
+			return PostRequest(url, doc, UploadResponseSchema);
+		}
+
 		// Validates license
 		// If session was set (by previous validate request)
 		// and the type of validation is the same,

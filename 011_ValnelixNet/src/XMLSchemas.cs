@@ -59,11 +59,20 @@ namespace Valnelix.Net
 		}
 
 		/// <summary>
-		/// Reply to an upload.
+		/// Reply to an upload: session, the dates of the appliances and modules the portal has,
+		/// and token.
 		/// </summary>
 		public static string UploadResponse
 		{
-			get { return Head + @"<xs:element name=""UploadResponse"">" + Any + "</xs:element>" + Tail; }
+			get
+			{
+				return Head + @"<xs:element name=""UploadResponse""><xs:complexType><xs:all>"
+					+ @"<xs:element name=""Session"" type=""xs:string""/>"
+					+ @"<xs:element name=""Appliances"" minOccurs=""0"">" + Any + "</xs:element>"
+					+ @"<xs:element name=""Modules"" minOccurs=""0"">" + Any + "</xs:element>"
+					+ @"<xs:element name=""Token"" type=""xs:string""/>"
+					+ @"</xs:all>" + DateAttribute + "</xs:complexType></xs:element>" + Tail;
+			}
 		}
 	}
 }

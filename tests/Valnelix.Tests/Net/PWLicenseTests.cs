@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Xml;
 using Valnelix.Net;
 using Xunit;
 
@@ -28,6 +29,11 @@ namespace Valnelix.Tests.Net
             PWLicense license = new PWLicense();
             Assert.False(license.Validate(_lb.Url("")));
             Assert.Equal("Validation", license.ErrorType);
+            Assert.Equal(2, license.ErrorCode);
+
+            XmlDocument upload = new XmlDocument();
+            upload.LoadXml("<UploadData2 Version=\"1.0\"/>");
+            Assert.Null(license.PostRequest(_lb.Url("upload"), upload));
             Assert.Equal(2, license.ErrorCode);
         }
 
