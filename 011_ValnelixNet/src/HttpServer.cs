@@ -127,6 +127,8 @@ namespace Valnelix.Net
 			catch (Exception ex)
 			{
 				LastException = ex;
+				try { ctx.Response.StatusCode = 500; }
+				catch (Exception) { }
 			}
 			finally
 			{
