@@ -166,6 +166,11 @@ namespace Valnelix.IO.DataTypes
             return AbsHourCalc.UtcDateToAbsHour(this.Value);
         }
 
+        public static explicit operator DateTime(PWClockInfo pvClockInfo)
+        {
+            return pvClockInfo.Value;
+        }
+
         public override string ToString()
         {
             if (this._Value.HasValue)

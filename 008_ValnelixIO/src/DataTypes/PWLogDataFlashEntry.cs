@@ -1,9 +1,7 @@
 using System;
 using Valnelix.IO.Network;
-using Valnelix.IO.Results.Log;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.DataTypes.Scan;
-using Valnelix.IO.Cryptography;
 using Valnelix.IO.Results.Flash;
 
 namespace Valnelix.IO.DataTypes {

@@ -648,6 +648,26 @@ namespace Valnelix.IO.Network {
 		}
 		#endregion
 
+		#region Requests at the command's default priority
+
+		public UInt64 SendEswImageActivateRequest(object tag, PWCommandResultHandler resultHandler, byte delay) {
+			return SendEswImageActivateRequest(tag, resultHandler, PWRequestPriority.Default, delay);
+		}
+
+		public UInt64 SendEswImageValidationRequest(object tag, PWCommandResultHandler resultHandler) {
+			return SendEswImageValidationRequest(tag, resultHandler, PWRequestPriority.Default);
+		}
+
+		public UInt64 SendResetRequest(object tag, PWCommandResultHandler resultHandler, byte delay) {
+			return SendResetRequest(tag, resultHandler, PWRequestPriority.Default, delay);
+		}
+
+		public UInt64 SendEswImageSendRequest(object tag, PWCommandResultHandler resultHandler) {
+			return SendEswImageSendRequest(tag, resultHandler, PWRequestPriority.Default);
+		}
+
+		#endregion
+
 		#region internal methods
 
 		/// <summary>

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using Valnelix.IO.Workers;
 using Valnelix.IO.Communication;
 using Valnelix.IO.Queue;
-using Valnelix.IO.Net;
 using Valnelix.IO.Data;
 using Valnelix.IO.Results;
 using Valnelix.IO.Exceptions;
@@ -16,7 +15,6 @@ using Valnelix.IO.Commands;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Net.Interfaces;
 
 namespace Valnelix.IO.Network
 {
@@ -433,6 +431,11 @@ namespace Valnelix.IO.Network
             {
                 if (_SerialInterface.IsOpen() == false)
                 {
+                    // CloseSerialPort detached the data handlers; attach them again (once).
+                    _SerialInterface.OnCommandDataReceived -= new EventHandler<RawDataReceivedEventArgs>(_Serialnterface_OnCommandDataReceived);
+                    _SerialInterface.OnRawDataReceived -= new EventHandler<RawDataReceivedEventArgs>(_Serialnterface_OnRawDataReceived);
+                    _SerialInterface.OnCommandDataReceived += new EventHandler<RawDataReceivedEventArgs>(_Serialnterface_OnCommandDataReceived);
+                    _SerialInterface.OnRawDataReceived += new EventHandler<RawDataReceivedEventArgs>(_Serialnterface_OnRawDataReceived);
                     return _SerialInterface.Open();
                 }
                 else
@@ -1287,6 +1290,11 @@ namespace Valnelix.IO.Network
             command.RequestProtocol.Enqueue(this);
             return command.CommandHandle;
 
+        }
+
+        public ulong SendEswImagePrepareRequest(object tag, PWCommandResultHandler resultHandler, System.IO.Stream imageStream)
+        {
+            return SendEswImagePrepareRequest(tag, resultHandler, PWRequestPriority.Default, imageStream);
         }
         #endregion
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Valnelix.IO.Workers;
 using Valnelix.IO;
 using Valnelix.IO.Commands;
-using Valnelix.IO.Commands.ModuleInfo;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Results;
 using Valnelix.IO.Protocols.Interfaces;

@@ -5,7 +5,6 @@ using Valnelix.IO.Network;
 using System.Diagnostics;
 using System.Threading;
 using Valnelix.IO.Protocols.Base.DeviceProto;
-using Valnelix.IO.Commands.ToDevice;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 
@@ -324,7 +323,7 @@ namespace Valnelix.IO.Queue
 
         /// <summary>
         /// Serial mode keeps one real-time and one normal command current; real-time parts always
-        /// go first and each call sends one part. A command still in Queued state is not processed.
+        /// go first and each call sends one part. A command not yet marked Queued (still Unsent) is not processed.
         /// When neither side has work it sleeps 50 ms.
         /// </summary>
         protected void WorkerMethodSerial()
@@ -338,12 +337,12 @@ namespace Valnelix.IO.Queue
                 _NormalCommand = DequeueNormal();
             }
 
-            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Queued)
+            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Unsent)
             {
                 _RealTimeCommand = _RealTimeCommand.RequestProtocol.ProcessNextPart() ? _RealTimeCommand : null;
                 return;
             }
-            if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Queued)
+            if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Unsent)
             {
                 _NormalCommand = _NormalCommand.RequestProtocol.ProcessNextPart() ? _NormalCommand : null;
                 return;

@@ -7,9 +7,7 @@ using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Protocols;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
-using Valnelix.IO.Protocols.Implementations.ValnelixV2xProto;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.Interfaces.Filter;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Results;
 using Valnelix.IO.Utilities;
@@ -163,6 +161,11 @@ namespace Valnelix.IO.Commands.V10
             // the outcome is carried in CommandState.
             return false;
 
+        }
+
+        public void PrepareNextPart()
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

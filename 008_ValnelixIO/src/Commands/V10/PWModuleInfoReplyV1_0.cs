@@ -1,13 +1,10 @@
 using System;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.EventArgs.Proto;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Results;
-using Valnelix.IO.Tools;
 using Valnelix.IO.Utilities;
-using Valnelix.IO.Utilities.Proto;
 
 namespace Valnelix.IO.Commands.V10
 {

@@ -1,14 +1,11 @@
 using System;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.EventArgs.Proto;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Base;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Utilities;
-using Valnelix.IO.Utilities.Proto;
-using Valnelix.IO.Tools;
 
 namespace Valnelix.IO.Commands.V20
 {

@@ -2,12 +2,10 @@ using System;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.EventArgs.Proto;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Results;
-using Valnelix.IO.Tools;
 using Valnelix.IO.Utilities;
 
 namespace Valnelix.IO.Commands.V22

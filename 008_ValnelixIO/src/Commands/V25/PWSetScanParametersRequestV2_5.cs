@@ -3,14 +3,11 @@ using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.DataTypes.Scan;
-using Valnelix.IO.EventArgs.Proto;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Results;
-using Valnelix.IO.Tools;
 using Valnelix.IO.Utilities;
-using Valnelix.IO.Utilities.Proto;
 
 namespace Valnelix.IO.Commands.V25
 {

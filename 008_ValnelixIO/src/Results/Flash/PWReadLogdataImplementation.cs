@@ -5,8 +5,6 @@ using Valnelix.IO.Network;
 using Valnelix.IO.Commands;
 using Valnelix.IO.Queue.Interfaces;
 using Valnelix.IO.Commands.Interfaces.Sendable;
-using Valnelix.IO.Protocols.Base.Request;
-using Valnelix.IO.Collections;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Base;

@@ -172,6 +172,16 @@ namespace Valnelix.IO.Protocols.Base.ReceivedProto
                     this);
                 
             }
+            // special sense report
+            else if (pvReceivedCommand == typeof(Valnelix.IO.Commands.Interfaces.Receivable.ISenseReportRequest))
+            {
+                typeImpl = typeof(PWSenseReportRequestV1_0);
+
+                this.ReceivedCommand = (IReceivableCommand)Activator.CreateInstance(
+                    typeImpl,
+                    this.NetworkInterface,
+                    this);
+            }
             else
             {
                 // generic version finder

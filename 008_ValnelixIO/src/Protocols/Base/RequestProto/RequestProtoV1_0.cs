@@ -10,7 +10,6 @@ using Valnelix.IO.Results;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.DataTypes.EventArguments;
-using Valnelix.IO.Commands.Receivable;
 using Valnelix.IO.Queue;
 
 namespace Valnelix.IO.Protocols.Base.RequestProto

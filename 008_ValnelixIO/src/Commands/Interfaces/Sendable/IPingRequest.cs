@@ -1,0 +1,11 @@
+using Valnelix.IO.Protocols.Interfaces;
+
+namespace Valnelix.IO.Commands.Interfaces.Sendable
+{
+    /// <summary>
+    /// Checks that a module answers.
+    /// </summary>
+    public interface IPingRequest : ISendableCommand
+    {
+    }
+}

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Valnelix.IO;
+using Valnelix.IO.DataTypes;
+using Valnelix.IO.Network;
+using Valnelix.IO.Results;
+using Valnelix.IO.Results.Flash;
+using Valnelix.IO.Utilities;
+using Xunit;
+
+namespace Valnelix.Tests.IO
+{
+    /// <summary>
+    /// A network opened on a tcp:// port name, with a loopback listener in the test playing the
+    /// stick: requests go out framed, replies come back through the queue into results.
+    /// </summary>
+    public class PWNetworkInterfaceTests : IDisposable
+    {
+        private const string McMac = "000D6F0000000001";
+        private const string NcMac = "000D6F0000000002";
+        // 2013-06-01 00:00:00 UTC in seconds since 1970: a firmware the code table knows (2.5).
+        private const string Firmware = "51A93980";
+
+        private LoopbackStick _stick = new LoopbackStick();
+        private PWNetworkInterface _net;
+
+        public PWNetworkInterfaceTests()
+        {
+            _stick.Answer = Answer;
+        }
+
+        public void Dispose()
+        {
+            if (_net != null)
+            {
+                PWNetworks.Instance.RemovePWNetworkInterface(_net);
+                _net.Dispose();
+            }
+            _stick.Dispose();
+        }
+
+        private static IEnumerable<string> Answer(string code, string data, ushort handle)
+        {
+            string ack = LoopbackStick.Ack(handle, "00C1");
+            switch (code)
+            {
+                case "000A":
+                    return new[] { ack, LoopbackStick.Frame("0011", handle, McMac + "0200" + "0205" + "01" + "010D6F0000000002" + "1234") };
+                case "0023":
+                    // year 24, December, minute 256, log address 0x44000, relay on, 50 Hz,
+                    // part number, firmware, type NC.
+                    return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + "01") };
+                case "0017":
+                    return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
+                case "0026":
+                    // gain A 1.0, gain B, offsets 0.
+                    return new[] { ack, LoopbackStick.Frame("0027", handle, data + "3F800000" + "00000000" + "00000000" + "00000000") };
+                case "0012":
+                    // 28 pulses in 1 s, 224 in 8 s, counters, no swing.
+                    return new[] { ack, LoopbackStick.Frame("0013", handle, data + "001C" + "00E0" + "00000010" + "00000000" + "0000") };
+                case "0048":
+                    string record = "180C0100" + "0000012C";
+                    return new[] { ack, LoopbackStick.Frame("0049", handle, data + record + record + record + record) };
+            }
+            return new string[0];
+        }
+
+        private void Open()
+        {
+            _net = PWNetworks.Instance.OpenPWNetworkInterface(_stick.PortName, PWSendingMode.Serial);
+            Assert.NotNull(_net);
+        }
+
+        /// <summary>
+        /// Runs a request and returns the event args of its final state.
+        /// </summary>
+        private static PWCommandResultEventArgs Run(Func<PWCommandResultHandler, ulong> send)
+        {
+            PWCommandResultEventArgs final = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                send((sender, handle, e) =>
+                {
+                    if (e.CommandState == PWCommandState.Success || e.CommandState == PWCommandState.Timeout || e.CommandState == PWCommandState.Error)
+                    {
+                        final = e;
+                        done.Set();
+                    }
+                });
+                Assert.True(done.WaitOne(15000), "no final state");
+            }
+            return final;
+        }
+
+        private static string Framed(string codeAndData)
+        {
+            return LoopbackStick.Header + codeAndData + CRC16.GetCRC16(codeAndData) + "\r\n";
+        }
+
+        [Fact]
+        public void OpenOnTcpPortReadsStackStatusAndModuleInfo()
+        {
+            Open();
+
+            // Stack status: header, code 000A, no data, CRC, CR LF.
+            Assert.Equal(LoopbackStick.Header + "000AB43C\r\n", _stick.Frames[0]);
+            Assert.Equal(PWHexEncoding.HexStringToUInt64(McMac), _net.MacId);
+            Assert.True(_net.StackIsUp);
+            Assert.Equal(PWHexEncoding.HexStringToUInt64(NcMac), _net.NCModule.MacId);
+
+            PWModuleInterface nc = _net.NCModule;
+            PWCommandResultEventArgs e = Run(h => nc.SendModuleInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            Assert.Equal(Framed("0023" + NcMac), _stick.Frames[1]);
+            PWModuleInfoResult info = (PWModuleInfoResult)e.CommandResult;
+            Assert.Same(nc, info.Module);
+            Assert.False(info.RelayOpen);
+            Assert.Equal(PWBasicModuleHz.Hz50, info.Hz);
+            Assert.Equal("6000000001AB", info.PN);
+            Assert.Equal(new DateTime(2013, 6, 1, 0, 0, 0, DateTimeKind.Utc), info.Timestamp);
+            Assert.Equal(new DateTime(2024, 12, 1, 4, 16, 0, DateTimeKind.Utc), info.YearMonthMinute.Value);
+            Assert.Equal(0x44000u, info.Flash);
+            Assert.Same(info, nc.ModuleInfo);
+            Assert.Equal(new PWSimpleVersion(2, 5), nc.CommandGroupVersion);
+            Assert.IsType<PWNCInterface>(nc.Specialized);
+        }
+
+        [Fact]
+        public void ReplyWithBadCrcIsRefused()
+        {
+            Open();
+            _stick.Answer = (code, data, handle) =>
+            {
+                string frame = LoopbackStick.Frame("0024", handle, data + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + "01");
+                return new[] { LoopbackStick.Ack(handle, "00C1"), frame.Replace(frame.Substring(frame.Length - 6, 4), "0000") };
+            };
+            PWModuleInterface nc = _net.NCModule;
+            _net.Settings(PWModuleType.NC).SendTimeout = 700;
+
+            PWCommandResultEventArgs e = Run(h => nc.SendModuleInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Timeout, e.CommandState);
+            Assert.Null(nc.ModuleInfo);
+        }
+
+        [Fact]
+        public void RequestWithoutAckTimesOut()
+        {
+            Open();
+            _stick.Answer = (code, data, handle) => new string[0];
+            _net.Settings(PWModuleType.NC).WaitForAckTimeout = 500;
+
+            PWCommandResultEventArgs e = Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Timeout, e.CommandState);
+        }
+
+        [Fact]
+        public void RelayIsSwitchedAndReplyGiven()
+        {
+            Open();
+            PWNRInterface nc = (PWNRInterface)_net.NCModule.Specialized;
+
+            PWCommandResultEventArgs e = Run(h => nc.SendSetRelayPositionRequest(null, h, PWRequestPriority.High, false));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            Assert.Equal(Framed("0017" + NcMac + "01"), _stick.Frames[1]);
+            PWSetRelayResult result = (PWSetRelayResult)e.CommandResult;
+            Assert.False(result.RelayOpenRequested);
+            Assert.False(result.RelayOpenReplied);
+        }
+
+        [Fact]
+        public void PowerNeedsCalibrationAndIsGivenInWatt()
+        {
+            Open();
+            PWModuleInterface nc = _net.NCModule;
+            Assert.Equal(PWCommandState.Success, Run(h => nc.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+            PWNRInterface meter = (PWNRInterface)nc.Specialized;
+
+            PWCommandResultEventArgs e = Run(h => meter.SendPowerMeterInfoRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Error, e.CommandState);
+
+            e = Run(h => meter.SendModuleCalibrationInfoRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            Assert.Equal(1.0f, meter.Calibration.GainA);
+
+            e = Run(h => meter.SendPowerMeterInfoRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWPowerMeterInfoResult power = (PWPowerMeterInfoResult)e.CommandResult;
+            Assert.Equal(100.8, power.WattUsage1S, 6);
+            Assert.Equal(100.8, power.WattUsage8S, 6);
+            Assert.Equal(16u, power.TotalPulses);
+        }
+
+        [Fact]
+        public void PowerLogEntryIsReadFromItsFlashAddress()
+        {
+            Open();
+            PWNRInterface meter = (PWNRInterface)_net.NCModule.Specialized;
+
+            PWCommandResultEventArgs e = Run(h => meter.SendPowerMeterLogRequest(null, h, PWRequestPriority.Normal, 2));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            // 0x44000 + 2 * 8
+            Assert.Equal(Framed("0048" + NcMac + "00044010"), _stick.Frames[1]);
+            PWCircleLogDataResult log = (PWCircleLogDataResult)e.CommandResult;
+            Assert.Equal(4, log.LogData.Count);
+            Assert.Equal(0x44010u, log.LogData[0].FlashAddress);
+            Assert.Equal(0x44018u, log.LogData[1].FlashAddress);
+            Assert.Equal(300, log.LogData[3].RawPulses);
+            Assert.Equal(new DateTime(2024, 12, 1, 4, 16, 0, DateTimeKind.Utc), log.LogData[0].YearMonthMinute.Value);
+        }
+
+        [Fact]
+        public void ReopenedPortReceivesAgain()
+        {
+            Open();
+            _net.CloseSerialPort();
+            Assert.False(_net.IsPortOpen);
+            Assert.True(_net.OpenSerialPort());
+
+            PWCommandResultEventArgs e = Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(2, _stick.Connections);
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+        }
+    }
+}
