@@ -12,7 +12,7 @@ namespace Valnelix.IO.Remote
     using Valnelix.Debug;
     using Valnelix.Util;
     using Valnelix.Common;
-    using Calberix.Util;
+    using Valnelix.Util;
     using System.Xml;
 
     // ----------------------------------------------------
@@ -201,10 +201,10 @@ namespace Valnelix.IO.Remote
 
             Thread listner = new Thread(_ListnerThread);
             listner.IsBackground = true;
-            Nullable<bool> listnerflag = false;
+            Flag listnerflag = new Flag();
 
             Socket listnersocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            listner.Start(new object[] { localip, listnersocket, listnerflag });
+            listner.Start(new object[] { localip, listnersocket, listnerflag, new Flag() });
 
             Socket send = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             
@@ -251,7 +251,7 @@ namespace Valnelix.IO.Remote
             }
 
             send.Close();
-            listnerflag = true;
+            listnerflag.Value = true;
             listnersocket.Close();
 
 
