@@ -5,40 +5,47 @@ using System.Text;
 namespace Valnelix.IO
 {
     /// <summary>
-    /// Base of the result and data classes: their text lists their public properties.
+    /// Base for objects that show their public properties in ToString, for logs and traces.
     /// </summary>
     public class PWToStringObject
     {
-        public override string ToString()
-        {
-            return TypeToString(this);
-        }
-
         /// <summary>
-        /// "TypeName: Prop1=value1 Prop2=value2" with the public properties of obj; values that are
-        /// not numbers, text, enums or dates are given by their type name.
+        /// Lists the public instance properties of the object as "Type{Name=Value, ...}".
         /// </summary>
-        public static string TypeToString(object obj)
+        public static string TypeToString(object pvObject)
         {
-            if (obj == null) return "";
-            StringBuilder sb = new StringBuilder(obj.GetType().Name).Append(':');
-            foreach (PropertyInfo p in obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            if (pvObject == null)
+                return "null";
+            StringBuilder sb = new StringBuilder(pvObject.GetType().Name);
+            sb.Append("{");
+            bool first = true;
+            foreach (PropertyInfo pi in pvObject.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (p.GetIndexParameters().Length > 0) continue;
-                object val;
+                if (pi.GetIndexParameters().Length > 0)
+                    continue;
+                object value;
                 try
                 {
-                    val = p.GetValue(obj, null);
+                    value = pi.GetValue(pvObject, null);
                 }
                 catch (Exception)
                 {
-                    val = "?";
+                    continue;
                 }
-                if (val != null && !(val is IConvertible) && !(val is Enum))
-                    val = val.GetType().Name;
-                sb.AppendFormat(" {0}={1}", p.Name, val);
+                // Nested objects are named only, so a reference back to the owner cannot loop.
+                if (value != null && !(value is string) && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is DateTime))
+                    value = value.GetType().Name;
+                if (!first) sb.Append(", ");
+                sb.Append(pi.Name).Append("=").Append(value);
+                first = false;
             }
+            sb.Append("}");
             return sb.ToString();
+        }
+
+        public override string ToString()
+        {
+            return TypeToString(this);
         }
     }
 }
