@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Valnelix.Dal
+{
+    /// <summary>
+    /// A radio network: parent of its modules, known by the MAC address of its coordinator (MC).
+    /// </summary>
+    public class PWNetwork : PWClassObject
+    {
+        internal static PWNetwork _instance;
+        internal static string _tablename;
+
+        public static PWClassObject Root
+        {
+            get { return _instance; }
+        }
+
+        public override string TableName
+        {
+            get { return _tablename; }
+        }
+
+        public override void Init()
+        {
+            if (_instance != null) return;
+            _tablename = GetTableName(GetType());
+            _instance = new PWNetwork(0);
+        }
+
+        public PWNetwork()
+        {
+        }
+
+        public PWNetwork(int id)
+            : base(id)
+        {
+        }
+
+        public PWNetwork(Hashtable row)
+            : base(row)
+        {
+        }
+
+        public static PWNetwork Get(int id)
+        {
+            return (PWNetwork)PWClassObject.Get(typeof(PWNetwork), id);
+        }
+
+        public static PWNetwork Find(int id)
+        {
+            PWNetwork n = Get(id);
+            return n.Id > 0 ? n : null;
+        }
+
+        /// <summary>The network whose coordinator has the MAC address; a new network (Id 0) if none.</summary>
+        public static PWNetwork GetByAddress(string mac)
+        {
+            PWModule mc = PWModule.GetByAddress(mac);
+            if (mc.Id > 0 && mc.Type == PWModule.TYPE_MC && mc.Network != null) return mc.Network;
+            return Get(0);
+        }
+
+        /// <summary>Modules online now; kept by PWModule.Online.</summary>
+        public int OnlineCount { get; set; }
+
+        public override bool Refresh()
+        {
+            _modules = null;
+            return base.Refresh();
+        }
+
+        private List<PWModule> _modules;
+
+        public IList<PWModule> Modules
+        {
+            get
+            {
+                if (_modules == null) _modules = PWModule.ToList(GetChildIds(typeof(PWModule)));
+                return _modules;
+            }
+        }
+
+        /// <summary>The coordinator; null if the network has none.</summary>
+        public PWModule MC
+        {
+            get
+            {
+                foreach (PWModule m in Modules)
+                {
+                    if (m.Type == PWModule.TYPE_MC) return m;
+                }
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Globalization;
+
+namespace Valnelix.Dal
+{
+    /// <summary>
+    /// A named setting stored in the database (table Setting, Name and Value). A name not stored
+    /// yet gives a new setting that answers the caller's default.
+    /// </summary>
+    public class PWSetting : PWClassObject
+    {
+        internal static PWSetting _instance;
+        internal static string _tablename;
+
+        public override string TableName
+        {
+            get { return _tablename; }
+        }
+
+        public override void Init()
+        {
+            if (_instance != null) return;
+            _tablename = GetTableName(GetType());
+            _instance = new PWSetting(0);
+        }
+
+        public PWSetting()
+        {
+        }
+
+        public PWSetting(int id)
+            : base(id)
+        {
+        }
+
+        public static PWSetting GetByName(string name)
+        {
+            PWSetting s = (PWSetting)PWClassObject.GetByName(typeof(PWSetting), name);
+            if (s.Id == 0) s.Name = name;
+            return s;
+        }
+
+        /// <summary>The stored text; setting it stores the setting.</summary>
+        public string String
+        {
+            get
+            {
+                object o = this["Value"];
+                return o == null || o is DBNull ? "" : o.ToString();
+            }
+            set
+            {
+                this["Value"] = value;
+                Store();
+            }
+        }
+
+        public bool Bool
+        {
+            get { return String == "1" || String.Equals("true", StringComparison.OrdinalIgnoreCase); }
+            set { String = value ? "1" : "0"; }
+        }
+
+        public string GetString(string def)
+        {
+            return Id > 0 ? String : def;
+        }
+
+        public int GetInt(int def)
+        {
+            int i;
+            return Id > 0 && int.TryParse(String, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : def;
+        }
+    }
+}
