@@ -192,7 +192,14 @@ namespace Valnelix.Dal
             IDataReader r = ReadQuery(sql);
             try
             {
-                return FetchRow(r);
+                // A row of NULLs only (an aggregate over no rows) counts as no row.
+                Hashtable row = FetchRow(r);
+                if (row == null) return null;
+                foreach (object v in row.Values)
+                {
+                    if (!(v is DBNull)) return row;
+                }
+                return null;
             }
             finally
             {
@@ -404,7 +411,8 @@ namespace Valnelix.Dal
             }
         }
 
-        /// <summary>DATEDIFF(interval, date1, date2): interval boundaries crossed from date1 to date2.</summary>
+        /// <summary>DATEDIFF(interval, date1, date2): interval boundaries crossed from date1 to date2.
+        /// Returned as a real number, so that a division of it divides like Access does.</summary>
         [SqliteFunction(Name = "DATEDIFF", Arguments = 3, FuncType = FunctionType.Scalar)]
         private class DateDiff : SqliteFunction
         {
@@ -415,14 +423,14 @@ namespace Valnelix.Dal
                 DateTime b = ParseDate(args[2]);
                 switch (args[0].ToString().ToLower())
                 {
-                    case "yyyy": return (long)(b.Year - a.Year);
-                    case "q": return (long)((b.Year * 12 + b.Month - 1) / 3 - (a.Year * 12 + a.Month - 1) / 3);
-                    case "m": return (long)(b.Year * 12 + b.Month - a.Year * 12 - a.Month);
-                    case "ww": return (long)Math.Floor((b.Date - a.Date).TotalDays / 7);
-                    case "h": return (long)Math.Floor((Trunc(b, TimeSpan.TicksPerHour) - Trunc(a, TimeSpan.TicksPerHour)).TotalHours);
-                    case "n": return (long)Math.Floor((Trunc(b, TimeSpan.TicksPerMinute) - Trunc(a, TimeSpan.TicksPerMinute)).TotalMinutes);
-                    case "s": return (long)Math.Floor((Trunc(b, TimeSpan.TicksPerSecond) - Trunc(a, TimeSpan.TicksPerSecond)).TotalSeconds);
-                    default: return (long)(b.Date - a.Date).TotalDays;
+                    case "yyyy": return (double)(b.Year - a.Year);
+                    case "q": return (double)((b.Year * 12 + b.Month - 1) / 3 - (a.Year * 12 + a.Month - 1) / 3);
+                    case "m": return (double)(b.Year * 12 + b.Month - a.Year * 12 - a.Month);
+                    case "ww": return Math.Floor((b.Date - a.Date).TotalDays / 7);
+                    case "h": return Math.Floor((Trunc(b, TimeSpan.TicksPerHour) - Trunc(a, TimeSpan.TicksPerHour)).TotalHours);
+                    case "n": return Math.Floor((Trunc(b, TimeSpan.TicksPerMinute) - Trunc(a, TimeSpan.TicksPerMinute)).TotalMinutes);
+                    case "s": return Math.Floor((Trunc(b, TimeSpan.TicksPerSecond) - Trunc(a, TimeSpan.TicksPerSecond)).TotalSeconds);
+                    default: return Math.Floor((b.Date - a.Date).TotalDays);
                 }
             }
 
