@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Valnelix.Util;
 
 namespace Valnelix.Dal
 {
@@ -60,6 +61,76 @@ namespace Valnelix.Dal
             return a.Id > 0 ? a : null;
         }
 
+        public static PWAppliance GetByName(string name)
+        {
+            return (PWAppliance)PWClassObject.GetByName(typeof(PWAppliance), name);
+        }
+
+        public static PWAppliance GetByUuid(string uuid)
+        {
+            return (PWAppliance)PWClassObject.GetByUuid(typeof(PWAppliance), uuid);
+        }
+
+        public static List<PWAppliance> ToList(List<int> ids)
+        {
+            List<PWAppliance> l = new List<PWAppliance>(ids.Count);
+            foreach (int id in ids)
+            {
+                PWAppliance a = Get(id);
+                if (a.Id > 0) l.Add(a);
+            }
+            return l;
+        }
+
+        private static List<PWAppliance> _appliances;
+
+        /// <summary>Living appliances by name; cached until ClearList.</summary>
+        public static IList<PWAppliance> List
+        {
+            get
+            {
+                if (_appliances == null) _appliances = ToList(_instance.FetchIds("([DeletedDate] IS NULL OR [DeletedDate]<[CreatedDate]) AND [Status]>=0", "[Name]", 0));
+                return _appliances;
+            }
+        }
+
+        public static int Count
+        {
+            get { return List.Count; }
+        }
+
+        public override bool ClearList()
+        {
+            _appliances = null;
+            return true;
+        }
+
+        public static List<PWAppliance> ListByType(string type)
+        {
+            List<PWAppliance> l = new List<PWAppliance>();
+            foreach (PWAppliance a in List)
+            {
+                if (a.Type == type) l.Add(a);
+            }
+            return l;
+        }
+
+        private static Dictionary<string, PWType> _typeList;
+
+        public static Dictionary<string, PWType> TypeList
+        {
+            get
+            {
+                if (_typeList == null) _typeList = _instance.GetTypeList();
+                return _typeList;
+            }
+        }
+
+        public static IList<PWItem> TypeIList
+        {
+            get { return PWClassObject.GetTypeIList(_instance, TypeList); }
+        }
+
         /// <summary>Type key, e.g. "pwcentral" for the central meter.</summary>
         public string Type
         {
@@ -75,6 +146,66 @@ namespace Valnelix.Dal
         public int ModuleId
         {
             get { return GetParentId(typeof(PWModule)); }
+        }
+
+        public DateTime FirstSeenDate
+        {
+            get { return this["FirstSeenDate"] is DateTime ? (DateTime)this["FirstSeenDate"] : Valnelix.Util.Constant.VALNELIX_MINDATE; }
+            set { this["FirstSeenDate"] = value; }
+        }
+
+        public int LastSeenSeconds
+        {
+            get { return Id > 0 ? (int)DateTime.Now.Subtract(LastSeenDate).TotalSeconds : int.MaxValue; }
+        }
+
+        public bool Online
+        {
+            get { return Module != null && Module.Online; }
+        }
+
+        public bool NotInAnyNetwork
+        {
+            get { return Module == null || Module.Network == null; }
+        }
+
+        public PWEnum.SwitchState SwitchStatus
+        {
+            get { return Module == null ? PWEnum.SwitchState.Unknown : Module.SwitchStatus; }
+        }
+
+        public string SwitchStatusName
+        {
+            get { return SwitchStatus.ToString().ToLower(); }
+        }
+
+        /// <summary>Tariff type of its usage (LogDataType value, 1 = electricity).</summary>
+        public int TariffType
+        {
+            get { return this["TariffType"] is int ? (int)this["TariffType"] : 1; }
+            set { this["TariffType"] = value; }
+        }
+
+        public double TotalUsage
+        {
+            get { return this["TotalUsage"] is double ? (double)this["TotalUsage"] : 0.0; }
+            set { this["TotalUsage"] = value; }
+        }
+
+        public DateTime TotalResetDate
+        {
+            get { return this["TotalResetDate"] is DateTime ? (DateTime)this["TotalResetDate"] : Valnelix.Util.Constant.VALNELIX_MINDATE; }
+            set { this["TotalResetDate"] = value; }
+        }
+
+        public PWRoom Room
+        {
+            get { return PWRoom.Find(GetParentId(typeof(PWRoom))); }
+        }
+
+        public IList<PWGroup> Groups
+        {
+            get { return PWGroup.ToList(Relation.Ids(typeof(PWGroup), 0, typeof(PWAppliance), Id)); }
         }
 
         public DateTime LastSeenDate
@@ -107,6 +238,12 @@ namespace Valnelix.Dal
             set { this["SkipInTotals"] = value; }
         }
 
+        public bool DoRespondToBroadcasts
+        {
+            get { return Flag("RespondToBroadcasts"); }
+            set { this["RespondToBroadcasts"] = value; }
+        }
+
         public bool IsProducer
         {
             get { return Flag("IsProducer"); }
@@ -129,9 +266,19 @@ namespace Valnelix.Dal
             }
         }
 
+        /// <summary>Its own schedule, else the first schedule of its groups; an empty item if none.</summary>
         public PWScheduleItem ActiveSchedule
         {
-            get { return ScheduleItem; }
+            get
+            {
+                PWScheduleItem item = ScheduleItem;
+                if (item.Id > 0) return item;
+                foreach (PWGroup g in Groups)
+                {
+                    if (g.ScheduleItem.Id > 0) return g.ScheduleItem;
+                }
+                return item;
+            }
         }
     }
 }

@@ -626,30 +626,43 @@ namespace Valnelix.Dal
         {
             CloseDataSource();
             PWDBObject.Open(path);
+            foreach (PWDataObject o in DataClasses())
+            {
+                o.Init();
+            }
+        }
+
+        /// <summary>One plain instance of every data class of Valnelix.Dal.</summary>
+        private static List<PWDataObject> DataClasses()
+        {
+            List<PWDataObject> l = new List<PWDataObject>();
             foreach (Type t in typeof(PWClassObject).Assembly.GetTypes())
             {
                 if (t.Namespace == "Valnelix.Dal" && t.IsSubclassOf(typeof(PWDataObject)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 {
-                    ((PWDataObject)Activator.CreateInstance(t)).Init();
+                    l.Add((PWDataObject)Activator.CreateInstance(t));
                 }
             }
+            return l;
         }
 
         public static void CloseDataSource()
         {
             PWDBObject.Close();
+            ClearCaches();
+        }
+
+        /// <summary>Forgets every object and list read so far (after the file changed underneath).</summary>
+        internal static void ClearCaches()
+        {
             ClearColumnNames();
             lock (_objectCacheLists)
             {
-                foreach (Dictionary<int, PWClassObject> c in _objectCacheLists.Values)
-                {
-                    foreach (PWClassObject o in c.Values)
-                    {
-                        o.ClearList();
-                        break;
-                    }
-                }
                 _objectCacheLists.Clear();
+            }
+            foreach (PWDataObject o in DataClasses())
+            {
+                if (o is PWClassObject) ((PWClassObject)o).ClearList();
             }
             if (OnCacheCleared != null) OnCacheCleared();
         }

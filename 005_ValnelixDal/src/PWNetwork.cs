@@ -54,6 +54,68 @@ namespace Valnelix.Dal
             return n.Id > 0 ? n : null;
         }
 
+        public static PWNetwork GetByName(string name)
+        {
+            return (PWNetwork)PWClassObject.GetByName(typeof(PWNetwork), name);
+        }
+
+        public static List<PWNetwork> ToList(List<int> ids)
+        {
+            List<PWNetwork> l = new List<PWNetwork>(ids.Count);
+            foreach (int id in ids)
+            {
+                PWNetwork n = Get(id);
+                if (n.Id > 0) l.Add(n);
+            }
+            return l;
+        }
+
+        private static List<PWNetwork> _networks;
+
+        public static IList<PWNetwork> List
+        {
+            get
+            {
+                if (_networks == null) _networks = ToList(_instance.FetchIds("([DeletedDate] IS NULL OR [DeletedDate]<[CreatedDate]) AND [Status]>=0", "[Name]", 0));
+                return _networks;
+            }
+        }
+
+        public static int Count
+        {
+            get { return List.Count; }
+        }
+
+        public override bool ClearList()
+        {
+            _networks = null;
+            return true;
+        }
+
+        /// <summary>MAC address of its coordinator; "" without one.</summary>
+        public string MACAddress
+        {
+            get { return MC == null ? "" : MC.MACAddress; }
+        }
+
+        /// <summary>The network coordinator module (TYPE_NC); null if none.</summary>
+        public PWModule NC
+        {
+            get
+            {
+                foreach (PWModule m in Modules)
+                {
+                    if (m.Type == PWModule.TYPE_NC) return m;
+                }
+                return null;
+            }
+        }
+
+        public void AddModule(PWModule mod)
+        {
+            AddChild(mod);
+        }
+
         /// <summary>The network whose coordinator has the MAC address; a new network (Id 0) if none.</summary>
         public static PWNetwork GetByAddress(string mac)
         {
