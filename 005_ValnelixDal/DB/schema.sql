@@ -61,7 +61,8 @@ CREATE TABLE [Network] (
   [DeletedDate] DATETIME,
   [ChangedDate] DATETIME,
   [Status] INT DEFAULT 0,
-  [Parameters] TEXT DEFAULT ''
+  [Parameters] TEXT DEFAULT '',
+  [PortName] TEXT DEFAULT ''
 );
 -- Appliances (PWAppliance): child of their module
 CREATE TABLE [Appliance] (
@@ -128,7 +129,8 @@ CREATE TABLE [Schedule] (
   [Day_3] TEXT DEFAULT '',
   [Day_4] TEXT DEFAULT '',
   [Day_5] TEXT DEFAULT '',
-  [Day_6] TEXT DEFAULT ''
+  [Day_6] TEXT DEFAULT '',
+  [Disabled] BIT DEFAULT 0
 );
 -- Schedule of an appliance or group (PWScheduleItem): child of the appliance, group and schedule
 CREATE TABLE [Schedule_Item] (

@@ -342,6 +342,38 @@ namespace Valnelix.Dal
             return Get(t, id);
         }
 
+        /// <summary>The name, or when a living object of the type has it already, the name with
+        /// the next free number: "Lamp", "Lamp 2", "Lamp 3"...</summary>
+        public static string FindNextName(Type t, string name)
+        {
+            string table = GetTableName(t);
+            string q = "SELECT [ID] FROM [{0}] WHERE [Name]='{1}' AND " + ALIVE;
+            if (PWDBObject.FetchIntList(string.Format(q, table, PWDBObject.Escape(name))).Count == 0) return name;
+            string basename = System.Text.RegularExpressions.Regex.Replace(name, @" \d+$", "");
+            for (int i = 2; ; i++)
+            {
+                string n = basename + " " + i;
+                if (PWDBObject.FetchIntList(string.Format(q, table, PWDBObject.Escape(n))).Count == 0) return n;
+            }
+        }
+
+        public string FindNextName(string name)
+        {
+            return FindNextName(GetType(), name);
+        }
+
+        /// <summary>The parts of a name like "Floor 1/Kitchen", for names shown as a tree.</summary>
+        public static IList<string> SplitName(string name)
+        {
+            List<string> l = new List<string>();
+            foreach (string s in (name ?? "").Split('/', '\\'))
+            {
+                if (s.Trim().Length > 0) l.Add(s.Trim());
+            }
+            if (l.Count == 0) l.Add(name ?? "");
+            return l;
+        }
+
         public List<int> FetchIds(string where, string order, int limit)
         {
             return PWDBObject.FetchIntList(Select("[ID]", where, order, limit));

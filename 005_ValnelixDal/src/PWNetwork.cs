@@ -98,6 +98,33 @@ namespace Valnelix.Dal
             get { return MC == null ? "" : MC.MACAddress; }
         }
 
+        /// <summary>MAC address of its coordinator as a number; 0 without one.</summary>
+        public ulong MACId
+        {
+            get { return MC == null ? 0ul : MC.MACId; }
+        }
+
+        /// <summary>The port its stick was last found on.</summary>
+        public string PortName
+        {
+            get { return this["PortName"] == null || this["PortName"] is DBNull ? "" : this["PortName"].ToString(); }
+            set { this["PortName"] = value; }
+        }
+
+        /// <summary>Its battery-powered modules (switches, sensors).</summary>
+        public IList<PWModule> SEDs
+        {
+            get
+            {
+                List<PWModule> l = new List<PWModule>();
+                foreach (PWModule m in Modules)
+                {
+                    if (m.IsSED) l.Add(m);
+                }
+                return l;
+            }
+        }
+
         /// <summary>The network coordinator module (TYPE_NC); null if none.</summary>
         public PWModule NC
         {

@@ -96,6 +96,16 @@ namespace Valnelix.Dal
             return true;
         }
 
+        public bool Disabled
+        {
+            get
+            {
+                object o = this["Disabled"];
+                return o is bool ? (bool)o : (o is int && (int)o != 0);
+            }
+            set { this["Disabled"] = value; }
+        }
+
         /// <summary>7 x 96 values from Monday 00:00; missing values are 0.</summary>
         public int[] ScheduleValues
         {

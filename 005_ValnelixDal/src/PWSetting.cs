@@ -24,6 +24,11 @@ namespace Valnelix.Dal
             _instance = new PWSetting(0);
         }
 
+        public static PWClassObject Root
+        {
+            get { return _instance; }
+        }
+
         public PWSetting()
         {
         }

@@ -64,6 +64,68 @@ namespace Valnelix.Dal
             return Get(ids.Count > 0 ? ids[0] : 0);
         }
 
+        public static PWTariff GetByName(string name)
+        {
+            return (PWTariff)PWClassObject.GetByName(typeof(PWTariff), name);
+        }
+
+        /// <summary>The tariffs of the type in force at some time in the period.</summary>
+        public static IList<PWTariff> GetByPeriod(DateTime from, DateTime until, PWEnum.LogDataType type)
+        {
+            List<PWTariff> l = new List<PWTariff>();
+            PWTariff first = GetByDate(from, type);
+            if (first.Id > 0) l.Add(first);
+            foreach (int id in _instance.FetchIds(string.Format("([DeletedDate] IS NULL OR [DeletedDate]<[CreatedDate]) AND [TariffType]={0} AND [StartDate]>{1} AND [StartDate]<={2}",
+                (int)type, PWDBObject.ToSQLDateTime(from), PWDBObject.ToSQLDateTime(until)), "[StartDate]", 0))
+            {
+                l.Add(Get(id));
+            }
+            return l;
+        }
+
+        private static List<PWTariff> _tariffs;
+
+        public static IList<PWTariff> List
+        {
+            get
+            {
+                if (_tariffs == null)
+                {
+                    _tariffs = new List<PWTariff>();
+                    foreach (int id in _instance.FetchIds("([DeletedDate] IS NULL OR [DeletedDate]<[CreatedDate]) AND [Status]>=0", "[TariffType],[StartDate]", 0)) _tariffs.Add(Get(id));
+                }
+                return _tariffs;
+            }
+        }
+
+        public static int Count
+        {
+            get { return List.Count; }
+        }
+
+        public override bool ClearList()
+        {
+            _tariffs = null;
+            return true;
+        }
+
+        private static Dictionary<string, PWType> _typeList;
+
+        public static Dictionary<string, PWType> TypeList
+        {
+            get
+            {
+                if (_typeList == null) _typeList = _instance.GetTypeList();
+                return _typeList;
+            }
+        }
+
+        /// <summary>Whether the time is in the peak hours of a peak day.</summary>
+        public bool IsPeakTime(DateTime time)
+        {
+            return LastPeakHour >= 0 && IsPeakDate(time) && time.Hour >= FirstPeakHour && time.Hour <= LastPeakHour;
+        }
+
         private double Number(string column)
         {
             object o = this[column];

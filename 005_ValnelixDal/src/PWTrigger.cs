@@ -59,6 +59,71 @@ namespace Valnelix.Dal
             return l;
         }
 
+        public static PWTrigger GetByName(string name)
+        {
+            return (PWTrigger)PWClassObject.GetByName(typeof(PWTrigger), name);
+        }
+
+        /// <summary>The trigger of the module's port(s); a new trigger (Id 0) if it has none.</summary>
+        public static PWTrigger GetByModule(PWModule mod, uint portmask)
+        {
+            PWTrigger t = mod.GetTrigger((int)portmask);
+            return t ?? Get(0);
+        }
+
+        /// <summary>A new trigger on the module's port(s), named by the format with the module's name.</summary>
+        public static PWTrigger CreateFromModule(PWModule mod, uint portmask, string nameFormat)
+        {
+            PWTrigger t = Get(0);
+            t.PortMask = (PWEnum.PortMask)portmask;
+            t.Name = FindNextName(typeof(PWTrigger), string.Format(nameFormat, mod.Name));
+            t.Store();
+            t.AddToParent(mod);
+            return t;
+        }
+
+        private static List<PWTrigger> _triggers;
+
+        public static IList<PWTrigger> List
+        {
+            get
+            {
+                if (_triggers == null) _triggers = ToList(_instance.FetchIds("([DeletedDate] IS NULL OR [DeletedDate]<[CreatedDate]) AND [Status]>=0", "[Name]", 0));
+                return _triggers;
+            }
+        }
+
+        public static int Count
+        {
+            get { return List.Count; }
+        }
+
+        public override bool ClearList()
+        {
+            _triggers = null;
+            return true;
+        }
+
+        /// <summary>The module whose switch it is.</summary>
+        public PWModule SwitchModule
+        {
+            get { return PWModule.Find(GetParentId(typeof(PWModule))); }
+        }
+
+        /// <summary>Moves the trigger to the module.</summary>
+        public void AddToParent(PWModule mod)
+        {
+            PWModule old = SwitchModule;
+            if (old == mod) return;
+            if (old != null)
+            {
+                old.RemoveChild(this);
+                old.Refresh();
+            }
+            mod.AddChild(this);
+            mod.Refresh();
+        }
+
         public PWEnum.PortMask PortMask
         {
             get { return this["PortMask"] is int ? (PWEnum.PortMask)(int)this["PortMask"] : 0; }

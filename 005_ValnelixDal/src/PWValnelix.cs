@@ -85,6 +85,16 @@ namespace Valnelix.Dal
         {
             get { return PWSchedule.List; }
         }
+
+        public static IList<PWTariff> Tariffs
+        {
+            get { return PWTariff.List; }
+        }
+
+        public static IList<PWTrigger> Triggers
+        {
+            get { return PWTrigger.List; }
+        }
         #endregion
 
         #region export
