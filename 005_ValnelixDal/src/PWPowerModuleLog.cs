@@ -32,18 +32,38 @@ namespace Valnelix.Dal
             return ProcessEntries(mod, entries, store, 0);
         }
 
-        /// <summary>Takes the valid entries of a module; the caller stores them.</summary>
+        /// <summary>Puts the energy of the valid entries into the appliance log of the module's
+        /// appliance: an hour's kWh, or for shorter intervals the slot's kWh in the minute log and
+        /// the hour's sum. Entries read again give the same result. The caller stores the entries.</summary>
         public static PWModuleLog ProcessEntries(PWModule mod, List<LogEntry> entries, bool store, UInt16 logaddress)
         {
             PWPowerModuleLog log = new PWPowerModuleLog();
             log.Module = mod;
             log.LogData = entries;
+            PWAppliance appl = mod.Appliance;
+            int interval = mod.GetLogInterval();
+            if (interval <= 0) interval = 60;
             foreach (LogEntry e in entries)
             {
-                if (e.valid) mod.ProcessedEntriesCount++;
+                PowerLogEntry p = e as PowerLogEntry;
+                if (p == null || !p.valid) continue;
+                mod.ProcessedEntriesCount++;
+                if (appl == null) continue;
+                double kwh = p.usagekWh;
+                if (interval < 60)
+                {
+                    if (_minuteTables.Add(interval)) PWMinuteLog.AlterTable(interval);
+                    PWMinuteLog m = PWMinuteLog.Get(mod.Id, p.logDate, interval);
+                    m.Set(p.logDate.Minute - p.logDate.Minute % interval, kwh);
+                    m.Store();
+                    kwh = (double)m.Row["TotalUsage"];
+                }
+                PWApplianceLog.SetHourUsage(appl, p.logDate, kwh, p.isProduction);
             }
             return log;
         }
+
+        private static HashSet<int> _minuteTables = new HashSet<int>();
 
         /// <summary>Entries of a member of a combined meter: the parent's slot gets the sum once
         /// every member has reported it.</summary>

@@ -1,0 +1,87 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Valnelix.Dal;
+using Valnelix.Util;
+using Xunit;
+
+namespace Valnelix.Tests.Dal
+{
+    [Collection("Database")]
+    public class EnergyLogTests
+    {
+        private static PWPowerModuleLog.PowerLogEntry Entry(int index, DateTime date, double kwh)
+        {
+            PWPowerModuleLog.PowerLogEntry e = new PWPowerModuleLog.PowerLogEntry();
+            e.index = index;
+            e.logDate = date;
+            e.usagekWh = kwh;
+            e.isProduction = kwh < 0;
+            e.valid = true;
+            return e;
+        }
+
+        [Fact]
+        public void PowerLogEntriesBecomeHourlyUsageWithPeakCosts()
+        {
+            using (TestDatabase db = TestDatabase.FromTemplate())
+            {
+                PWTariff tariff = PWTariff.Get(0);
+                tariff.Name = "Electricity";
+                tariff["TariffType"] = (int)PWEnum.LogDataType.Electricity;
+                tariff["StartDate"] = new DateTime(2000, 1, 1);
+                tariff["Tariff"] = 0.2;
+                tariff["PeakTariff"] = 0.3;
+                tariff["FirstPeakHour"] = 8;
+                tariff["LastPeakHour"] = 19;
+                tariff["PeakDays"] = "1234567";
+                tariff.Store();
+
+                PWModule mod = PWModule.Get(0);
+                mod.MACAddress = "000D6F0000C00001";
+                mod.Type = PWModule.TYPE_NC;
+                mod.Store();
+                PWAppliance appl = PWAppliance.Get(0);
+                appl.Name = "Heater";
+                appl.Store();
+                mod.AddAppliance(appl);
+
+                DateTime day = DateTime.Today.AddDays(-1);
+                List<PWModuleLog.LogEntry> entries = new List<PWModuleLog.LogEntry> {
+                    Entry(40, day.AddHours(3), 0.5), Entry(41, day.AddHours(10), 1.0), Entry(42, day.AddHours(11), -0.2) };
+                PWPowerModuleLog.PowerLogEntry bad = Entry(43, day.AddHours(12), 9.0);
+                bad.SetIgnore();
+                entries.Add(bad);
+                int count = PWModuleLog.ProcessedEntryCount;
+                mod.ProcessEntries(entries, 10, true);
+                // read again: the same hours, not twice the energy
+                mod.ProcessEntries(entries, 10, true);
+                Assert.Equal(count + 2, PWModuleLog.ProcessedEntryCount);
+
+                List<Hashtable> days = PWApplianceLog.GetData(new List<PWAppliance> { appl }, day, day, (int)PWEnum.LogDataType.Electricity);
+                Hashtable d = Assert.Single(days);
+                Assert.Equal(0.5, (double)d["u"], 6);
+                Assert.Equal(1.0, (double)d["up"], 6);
+                Assert.Equal(0.2, (double)d["pp"], 6);
+                Assert.Equal(0.0, (double)d["hu12"], 6);
+
+                PWFormattedLogDataList f = PWApplianceLog.FormatData(days, PWEnum.LogPeriodType.Day, PWEnum.LogViewType.Statistics, PWEnum.LogDataType.Electricity);
+                PWFormattedLogData item = Assert.Single(f.list);
+                Assert.Equal(day, item.date);
+                Assert.Equal(0.5 * 0.2, f.totalcosts, 6);
+                Assert.Equal(1.0 * 0.3, f.totalpeakcosts, 6);
+                Assert.Equal(0.2 * 0.3, f.totalpeakrevenue, 6);
+                Assert.Equal(24, PWApplianceLog.FormatData(days, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Statistics, PWEnum.LogDataType.Electricity).list.Count);
+
+                appl["TotalResetDate"] = day;
+                PWApplianceLog.CalcApplianceTotal(appl);
+                Assert.Equal(1.3, appl.TotalUsage, 6);
+
+                // the raw entries are kept per log address until the module's log is cleared
+                Assert.Equal(4, PWDBObject.FetchIntList("SELECT [LogAddress] FROM [Module_Data_Buffer]").Count);
+                mod.ClearLog();
+                Assert.Empty(PWDBObject.FetchIntList("SELECT [LogAddress] FROM [Module_Data_Buffer]"));
+            }
+        }
+    }
+}
