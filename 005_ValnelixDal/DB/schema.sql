@@ -342,9 +342,13 @@ INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Module','1004','Sub
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Module','1005','Pulse meter','type_1005');
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Module','1009','Combined meter','type_1009');
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Module','1010','Gateway module','type_1010');
--- Appliance, group and room types: "unknown" is the fallback, "pwcentral" the central meter
+-- Appliance, group and room types: "unknown" (groups: "report") is the fallback, "pwcentral" the central meter
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Appliance','unknown','Unknown appliance','unknown');
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Appliance','pwcentral','Central meter','pwcentral');
-INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Group','unknown','Group','group');
+INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Group','report','Group','group');
+-- Tariff types by TariffType (LogDataType value; 257 = electricity production)
+INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Tariff','1','Electricity','electricity');
+INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Tariff','2','Gas','gas');
+INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Tariff','257','Electricity production','production');
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Room','unknown','Room','room');
 INSERT INTO [Setting] ([UUID],[Name],[CreatedDate],[Value]) VALUES ('00000000000000000000000000000001','DatabaseVersion','2011-06-02 00:00:00','2011-06-02');

@@ -71,6 +71,47 @@ namespace Valnelix.Dal
             return (PWAppliance)PWClassObject.GetByUuid(typeof(PWAppliance), uuid);
         }
 
+        public static PWAppliance GetFromHistory(int id, DateTime firstdate, DateTime lastdate)
+        {
+            return (PWAppliance)PWClassObject.GetFromHistory(typeof(PWAppliance), id, firstdate, lastdate);
+        }
+
+        /// <summary>The appliance on the module with the serial (parameter "serl"), or with a null
+        /// serial on the module of the name; a new appliance (Id 0) if none.</summary>
+        public static PWAppliance GetBySerial(string serial, string name)
+        {
+            foreach (PWAppliance a in List)
+            {
+                PWModule m = a.Module;
+                if (m == null) continue;
+                if (serial == null ? m.Name == name : m.GetParameter("serl", "") == serial) return a;
+            }
+            return Get(0);
+        }
+
+        /// <summary>The first appliance without a tariff of its type at the date; null if all have one.</summary>
+        public static PWAppliance CheckForTariffs(DateTime date)
+        {
+            foreach (PWAppliance a in List)
+            {
+                if (PWTariff.GetByDate(date, (PWEnum.LogDataType)a.TariffType).Id == 0) return a;
+            }
+            return null;
+        }
+
+        /// <summary>Power now (W) of the appliances: usage and production totals.</summary>
+        public static PWFormattedLogDataList GetAccumulatedUsage(IList<PWAppliance> appls)
+        {
+            PWFormattedLogDataList l = new PWFormattedLogDataList(PWEnum.LogDataType.Electricity, 0);
+            foreach (PWAppliance a in appls)
+            {
+                if (a.CurrentUsage >= 0) l.totalusage += a.CurrentUsage;
+                else l.totalproduction -= a.CurrentUsage;
+            }
+            l.isproduction = l.totalproduction > l.totalusage;
+            return l;
+        }
+
         public static List<PWAppliance> ToList(List<int> ids)
         {
             List<PWAppliance> l = new List<PWAppliance>(ids.Count);
@@ -184,6 +225,17 @@ namespace Valnelix.Dal
         {
             get { return this["TariffType"] is int ? (int)this["TariffType"] : 1; }
             set { this["TariffType"] = value; }
+        }
+
+        /// <summary>kWh logged today.</summary>
+        public double TotalUsageToday
+        {
+            get
+            {
+                PWApplianceLog l = PWApplianceLog.Get(DateTime.Today, Id, TariffType);
+                l.CalcDayTotal();
+                return l.TotalUsageThisDay;
+            }
         }
 
         public double TotalUsage

@@ -179,6 +179,16 @@ namespace Valnelix.Dal
             }
         }
 
+        public double TotalUsageToday
+        {
+            get
+            {
+                double d = 0;
+                foreach (PWAppliance a in Appliances) d += a.TotalUsageToday;
+                return d;
+            }
+        }
+
         public double TotalUsage
         {
             get

@@ -97,6 +97,17 @@ namespace Valnelix.Dal
             return true;
         }
 
+        private static Dictionary<string, PWType> _typeList;
+
+        public static Dictionary<string, PWType> TypeList
+        {
+            get
+            {
+                if (_typeList == null) _typeList = _instance.GetTypeList();
+                return _typeList;
+            }
+        }
+
         public string Type
         {
             get { return this["Type"] == null ? "" : this["Type"].ToString(); }

@@ -46,8 +46,8 @@ namespace Valnelix.Dal
             return log;
         }
 
-        /// <summary>Stored entries that were not valid yet are read again when the module is
-        /// asked for its log; nothing is kept besides the buffer table.</summary>
+        /// <summary>Scan periods (Scan_Log) are not made from the entries here: scan entries stay in
+        /// the buffer table only.</summary>
         public static void ProcessIncompleteEntries(PWModule mod)
         {
         }
