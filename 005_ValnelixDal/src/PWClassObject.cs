@@ -37,6 +37,15 @@ namespace Valnelix.Dal
         /// <summary>Whatever a script keeps with the object while the program runs.</summary>
         public object RunTimeObject;
 
+        /// <summary>Changed since the update thread last looked (set by CallUpdateHandler).</summary>
+        public bool IsUpdated { get; set; }
+
+        /// <summary>The last change was of the runtime status only.</summary>
+        public bool IsStatusUpdate { get; private set; }
+
+        /// <summary>No longer the object of its row (removed, or the database was closed).</summary>
+        public bool Invalidated { get; private set; }
+
         #region constructors
         public PWClassObject()
         {
@@ -226,6 +235,12 @@ namespace Valnelix.Dal
             return ID;
         }
 
+        /// <summary>Writes the changes now.</summary>
+        public void Flush()
+        {
+            Store();
+        }
+
         public virtual void Delete()
         {
             Delete(false);
@@ -251,6 +266,7 @@ namespace Valnelix.Dal
             Relation.DeleteAll(GetType(), ID);
             PWDBObject.ExecuteQuery(string.Format("DELETE FROM [{0}] WHERE [ID]={1}", TableName, ID));
             Cache(GetType()).Remove(ID);
+            Invalidated = true;
             ClearList();
             CallUpdateHandler();
         }
@@ -511,6 +527,33 @@ namespace Valnelix.Dal
             Dictionary<string, string> d = ReadParameters();
             if (d.Remove(key)) WriteParameters(d);
         }
+
+        /// <summary>Free text about the object.</summary>
+        public string CustomInfo
+        {
+            get { return GetParameter("rmks", ""); }
+            set { SetParameter("rmks", value ?? ""); }
+        }
+
+        /// <summary>Script run on the object's events (path under the event scripts folder).</summary>
+        public string EventScriptFile
+        {
+            get { return GetParameter("evsf", ""); }
+            set { SetParameter("evsf", value ?? ""); }
+        }
+
+        /// <summary>The events that run the script, comma-separated (e.g. "onln,pwru").</summary>
+        public string EventTypes
+        {
+            get { return GetParameter("evty", ""); }
+            set { SetParameter("evty", value ?? ""); }
+        }
+
+        public bool EventEnabled
+        {
+            get { return GetParameter("even", false); }
+            set { SetParameter("even", value); }
+        }
         #endregion
 
         #region relations
@@ -631,6 +674,8 @@ namespace Valnelix.Dal
         /// its runtime status).</summary>
         public void CallUpdateHandler(bool isStatusUpdate)
         {
+            IsStatusUpdate = isStatusUpdate;
+            IsUpdated = true;
             ObjectUpdateHandler h;
             lock (_updateHandlers)
             {
@@ -690,6 +735,10 @@ namespace Valnelix.Dal
             ClearColumnNames();
             lock (_objectCacheLists)
             {
+                foreach (Dictionary<int, PWClassObject> c in _objectCacheLists.Values)
+                {
+                    foreach (PWClassObject o in c.Values) o.Invalidated = true;
+                }
                 _objectCacheLists.Clear();
             }
             foreach (PWDataObject o in DataClasses())
