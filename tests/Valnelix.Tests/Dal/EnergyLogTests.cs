@@ -83,5 +83,53 @@ namespace Valnelix.Tests.Dal
                 Assert.Empty(PWDBObject.FetchIntList("SELECT [LogAddress] FROM [Module_Data_Buffer]"));
             }
         }
+
+        private static PWSensorModuleLog.SensorLogEntry Scan(int index, DateTime date, int action)
+        {
+            PWSensorModuleLog.SensorLogEntry e = new PWSensorModuleLog.SensorLogEntry();
+            e.index = index;
+            e.logDate = date;
+            e.valueA = action;
+            e.valid = true;
+            return e;
+        }
+
+        [Fact]
+        public void ScanEntriesBecomeOccupationPeriodsOfTheRoom()
+        {
+            using (TestDatabase db = TestDatabase.FromTemplate())
+            {
+                PWModule mod = PWModule.Get(0);
+                mod.MACAddress = "000D6F0000C00002";
+                mod.Type = PWModule.TYPE_SCAN;
+                mod.Store();
+                PWRoom room = PWRoom.Get(0);
+                room.Name = "Hall";
+                room.Store();
+                room.AddModule(mod);
+
+                DateTime day = DateTime.Today.AddDays(-1);
+                mod.ProcessEntries(new List<PWModuleLog.LogEntry> { Scan(8, day.AddHours(10), 1), Scan(9, day.AddHours(10.5), 0) }, 2, true);
+                // an off entry read before its on entry closes the period later
+                mod.ProcessEntries(new List<PWModuleLog.LogEntry> { Scan(13, day.AddHours(12.5), 0) }, 3, true);
+                mod.ProcessEntries(new List<PWModuleLog.LogEntry> { Scan(12, day.AddHours(12), 1), Scan(16, day.AddHours(20), 1) }, 3, true);
+
+                List<PWRoom> rooms = new List<PWRoom> { room };
+                PWFormattedOnOffDataList onoff = PWScanLog.FormatOnOffData(PWScanLog.GetOnOffData(rooms, day, day), day, day,
+                    PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Gantt, PWEnum.LogDataType.OnOff);
+                List<PWFormattedOnOffData> periods = onoff.list["Hall"];
+                Assert.Equal(3, periods.Count);
+                Assert.Equal(30, periods[0].minutes);
+                Assert.Equal(day.AddHours(12.5), periods[1].offdate);
+                Assert.Equal(1, periods[2].special);
+
+                List<System.Collections.Hashtable> slots = PWScanLog.GetMinutesData(rooms, day, day, 60);
+                Assert.Equal(24, slots.Count);
+                Assert.Equal(30, (int)slots[10]["min"]);
+                PWFormattedMinutesDataList occupation = PWScanLog.FormatMinutesData(slots, day, day, PWEnum.LogPeriodType.Day, PWEnum.LogViewType.OccupationChart, PWEnum.LogDataType.Occupation);
+                PWFormattedMinutesData d = Assert.Single(occupation.list);
+                Assert.Equal((30 + 30 + 4 * 60) * 100.0 / 1440, d.occupation, 6);
+            }
+        }
     }
 }
