@@ -303,6 +303,13 @@ CREATE TABLE [Scan_Log] (
   [Minutes] INT DEFAULT 0,
   [ChangedDate] DATETIME
 );
+-- Pulses per module and log time from pulse loggers (PWPulseLog), until summed into the appliance log
+CREATE TABLE [Pulse_Log] (
+  [ModuleID] INT DEFAULT 0,
+  [LogDate] DATETIME,
+  [PulseCount] DOUBLE DEFAULT 0,
+  [ChangedDate] DATETIME
+);
 -- Processed flash log entries of power modules (PWPowerModuleLog); LogAddress = LogIndex / 4
 CREATE TABLE [Module_Data_Buffer] (
   [ModuleID] INT DEFAULT 0,
