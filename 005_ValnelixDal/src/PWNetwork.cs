@@ -95,13 +95,13 @@ namespace Valnelix.Dal
         /// <summary>MAC address of its coordinator; "" without one.</summary>
         public string MACAddress
         {
-            get { return MC == null ? "" : MC.MACAddress; }
+            get { return MC.MACAddress; }
         }
 
         /// <summary>MAC address of its coordinator as a number; 0 without one.</summary>
         public ulong MACId
         {
-            get { return MC == null ? 0ul : MC.MACId; }
+            get { return MC.Id > 0 ? MC.MACId : 0ul; }
         }
 
         /// <summary>The port its stick was last found on.</summary>
@@ -125,7 +125,7 @@ namespace Valnelix.Dal
             }
         }
 
-        /// <summary>The network coordinator module (TYPE_NC); null if none.</summary>
+        /// <summary>The network coordinator module (TYPE_NC); a new module (Id 0) if none.</summary>
         public PWModule NC
         {
             get
@@ -134,13 +134,22 @@ namespace Valnelix.Dal
                 {
                     if (m.Type == PWModule.TYPE_NC) return m;
                 }
-                return null;
+                return PWModule.Get(0);
             }
         }
+
+        /// <summary>Modules expected online, and the share online in percent (kept by the port scan).</summary>
+        public int OnlineExpected { get; set; }
+        public int Quality { get; set; }
 
         public void AddModule(PWModule mod)
         {
             AddChild(mod);
+        }
+
+        public void RemoveModule(PWModule mod)
+        {
+            RemoveChild(mod);
         }
 
         /// <summary>The network whose coordinator has the MAC address; a new network (Id 0) if none.</summary>
@@ -171,7 +180,7 @@ namespace Valnelix.Dal
             }
         }
 
-        /// <summary>The coordinator; null if the network has none.</summary>
+        /// <summary>The coordinator (the stick); a new module (Id 0) if the network has none.</summary>
         public PWModule MC
         {
             get
@@ -180,7 +189,7 @@ namespace Valnelix.Dal
                 {
                     if (m.Type == PWModule.TYPE_MC) return m;
                 }
-                return null;
+                return PWModule.Get(0);
             }
         }
     }
