@@ -82,5 +82,23 @@ namespace Valnelix.Tests.Dal
                 }
             }
         }
+
+        [Fact]
+        public void RefusedStatementsAreReportedForcedOnesReturnFalse()
+        {
+            using (TestDatabase db = TestDatabase.FromTemplate())
+            {
+                PWDBException ex = Assert.Throws<PWDBException>(() => PWDBObject.ExecuteQuery("DELETE FROM [NoSuchTable]"));
+                Assert.Contains("NoSuchTable", ex.Message);
+                Assert.False(PWDBObject.ForceQuery("DELETE FROM [NoSuchTable]"));
+                // the minute table exists after the first call: the second changes nothing
+                Assert.True(PWMinuteLog.AlterTable(5));
+                Assert.True(PWMinuteLog.AlterTable(5));
+                Assert.Equal(12, PWDataObject.GetColumnNames("Minute_Log_5").FindAll(c => c.StartsWith("Usage_")).Count);
+                Assert.Null(PWDBObject.FetchRow("SELECT MAX([LogDate]) AS [ld] FROM [Sense_Log]"));
+            }
+            Assert.False(PWDBObject.isOpen);
+            Assert.Throws<PWDBException>(() => PWDBObject.FetchRow("SELECT 1"));
+        }
     }
 }
