@@ -52,6 +52,9 @@ namespace Valnelix.Dal
         public static void Open(string path)
         {
             Close();
+            // The engine opens the file itself, so the Windows separators of the settings are
+            // turned into the system's here.
+            path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             if (!System.IO.File.Exists(path)) throw new PWDBException("Database not found: " + path);
             _isSqlite = !path.EndsWith(".mdb", StringComparison.OrdinalIgnoreCase);
             SqliteConnection c = new SqliteConnection("Data Source=" + path + ";Version=3");

@@ -55,10 +55,11 @@ namespace Valnelix.Tests.Dal
             return db;
         }
 
-        /// <summary>Closes and opens the file again, so objects are read from the file, not the cache.</summary>
+        /// <summary>Closes and opens the file again, so objects are read from the file, not the
+        /// cache; by a path with Windows separators, as the settings give it.</summary>
         public void Reopen()
         {
-            PWClassObject.OpenDataSource(Path);
+            PWClassObject.OpenDataSource(Path.Replace('/', '\\'));
         }
 
         public void Dispose()
