@@ -63,6 +63,31 @@ namespace Valnelix.Dal
             set { this["Type"] = value; }
         }
 
+        /// <summary>Position in the registration; 0 or less: not sent.</summary>
+        public int XmlOrder
+        {
+            get { return this["XmlOrder"] is int ? (int)this["XmlOrder"] : 0; }
+            set { this["XmlOrder"] = value; }
+        }
+
+        /// <summary>Sent also when the user chose not to send personal information.</summary>
+        public bool Required
+        {
+            get
+            {
+                object o = this["Required"];
+                return o is bool ? (bool)o : (o is int && (int)o != 0);
+            }
+            set { this["Required"] = value; }
+        }
+
+        /// <summary>The value of a yes/no item (Type "B").</summary>
+        public bool Bool
+        {
+            get { return Value == "1" || Value.Equals("true", StringComparison.OrdinalIgnoreCase); }
+            set { Value = value ? "True" : "False"; }
+        }
+
         /// <summary>The stored text; setting it stores the item.</summary>
         public string Value
         {

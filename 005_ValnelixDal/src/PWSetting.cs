@@ -66,6 +66,20 @@ namespace Valnelix.Dal
             set { String = value ? "1" : "0"; }
         }
 
+        public int Int
+        {
+            get { return GetInt(0); }
+            set { String = value.ToString(CultureInfo.InvariantCulture); }
+        }
+
+        /// <summary>The stored text, null when the setting is not stored; setting it stores the
+        /// value as text.</summary>
+        public object Value
+        {
+            get { return Id > 0 ? String : null; }
+            set { String = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture); }
+        }
+
         public string GetString(string def)
         {
             return Id > 0 ? String : def;
