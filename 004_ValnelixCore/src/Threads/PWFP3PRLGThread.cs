@@ -13,7 +13,6 @@ using Valnelix.Util;
 using Valnelix.Debug;
 using Valnelix.Dal;
 using Valnelix.Settings;
-using Valnelix.Dal.Exceptions;
 using Valnelix.IO.Remote;
 
 namespace Valnelix.Core.Threads

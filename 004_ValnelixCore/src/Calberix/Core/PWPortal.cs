@@ -5,12 +5,12 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Xml;
 
-using Calberix.Net;
-using Calberix.Dal;
-using Calberix.Settings;
-using Calberix.Util;
+using Valnelix.Net;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Util;
 
-namespace Calberix.Core
+namespace Valnelix.Core
 {
     public static class PWPortal
     {

@@ -1,0 +1,434 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Valnelix.Core.Threads;
+using Valnelix.Dal;
+using Valnelix.Debug;
+using Valnelix.IO.DataTypes;
+using Valnelix.IO.Network;
+using Valnelix.IO.Results;
+using Valnelix.IO;
+using Valnelix.Settings;
+using Valnelix.Util;
+
+namespace Valnelix.Core
+{
+    /// <summary>
+    /// The core of every program: opens and closes the database (PWSettings.DatabasePath, or its
+    /// copy in the work folder), opens the networks on the sticks of PWSettings.ComPortNames,
+    /// switches appliances and groups through the IO stack, and starts and stops the background
+    /// threads.
+    /// </summary>
+    public static class PWCore
+    {
+        /// <summary>The version of the database that this build writes.</summary>
+        public const string DATABASEVERSION = "2012-09-01";
+
+        public delegate int IOActivityHandler(int cntr);
+        public static event IOActivityHandler onIOActivity;
+
+        /// <summary>A database object changed (raised from ObjectUpdateThread).</summary>
+        public static event PWClassObject.ObjectUpdateHandler onObjectUpdate;
+
+        /// <summary>Counts the jobs that keep the core busy.</summary>
+        public static int DoBusy = 0;
+
+        private static bool _isClosing;
+        private static readonly List<PWNetwork> _openNetworks = new List<PWNetwork>();
+        private static readonly List<PWModule> _waitingSEDs = new List<PWModule>();
+
+        #region database
+        public static string OriginalDatabaseVersion { get; private set; }
+        public static string DatabaseVersion { get; private set; }
+
+        public static bool IsOpen
+        {
+            get { return PWDBObject.isOpen; }
+        }
+
+        public static bool IsClosing
+        {
+            get { return _isClosing; }
+        }
+
+        /// <summary>The database is open and at least one network runs.</summary>
+        public static bool IsUpAndRunning
+        {
+            get { return IsOpen && OpenNetworks.Count > 0; }
+        }
+
+        /// <summary>
+        /// Opens the database and the networks; with startThreads the background threads start
+        /// too, as the settings and licence features allow.
+        /// </summary>
+        public static void Init(bool startThreads, bool openNetworks)
+        {
+            InitDatabase();
+            if (openNetworks) OpenAllNetworks();
+            if (startThreads) StartThreads();
+        }
+
+        /// <summary>
+        /// Opens PWSettings.DatabasePath (with a work folder set, a copy of it there) and brings
+        /// it to the version of this build; PWSettings reads and stores its settings in it.
+        /// </summary>
+        public static void InitDatabase()
+        {
+            if (PWSettings.DatabasePath == null) throw new PWException(PWTranslate.T("{No database selected.}"));
+            if (!File.Exists(PWSettings.DatabasePath)) throw new PWException(PWTranslate.F("{Database '{0}' not found.}", PWSettings.DatabasePath));
+            string path = PWSettings.DatabasePath;
+            if (PWSettings.WorkFile != null)
+            {
+                PWFile.CreatePath(PWSettings.WorkFolder);
+                if (!PWFile.Copy(path, PWSettings.WorkFile)) throw new PWException(PWTranslate.F("{Cannot copy database to '{0}'.}", PWSettings.WorkFile));
+                path = PWSettings.WorkFile;
+            }
+            PWClassObject.OpenDataSource(path);
+
+            PWSetting version = PWSetting.GetByName("DatabaseVersion");
+            OriginalDatabaseVersion = version.String;
+            // The schema holds every table and column of this build, so an upgrade only sets the
+            // version.
+            if (string.CompareOrdinal(OriginalDatabaseVersion, DATABASEVERSION) < 0) version.String = DATABASEVERSION;
+            DatabaseVersion = version.String;
+            DateTime dbversion;
+            if (DateTime.TryParseExact(DatabaseVersion, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dbversion))
+                PWSettings.DatabaseVersion = dbversion;
+
+            PWSettings.Get -= Settings_Get;
+            PWSettings.Set -= Settings_Set;
+            PWSettings.Get += Settings_Get;
+            PWSettings.Set += Settings_Set;
+        }
+
+        private static object Settings_Get(string name)
+        {
+            if (!IsOpen) return null;
+            PWSetting s = PWSetting.GetByName(name);
+            return s.Id > 0 ? s.String : null;
+        }
+
+        private static bool Settings_Set(string name, object value)
+        {
+            if (!IsOpen) return false;
+            PWSetting.GetByName(name).String = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
+            return true;
+        }
+
+        /// <summary>
+        /// Stops the threads, closes the networks and the database; a work file is written back
+        /// to the database.
+        /// </summary>
+        public static void Close()
+        {
+            _isClosing = true;
+            try
+            {
+                StopThreads();
+                foreach (PWNetwork netw in OpenNetworks) CloseNetwork(netw);
+                PWSettings.Get -= Settings_Get;
+                PWSettings.Set -= Settings_Set;
+                if (IsOpen)
+                {
+                    PWClassObject.FlushStorageCache("PWCore.Close()");
+                    PWClassObject.CloseDataSource();
+                    if (PWSettings.WorkFile != null && File.Exists(PWSettings.WorkFile)) PWFile.Copy(PWSettings.WorkFile, PWSettings.DatabasePath);
+                }
+            }
+            finally
+            {
+                _isClosing = false;
+            }
+        }
+
+        /// <summary>Closes everything at the end of a program.</summary>
+        public static void Exit()
+        {
+            Close();
+            PWApplication.StopWebServer();
+            ScheduleTimerEventThread.StopThreads();
+        }
+
+        /// <summary>Closes the database and rewrites its file without unused space.</summary>
+        public static void CompactDatabase()
+        {
+            if (IsOpen) Close();
+            if (PWSettings.DatabasePath == null || !File.Exists(PWSettings.DatabasePath)) return;
+            PWDBObject.Open(PWSettings.DatabasePath);
+            try
+            {
+                PWDBObject.ExecuteQuery("VACUUM");
+            }
+            finally
+            {
+                PWDBObject.Close();
+            }
+        }
+        #endregion
+
+        #region networks
+        public static List<PWNetwork> OpenNetworks
+        {
+            get
+            {
+                lock (_openNetworks)
+                {
+                    return new List<PWNetwork>(_openNetworks);
+                }
+            }
+        }
+
+        /// <summary>Opens the stick on every port of PWSettings.ComPortNames.</summary>
+        public static void OpenAllNetworks()
+        {
+            foreach (string port in PWSettings.ComPortNames)
+            {
+                PWNetwork netw = PWIO.OpenNetwork(port);
+                if (netw == null) continue;
+                lock (_openNetworks)
+                {
+                    if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
+                }
+                if (!F_MultipleNetworks) break;
+            }
+        }
+
+        private static bool F_MultipleNetworks
+        {
+            get { return PWApplication.F_MultipleNetworks; }
+        }
+
+        public static string GetPortName(PWNetwork netw)
+        {
+            PWNetworkInterface ionetw = PWIO.GetInterface(netw);
+            return ionetw != null ? ionetw.PortName : netw.PortName;
+        }
+
+        public static bool IsNetworkOpen(PWNetwork netw)
+        {
+            PWNetworkInterface ionetw = PWIO.GetInterface(netw);
+            return ionetw != null && ionetw.IsPortOpen;
+        }
+
+        public static bool IsStackUp(PWNetwork netw)
+        {
+            PWNetworkInterface ionetw = PWIO.GetInterface(netw);
+            return ionetw != null && ionetw.StackIsUp;
+        }
+
+        /// <summary>Stops the jobs that use the network; the network stays open.</summary>
+        public static void StopNetwork(PWNetwork netw)
+        {
+            lock (_waitingSEDs)
+            {
+                _waitingSEDs.RemoveAll(m => m.Network != null && m.Network.Id == netw.Id);
+            }
+        }
+
+        public static void CloseNetwork(PWNetwork netw)
+        {
+            StopNetwork(netw);
+            PWIO.CloseNetwork(netw);
+            lock (_openNetworks)
+            {
+                _openNetworks.Remove(netw);
+            }
+        }
+
+        public static void AddWaitingSED(PWModule mod)
+        {
+            lock (_waitingSEDs)
+            {
+                if (!_waitingSEDs.Contains(mod)) _waitingSEDs.Add(mod);
+            }
+        }
+
+        public static void RemoveWaitingSED(PWModule mod)
+        {
+            lock (_waitingSEDs)
+            {
+                _waitingSEDs.Remove(mod);
+            }
+        }
+
+        public static int GetWaitingSEDCount(PWNetwork netw)
+        {
+            lock (_waitingSEDs)
+            {
+                return _waitingSEDs.FindAll(m => m.Network != null && m.Network.Id == netw.Id).Count;
+            }
+        }
+
+        /// <summary>Counts a request to the modules for the activity indicators.</summary>
+        private static void IOActivity(int cntr)
+        {
+            IOActivityHandler h = onIOActivity;
+            if (h != null) h(cntr);
+        }
+        #endregion
+
+        #region switching
+        /// <summary>Switches the relay of the appliance's module; false when it can't be reached.</summary>
+        public static bool SwitchAppliance(PWAppliance appl, bool on)
+        {
+            if (appl.Module == null || (!on && appl.DoNotSwitchOff)) return false;
+            return SwitchModule(appl.Module, on);
+        }
+
+        public static bool SwitchGroup(PWGroup grp, bool on)
+        {
+            bool ok = true;
+            foreach (PWAppliance appl in grp.Appliances)
+            {
+                ok &= SwitchAppliance(appl, on);
+            }
+            return ok;
+        }
+
+        private static bool SwitchModule(PWModule mod, bool on)
+        {
+            PWModuleInterface iomod = PWIO.GetInterface(mod);
+            PWNRInterface nr = iomod == null ? null : iomod.Specialized as PWNRInterface;
+            if (nr == null) return false;
+            IOActivity(1);
+            nr.SendSetRelayPositionRequest(mod, SwitchResult, PWRequestPriority.High, !on);
+            return true;
+        }
+
+        private static void SwitchResult(object sender, ulong handle, PWCommandResultEventArgs e)
+        {
+            IOActivity(-1);
+            PWModule mod = e.Tag as PWModule;
+            if (mod != null && e.CommandState == PWCommandState.Finished)
+            {
+                mod.Refresh();
+                OnModuleUpdate(mod);
+            }
+        }
+        #endregion
+
+        #region appliances
+        /// <summary>
+        /// A new appliance in the place of appl, with its settings, room, groups and module but
+        /// without its history; type and name null keep those of appl.
+        /// </summary>
+        public static PWAppliance CopyAppliance(PWAppliance appl, string type, string name)
+        {
+            PWAppliance copy = PWAppliance.Get(0);
+            copy.Name = name ?? appl.Name;
+            copy.Type = type ?? appl.Type;
+            copy.IsProducer = appl.IsProducer;
+            copy.DoNotSwitchOff = appl.DoNotSwitchOff;
+            copy.SkipInTotals = appl.SkipInTotals;
+            copy.DoRespondToBroadcasts = appl.DoRespondToBroadcasts;
+            copy.Store();
+            if (appl.Room != null) appl.Room.AddAppliance(copy);
+            foreach (PWGroup grp in appl.Groups)
+            {
+                grp.AddAppliance(copy);
+            }
+            PWModule mod = appl.Module;
+            if (mod != null)
+            {
+                mod.RemoveAppliance(appl);
+                mod.AddAppliance(copy);
+            }
+            copy.Refresh();
+            return copy;
+        }
+
+        /// <summary>Forgets the log read from the module, so it is read again.</summary>
+        public static void EraseModuleLog(PWModule mod)
+        {
+            mod.ClearLog();
+        }
+
+        public static string GetApplianceImage(PWAppliance appl, int size)
+        {
+            return Valnelix.Images.Util.MakeSizedIcon(size, appl.ImageName, appl.SwitchStatus, appl.DoNotSwitchOff);
+        }
+
+        public static string GetGroupStateImage(PWGroup grp, int size)
+        {
+            return Valnelix.Images.Util.MakeSizedIcon(size, grp.ImageName, grp.SwitchStatus, false);
+        }
+
+        public static string GetScheduleImage(PWSchedule sched, int size)
+        {
+            return Valnelix.Images.Util.MakeSizedIcon(size, sched.ImageName);
+        }
+        #endregion
+
+        #region object updates
+        public static void OnModuleUpdate(PWModule mod) { ObjectUpdate(mod); }
+        public static void OnApplianceUpdate(PWAppliance appl) { ObjectUpdate(appl); }
+        public static void OnGroupUpdate(PWGroup grp) { ObjectUpdate(grp); }
+        public static void OnRoomUpdate(PWRoom room) { ObjectUpdate(room); }
+        public static void OnSwitchItemUpdate(PWTrigger trigger) { ObjectUpdate(trigger); }
+        public static void OnNetworkUpdate(PWNetwork netw) { ObjectUpdate(netw); }
+        public static void OnGatewayUpdate(PWGateway gw) { ObjectUpdate(gw); }
+
+        /// <summary>A changed schedule runs its event thread while it has events on.</summary>
+        public static void OnScheduleUpdate(PWSchedule sched)
+        {
+            StartScheduleThread(sched);
+            ObjectUpdate(sched);
+        }
+
+        private static void ObjectUpdate(PWClassObject obj)
+        {
+            PWClassObject.ObjectUpdateHandler h = onObjectUpdate;
+            if (h != null) h(obj);
+        }
+        #endregion
+
+        #region threads
+        /// <summary>
+        /// Starts the background threads and the web server, as the settings and the licence
+        /// features allow.
+        /// </summary>
+        public static void StartThreads()
+        {
+            ObjectUpdateThread.StartThread();
+            if (PWSettings.WorkFile != null) WorkFileFlushThread.StartThread();
+            foreach (PWSchedule sched in PWSchedule.List)
+            {
+                StartScheduleThread(sched);
+            }
+            if (PWApplication.F_Webserver) PWApplication.StartWebServer();
+        }
+
+        public static void StopThreads()
+        {
+            ObjectUpdateThread.StopThread();
+            WorkFileFlushThread.StopThread();
+            StopZigBeeThreads();
+            StopModBusThreads();
+        }
+
+        /// <summary>Stops the jobs that talk to the modules of the networks.</summary>
+        public static void StopZigBeeThreads()
+        {
+            foreach (PWNetwork netw in OpenNetworks) StopNetwork(netw);
+        }
+
+        /// <summary>Stops the jobs that read the meters of the gateways.</summary>
+        public static void StopModBusThreads()
+        {
+        }
+
+        /// <summary>Runs the event thread of a schedule while it is enabled with events on.</summary>
+        public static void StartScheduleThread(PWSchedule sched)
+        {
+            if (!sched.Disabled && sched.EventEnabled && !sched.IsDeleted && PWApplication.F_EventScripting)
+                ScheduleTimerEventThread.StartThread(sched);
+        }
+        #endregion
+
+        public static void dbgWrite(string fmt, params object[] args)
+        {
+            if (PWSettings.TraceModules || PWSettings.DebugMode) Tracing.Trace("Core", "", fmt, args);
+        }
+    }
+}

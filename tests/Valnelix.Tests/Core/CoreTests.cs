@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Xunit;
+
+namespace Valnelix.Tests.Core
+{
+    [Collection("Database")]
+    public class CoreTests
+    {
+        [Fact]
+        public void ParseCommandArgumentsSetsTheSettings()
+        {
+            string db = PWSettings.DatabasePath;
+            try
+            {
+                PWApplication.ParseCommandArguments(new string[] {
+                    "/silentbackup", "-ToSqLite=1", "/db=\"/tmp/core test/x.db3\"", "/nodetimeout=7",
+                    "/comportnames=tcp://127.0.0.1:5001,tcp://127.0.0.1:5002", "/customtitle=My title", "/nosuchswitch=3", "plain" });
+                Assert.True(PWSettings.SilentBackup);
+                Assert.True(PWSettings.ToSqLite);
+                Assert.Equal("/tmp/core test/x.db3", PWSettings.DatabasePath);
+                Assert.True(PWSettings.UseSqLite);
+                Assert.Equal(7, PWSettings.NodeTimeOut);
+                Assert.Contains("tcp://127.0.0.1:5002", PWSettings.ComPortNames);
+                Assert.Equal("My title", PWSettings.CustomTitle);
+
+                PWApplication.ParseCommandArguments(new string[] { "/silentbackup=0", "/tosqlite=false" });
+                Assert.False(PWSettings.SilentBackup);
+                Assert.False(PWSettings.ToSqLite);
+            }
+            finally
+            {
+                PWSettings.ComPortNames.Clear();
+                PWSettings.NodeTimeOut = 0;
+                PWSettings.CustomTitle = null;
+                PWSettings.DatabasePath = db;
+            }
+        }
+
+        [Fact]
+        public void TranslateGivesTheTextOfTheCode()
+        {
+            Assert.Equal("Add modules", PWTranslate.T("{Add modules}"));
+            // Line breaks are written as "\n" in the table.
+            Assert.Equal("Backup error:\ndisk full", PWTranslate.F("{Backup error:\n{0}}", "disk full"));
+            // Codes that are not in the table lose their braces, rich text codes their marker too.
+            Assert.Equal("No such text", PWTranslate.T("{No such text}"));
+            Assert.Equal("Prepare the update.", PWTranslate.T("{rtf:Prepare the update.}"));
+            Assert.Equal("plain", PWTranslate.T("plain"));
+            Assert.Equal(new List<string> { "off", "medium", "high" }, PWTranslate.TranslateList("{off|medium|high}"));
+            // A text that doesn't format comes back translated.
+            Assert.Equal("a {0", PWTranslate.F("{a {0}", 1));
+        }
+
+        [Fact]
+        public void NewDatabaseGetsTheVersionAndKeepsTheSettings()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = f.OpenNewDatabase("EnergyManagerData.db3");
+                Assert.True(PWCore.IsOpen);
+                // The template is upgraded to the version of this build.
+                Assert.Equal("2011-06-02", PWCore.OriginalDatabaseVersion);
+                Assert.Equal(PWCore.DATABASEVERSION, PWCore.DatabaseVersion);
+                Assert.Equal(new DateTime(2012, 9, 1), PWSettings.DatabaseVersion.Date);
+                // PWSettings reads its stored values from the open database.
+                PWSetting.GetByName("LicenseHash").String = "ABCD";
+                Assert.Equal("ABCD", PWSettings.ApplicationLicense);
+
+                PWCore.Close();
+                Assert.False(PWCore.IsOpen);
+                Assert.Equal("", PWSettings.ApplicationLicense);
+
+                PWCore.InitDatabase();
+                Assert.Equal(PWCore.DATABASEVERSION, PWCore.OriginalDatabaseVersion);
+                Assert.Equal("ABCD", PWSettings.ApplicationLicense);
+            }
+        }
+
+        [Fact]
+        public void NewDatabaseNeedsTheTemplate()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                PWApplication.StartupPath = f.Dir;
+                Assert.Throws<Valnelix.Util.PWException>(() => PWApplication.Paths.CreateNewDb(f.File("x.db3")));
+                PWSettings.DatabasePath = f.File("missing.db3");
+                Assert.Throws<Valnelix.Util.PWException>(() => PWCore.InitDatabase());
+                Assert.False(PWCore.IsOpen);
+            }
+        }
+
+        [Fact]
+        public void BackupSavesAndRestoresTheDatabase()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = f.OpenNewDatabase("EnergyManagerData.db3");
+                PWAppliance appl = PWAppliance.Get(0);
+                appl.Name = "Fridge";
+                appl.Store();
+                PWCore.Close();
+
+                string backup = f.File(PWBackup.CreateFilename());
+                PWBackup.SaveBackupAndWait(db, backup);
+                Assert.Equal("", PWBackup.LastError);
+                Assert.True(File.Exists(backup));
+
+                PWCore.InitDatabase();
+                PWAppliance.GetByName("Fridge").Delete();
+                Assert.Equal(0, PWAppliance.GetByName("Fridge").Id);
+                PWCore.Close();
+
+                Assert.Equal(db, PWBackup.RestoreBackup(backup, db));
+                PWCore.InitDatabase();
+                Assert.True(PWAppliance.GetByName("Fridge").Id > 0);
+            }
+        }
+
+        [Fact]
+        public void RestoreRefusesABackupOfANewerDatabase()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = f.OpenNewDatabase("EnergyManagerData.db3");
+                PWCore.Close();
+                string backup = f.File("newer.lemn");
+                DateTime version = PWSettings.DatabaseVersion;
+                try
+                {
+                    PWSettings.DatabaseVersion = version.AddDays(1);
+                    PWBackup.SaveBackupAndWait(db, backup);
+                }
+                finally
+                {
+                    PWSettings.DatabaseVersion = version;
+                }
+                Assert.Throws<Valnelix.Util.PWException>(() => PWBackup.RestoreBackup(backup, db));
+                Assert.True(File.Exists(db));
+            }
+        }
+    }
+}
