@@ -62,7 +62,8 @@ CREATE TABLE [Network] (
   [ChangedDate] DATETIME,
   [Status] INT DEFAULT 0,
   [Parameters] TEXT DEFAULT '',
-  [PortName] TEXT DEFAULT ''
+  [PortName] TEXT DEFAULT '',
+  [Type] TEXT DEFAULT ''
 );
 -- Appliances (PWAppliance): child of their module
 CREATE TABLE [Appliance] (

@@ -138,6 +138,26 @@ namespace Valnelix.Dal
             }
         }
 
+        /// <summary>The port as the port scan opened it; kept as PortName too.</summary>
+        public string FullPortName
+        {
+            get { return PortName; }
+            set { PortName = value; }
+        }
+
+        /// <summary>Kind of network, e.g. "pwzigbee".</summary>
+        public string Type
+        {
+            get { return this["Type"] == null || this["Type"] is DBNull ? "" : this["Type"].ToString(); }
+            set { this["Type"] = value; }
+        }
+
+        /// <summary>Its port is open (kept by the port scan).</summary>
+        public bool Active { get; set; }
+        public int ErrorCount { get; set; }
+        public bool IsUpdatingFirmware { get; set; }
+        public bool StackWasUp { get; set; }
+
         /// <summary>Modules expected online, and the share online in percent (kept by the port scan).</summary>
         public int OnlineExpected { get; set; }
         public int Quality { get; set; }
