@@ -745,6 +745,9 @@ namespace Valnelix.Dal
             {
                 if (o is PWClassObject) ((PWClassObject)o).ClearList();
             }
+            // the indexes of modules by MAC address and of minute-log rows hold objects of the file too
+            lock (PWModule._macToModule) PWModule._macToModule.Clear();
+            lock (PWMinuteLog._cache) PWMinuteLog._cache.Clear();
             if (OnCacheCleared != null) OnCacheCleared();
         }
         #endregion

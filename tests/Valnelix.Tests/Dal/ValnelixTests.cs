@@ -123,19 +123,30 @@ namespace Valnelix.Tests.Dal
             string file = Path.Combine(Path.GetTempPath(), "valnelix-" + Guid.NewGuid().ToString("N") + ".exp");
             try
             {
-                using (TestDatabase db = TestDatabase.FromTemplate())
+                using (TestDatabase target = TestDatabase.FromTemplate())
                 {
+                    // the database merged into, with other ids than the exported one
+                    PWModule first = PWModule.Get(0);
+                    first.MACAddress = "000D6F0000B00029";
+                    first.Type = PWModule.TYPE_NR;
+                    first.Store();
+                    PWNetwork empty = PWNetwork.Get(0);
+                    empty.Name = "Empty";
+                    empty.Store();
                     Setup("000D6F0000B00021", "000D6F0000B00022", "Fridge");
-                    PWModule other = PWModule.Get(0);
-                    other.MACAddress = "000D6F0000B00023";
-                    other.Type = PWModule.TYPE_NR;
-                    other.Store();
-                    PWNetwork.List[0].AddModule(other);
-                    PWValnelix.Export(file, null);
-                }
-                using (TestDatabase db = TestDatabase.FromTemplate())
-                {
-                    Setup("000D6F0000B00021", "000D6F0000B00022", "Fridge");
+
+                    using (TestDatabase source = TestDatabase.FromTemplate())
+                    {
+                        Setup("000D6F0000B00021", "000D6F0000B00022", "Fridge");
+                        PWModule other = PWModule.Get(0);
+                        other.MACAddress = "000D6F0000B00023";
+                        other.Type = PWModule.TYPE_NR;
+                        other.Store();
+                        PWNetwork.List[0].AddModule(other);
+                        PWValnelix.Export(file, null);
+                    }
+
+                    target.Reopen();
                     PWValnelix.ImportSettings settings = default(PWValnelix.ImportSettings);
                     settings.NetworksIgnoreDuplicates = true;
                     settings.NetworksMergeModules = true;
@@ -146,10 +157,11 @@ namespace Valnelix.Tests.Dal
                     List<string> messages = new List<string>();
                     PWValnelix.Import(file, settings, null, (msg, args) => messages.Add(string.Format(msg, args)));
 
-                    // the same network and modules; the new module joins it
-                    PWNetwork netw = Assert.Single(PWNetwork.List);
+                    // the same network (found by its coordinator) and modules; the new module joins it
+                    Assert.Equal(2, PWNetwork.List.Count);
+                    PWNetwork netw = PWNetwork.GetByName("Home");
                     Assert.Equal(3, netw.Modules.Count);
-                    Assert.Equal(3, PWModule.List.Count);
+                    Assert.Equal(4, PWModule.List.Count);
                     // rooms merged by name, groups and appliances added, renamed with the prefix
                     Assert.Single(PWRoom.List);
                     Assert.Equal(new[] { "B-Lights", "Lights" }, Names(PWGroup.List));
