@@ -41,7 +41,7 @@ namespace Valnelix.Dal
             log.Module = mod;
             log.LogData = entries;
             PWAppliance appl = mod.Appliance;
-            int interval = mod.GetLogInterval();
+            int interval = mod.LogInterval;
             if (interval <= 0) interval = 60;
             foreach (LogEntry e in entries)
             {
@@ -52,7 +52,7 @@ namespace Valnelix.Dal
                 double kwh = p.usagekWh;
                 if (interval < 60)
                 {
-                    if (_minuteTables.Add(interval)) PWMinuteLog.AlterTable(interval);
+                    if (PWDataObject.GetColumnNames(string.Format("{0}_{1}", PWDataObject.GetTableName(typeof(PWMinuteLog)), interval)).Count == 0) PWMinuteLog.AlterTable(interval);
                     PWMinuteLog m = PWMinuteLog.Get(mod.Id, p.logDate, interval);
                     m.Set(p.logDate.Minute - p.logDate.Minute % interval, kwh);
                     m.Store();
@@ -62,8 +62,6 @@ namespace Valnelix.Dal
             }
             return log;
         }
-
-        private static HashSet<int> _minuteTables = new HashSet<int>();
 
         /// <summary>Entries of a member of a combined meter: the parent's slot gets the sum once
         /// every member has reported it.</summary>

@@ -131,5 +131,30 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal((30 + 30 + 4 * 60) * 100.0 / 1440, d.occupation, 6);
             }
         }
+
+        [Fact]
+        public void QuarterHourMeterEntriesGoToTheMinuteLogAndTheirHour()
+        {
+            using (TestDatabase db = TestDatabase.FromTemplate())
+            {
+                PWModule mod = PWModule.Get(0);
+                mod.MACAddress = "P_1234_1";
+                mod.Type = PWModule.TYPE_PULSEMETER;
+                mod.LogInterval = 15;
+                mod.Store();
+                PWAppliance appl = PWAppliance.Get(0);
+                appl.Name = "Boiler";
+                appl.Store();
+                mod.AddAppliance(appl);
+
+                DateTime hour = DateTime.Today.AddDays(-1).AddHours(10);
+                mod.ProcessEntries(new List<PWModuleLog.LogEntry> { Entry(4, hour, 0.1), Entry(5, hour.AddMinutes(15), 0.2), Entry(6, hour.AddMinutes(30), 0.3) }, 1, true);
+
+                Hashtable slots = Assert.Single(PWMinuteLog.GetData(new List<PWAppliance> { appl }, hour.Date, hour.Date, 0, 15));
+                Assert.Equal(0.2, (double)slots["m15"], 6);
+                Hashtable day = Assert.Single(PWApplianceLog.GetData(new List<PWAppliance> { appl }, hour.Date, hour.Date, (int)PWEnum.LogDataType.Electricity));
+                Assert.Equal(0.6, (double)day["hu10"], 6);
+            }
+        }
     }
 }
