@@ -288,6 +288,7 @@ namespace Valnelix.Dal
             if (v is string) return "'" + Escape((string)v) + "'";
             if (v is DateTime) return ToSQLDateTime((DateTime)v);
             if (v is bool) return ((bool)v) ? "1" : "0";
+            if (v is Enum) return Convert.ToInt64(v).ToString(NFI);
             if (v is double) return ((double)v).ToString("R", NFI);
             if (v is float) return ((float)v).ToString("R", NFI);
             if (v is IFormattable) return ((IFormattable)v).ToString(null, NFI);
