@@ -72,12 +72,16 @@ namespace Valnelix.IO.Network
                 return null;
             }
 
-            if (!this._settings.ContainsKey(pvModuleType) || this._settings[pvModuleType] == null)
+            // The queue, receive and caller threads all ask for settings, so the filling is locked.
+            lock (this._settings)
             {
-                this._settings[pvModuleType] = new PWModuleSettings(pvModuleType);
-            }
+                if (!this._settings.ContainsKey(pvModuleType) || this._settings[pvModuleType] == null)
+                {
+                    this._settings[pvModuleType] = new PWModuleSettings(pvModuleType);
+                }
 
-            return this._settings[pvModuleType];
+                return this._settings[pvModuleType];
+            }
         }
 
         #region public methods
