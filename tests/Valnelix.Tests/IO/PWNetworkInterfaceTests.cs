@@ -50,7 +50,8 @@ namespace Valnelix.Tests.IO
                 case "0023":
                     // year 24, December, minute 256, log address 0x44000, relay on, 50 Hz,
                     // part number, firmware, type NC.
-                    return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + "01") };
+                    string type = data.Substring(0, 16) == NcMac ? "01" : "02";
+                    return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
                 case "0026":
@@ -212,6 +213,27 @@ namespace Valnelix.Tests.IO
             Assert.Equal(0x44018u, log.LogData[1].FlashAddress);
             Assert.Equal(300, log.LogData[3].RawPulses);
             Assert.Equal(new DateTime(2024, 12, 1, 4, 16, 0, DateTimeKind.Utc), log.LogData[0].YearMonthMinute.Value);
+        }
+
+        [Fact]
+        public void ParallelSendingReachesSeveralModules()
+        {
+            _net = PWNetworks.Instance.OpenPWNetworkInterface(_stick.PortName, PWSendingMode.Async);
+            Assert.Equal(PWSendingMode.Parallel, _net.SendingMode);
+            List<PWModuleInterface> modules = new List<PWModuleInterface> { _net.NCModule, _net.AddModuleByMacId(0x000D6F0000000003), _net.AddModuleByMacId(0x000D6F0000000004) };
+            List<ManualResetEvent> done = new List<ManualResetEvent>();
+
+            foreach (PWModuleInterface module in modules)
+            {
+                ManualResetEvent finished = new ManualResetEvent(false);
+                done.Add(finished);
+                module.SendModuleInfoRequest(null, (sender, handle, e) => { if (e.CommandState == PWCommandState.Success) finished.Set(); }, PWRequestPriority.Normal);
+            }
+
+            Assert.True(WaitHandle.WaitAll(done.ToArray(), 15000));
+            Assert.Equal(PWModuleType.NC, modules[0].ModuleType);
+            Assert.Equal(PWModuleType.NR, modules[1].ModuleType);
+            Assert.IsType<PWNRInterface>(modules[2].Specialized);
         }
 
         [Fact]

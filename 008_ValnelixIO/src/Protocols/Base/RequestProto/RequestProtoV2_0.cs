@@ -295,11 +295,9 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
         public void Enqueue(PWNetworkInterface pvNetworkInterface)
         {
             NetworkInterface = pvNetworkInterface;
-            if (NetworkInterface.EnqueueRequest(SendableCommand))
-            {
-                CommandState = PWCommandState.Queued;
-            }
-            else
+            // Queued is set first: the queue thread may take the command as soon as it is queued.
+            CommandState = PWCommandState.Queued;
+            if (!NetworkInterface.EnqueueRequest(SendableCommand))
             {
                 CommandState = PWCommandState.ErrorQueuing;
             }
@@ -308,12 +306,9 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
         public void EnqueueRealTime(PWNetworkInterface pvNetworkInterface)
         {
             NetworkInterface = pvNetworkInterface;
-
-            if (NetworkInterface.EnqueueRequestRealTime(SendableCommand))
-            {
-                CommandState = PWCommandState.Queued;
-            }
-            else
+            // Queued is set first: the queue thread may take the command as soon as it is queued.
+            CommandState = PWCommandState.Queued;
+            if (!NetworkInterface.EnqueueRequestRealTime(SendableCommand))
             {
                 CommandState = PWCommandState.ErrorQueuing;
             }
