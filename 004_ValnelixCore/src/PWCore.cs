@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using Valnelix.Core.Commands;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Debug;
@@ -220,6 +221,8 @@ namespace Valnelix.Core
         /// <summary>Stops the jobs that use the network; the network stays open.</summary>
         public static void StopNetwork(PWNetwork netw)
         {
+            RetreiveModuleLogThread.StopThread(netw);
+            ApiCommand.CancelAll(netw);
             lock (_waitingSEDs)
             {
                 _waitingSEDs.RemoveAll(m => m.Network != null && m.Network.Id == netw.Id);
@@ -257,6 +260,35 @@ namespace Valnelix.Core
             lock (_waitingSEDs)
             {
                 return _waitingSEDs.FindAll(m => m.Network != null && m.Network.Id == netw.Id).Count;
+            }
+        }
+
+        /// <summary>The module interface speaks the protocol version of the module.</summary>
+        public static void SwitchProtocol(PWModule mod)
+        {
+            PWModuleInterface iomod = PWIO.GetInterface(mod);
+            if (iomod == null || mod.ProtocolVersionNumber <= 0) return;
+            iomod.CommandGroupVersion = new PWSimpleVersion(mod.ProtocolVersionNumber / 100, mod.ProtocolVersionNumber % 100);
+        }
+
+        /// <summary>
+        /// The stick of the network speaks protocol major version ver; a negative value forces
+        /// that version even when the stick already reports it.
+        /// </summary>
+        public static void SwitchProtocol(PWNetwork netw, int ver)
+        {
+            PWNetworkInterface ionetw = PWIO.GetInterface(netw);
+            if (ionetw == null || ver == 0) return;
+            if (ver > 0 && ionetw.BaseVersion.Major == ver) return;
+            ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.PROTOCOL, netw.MC);
+            try
+            {
+                cmd.ApiHandle = ionetw.SendSetCommunicationVersionRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.High, new PWSimpleVersion(Math.Abs(ver), 0));
+                cmd.Wait(5000);
+            }
+            catch (Exception ex)
+            {
+                dbgWrite("SwitchProtocol {0}: {1}", netw.Name, ex.Message);
             }
         }
 
@@ -392,6 +424,10 @@ namespace Valnelix.Core
         {
             ObjectUpdateThread.StartThread();
             if (PWSettings.WorkFile != null) WorkFileFlushThread.StartThread();
+            foreach (PWNetwork netw in OpenNetworks)
+            {
+                RetreiveModuleLogThread.CreateThread(netw);
+            }
             foreach (PWSchedule sched in PWSchedule.List)
             {
                 StartScheduleThread(sched);
@@ -410,6 +446,7 @@ namespace Valnelix.Core
         /// <summary>Stops the jobs that talk to the modules of the networks.</summary>
         public static void StopZigBeeThreads()
         {
+            RetreiveModuleLogThread.StopThreads();
             foreach (PWNetwork netw in OpenNetworks) StopNetwork(netw);
         }
 

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using Valnelix.Dal;
 using Valnelix.IO;
 using Valnelix.IO.DataTypes;
+using Valnelix.IO.DataTypes.EventArguments;
 using Valnelix.IO.Network;
+using Valnelix.IO.Results;
 using Valnelix.IO.Utilities;
 using Valnelix.Settings;
 using Valnelix.Util;
@@ -17,6 +19,23 @@ namespace Valnelix.Core
     public static class PWIO
     {
         public static List<PWNetworkInterface> OpenNetworkInterfaces = new List<PWNetworkInterface>();
+
+        public delegate void SEDAwakeHandler(PWModule mod, PWWakeupReason reason);
+
+        /// <summary>A sleeping module of an open network announced that it is awake.</summary>
+        public static event SEDAwakeHandler onSEDAwake;
+
+        static PWIO()
+        {
+            PWNetworks.Instance.AnnounceAwake += Networks_AnnounceAwake;
+        }
+
+        private static void Networks_AnnounceAwake(object sender, PWAnnounceAwakeEventArgs e)
+        {
+            SEDAwakeHandler h = onSEDAwake;
+            PWModule mod = GetModule(e.Module.Module.MacId);
+            if (h != null && mod.Id > 0) h(mod, e.Reason);
+        }
 
         /// <summary>
         /// Opens the stick on a port and gives its network, made in the database when the stick is
@@ -82,9 +101,12 @@ namespace Valnelix.Core
             return GetModule(iomod.MacId);
         }
 
+        /// <summary>The module with the mac; a new one (Id 0) with that mac when it isn't known.</summary>
         public static PWModule GetModule(ulong macId)
         {
-            return PWModule.GetByAddress(macId);
+            PWModule mod = PWModule.GetByAddress(macId);
+            if (mod.Id == 0) mod.MACAddress = PWHexEncoding.UInt64ToHexString(macId);
+            return mod;
         }
 
         public static void CloseNetwork(PWNetwork netw)
@@ -96,6 +118,90 @@ namespace Valnelix.Core
                 OpenNetworkInterfaces.Remove(ionetw);
             }
             PWNetworks.Instance.RemovePWNetworkInterface(ionetw);
+            ionetw.Dispose();
+        }
+
+        #region joining
+        private static Dictionary<ulong, bool> _allowJoin = new Dictionary<ulong, bool>();
+
+        /// <summary>
+        /// Lets new modules join the network (or no longer); modules of the database may always
+        /// join again.
+        /// </summary>
+        public static void SendAllowModulesToJoinRequest(PWNetwork netw, bool allow)
+        {
+            lock (_allowJoin)
+            {
+                _allowJoin[netw.MACId] = allow;
+            }
+        }
+
+        public static void ionetw_OnRequestJoinPermission(object sender, PWRequestJoinPermissionEventArgs e)
+        {
+            bool allow;
+            lock (_allowJoin)
+            {
+                _allowJoin.TryGetValue(e.Network.MacId, out allow);
+            }
+            PWModule mod = GetModule(e.MacId);
+            e.AllowNodeToJoin = allow || (mod.Id > 0 && !mod.IsDeleted);
+        }
+
+        /// <summary>A module joined: it is stored as a module of the network.</summary>
+        public static void ionetw_ModuleJoinedNetwork(object sender, PWModuleJoinedNetworkEventArgs e)
+        {
+            PWNetworkInterface ionetw = sender as PWNetworkInterface;
+            PWNetwork netw = ionetw == null ? null : GetNetwork(ionetw);
+            PWModule mod = GetModule(e.Module.MacId);
+            if (mod.Id == 0) mod.Type = (int)e.Module.ModuleType;
+            mod.Store();
+            if (netw != null && netw.Id > 0 && (mod.Network == null || mod.Network.Id != netw.Id)) netw.AddModule(mod);
+            UpdateModule(mod, DateTime.Now);
+        }
+        #endregion
+
+        #region network requests
+        /// <summary>Asks the stick whether the network's stack is up.</summary>
+        public static bool CheckStackStatus(PWNetwork netw)
+        {
+            PWNetworkInterface ionetw = GetInterface(netw);
+            if (ionetw == null) return false;
+            Commands.ApiCommand cmd = new Commands.ApiCommand(Commands.ApiCommand.APICOMMAND.STACK_STATUS, netw.MC);
+            try
+            {
+                cmd.ApiHandle = ionetw.SendStackStatusRequest(cmd, Commands.ApiCommand.ApiResultHandler, PWRequestPriority.High);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            cmd.Wait(5000);
+            PWStackStatusResult status = cmd.Result as PWStackStatusResult;
+            return cmd.IsSuccess && status != null && status.StackIsUp;
+        }
+
+        public static void GetPublicNetworkInfoRequest(PWNetwork netw)
+        {
+            PWNetworkInterface ionetw = GetInterface(netw);
+            if (ionetw == null) return;
+            Commands.ApiCommand cmd = new Commands.ApiCommand(Commands.ApiCommand.APICOMMAND.NETWORK_INFO, netw.MC);
+            try
+            {
+                cmd.ApiHandle = ionetw.SendPublicNetworkInfoRequest(cmd, Commands.ApiCommand.ApiResultHandler, PWRequestPriority.High);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            cmd.Wait(5000);
+        }
+        #endregion
+
+        /// <summary>The module was heard from at date.</summary>
+        public static void UpdateModule(PWModule mod, DateTime date)
+        {
+            if (date > mod.LastSeenDate) mod.LastSeenDate = date;
+            bool online = mod.Online;
         }
 
         public static void dbgWrite(string msg)

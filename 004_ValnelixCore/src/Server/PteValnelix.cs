@@ -411,9 +411,9 @@ namespace Valnelix.Core.Server
           {
             PWArray pa2 = pa[0] as PWArray;
             ports = new List<string>(pa2.Count);
-            foreach (PWString s in pa2)
+            foreach (PWArrayElement s in pa2)
             {
-              ports.Add(s + "");
+              ports.Add(s.Value + "");
             }
           }
 					ScanPortsThread.StartThread(ports);

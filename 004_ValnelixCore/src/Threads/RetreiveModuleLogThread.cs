@@ -146,7 +146,7 @@ namespace Valnelix.Core.Threads {
 				_module.FirstSeenLogAddress = 0;
 				_module.LastCompleteAddress = 0;
 				_module.ClearLog();
-				RenriLor.dbgWrite("{0}:{1} LastCompleteAddress({2})>LogAddress({3}). Log cleared.", _module.Network.Name, _module.Name, _module.LastCompleteAddress, _module.LogAddress);
+				PWCore.dbgWrite("{0}:{1} LastCompleteAddress({2})>LogAddress({3}). Log cleared.", _module.Network.Name, _module.Name, _module.LastCompleteAddress, _module.LogAddress);
 			}
 
 			lock (_module.MissingLogAddresses) {
@@ -260,7 +260,7 @@ namespace Valnelix.Core.Threads {
 			cmd.Retries = 0;
 			cmd.PostTimeHandler = new Commands.ApiCommand.ApiCommandHandler(ProcessPowerLogCommandResult);
 
-			switch (mod.Type) {
+			switch ((PWModuleType)mod.Type) {
 				case PWModuleType.CirclePlus:
 				case PWModuleType.Circle:
 					cmd.ApiHandle = (iomod.Specialized as PWNRInterface).SendPowerMeterLogRequest(cmd, Core.Commands.ApiCommand.ApiResultHandler, PWRequestPriority.Normal, cmd.BlockNr);
@@ -295,7 +295,7 @@ namespace Valnelix.Core.Threads {
 				// Index is the log address times 4 plus the position of the entry in this reply.
 				le.index = (logaddress << 2) + i;
 				le.logDate = iole.YearMonthMinute.Value;
-				switch (mod.Type) {
+				switch ((PWModuleType)mod.Type) {
 					case PWModuleType.CirclePlus:
 					case PWModuleType.Circle:
 						yes = yes && ProcessPowerLogResult(mod, iole as PWCircleLogDataFlashEntry, logaddress, le as PWPowerModuleLog.PowerLogEntry);

@@ -21,7 +21,7 @@ namespace Valnelix.IO.Utilities
         /// <summary>
         /// Pulses counted over pvMeasuredSeconds, corrected and scaled to pvTargetSeconds.
         /// </summary>
-        public static double CorrectPulses(short pvPulses, double pvMeasuredSeconds, int pvTargetSeconds, PWModuleCalibrationInfoResult pvCalibration)
+        public static double CorrectPulses(double pvPulses, double pvMeasuredSeconds, int pvTargetSeconds, PWModuleCalibrationInfoResult pvCalibration)
         {
             if (pvCalibration == null)
                 throw new PWCalibrationNullException();

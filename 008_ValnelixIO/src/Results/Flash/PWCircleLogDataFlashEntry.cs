@@ -29,6 +29,16 @@ namespace Valnelix.IO.Results.Flash
         }
 
         /// <summary>
+        /// The energy of the interval in kWh, from the pulses counted over pvSeconds and the
+        /// module's calibration (one corrected pulse is one milliwatt-hour).
+        /// </summary>
+        public double CalculateKWh(uint pvSeconds)
+        {
+            PWNRInterface nr = Module == null ? null : Module.Specialized as PWNRInterface;
+            return CalcPulses.CorrectPulses(RawPulses, pvSeconds, (int)pvSeconds, nr == null ? null : nr.Calibration) / 1000000.0;
+        }
+
+        /// <summary>
         /// A record's content is eight hex characters: the signed pulse count. Longer data (a
         /// whole reply) carries no count.
         /// </summary>

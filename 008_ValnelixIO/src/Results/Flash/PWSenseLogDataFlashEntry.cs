@@ -12,6 +12,12 @@ namespace Valnelix.IO.Results.Flash
         public ushort RawHumidity { get; private set; }
         public ushort RawTemperature { get; private set; }
 
+        /// <summary>The record's date is in the old format, as the module's clock was not set.</summary>
+        public bool DateNotSynced
+        {
+            get { return PreEswR07; }
+        }
+
         public double Temperature
         {
             get { return SenseValuesCalculator.ConvertTemperatureRaw2Celcius(RawTemperature); }

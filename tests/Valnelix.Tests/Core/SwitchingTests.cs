@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Tests.IO;
+using Xunit;
+
+namespace Valnelix.Tests.Core
+{
+    /// <summary>
+    /// PWCore opens the network on the stick of a tcp:// port name (a loopback stick in the test)
+    /// and switches appliances through the IO stack.
+    /// </summary>
+    [Collection("Database")]
+    public class SwitchingTests : IDisposable
+    {
+        private const string McMac = "000D6F0000000001";
+        private const string NcMac = "000D6F0000000002";
+        private const string Firmware = "51A93980";
+
+        private readonly LoopbackStick _stick = new LoopbackStick();
+        private readonly CoreFolder _folder = new CoreFolder();
+
+        public SwitchingTests()
+        {
+            _stick.Answer = Answer;
+            _folder.OpenNewDatabase("EnergyManagerData.db3");
+            PWSettings.ComPortNames.Add(_stick.PortName);
+        }
+
+        public void Dispose()
+        {
+            PWSettings.ComPortNames.Clear();
+            _folder.Dispose();
+            _stick.Dispose();
+        }
+
+        private static IEnumerable<string> Answer(string code, string data, ushort handle)
+        {
+            string ack = LoopbackStick.Ack(handle, "00C1");
+            switch (code)
+            {
+                case "000A":
+                    return new[] { ack, LoopbackStick.Frame("0011", handle, McMac + "0200" + "0205" + "01" + "010D6F0000000002" + "1234") };
+                case "0023":
+                    string type = data.Substring(0, 16) == NcMac ? "01" : "02";
+                    return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
+                case "0017":
+                    return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
+            }
+            return new string[0];
+        }
+
+        private string WaitForFrame(string start)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                lock (_stick.Frames)
+                {
+                    string found = _stick.Frames.Find(f => f.StartsWith(LoopbackStick.Header + start));
+                    if (found != null) return found;
+                }
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ApplianceIsSwitchedThroughTheStick()
+        {
+            PWCore.OpenAllNetworks();
+            Assert.Single(PWCore.OpenNetworks);
+            PWNetwork netw = PWCore.OpenNetworks[0];
+            // The new stick is stored as the coordinator of a new network.
+            Assert.True(netw.Id > 0);
+            Assert.Equal(McMac, netw.MACAddress);
+            Assert.Equal(_stick.PortName, PWCore.GetPortName(netw));
+            Assert.True(PWCore.IsStackUp(netw));
+
+            PWModule nc = PWModule.Get(0);
+            nc.MACAddress = NcMac;
+            nc.Type = PWModule.TYPE_NC;
+            nc.Store();
+            netw.AddModule(nc);
+            PWAppliance appl = PWAppliance.Get(0);
+            appl.Name = "Lamp";
+            appl.Store();
+            nc.AddAppliance(appl);
+
+            Assert.True(PWCore.SwitchAppliance(appl, false));
+            Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
+            Assert.True(PWCore.SwitchAppliance(appl, true));
+            Assert.NotNull(WaitForFrame("0017" + NcMac + "01"));
+
+            // An appliance that must not be switched off is left on; one without module can't be reached.
+            appl.DoNotSwitchOff = true;
+            Assert.False(PWCore.SwitchAppliance(appl, false));
+            PWAppliance loose = PWAppliance.Get(0);
+            loose.Name = "Loose";
+            loose.Store();
+            Assert.False(PWCore.SwitchAppliance(loose, true));
+
+            PWCore.CloseNetwork(netw);
+            Assert.Empty(PWCore.OpenNetworks);
+            Assert.False(PWCore.IsNetworkOpen(netw));
+        }
+    }
+}
