@@ -96,6 +96,7 @@ namespace Valnelix.Dal
         public string MACAddress
         {
             get { return MC.MACAddress; }
+            set { if (MC.Id > 0) MC.MACAddress = value; }
         }
 
         /// <summary>MAC address of its coordinator as a number; 0 without one.</summary>
@@ -136,6 +137,16 @@ namespace Valnelix.Dal
                 }
                 return PWModule.Get(0);
             }
+            set { SetCoordinator(value, PWModule.TYPE_NC); }
+        }
+
+        /// <summary>Makes the module the network's coordinator of the type (MC or NC).</summary>
+        private void SetCoordinator(PWModule mod, int type)
+        {
+            mod.Type = type;
+            mod.Store();
+            if (mod.Network == null || mod.Network.Id != Id || Id == 0) AddModule(mod);
+            Refresh();
         }
 
         /// <summary>The port as the port scan opened it; kept as PortName too.</summary>
@@ -211,6 +222,7 @@ namespace Valnelix.Dal
                 }
                 return PWModule.Get(0);
             }
+            set { SetCoordinator(value, PWModule.TYPE_MC); }
         }
     }
 }

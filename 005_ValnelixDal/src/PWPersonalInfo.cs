@@ -47,7 +47,7 @@ namespace Valnelix.Dal
             return p;
         }
 
-        public static IList<PWPersonalInfo> List
+        public static List<PWPersonalInfo> List
         {
             get
             {

@@ -80,6 +80,17 @@ namespace Valnelix.Dal
             set { String = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture); }
         }
 
+        /// <summary>The stored date; setting it stores the setting.</summary>
+        public DateTime Date
+        {
+            get
+            {
+                DateTime d;
+                return DateTime.TryParse(String, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : DateTime.MinValue;
+            }
+            set { String = value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
+        }
+
         public string GetString(string def)
         {
             return Id > 0 ? String : def;
