@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using Valnelix.Core.Server;
 using Valnelix.Settings;
 using Valnelix.Util;
 
@@ -251,9 +252,11 @@ namespace Valnelix.Core
         #endregion
 
         #region web server
+        private static PWWebServer _webServer;
+
         public static bool WebServerIsRunning
         {
-            get { return false; }
+            get { return _webServer != null && _webServer.IsRunning; }
         }
 
         public static string WebServerStatus
@@ -264,13 +267,42 @@ namespace Valnelix.Core
 
         public static string WebServerAutoScriptResult { get; set; }
 
+        /// <summary>
+        /// Starts the web server with the settings of PWSettings.HttpdIni (default "httpd.ini" in
+        /// the program folder), when the licence has the web server feature.
+        /// </summary>
         public static bool StartWebServer()
         {
-            return false;
+            if (!F_Webserver)
+            {
+                WebServerStatus = "{No license}";
+                return false;
+            }
+            if (WebServerIsRunning) return true;
+            string ini = PWSettings.HttpdIni.Length > 0 ? PWSettings.HttpdIni : PWSettings.ApplicationPath + "httpd.ini";
+            Hashtable settings = PWSettings.ReadIni(ini);
+            if (!settings.ContainsKey("server.root")) settings["server.root"] = PWSettings.ApplicationPath + "www";
+            if (!(settings["server.port"] is int)) settings["server.port"] = 8080;
+            PWSettings.SetWebserverSettings(settings);
+            try
+            {
+                _webServer = new PWWebServer(settings);
+                WebServerStatus = _webServer.LastStatus;
+            }
+            catch (Exception ex)
+            {
+                _webServer = null;
+                WebServerStatus = ex.Message;
+            }
+            return WebServerIsRunning;
         }
 
         public static void StopWebServer()
         {
+            if (_webServer == null) return;
+            _webServer.Quit();
+            _webServer = null;
+            WebServerStatus = "{Stopped}";
         }
         #endregion
 

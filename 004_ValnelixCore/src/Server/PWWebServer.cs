@@ -272,7 +272,7 @@ namespace Valnelix.Core.Server
                 string full = Path.GetFullPath(filename);
                 string root = _rootpath.TrimEnd(new char[] { '\\' });
                 return full.Equals(root, StringComparison.OrdinalIgnoreCase)
-                    || full.StartsWith(root + "\\", StringComparison.OrdinalIgnoreCase);
+                    || full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
