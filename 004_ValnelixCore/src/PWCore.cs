@@ -340,6 +340,102 @@ namespace Valnelix.Core
         }
         #endregion
 
+        #region queries
+        /// <summary>Asks the module for its info and waits for it; true when it answered.</summary>
+        public static bool QueryInfoWait(PWModule mod, int seconds, int retries)
+        {
+            return QueryNodeThread.QueryNodeInfoDirect(mod, seconds, retries);
+        }
+
+        /// <summary>
+        /// Asks the module for its power; the answer sets its power usage. Waits up to wait ms for
+        /// it (0: not at all).
+        /// </summary>
+        public static void QueryPowerInfo(PWModule mod, int wait)
+        {
+            PWModuleInterface iomod = mod == null ? null : PWIO.GetInterface(mod);
+            PWNRInterface nr = iomod == null ? null : iomod.Specialized as PWNRInterface;
+            if (nr == null) return;
+            try
+            {
+                // Watts need the calibration of the meter, which is asked for once.
+                if (nr.Calibration == null) nr.SendModuleCalibrationInfoRequest(mod, null, PWRequestPriority.Normal);
+                ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.POWER_INFO, mod);
+                cmd.PostTimeHandler = PowerInfoResult;
+                cmd.ApiHandle = nr.SendPowerMeterInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
+                if (wait > 0) cmd.Wait(wait);
+            }
+            catch (Exception ex)
+            {
+                dbgWrite("QueryPowerInfo {0}: {1}", mod.Name, ex.Message);
+            }
+        }
+
+        private static void PowerInfoResult(ApiCommand cmd)
+        {
+            PWPowerMeterInfoResult power = cmd.Result as PWPowerMeterInfoResult;
+            if (!cmd.IsSuccess || power == null) return;
+            cmd.Module.PowerUsage = power.WattUsage8S;
+            PWIO.UpdateModule(cmd.Module, DateTime.Now);
+        }
+
+        /// <summary>Asks the modules of the appliances for their power.</summary>
+        public static void QueryUsage(IList<PWAppliance> appls)
+        {
+            foreach (PWAppliance appl in appls)
+            {
+                if (appl.Module != null) QueryPowerInfo(appl.Module, 0);
+            }
+        }
+
+        /// <summary>Requests to the module wait at most ms for their acknowledge and reply.</summary>
+        public static void SetShortModuleTimings(PWModuleInterface iomod, int ms)
+        {
+            PWModuleSettings settings = iomod.Settings;
+            if (settings == null) return;
+            settings.WaitForAckTimeout = ms;
+            settings.SendTimeout = ms;
+        }
+        #endregion
+
+        #region event scripts
+        /// <summary>
+        /// The events an object raises for its event script, as "code=caption" items.
+        /// </summary>
+        public static List<string> GetEventTypes(PWClassObject obj)
+        {
+            List<string> l = new List<string>();
+            if (obj is PWModule)
+            {
+                l.Add("onln=" + PWTranslate.T("{Online/offline}"));
+                l.Add("pwru=" + PWTranslate.T("{Power changed}"));
+                l.Add("pwr0=" + PWTranslate.T("{Power off}"));
+            }
+            else if (obj is PWNetwork || obj is PWGateway)
+            {
+                l.Add("onln=" + PWTranslate.T("{Online/offline}"));
+            }
+            else if (obj is PWSchedule)
+            {
+                l.Add("edge=" + PWTranslate.T("{Schedule change}"));
+                l.Add("mint=" + PWTranslate.T("{Every minute}"));
+            }
+            return l;
+        }
+
+        /// <summary>
+        /// Adds an empty handler of the event to the script, unless it has one; true when the
+        /// script changed.
+        /// </summary>
+        public static bool AddEventHandler(PWClassObject obj, ref string script, string ev)
+        {
+            string head = "<% function on" + ev + "($object, $args) %>";
+            if (script.Contains(head)) return false;
+            script += head + "\r\n<% /function %>\r\n";
+            return true;
+        }
+        #endregion
+
         #region appliances
         /// <summary>
         /// A new appliance in the place of appl, with its settings, room, groups and module but
@@ -424,6 +520,7 @@ namespace Valnelix.Core
         {
             ObjectUpdateThread.StartThread();
             if (PWSettings.WorkFile != null) WorkFileFlushThread.StartThread();
+            if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
             foreach (PWNetwork netw in OpenNetworks)
             {
                 RetreiveModuleLogThread.CreateThread(netw);
@@ -432,6 +529,14 @@ namespace Valnelix.Core
             {
                 StartScheduleThread(sched);
             }
+            foreach (string smileid in PWSettings.SmileNames)
+            {
+                SmileP1Thread.StartThread(smileid);
+            }
+            foreach (string serial in PWSettings.PwfpPortNames)
+            {
+                PWFP3PRLGThread.StartThread(serial);
+            }
             if (PWApplication.F_Webserver) PWApplication.StartWebServer();
         }
 
@@ -439,6 +544,7 @@ namespace Valnelix.Core
         {
             ObjectUpdateThread.StopThread();
             WorkFileFlushThread.StopThread();
+            PortalUploadThread.StopThread();
             StopZigBeeThreads();
             StopModBusThreads();
         }
@@ -450,9 +556,11 @@ namespace Valnelix.Core
             foreach (PWNetwork netw in OpenNetworks) StopNetwork(netw);
         }
 
-        /// <summary>Stops the jobs that read the meters of the gateways.</summary>
+        /// <summary>Stops the jobs that read the meters of the gateways (Smile P1, pulse loggers).</summary>
         public static void StopModBusThreads()
         {
+            SmileP1Thread.StopThreads();
+            PWFP3PRLGThread.StopThreads();
         }
 
         /// <summary>Runs the event thread of a schedule while it is enabled with events on.</summary>

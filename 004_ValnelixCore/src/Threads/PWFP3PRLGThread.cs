@@ -443,10 +443,10 @@ namespace Valnelix.Core.Threads
                 PWCustomMeter meter = meters[mchannel];
                 // Re-aggregates the touched hours in 60-minute buckets into kWh entries for the
                 // meter's module log.
-                List<Hashtable> data = PWPulseLog.GetData(meter.Module, mindate, maxdate, 60);
+                List<Hashtable> rows = PWPulseLog.GetData(meter.Module, mindate, maxdate, 60);
 
                 List<PWPowerModuleLog.LogEntry> logs = new List<PWPowerModuleLog.LogEntry>();
-                foreach (Hashtable hash in data)
+                foreach (Hashtable hash in rows)
                 {
                   DateTime ldate = (DateTime)hash["ld"];
                   double usage = (double)hash["pl"];
