@@ -1,7 +1,7 @@
 using System;
 
 #if NETCF
-using Calberix.Util;
+using Valnelix.Util;
 #else
 #endif
 

@@ -3,7 +3,7 @@ using System;
 using Valnelix.Utils.Conversions;
 
 #if NETCF
-using Calberix.Util;
+using Valnelix.Util;
 #else
 #endif
 

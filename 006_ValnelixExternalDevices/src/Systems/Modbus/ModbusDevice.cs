@@ -7,7 +7,7 @@ using Valnelix.ExternalDevices.Generic.Ethernet;
 using Valnelix.Utils.Conversions;
 
 #if NETCF
-using Calberix.Util;
+using Valnelix.Util;
 #else
 #endif
 

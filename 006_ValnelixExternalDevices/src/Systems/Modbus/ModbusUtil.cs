@@ -5,7 +5,7 @@ using Valnelix.ExternalDevices.Protocols.ModBus;
 using Valnelix.Utils.Conversions;
 
 #if NETCF
-using Calberix.Util;
+using Valnelix.Util;
 #else
 #endif
 
