@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
+using System.Xml;
 using Valnelix.ExternalDevices;
+using Valnelix.ExternalDevices.Helpers;
 using Valnelix.ExternalDevices.Protocols.ModBus;
 using Valnelix.ExternalDevices.Systems.Modbus;
 using Valnelix.IO.Ports;
@@ -76,6 +79,50 @@ namespace Valnelix.Tests.ExternalDevices
             // The simulated meter starts with 1000 to 10000 kWh used and a load of some kW at most.
             Assert.InRange((double)energy.Value, 1000, 20000);
             Assert.InRange((double)power.Value, 0, 10);
+        }
+
+        /// <summary>
+        /// The meter wizard's test of a meter: the type from a type file, energy and power usage
+        /// read with the type as tag, shown as the wizard formats them.
+        /// </summary>
+        [Fact]
+        public void TheWizardTestShowsUsageOfAMeterTypeFromItsFile()
+        {
+            var types = new XmlDocument();
+            types.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandInMeterType.xml"));
+            ModBusSettings settings = WizardUtils.GetModBusSettingByName(types, "StandIn-Meter");
+            Assert.NotNull(settings);
+            string power = null, energy = null;
+            object tag = null;
+            var device = new ModbusDevice("%TMP%", "127.0.0.1", _standIn.Port);
+            device.ResponseParsed += (s, e) =>
+            {
+                tag = e.Response.Tag;
+                switch (e.Response.DataType)
+                {
+                    case DataType.Power:
+                        power = string.Format("{0:#} W", (double)e.Response.Value * 1000);
+                        break;
+                    case DataType.Energy:
+                        energy = string.Format("{0:#.###} {1}", e.Response.Value, e.Response.DataType);
+                        break;
+                }
+            };
+            device.ConnectTcp();
+            try
+            {
+                device.RequestReadHoldingRegisters(settings, 1, settings.EnergyUsageRegister, settings.EnergyUsageLength);
+                device.RequestReadHoldingRegisters(settings, 1, settings.PowerUsageRegister, settings.PowerUsageLength);
+                WaitFor(() => power != null && energy != null);
+            }
+            finally
+            {
+                device.Disconnect();
+            }
+            Assert.Same(settings, tag);
+            // "#" shows no digits for 0 W, when the panels give all the household uses.
+            Assert.Matches(@"^\d* W$", power);
+            Assert.Matches(@"^\d+([.,]\d+)? kWh$", energy);
         }
 
         /// <summary>
