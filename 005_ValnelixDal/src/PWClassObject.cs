@@ -676,10 +676,15 @@ namespace Valnelix.Dal
         {
             IsStatusUpdate = isStatusUpdate;
             IsUpdated = true;
-            ObjectUpdateHandler h;
+            ObjectUpdateHandler h = null;
             lock (_updateHandlers)
             {
-                _updateHandlers.TryGetValue(GetType(), out h);
+                // A handler set for a base class (e.g. PWClassObject) hears its subclasses too.
+                for (Type t = GetType(); t != null; t = t.BaseType)
+                {
+                    ObjectUpdateHandler th;
+                    if (_updateHandlers.TryGetValue(t, out th)) h += th;
+                }
             }
             if (h != null) h(this);
         }
