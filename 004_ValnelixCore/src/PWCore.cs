@@ -524,6 +524,11 @@ namespace Valnelix.Core
             foreach (PWNetwork netw in OpenNetworks)
             {
                 RetreiveModuleLogThread.CreateThread(netw);
+                // Modules follow the schedules of their appliances.
+                foreach (PWModule mod in netw.Modules)
+                {
+                    if (mod.Appliance != null && mod.ActiveSchedule.Id > 0) SendScheduleThread.AddModuleAndSend(mod);
+                }
             }
             foreach (PWSchedule sched in PWSchedule.List)
             {
@@ -553,6 +558,8 @@ namespace Valnelix.Core
         public static void StopZigBeeThreads()
         {
             RetreiveModuleLogThread.StopThreads();
+            NetworkThreadClass.StopThreads(typeof(SendScheduleThread));
+            NetworkThreadClass.StopThreads(typeof(NodeInfoThread));
             foreach (PWNetwork netw in OpenNetworks) StopNetwork(netw);
         }
 

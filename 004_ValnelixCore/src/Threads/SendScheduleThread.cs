@@ -74,7 +74,8 @@ namespace Valnelix.Core.Threads {
 			if (sched == null || sched.Disabled) {
 				return null;
 			}
-			return sched.ScheduleValues[((int)now.DayOfWeek * 24 + now.Hour) * 4 + now.Minute / 15];
+			// The values start on Monday 00:00 (Day_0 is Monday, as PteSchedule writes them).
+			return sched.ScheduleValues[(((int)now.DayOfWeek + 6) % 7 * 24 + now.Hour) * 4 + now.Minute / 15];
 		}
 
 		protected override bool _subthread() {

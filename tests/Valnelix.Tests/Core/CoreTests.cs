@@ -143,5 +143,69 @@ namespace Valnelix.Tests.Core
                 Assert.True(File.Exists(db));
             }
         }
+            [Fact]
+        public void WorkFileIsWrittenBackToTheDatabaseOnClose()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                PWSettings.WorkFolder = f.File("work");
+                try
+                {
+                    string db = f.OpenNewDatabase("EnergyManagerData.db3");
+                    Assert.True(File.Exists(PWSettings.WorkFile));
+                    PWAppliance appl = PWAppliance.Get(0);
+                    appl.Name = "Dryer";
+                    appl.Store();
+                    PWCore.Close();
+                }
+                finally
+                {
+                    PWSettings.WorkFolder = null;
+                }
+                PWCore.InitDatabase();
+                Assert.True(PWAppliance.GetByName("Dryer").Id > 0);
+            }
+        }
+
+        [Fact]
+        public void ChangedObjectsAreReported()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                f.OpenNewDatabase("EnergyManagerData.db3");
+                PWModule mod = PWModule.Get(0);
+                mod.MACAddress = "000D6F0000000009";
+                mod.Type = PWModule.TYPE_NR;
+                mod.Store();
+                List<PWClassObject> updated = new List<PWClassObject>();
+                PWClassObject.ObjectUpdateHandler h = o => { lock (updated) updated.Add(o); };
+                PWCore.onObjectUpdate += h;
+                try
+                {
+                    PWCore.StartThreads();
+                    mod.PowerUsage = 40;
+                    for (int i = 0; i < 50 && !updated.Contains(mod); i++) System.Threading.Thread.Sleep(100);
+                    Assert.Contains(mod, updated);
+                }
+                finally
+                {
+                    PWCore.onObjectUpdate -= h;
+                    PWCore.StopThreads();
+                }
+            }
+        }
+
+        [Fact]
+        public void LicenceCheckRefusesWithoutLicence()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                f.OpenNewDatabase("EnergyManagerData.db3");
+                PWPortalException ex = Assert.Throws<PWPortalException>(() => PWPortal.CheckLicense(true));
+                Assert.Equal(2, ex.ErrorCode);
+                Assert.Equal("License missing. Run configuration wizard.", ex.Message);
+                Assert.False(PWSetting.GetByName("LicenseConfirmed").Bool);
+            }
+        }
     }
 }

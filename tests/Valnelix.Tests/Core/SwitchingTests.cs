@@ -67,6 +67,37 @@ namespace Valnelix.Tests.Core
             return null;
         }
 
+        private PWAppliance ApplianceOnTheNC(PWNetwork netw)
+        {
+            PWModule nc = PWModule.Get(0);
+            nc.MACAddress = NcMac;
+            nc.Type = PWModule.TYPE_NC;
+            nc.Store();
+            netw.AddModule(nc);
+            PWAppliance appl = PWAppliance.Get(0);
+            appl.Name = "Lamp";
+            appl.Store();
+            nc.AddAppliance(appl);
+            return appl;
+        }
+
+        [Fact]
+        public void ModuleFollowsTheScheduleOfItsAppliance()
+        {
+            PWCore.OpenAllNetworks();
+            PWAppliance appl = ApplianceOnTheNC(PWCore.OpenNetworks[0]);
+            PWSchedule sched = PWSchedule.Get(0);
+            sched.Name = "Always off";
+            // 0 is off in every quarter hour of the week.
+            sched.ScheduleValues = new int[7 * 96];
+            sched.Store();
+            PWScheduleItem.Set(appl, sched.Id, 1);
+
+            PWCore.StartThreads();
+            Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
+            PWCore.StopThreads();
+        }
+
         [Fact]
         public void ApplianceIsSwitchedThroughTheStick()
         {
@@ -79,15 +110,7 @@ namespace Valnelix.Tests.Core
             Assert.Equal(_stick.PortName, PWCore.GetPortName(netw));
             Assert.True(PWCore.IsStackUp(netw));
 
-            PWModule nc = PWModule.Get(0);
-            nc.MACAddress = NcMac;
-            nc.Type = PWModule.TYPE_NC;
-            nc.Store();
-            netw.AddModule(nc);
-            PWAppliance appl = PWAppliance.Get(0);
-            appl.Name = "Lamp";
-            appl.Store();
-            nc.AddAppliance(appl);
+            PWAppliance appl = ApplianceOnTheNC(netw);
 
             Assert.True(PWCore.SwitchAppliance(appl, false));
             Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
