@@ -180,13 +180,17 @@ namespace Valnelix.Core
             }
         }
 
-        /// <summary>Opens the stick on every port of PWSettings.ComPortNames.</summary>
+        /// <summary>
+        /// Opens the stick on every port of PWSettings.ComPortNames (one only without the multiple
+        /// networks feature), as the port scan does, and finds the network's coordinator.
+        /// </summary>
         public static void OpenAllNetworks()
         {
             foreach (string port in PWSettings.ComPortNames)
             {
-                PWNetwork netw = PWIO.OpenNetwork(port);
+                PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
+                if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
                 lock (_openNetworks)
                 {
                     if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);

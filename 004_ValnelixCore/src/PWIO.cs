@@ -37,39 +37,6 @@ namespace Valnelix.Core
             if (h != null && mod.Id > 0) h(mod, e.Reason);
         }
 
-        /// <summary>
-        /// Opens the stick on a port and gives its network, made in the database when the stick is
-        /// new; null when no stick answers.
-        /// </summary>
-        public static PWNetwork OpenNetwork(string port)
-        {
-            PWNetworkInterface ionetw = PWNetworks.Instance.OpenPWNetworkInterface(port, PWSendingMode.Async);
-            if (ionetw == null) return null;
-            lock (OpenNetworkInterfaces)
-            {
-                if (!OpenNetworkInterfaces.Contains(ionetw)) OpenNetworkInterfaces.Add(ionetw);
-            }
-            PWNetwork netw = GetNetwork(ionetw);
-            if (netw.Id == 0)
-            {
-                // A new stick: its network, with the stick as its coordinator.
-                netw.Name = PWClassObject.FindNextName(typeof(PWNetwork), "Network");
-                netw.Store();
-                PWModule mc = PWModule.GetByAddress(ionetw.MacId);
-                if (mc.Id == 0)
-                {
-                    mc.MACAddress = PWHexEncoding.UInt64ToHexString(ionetw.MacId);
-                    mc.Type = PWModule.TYPE_MC;
-                    mc.Store();
-                }
-                netw.AddModule(mc);
-                netw.Refresh();
-            }
-            netw.PortName = port;
-            netw.Store();
-            return netw;
-        }
-
         public static PWNetwork GetNetwork(PWNetworkInterface ionetw)
         {
             return PWNetwork.GetByAddress(PWHexEncoding.UInt64ToHexString(ionetw.MacId));

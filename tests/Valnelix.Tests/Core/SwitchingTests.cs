@@ -47,6 +47,8 @@ namespace Valnelix.Tests.Core
                 case "0023":
                     string type = data.Substring(0, 16) == NcMac ? "01" : "02";
                     return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
+                case "000D":
+                    return new[] { ack, LoopbackStick.Frame("000E", handle, data.Substring(0, 16) + "4B4B0010") };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
             }
@@ -69,11 +71,9 @@ namespace Valnelix.Tests.Core
 
         private PWAppliance ApplianceOnTheNC(PWNetwork netw)
         {
-            PWModule nc = PWModule.Get(0);
-            nc.MACAddress = NcMac;
-            nc.Type = PWModule.TYPE_NC;
-            nc.Store();
-            netw.AddModule(nc);
+            // The coordinator is stored when the network is opened.
+            PWModule nc = netw.NC;
+            Assert.Equal(NcMac, nc.MACAddress);
             PWAppliance appl = PWAppliance.Get(0);
             appl.Name = "Lamp";
             appl.Store();
