@@ -97,6 +97,9 @@ namespace Valnelix.Core
             if (DateTime.TryParseExact(DatabaseVersion, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dbversion))
                 PWSettings.DatabaseVersion = dbversion;
 
+            // The IO stack keeps what it learns of the networks and modules (calibration) here.
+            PWNetworks.Instance.Storage = new HalStorage();
+
             PWSettings.Get -= Settings_Get;
             PWSettings.Set -= Settings_Set;
             PWSettings.Get += Settings_Get;
@@ -527,6 +530,7 @@ namespace Valnelix.Core
             if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
             foreach (PWNetwork netw in OpenNetworks)
             {
+                NodeInfoThread.StartThread(netw, false);
                 RetreiveModuleLogThread.CreateThread(netw);
                 // Modules follow the schedules of their appliances.
                 foreach (PWModule mod in netw.Modules)

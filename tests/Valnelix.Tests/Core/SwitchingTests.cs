@@ -51,6 +51,15 @@ namespace Valnelix.Tests.Core
                     return new[] { ack, LoopbackStick.Frame("000E", handle, data.Substring(0, 16) + "4B4B0010") };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
+                case "0026":
+                    // gain A 1.0, gain B, offsets 0.
+                    return new[] { ack, LoopbackStick.Frame("0027", handle, data + "3F800000" + "00000000" + "00000000" + "00000000") };
+                case "0012":
+                    return new[] { ack, LoopbackStick.Frame("0013", handle, data + "001C" + "00E0" + "00000010" + "00000000" + "0000") };
+                case "0048":
+                    // Four records of an hour each: 2024-12 minute 256, 300 pulses.
+                    string record = "180C0100" + "0000012C";
+                    return new[] { ack, LoopbackStick.Frame("0049", handle, data + record + record + record + record) };
             }
             return new string[0];
         }
@@ -96,6 +105,38 @@ namespace Valnelix.Tests.Core
             PWCore.StartThreads();
             Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
             PWCore.StopThreads();
+        }
+
+        [Fact]
+        public void LogOfTheModuleIsRetrievedAndStored()
+        {
+            PWCore.OpenAllNetworks();
+            PWAppliance appl = ApplianceOnTheNC(PWCore.OpenNetworks[0]);
+            PWModule nc = appl.Module;
+            // The info gives the protocol and the current log address (the first one), the power
+            // its calibration.
+            Assert.True(PWCore.QueryInfoWait(nc.Network.MC, 3, 1));
+            Assert.True(PWCore.QueryInfoWait(nc, 3, 1));
+            Assert.Equal(0, nc.LogAddress);
+            PWCore.QueryPowerInfo(nc, 3000);
+            Assert.Equal(101, nc.PowerUsage);
+
+            PWCore.StartThreads();
+            try
+            {
+                Assert.NotNull(WaitForFrame("0048" + NcMac));
+                int rows = 0;
+                for (int i = 0; i < 50 && rows == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    rows = Convert.ToInt32(PWDBObject.FetchRow("SELECT COUNT(*) AS [n] FROM [Module_Data_Buffer] WHERE [ModuleID]=" + nc.Id)["n"]);
+                }
+                Assert.True(rows > 0);
+            }
+            finally
+            {
+                PWCore.StopThreads();
+            }
         }
 
         [Fact]
