@@ -194,11 +194,17 @@ namespace Valnelix.Core
                 PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
                 if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
-                lock (_openNetworks)
-                {
-                    if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
-                }
+                AddOpenNetwork(netw);
                 if (!F_MultipleNetworks) break;
+            }
+        }
+
+        /// <summary>A network that a thread opened (CheckNetworkThread) joins the open networks.</summary>
+        internal static void AddOpenNetwork(PWNetwork netw)
+        {
+            lock (_openNetworks)
+            {
+                if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
             }
         }
 
@@ -331,18 +337,21 @@ namespace Valnelix.Core
             PWNRInterface nr = iomod == null ? null : iomod.Specialized as PWNRInterface;
             if (nr == null) return false;
             IOActivity(1);
-            nr.SendSetRelayPositionRequest(mod, SwitchResult, PWRequestPriority.High, !on);
+            SwitchCommand cmd = new SwitchCommand(mod, on);
+            cmd.PostTimeHandler = SwitchResult;
+            cmd.ApiHandle = nr.SendSetRelayPositionRequest(cmd, ApiCommand.ApiResultHandler, cmd.Priority, !on);
             return true;
         }
 
-        private static void SwitchResult(object sender, ulong handle, PWCommandResultEventArgs e)
+        private static void SwitchResult(ApiCommand cmd)
         {
+            if (!cmd.IsFinished) return;
             IOActivity(-1);
-            PWModule mod = e.Tag as PWModule;
-            if (mod != null && e.CommandState == PWCommandState.Finished)
+            if (cmd.IsSuccess)
             {
-                mod.Refresh();
-                OnModuleUpdate(mod);
+                cmd.Module.RelayClosed = ((SwitchCommand)cmd).SwitchOn;
+                PWIO.UpdateModule(cmd.Module, DateTime.Now);
+                OnModuleUpdate(cmd.Module);
             }
         }
         #endregion

@@ -111,7 +111,9 @@ namespace Valnelix.Core
                 _allowJoin.TryGetValue(e.Network.MacId, out allow);
             }
             PWModule mod = GetModule(e.MacId);
-            e.AllowNodeToJoin = allow || (mod.Id > 0 && !mod.IsDeleted);
+            PWNetwork netw = GetNetwork(e.Network);
+            e.AllowNodeToJoin = allow && (netw.Id == 0 || !Threads.AcceptModulesThread.IsThreadRunning(netw) || Threads.AcceptModulesThread.IsAllowed(netw, mod.MACAddress))
+                || (mod.Id > 0 && !mod.IsDeleted);
         }
 
         /// <summary>A module joined: it is stored as a module of the network.</summary>

@@ -32,6 +32,24 @@ namespace Valnelix.Core.Threads {
 			return null;
 		}
 
+		/// <summary>True while a thread of the type serves any network.</summary>
+		public static bool IsAnyRunning(Type type) {
+			lock (_threads) {
+				Dictionary<int, NetworkThreadClass> l;
+				if (_threads.TryGetValue(type, out l)) {
+					foreach (NetworkThreadClass thread in l.Values) {
+						if (thread.IsAlive) {
+							return true;
+						}
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>When the thread started.</summary>
+		protected DateTime _started = DateTime.Now;
+
 		public static void StopThread(Type type, PWNetwork netw) {
 			PWThread thread = GetThread(type, netw);
 			if (thread != null) {

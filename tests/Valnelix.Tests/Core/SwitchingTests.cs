@@ -155,6 +155,9 @@ namespace Valnelix.Tests.Core
 
             Assert.True(PWCore.SwitchAppliance(appl, false));
             Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
+            // The module's relay follows the reply.
+            for (int i = 0; i < 50 && appl.Module.RelayClosed; i++) Thread.Sleep(100);
+            Assert.False(appl.Module.RelayClosed);
             Assert.True(PWCore.SwitchAppliance(appl, true));
             Assert.NotNull(WaitForFrame("0017" + NcMac + "01"));
 
