@@ -16,7 +16,7 @@ namespace Valnelix.Core.Commands
     /// </summary>
     internal class ApiCommand
     {
-        internal enum APICOMMAND { SET_RELAY, OTA_VALIDATE, OTA_PREPARE, OTA_SEND, OTA_ACTIVATE, RESET, LOG_DATA, PING, MODULE_INFO, CLOCK, STACK_STATUS, NETWORK_INFO, PROTOCOL, POWER_INFO, NODE_TABLE }
+        internal enum APICOMMAND { SET_RELAY, OTA_VALIDATE, OTA_PREPARE, OTA_SEND, OTA_ACTIVATE, RESET, LOG_DATA, PING, MODULE_INFO, CLOCK, STACK_STATUS, NETWORK_INFO, PROTOCOL, POWER_INFO, NODE_TABLE, OWNERSHIP }
 
         internal delegate void ApiCommandHandler(ApiCommand cmd);
 
