@@ -93,6 +93,30 @@ namespace Valnelix.Tests.Core
             Assert.Contains("GET /sub/page", File.ReadAllText(_folder.File("access.log")));
         }
 
+        private byte[] GetBytes(string path)
+        {
+            using (WebClient wc = new WebClient())
+            {
+                return wc.DownloadData(string.Format("http://127.0.0.1:{0}/{1}", _port, path));
+            }
+        }
+
+        [Fact]
+        public void ServesIconsAndGraphs()
+        {
+            PWAppliance appl = PWAppliance.Get(0);
+            appl.Name = "Fridge";
+            appl.Store();
+            Start();
+
+            byte[] icon = GetBytes("pwimg/16/appliance");
+            Assert.Equal(0x89, icon[0]);
+            Assert.Equal((byte)'P', icon[1]);
+            byte[] graph = GetBytes("pwgraph/?view=u&interval=d&days=-7&width=300&height=200&appids=" + appl.Id);
+            Assert.Equal(0x89, graph[0]);
+            Assert.Equal((byte)'P', graph[1]);
+        }
+
         [Fact]
         public void ConfigurationChangesNeedTheLicence()
         {
