@@ -30,6 +30,14 @@ namespace Valnelix.Tests.IO
         /// </summary>
         public Func<string, string, ushort, IEnumerable<string>> Answer = (code, data, handle) => new string[0];
 
+        /// <summary>
+        /// Called after the answers to a frame, with its code and the connection, for a device
+        /// that goes on in raw bytes (firmware transfer).
+        /// </summary>
+        public Action<string, NetworkStream> Raw;
+
+        private NetworkStream _lastStream;
+
         public LoopbackStick()
         {
             _listener = new TcpListener(IPAddress.Loopback, 0);
@@ -80,6 +88,7 @@ namespace Valnelix.Tests.IO
         private void ReadLoop(TcpClient client)
         {
             NetworkStream stream = client.GetStream();
+            _lastStream = stream;
             StringBuilder buffer = new StringBuilder();
             byte[] bytes = new byte[1024];
             try
@@ -105,12 +114,23 @@ namespace Valnelix.Tests.IO
                             stream.Write(reply, 0, reply.Length);
                             Thread.Sleep(5);
                         }
+                        if (Raw != null)
+                            Raw(body.Substring(0, 4), stream);
                     }
                 }
             }
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Sends an unsolicited frame on the latest connection.
+        /// </summary>
+        public void Send(string frame)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(frame);
+            _lastStream.Write(bytes, 0, bytes.Length);
         }
 
         public void Dispose()

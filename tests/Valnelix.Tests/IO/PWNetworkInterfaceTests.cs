@@ -63,8 +63,17 @@ namespace Valnelix.Tests.IO
                 case "0048":
                     string record = "180C0100" + "0000012C";
                     return new[] { ack, LoopbackStick.Frame("0049", handle, data + record + record + record + record) };
+                case "003E":
+                    // 12:34:05 on day 2 of the week, schedule CRC ABCD.
+                    return new[] { ack, LoopbackStick.Frame("003F", handle, data + "0C220502" + "00" + "ABCD") };
+                case "0018":
+                    return new[] { ack, LoopbackStick.Frame("0019", handle, data + "000D6F0000000003" + "00" + "02"), LoopbackStick.Frame("0019", handle, data + "000D6F0000000004" + "01" + "02") };
+                case "004A":
+                    return new[] { ack, LoopbackStick.Frame("004C", handle, data + Firmware) };
+                case "000B":
+                    return new[] { ack, LoopbackStick.Ack(handle, "00C5") };
             }
-            return new string[0];
+            return new[] { ack };
         }
 
         private void Open()
@@ -234,6 +243,111 @@ namespace Valnelix.Tests.IO
             Assert.Equal(PWModuleType.NC, modules[0].ModuleType);
             Assert.Equal(PWModuleType.NR, modules[1].ModuleType);
             Assert.IsType<PWNRInterface>(modules[2].Specialized);
+        }
+
+        [Fact]
+        public void ClockIsReadInTheLayoutOfTheModulesVersion()
+        {
+            Open();
+            PWModuleInterface nc = _net.NCModule;
+            Assert.Equal(PWCommandState.Success, Run(h => nc.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+
+            PWCommandResultEventArgs e = Run(h => ((PWNRInterface)nc.Specialized).SendGetClockInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWClockInfoResult clock = (PWClockInfoResult)e.CommandResult;
+            Assert.Equal(new TimeSpan(12, 34, 5), clock.ClockInfo.Value.TimeOfDay);
+            Assert.Equal(0xABCD, clock.ScheduleCRC);
+        }
+
+        [Fact]
+        public void NodeTableIsReadInParts()
+        {
+            Open();
+
+            PWCommandResultEventArgs e = Run(h => ((PWNCInterface)_net.NCModule.Specialized).SendPopulateModulesRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWPopulateCommandResult table = (PWPopulateCommandResult)e.CommandResult;
+            Assert.Equal(new ulong[] { 0x000D6F0000000003, 0x000D6F0000000004 }, table.ModuleTable.Values);
+            Assert.Equal(2, e.PartCount);
+        }
+
+        [Fact]
+        public void JoinRequestIsAnsweredAndTheModuleAdded()
+        {
+            Open();
+            ulong asked = 0;
+            _net.RequestJoinPermission += (sender, e) => { asked = e.MacId; e.AllowNodeToJoin = true; };
+
+            _stick.Send(LoopbackStick.Frame("0006", 0x0100, "000D6F0000000009"));
+
+            for (int i = 0; i < 100 && _stick.Frames.Count < 2; i++)
+                Thread.Sleep(50);
+            Assert.Equal(Framed("0007" + "01" + "000D6F0000000009"), _stick.Frames[1]);
+            Assert.Equal(0x000D6F0000000009ul, asked);
+            Assert.NotNull(_net.GetModuleByMacId(0x000D6F0000000009));
+        }
+
+        [Fact]
+        public void FirmwareImageIsSentByXmodemAndValidated()
+        {
+            Open();
+            byte[] image = new byte[300];
+            for (int i = 0; i < image.Length; i++)
+                image[i] = (byte)(i * 7);
+            System.IO.MemoryStream received = new System.IO.MemoryStream();
+            _stick.Raw = (code, stream) =>
+            {
+                if (code != "000B")
+                    return;
+                Thread.Sleep(200);
+                stream.WriteByte(0x15);
+                while (true)
+                {
+                    int first = stream.ReadByte();
+                    if (first == 0x04)
+                    {
+                        stream.WriteByte(0x06);
+                        return;
+                    }
+                    byte[] block = new byte[132];
+                    block[0] = (byte)first;
+                    for (int got = 1; got < 132; )
+                        got += stream.Read(block, got, 132 - got);
+                    byte sum = 0;
+                    for (int i = 3; i < 131; i++)
+                        sum += block[i];
+                    Assert.Equal(0xFF, block[1] + block[2]);
+                    Assert.Equal(sum, block[131]);
+                    received.Write(block, 3, 128);
+                    Thread.Sleep(20);
+                    stream.WriteByte(0x06);
+                }
+            };
+
+            PWCommandState state = PWCommandState.Unsent;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SendEswImagePrepareRequest(null, (sender, handle, e) =>
+                {
+                    if (e.CommandState == PWCommandState.Sent || e.CommandState == PWCommandState.Error || e.CommandState == PWCommandState.Timeout)
+                    {
+                        state = e.CommandState;
+                        done.Set();
+                    }
+                }, PWRequestPriority.Normal, new System.IO.MemoryStream(image));
+                Assert.True(done.WaitOne(20000));
+            }
+
+            Assert.Equal(PWCommandState.Sent, state);
+            Assert.Equal(Framed("000B" + McMac), _stick.Frames[1]);
+            Assert.Equal(384, received.Length);
+            Assert.Equal(image, new ArraySegment<byte>(received.ToArray(), 0, 300));
+
+            PWCommandResultEventArgs v = Run(h => _net.SendEswImageValidationRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Success, v.CommandState);
+            Assert.Equal(new DateTime(2013, 6, 1, 0, 0, 0, DateTimeKind.Utc), _net.ResidingImageTimestamp);
         }
 
         [Fact]
