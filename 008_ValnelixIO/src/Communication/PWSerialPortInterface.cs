@@ -58,6 +58,13 @@ namespace Valnelix.IO.Communication
                     _port.ErrorReceived += _port_ErrorReceived;
                     _port.DataReceived += _port_DataReceived;
                     _port.Open();
+                    // Mono never raises DataReceived, so there the port is read by a thread.
+                    if (Type.GetType("Mono.Runtime") != null)
+                    {
+                        System.Threading.Thread reader = new System.Threading.Thread(ReadPort);
+                        reader.IsBackground = true;
+                        reader.Start(_port);
+                    }
                     return (true);
                 }
                 else
@@ -79,6 +86,24 @@ namespace Valnelix.IO.Communication
             try
             {
                 ReceivedRawData(_port.ReadExisting());
+            }
+            catch
+            {
+            }
+        }
+
+        void ReadPort(object pvPort)
+        {
+            SerialPort port = (SerialPort)pvPort;
+            try
+            {
+                while (port.IsOpen)
+                {
+                    if (port.BytesToRead > 0)
+                        ReceivedRawData(port.ReadExisting());
+                    else
+                        System.Threading.Thread.Sleep(10);
+                }
             }
             catch
             {
