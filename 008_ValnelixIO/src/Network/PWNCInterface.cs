@@ -22,6 +22,15 @@ namespace Valnelix.IO.Network
         /// <summary>
         /// Reads the node table; the result is a PWPopulateCommandResult.
         /// </summary>
+        /// <summary>
+        /// Lets new modules join the network, or stops letting them; a module that asks to join
+        /// then raises RequestJoinPermission on the network.
+        /// </summary>
+        public ulong SendAllowModulesToJoinRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, bool allow)
+        {
+            return Send<IAllowJoinRequest>(tag, resultHandler, priority, allow);
+        }
+
         public ulong SendPopulateModulesRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority)
         {
             return Send<IPopulateModulesRequest>(tag, resultHandler, priority);

@@ -50,7 +50,7 @@ namespace Valnelix.Tests.IO
                 case "0023":
                     // year 24, December, minute 256, log address 0x44000, relay on, 50 Hz,
                     // part number, firmware, type NC.
-                    string type = data.Substring(0, 16) == NcMac ? "01" : "02";
+                    string type = data.Substring(0, 16) == NcMac ? "01" : data.EndsWith("5") ? "04" : "02";
                     return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
@@ -70,6 +70,8 @@ namespace Valnelix.Tests.IO
                     return new[] { ack, LoopbackStick.Frame("0019", handle, data + "000D6F0000000003" + "00" + "02"), LoopbackStick.Frame("0019", handle, data + "000D6F0000000004" + "01" + "02") };
                 case "004A":
                     return new[] { ack, LoopbackStick.Frame("004C", handle, data + Firmware) };
+                case "0101":
+                    return new[] { ack, LoopbackStick.Ack(handle, "00C8") };
                 case "000B":
                     return new[] { ack, LoopbackStick.Ack(handle, "00C5") };
             }
@@ -348,6 +350,41 @@ namespace Valnelix.Tests.IO
             PWCommandResultEventArgs v = Run(h => _net.SendEswImageValidationRequest(null, h, PWRequestPriority.Normal));
             Assert.Equal(PWCommandState.Success, v.CommandState);
             Assert.Equal(new DateTime(2013, 6, 1, 0, 0, 0, DateTimeKind.Utc), _net.ResidingImageTimestamp);
+        }
+
+        [Fact]
+        public void ScanParametersAreSetAndConfirmed()
+        {
+            Open();
+            PWModuleInterface scan = _net.AddModuleByMacId(0x000D6F0000000005);
+            Assert.Equal(PWCommandState.Success, Run(h => scan.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+
+            PWCommandResultEventArgs e = Run(h => ((PWScanInterface)scan.Specialized).SendSetScanParametersRequest(null, h, PWRequestPriority.Normal,
+                Valnelix.IO.DataTypes.Scan.PWScanSensitivityMode.High, Valnelix.IO.DataTypes.Scan.PWScanDaylightOverride.On, 5));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            Assert.Equal(Framed("0101" + "000D6F0000000005" + "14" + "01" + "05"), _stick.Frames[2]);
+        }
+
+        [Fact]
+        public void SenseReportReachesTheSenseModule()
+        {
+            Open();
+            Valnelix.IO.DataTypes.EventArguments.PWSenseReportEventArgs report = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SenseReport += (sender, e) => { report = e; done.Set(); };
+
+                // raw humidity 0x8000 (56.5 %), raw temperature 0x6000 (about 19 degrees)
+                _stick.Send(LoopbackStick.Frame("0105", 0x0200, "000D6F0000000006" + "8000" + "6000"));
+
+                Assert.True(done.WaitOne(5000));
+            }
+            Assert.Equal(0x000D6F0000000006ul, report.Result.MacId);
+            Assert.Equal(56.5, report.Result.Humidity, 3);
+            Assert.Equal(-46.85 + 175.72 * 0.375, report.Result.Temperature, 3);
+            Assert.Equal(PWModuleType.SEDSense, _net.GetModuleByMacId(0x000D6F0000000006).ModuleType);
+            Assert.Same(report.Sense, _net.GetModuleByMacId(0x000D6F0000000006).Specialized);
         }
 
         [Fact]
