@@ -388,6 +388,42 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void GroupRelaysAreSwitchedByBroadcast()
+        {
+            Open();
+
+            PWCommandResultEventArgs e = Run(h => _net.SendSetBroadcastGroupRelayPositionRequest(null, h, PWRequestPriority.Normal, 0x000D6F00000000AA, true, PWPortMask.Port1 | PWPortMask.Port3));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            // group mac, then per port its number and 00 for open
+            Assert.Equal(Framed("0047" + "000D6F00000000AA" + "0100" + "0300"), _stick.Frames[1]);
+        }
+
+        [Fact]
+        public void AwakeSleepingModuleIsAnnounced()
+        {
+            Open();
+            Valnelix.IO.DataTypes.EventArguments.PWAnnounceAwakeEventArgs awake = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                EventHandler<Valnelix.IO.DataTypes.EventArguments.PWAnnounceAwakeEventArgs> handler = (sender, e) => { awake = e; done.Set(); };
+                PWNetworks.Instance.AnnounceAwake += handler;
+                try
+                {
+                    _stick.Send(LoopbackStick.Frame("004F", 0x0300, "000D6F0000000007" + "05"));
+                    Assert.True(done.WaitOne(5000));
+                }
+                finally
+                {
+                    PWNetworks.Instance.AnnounceAwake -= handler;
+                }
+            }
+            Assert.Equal(PWWakeupReason.Button, awake.Reason);
+            Assert.Equal(0x000D6F0000000007ul, awake.Module.Module.MacId);
+            Assert.Equal(PWModuleType.SEDUnknown, awake.Module.Module.ModuleType);
+        }
+
+        [Fact]
         public void ReopenedPortReceivesAgain()
         {
             Open();
