@@ -70,15 +70,15 @@ namespace StickStandIn
 
 		private static readonly Dictionary<string, ushort> Acks = new Dictionary<string, ushort>
 		{
-			{ "HN_OK", 0 },
-			{ "HN_EMBER_STACK_ERROR", 1 },
-			{ "HN_COMMAND_INVALID", 2 },
-			{ "HN_COMMAND_NOT_ALLOWED", 3 },
-			{ "HN_PUBLIC_NETWORK_INFO_COMPLETE", 4 },
-			{ "HN_FLASH_ERASED", 5 },
-			{ "HN_ACKREQUESTSELFREMOVALFROMNETWORK", 6 },
-			{ "HN_ACKSETSCANPARAMS_ACK", 7 },
-			{ "HN_ACKSETSCANPARAMS_NACK", 8 },
+			{ "HN_OK", 0x00C1 },
+			{ "HN_EMBER_STACK_ERROR", 0x00C2 },
+			{ "HN_COMMAND_NOT_ALLOWED", 0x00C3 },
+			{ "HN_COMMAND_INVALID", 0x00C4 },
+			{ "HN_FLASH_ERASED", 0x00C5 },
+			{ "HN_PUBLIC_NETWORK_INFO_COMPLETE", 0x00C6 },
+			{ "HN_ACKREQUESTSELFREMOVALFROMNETWORK", 0x00C7 },
+			{ "HN_ACKSETSCANPARAMS_ACK", 0x00C8 },
+			{ "HN_ACKSETSCANPARAMS_NACK", 0x00C9 },
 		};
 
 		/// <summary>The ack of a node (version 2.5 layout: MAC and code).</summary>
@@ -95,6 +95,18 @@ namespace StickStandIn
 
 		public static ushort Ack(string name) { return Acks[name]; }
 
-		public static byte ModuleType(Kind kind) { return (byte)kind; }
+		/// <summary>The module type byte, as the IO stack's PWModuleType numbers it.</summary>
+		public static byte ModuleType(Kind kind)
+		{
+			switch (kind)
+			{
+				case Kind.Stick: return 0;
+				case Kind.CirclePlus: return 1;
+				case Kind.Circle: return 2;
+				case Kind.Switch: return 3;
+				case Kind.Scan: return 4;
+				default: return 5;
+			}
+		}
 	}
 }

@@ -26,13 +26,13 @@ namespace StickStandIn
 		public Stick()
 		{
 			DateTime fw = new DateTime(2011, 6, 27, 8, 52, 18, DateTimeKind.Utc);
-			Mc = Add(new Module(0x000D6F0000A1B2C0, Kind.Stick, fw, "9000001101"));
-			Nc = Add(new Module(0x000D6F0000A1B2C1, Kind.CirclePlus, fw, "9000001102") { Load = 24.0 });
-			Add(new Module(0x000D6F0000A1B2C2, Kind.Circle, fw, "9000001103") { Load = 61.5 });
-			Add(new Module(0x000D6F0000A1B2C3, Kind.Circle, fw, "9000001103") { Load = 3.2, RelayClosed = false });
-			Add(new Module(0x000D6F0000A1B2C4, Kind.Switch, fw, "9000001104") { WakeInterval = 10 });
-			Add(new Module(0x000D6F0000A1B2C5, Kind.Sense, fw, "9000001105") { WakeInterval = 12 });
-			Add(new Module(0x000D6F0000A1B2C6, Kind.Scan, fw, "9000001106") { WakeInterval = 14 });
+			Mc = Add(new Module(0x0012A1000000B200, Kind.Stick, fw, "9000001101"));
+			Nc = Add(new Module(0x0012A1000000B201, Kind.CirclePlus, fw, "9000001102") { Load = 24.0 });
+			Add(new Module(0x0012A1000000B202, Kind.Circle, fw, "9000001103") { Load = 61.5 });
+			Add(new Module(0x0012A1000000B203, Kind.Circle, fw, "9000001103") { Load = 3.2, RelayClosed = false });
+			Add(new Module(0x0012A1000000B204, Kind.Switch, fw, "9000001104") { WakeInterval = 4 });
+			Add(new Module(0x0012A1000000B205, Kind.Sense, fw, "9000001105") { WakeInterval = 5 });
+			Add(new Module(0x0012A1000000B206, Kind.Scan, fw, "9000001106") { WakeInterval = 6 });
 			int n = 0;
 			foreach (Module m in Modules.Values)
 			{
