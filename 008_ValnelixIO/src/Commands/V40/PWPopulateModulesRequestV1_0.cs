@@ -46,6 +46,7 @@ namespace Valnelix.IO.Commands.V40
                 _partCount = pvReply.Count;
                 PartIndex = pvReply.Index;
                 _result.ModuleTable[pvReply.Index] = pvReply.MacId;
+                RequestProtocol.NetworkInterface.AddModuleByMacId(pvReply.MacId);
                 RequestProtocol.ResetTimeToWait(SendTimeout);
             }
             if (_result.ModuleTable.Count >= pvReply.Count)
