@@ -1,73 +1,28 @@
-// Stand-in for the USB stick: the command codes, ack codes and module type numbers of the IO stack (008).
+// Stand-in for the USB stick: the IO stack's command code table (008 Protocol_overview), ack codes and module type numbers.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 
 namespace StickStandIn
 {
 	/// <summary>
-	/// Gives each of the IO stack's command interfaces its code. The codes written in the IO stack's own
-	/// request and reply classes are taken as they are there.
+	/// Reads the IO stack's own code table (embedded at build time from 008_ValnelixIO/src/Properties):
+	/// "C;code;interface;from command group version;implementation" and
+	/// "F;module type;firmware timestamp;base version;command group version".
 	/// </summary>
 	internal static class Codes
 	{
-		private static readonly Dictionary<string, string> Requests = new Dictionary<string, string>
+		private class Row
 		{
-			{ "IPublicNetworkInfoRequest", "0001" },
-			{ "IJoinPermisionReply", "0007" },
-			{ "IESWPrepareRequest", "000B" },
-			{ "IBroadcastGroupSwitchRequest", "0047" },
-			{ "ISelfRemovalRequest", "0051" },
-			{ "IGetFeatureSetRequest", "005F" },
-			{ "ISetScanParametersRequest", "0101" },
-			{ "IStackStatusRequest", "8000" },
-			{ "INCOwnershipRequest", "8001" },
-			{ "IModuleInfoRequest", "8002" },
-			{ "IPingRequest", "8003" },
-			{ "ICalibrationRequest", "8004" },
-			{ "IPowerMeterInfoRequest", "8005" },
-			{ "IGetClockRequest", "8006" },
-			{ "IGetRTCClockRequest", "8007" },
-			{ "ISetRelayRequest", "8008" },
-			{ "IReadFlashRequest", "8009" },
-			{ "IPopulateModulesRequest", "800A" },
-			{ "ISetYearMonthAndFlashAddressRequest", "800B" },
-			{ "ISetSleepBehaviourRequest", "800C" },
-			{ "IResetRequest", "800D" },
-			{ "IAllowModulesToJoinRequest", "800E" },
-			{ "IRemoveNodeRequest", "800F" },
-			{ "ISetHandlesOnRequest", "8010" },
-			{ "ISetHandlesOffRequest", "8011" },
-			{ "IESWValidateRequest", "8012" },
-			{ "IESWSendRequest", "8013" },
-			{ "IESWActivateRequest", "8014" },
-		};
+			public string Code, Interface, Implementation;
+			public Version From;
+		}
 
-		private static readonly Dictionary<string, string> Replies = new Dictionary<string, string>
-		{
-			{ "IAckReply", "9000" },
-			{ "IStackStatusReply", "9001" },
-			{ "IPublicNetworkInfoReply", "9002" },
-			{ "INCOwnershipReply", "9003" },
-			{ "IModuleInfoReply", "9004" },
-			{ "IGetFeatureSetReply", "9005" },
-			{ "IPingReply", "9006" },
-			{ "ICalibrationReply", "9007" },
-			{ "IPowerMeterInfoReply", "9008" },
-			{ "IGetClockReply", "9009" },
-			{ "IGetRTCClockReply", "900A" },
-			{ "ISetRelayReply", "900B" },
-			{ "IReadFlashReply", "900C" },
-			{ "IPopulateModulesReply", "900D" },
-			{ "IRemoveNodeReply", "900E" },
-			{ "IESWValidateReply", "900F" },
-			{ "IESWSendReply", "9010" },
-			{ "IAnnounceAwakeRequest", "9011" },
-			{ "IJoinPermissionRequest", "9012" },
-			{ "IModuleJoinedRequest", "9013" },
-			{ "ISenseReportRequest", "9014" },
-			{ "IBroadcastGroupSwitchReply", "9015" },
-		};
+		private static readonly List<Row> Rows = new List<Row>();
+		private static readonly Dictionary<string, SortedDictionary<DateTime, Version[]>> Firmwares = new Dictionary<string, SortedDictionary<DateTime, Version[]>>();
 
+		/// <summary>The values of the IO stack's AckCode enum.</summary>
 		private static readonly Dictionary<string, ushort> Acks = new Dictionary<string, ushort>
 		{
 			{ "HN_OK", 0x00C1 },
@@ -81,22 +36,87 @@ namespace StickStandIn
 			{ "HN_ACKSETSCANPARAMS_NACK", 0x00C9 },
 		};
 
-		/// <summary>The ack of a node (version 2.5 layout: MAC and code).</summary>
-		public const string NodeAck = "0100";
-
-		public static string RequestName(string code)
+		static Codes()
 		{
-			foreach (KeyValuePair<string, string> p in Requests)
-				if (p.Value == code) return p.Key;
-			return null;
+			using (Stream s = typeof(Codes).Assembly.GetManifestResourceStream("Protocol_overview"))
+			using (var reader = new StreamReader(s))
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+				{
+					string[] f = line.Trim().Split(';');
+					if (f.Length != 5) continue;
+					if (f[0] == "C")
+						Rows.Add(new Row { Code = f[1], Interface = f[2], From = new Version(f[3]), Implementation = f[4] });
+					else if (f[0] == "F")
+					{
+						if (!Firmwares.ContainsKey(f[1])) Firmwares[f[1]] = new SortedDictionary<DateTime, Version[]>();
+						DateTime stamp = DateTime.SpecifyKind(DateTime.ParseExact(f[2], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), DateTimeKind.Utc);
+						Firmwares[f[1]][stamp] = new[] { new Version(f[3]), new Version(f[4]) };
+					}
+				}
+			}
 		}
 
-		public static string Reply(string name) { return Replies[name]; }
+		/// <summary>The interfaces the code stands for (a request from the host).</summary>
+		public static IEnumerable<string> Names(string code)
+		{
+			foreach (Row r in Rows)
+				if (r.Code == code) yield return r.Interface;
+		}
+
+		/// <summary>The row for an interface that a module of the given command group version uses: the highest at or below it, else the oldest.</summary>
+		private static Row Find(string iface, Version version)
+		{
+			Row best = null, oldest = null;
+			foreach (Row r in Rows)
+			{
+				if (r.Interface != iface) continue;
+				if (oldest == null || r.From < oldest.From) oldest = r;
+				if (r.From <= version && (best == null || r.From > best.From)) best = r;
+			}
+			if (best == null && oldest == null) throw new KeyNotFoundException(iface);
+			return best ?? oldest;
+		}
+
+		public static string Code(string iface, Version version) { return Find(iface, version).Code; }
+
+		public static string Implementation(string iface, Version version) { return Find(iface, version).Implementation; }
 
 		public static ushort Ack(string name) { return Acks[name]; }
 
-		/// <summary>The module type byte, as the IO stack's PWModuleType numbers it.</summary>
-		public static byte ModuleType(Kind kind)
+		/// <summary>The newest firmware the table lists for a module type.</summary>
+		public static DateTime NewestFirmware(Kind kind)
+		{
+			DateTime newest = DateTime.MinValue;
+			foreach (DateTime d in Firmwares[TypeName(kind)].Keys) newest = d;
+			return newest;
+		}
+
+		/// <summary>Base and command group version of a firmware: those of the last listed timestamp at or before it.</summary>
+		public static Version[] Versions(Kind kind, DateTime firmware)
+		{
+			Version[] found = null;
+			foreach (KeyValuePair<DateTime, Version[]> p in Firmwares[TypeName(kind)])
+				if (p.Key <= firmware || found == null) found = p.Value;
+			return found;
+		}
+
+		/// <summary>The module type, as the IO stack's PWModuleType names and numbers it.</summary>
+		public static string TypeName(Kind kind)
+		{
+			switch (kind)
+			{
+				case Kind.Stick: return "MC";
+				case Kind.CirclePlus: return "NC";
+				case Kind.Circle: return "NR";
+				case Kind.Switch: return "SEDSwitch";
+				case Kind.Scan: return "SEDScan";
+				default: return "SEDSense";
+			}
+		}
+
+		public static byte TypeNumber(Kind kind)
 		{
 			switch (kind)
 			{

@@ -35,7 +35,6 @@ namespace StickStandIn
 		public byte ResetDelay;
 		public byte ScanSensitivity, ScanDaylightOverride, ScanSwitchDelay;
 		public DateTime ResidingImage;
-		public int LogInterval = 60;
 
 		/// <summary>Written log records, 16 hex chars each; record n sits at LogStart + 8n.</summary>
 		public readonly List<string> Records = new List<string>();
@@ -44,13 +43,17 @@ namespace StickStandIn
 		private DateTime _lastTick, _hourStart;
 		private readonly object _lock = new object();
 
-		public Module(ulong mac, Kind kind, DateTime firmware, string partNo)
+		public Module(ulong mac, Kind kind, string partNo)
 		{
 			Mac = mac;
 			Kind = kind;
-			Firmware = firmware;
+			// A build a little after the newest firmware the code table lists for the type.
+			Firmware = Codes.NewestFirmware(kind).AddDays(20 + (int)(mac & 0xF)).AddSeconds(mac & 0xFFF);
 			PartNo = partNo;
 		}
+
+		/// <summary>The command group version the firmware speaks.</summary>
+		public Version CommandVersion { get { return Codes.Versions(Kind, Firmware)[1]; } }
 
 		public bool IsSed { get { return Kind == Kind.Switch || Kind == Kind.Sense || Kind == Kind.Scan; } }
 		public bool HasRelay { get { return Kind == Kind.Circle || Kind == Kind.CirclePlus; } }
@@ -73,7 +76,7 @@ namespace StickStandIn
 			{
 				// Usage follows the time of day: more in the evening than at night.
 				double pulses = HasRelay ? Load * 3600 * (1 + 0.5 * Math.Sin((hour.Hour - 12) * Math.PI / 12)) : 0;
-				AddRecord(hour, (uint)pulses, 0);
+				AddRecord(hour, (uint)pulses);
 			}
 			_hourStart = hour;
 			_lastTick = now;
@@ -88,7 +91,7 @@ namespace StickStandIn
 			{
 				DateTime end = _hourStart.AddHours(1);
 				Count(end);
-				AddRecord(_hourStart, (uint)_hourPulses, 0);
+				AddRecord(_hourStart, (uint)_hourPulses);
 				_hourPulses = 0;
 				_hourStart = end;
 			}
@@ -104,7 +107,7 @@ namespace StickStandIn
 		}
 
 		/// <summary>One record: Circle and Scan as year, month, minutes and content; Sense as absolute hour and content.</summary>
-		private void AddRecord(DateTime at, uint content, int extra)
+		private void AddRecord(DateTime at, uint content)
 		{
 			DateTime t = at + ClockOffset;
 			if (Kind == Kind.Sense)
@@ -119,7 +122,7 @@ namespace StickStandIn
 			lock (_lock)
 			{
 				Advance();
-				AddRecord(DateTime.UtcNow, content, 0);
+				AddRecord(DateTime.UtcNow, content);
 			}
 		}
 
@@ -137,16 +140,14 @@ namespace StickStandIn
 			}
 		}
 
-		/// <summary>Sets the clock to the given year, month and minutes and moves the log write position to the address.</summary>
-		public void SetClockAndLogAddress(DateTime clock, uint address)
+		/// <summary>Sets the clock; a log reset erases the log, which starts again at its first address.</summary>
+		public void SetClock(DateTime clock, bool resetLog)
 		{
 			lock (_lock)
 			{
 				Advance();
 				ClockOffset = clock - DateTime.UtcNow;
-				int count = (int)((address - LogStart) / 32) * 4;
-				if (count < Records.Count) Records.RemoveRange(count, Records.Count - count);
-				while (Records.Count < count) Records.Add(new string('F', 16));
+				if (resetLog) Records.Clear();
 			}
 		}
 
@@ -178,6 +179,12 @@ namespace StickStandIn
 		public ushort RawTemperature
 		{
 			get { double c = 20 + 3 * Math.Sin(Clock.TimeOfDay.TotalHours * Math.PI / 12); return (ushort)((c + 46.85) * 65536 / 175.72); }
+		}
+
+		/// <summary>Scan light level: daylight from 6 to 18 h of the module's clock.</summary>
+		public ushort LightLevel
+		{
+			get { double h = Clock.TimeOfDay.TotalHours; return (ushort)(h < 6 || h > 18 ? 20 : 20 + 900 * Math.Sin((h - 6) * Math.PI / 12)); }
 		}
 
 		public ushort RawHumidity

@@ -70,7 +70,7 @@ namespace StickStandIn
 				buffer.Remove(0, end + Wire.Trailer.Length);
 				if (body.Length < 8) continue;
 				string code = body.Substring(0, 4), data = body.Substring(4, body.Length - 8), crc = body.Substring(body.Length - 4);
-				ushort handle = ++_handle;
+				ushort handle = NextHandle();
 				Log("<- " + code + " " + data);
 				if (crc != Wire.Crc16(code + data))
 				{
@@ -98,27 +98,35 @@ namespace StickStandIn
 			}
 		}
 
-		/// <summary>The stick's ack of a request.</summary>
+		/// <summary>The stick's ack of a request (code 0000: the ack code).</summary>
 		public void Ack(ushort handle, string ack)
 		{
-			Send(Wire.Frame(Codes.Reply("IAckReply"), handle, Wire.H16(Codes.Ack(ack))));
+			Send(Wire.Frame(Codes.Code("IAckReply", new Version(1, 0)), handle, Wire.H16(Codes.Ack(ack))));
 		}
 
-		/// <summary>A node's ack: the node's MAC and the code.</summary>
-		public void NodeAck(ushort handle, ulong mac, string ack)
+		/// <summary>A node's own ack, in the layout of the ack its firmware speaks.</summary>
+		public void NodeAck(Module m, ushort handle, string ack)
 		{
-			Send(Wire.Frame(Codes.NodeAck, handle, Wire.H64(mac) + Wire.H16(Codes.Ack(ack))));
+			string code = Codes.Code("IAckReply", m.CommandVersion);
+			bool macFirst = Codes.Implementation("IAckReply", m.CommandVersion) == "PWAckReplyV2_5";
+			Send(Wire.Frame(code, handle, macFirst ? Wire.H64(m.Mac) + Wire.H16(Codes.Ack(ack)) : Wire.H16(Codes.Ack(ack)) + Wire.H64(m.Mac)));
 		}
 
-		public void Reply(string replyName, ushort handle, string data)
+		/// <summary>A module's reply to the request with this handle.</summary>
+		public void Reply(Module m, string iface, ushort handle, string data)
 		{
-			Send(Wire.Frame(Codes.Reply(replyName), handle, data));
+			Send(Wire.Frame(Codes.Code(iface, m.CommandVersion), handle, data));
 		}
 
-		/// <summary>A message the network sends on its own (awake, join request, sense report).</summary>
-		public void Unsolicited(string name, string data)
+		/// <summary>A message the network sends on its own (awake, join request, sense report), with a new handle.</summary>
+		public void Unsolicited(Module m, string iface, string data)
 		{
-			Send(Wire.Frame(Codes.Reply(name), ++_handle, data));
+			Send(Wire.Frame(Codes.Code(iface, m.CommandVersion), NextHandle(), data));
+		}
+
+		public ushort NextHandle()
+		{
+			lock (_writeLock) return ++_handle;
 		}
 
 		/// <summary>Keeps an answer of a sleeping node until it wakes.</summary>
@@ -135,18 +143,20 @@ namespace StickStandIn
 		private void WakeLoop()
 		{
 			DateTime start = DateTime.UtcNow;
+			var first = new HashSet<Module>();
 			int n = 0;
 			foreach (Module m in _stick.Modules.Values)
-				if (m.IsSed) _nextWake[m] = start.AddSeconds(2 + n++);
+				if (m.IsSed) { _nextWake[m] = start.AddSeconds(1 + n++); first.Add(m); }
 			while (!_closed)
 			{
 				Thread.Sleep(200);
 				if (_xmodemDone != null) continue;
 				foreach (Module m in new List<Module>(_nextWake.Keys))
 				{
-					if (DateTime.UtcNow < _nextWake[m] || !m.Joined) continue;
+					if (DateTime.UtcNow < _nextWake[m]) continue;
 					_nextWake[m] = DateTime.UtcNow.AddSeconds(m.WakeInterval);
-					_stick.Wake(this, m);
+					_stick.Wake(this, m, first.Remove(m));
+					if (!m.Joined) continue;
 					List<Action> todo;
 					lock (_pending)
 					{

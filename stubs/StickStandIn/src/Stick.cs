@@ -1,14 +1,14 @@
 // Stand-in for the USB stick: the stick and its network of simulated modules, answering the IO stack's requests from their state.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace StickStandIn
 {
 	/// <summary>
-	/// The stick (MC) with its Circle+ (NC), Circles, a sleeping Switch, a Sense and a Scan. Requests are
-	/// taken by the name of the IO stack's command interface; Codes gives each name its command code.
+	/// The stick (MC) with its Circle+ (NC), two Circles, a sleeping Switch, a Sense and a Scan. A request is
+	/// taken by the name of the IO stack's command interface that its code stands for in the code table;
+	/// request and reply fields are laid out as the IO stack's request and reply classes build and parse them.
 	/// </summary>
 	internal class Stick
 	{
@@ -16,7 +16,7 @@ namespace StickStandIn
 		public readonly Module Mc, Nc;
 		public bool StackUp = true;
 		public ushort PanId = 0x4C2A;
-		public bool AllowJoin;
+		public byte Channel = 11;
 		/// <summary>The firmware image last received through XMODEM.</summary>
 		public byte[] Image;
 
@@ -25,14 +25,13 @@ namespace StickStandIn
 
 		public Stick()
 		{
-			DateTime fw = new DateTime(2011, 6, 27, 8, 52, 18, DateTimeKind.Utc);
-			Mc = Add(new Module(0x0012A1000000B200, Kind.Stick, fw, "9000001101"));
-			Nc = Add(new Module(0x0012A1000000B201, Kind.CirclePlus, fw, "9000001102") { Load = 24.0 });
-			Add(new Module(0x0012A1000000B202, Kind.Circle, fw, "9000001103") { Load = 61.5 });
-			Add(new Module(0x0012A1000000B203, Kind.Circle, fw, "9000001103") { Load = 3.2, RelayClosed = false });
-			Add(new Module(0x0012A1000000B204, Kind.Switch, fw, "9000001104") { WakeInterval = 4 });
-			Add(new Module(0x0012A1000000B205, Kind.Sense, fw, "9000001105") { WakeInterval = 5 });
-			Add(new Module(0x0012A1000000B206, Kind.Scan, fw, "9000001106") { WakeInterval = 6 });
+			Mc = Add(new Module(0x0012A1000000B200, Kind.Stick, "9000001101"));
+			Nc = Add(new Module(0x0012A1000000B201, Kind.CirclePlus, "9000001102") { Load = 24.0 });
+			Add(new Module(0x0012A1000000B202, Kind.Circle, "9000001103") { Load = 61.5 });
+			Add(new Module(0x0012A1000000B203, Kind.Circle, "9000001103") { Load = 3.2, RelayClosed = false });
+			Add(new Module(0x0012A1000000B204, Kind.Switch, "9000001104") { WakeInterval = 4 });
+			Add(new Module(0x0012A1000000B205, Kind.Sense, "9000001105") { WakeInterval = 5 });
+			Add(new Module(0x0012A1000000B206, Kind.Scan, "9000001106") { WakeInterval = 6 });
 			int n = 0;
 			foreach (Module m in Modules.Values)
 			{
@@ -41,7 +40,8 @@ namespace StickStandIn
 				m.GainB = -1.2e-6f * (n + 1);
 				m.OffsetTotal = 0.9f + 0.1f * n;
 				m.OffsetNoise = 0.2f * n;
-				m.Features = m.HasRelay ? 0x3u : 0x1u;
+				// PWFeatureSet: power meter 1, relay 2, clock 4, log 8, schedule 16.
+				m.Features = m.HasRelay ? 31u : m.Kind == Kind.Sense || m.Kind == Kind.Scan ? 8u : 0u;
 				m.ResidingImage = m.Firmware;
 				m.StartLog(m.HasRelay ? 48 : 0);
 				n++;
@@ -52,6 +52,8 @@ namespace StickStandIn
 				{ "IStackStatusRequest", StackStatus },
 				{ "IPublicNetworkInfoRequest", PublicNetworkInfo },
 				{ "INCOwnershipRequest", Ownership },
+				{ "ISetHandlesOnRequest", Handles },
+				{ "ISetHandlesOffRequest", Handles },
 				{ "IModuleInfoRequest", ModuleInfo },
 				{ "IGetFeatureSetRequest", FeatureSet },
 				{ "IPingRequest", Ping },
@@ -62,17 +64,13 @@ namespace StickStandIn
 				{ "ISetRelayRequest", SetRelay },
 				{ "IReadFlashRequest", ReadFlash },
 				{ "IPopulateModulesRequest", Populate },
-				{ "ISetYearMonthAndFlashAddressRequest", SetYearMonthAndFlash },
+				{ "ISetYearMonthFlashRequest", SetYearMonthFlash },
 				{ "ISetSleepBehaviourRequest", SetSleepBehaviour },
 				{ "ISetScanParametersRequest", SetScanParameters },
 				{ "IResetRequest", Reset },
-				{ "IAllowModulesToJoinRequest", AllowJoinRequest },
 				{ "IJoinPermisionReply", JoinPermission },
-				{ "IRemoveNodeRequest", RemoveNode },
 				{ "ISelfRemovalRequest", SelfRemoval },
 				{ "IBroadcastGroupSwitchRequest", GroupSwitch },
-				{ "ISetHandlesOnRequest", Handles },
-				{ "ISetHandlesOffRequest", Handles },
 				{ "IESWPrepareRequest", EswPrepare },
 				{ "IESWValidateRequest", EswValidate },
 				{ "IESWSendRequest", EswSend },
@@ -86,12 +84,13 @@ namespace StickStandIn
 			return m;
 		}
 
-		/// <summary>Handles one request frame (code and data, CRC checked by the session).</summary>
+		/// <summary>Handles one request (code and data, CRC checked by the session).</summary>
 		public void Handle(Session s, ushort handle, string code, string data)
 		{
-			string name = Codes.RequestName(code);
-			Action<Session, ushort, FieldReader> h;
-			if (name == null || !_handlers.TryGetValue(name, out h))
+			Action<Session, ushort, FieldReader> h = null;
+			foreach (string name in Codes.Names(code))
+				if (_handlers.TryGetValue(name, out h)) break;
+			if (h == null)
 			{
 				s.Ack(handle, "HN_COMMAND_INVALID");
 				return;
@@ -113,7 +112,7 @@ namespace StickStandIn
 		private void ToNode(Session s, ushort handle, ulong mac, Action<Module> answer)
 		{
 			Module m;
-			if (!StackUp)
+			if (!StackUp && mac != Mc.Mac)
 			{
 				s.Ack(handle, "HN_COMMAND_NOT_ALLOWED");
 				return;
@@ -128,55 +127,73 @@ namespace StickStandIn
 
 		private void StackStatus(Session s, ushort handle, FieldReader r)
 		{
+			Version[] v = Codes.Versions(Mc.Kind, Mc.Firmware);
 			s.Ack(handle, "HN_OK");
 			// The extended PAN id carries the Circle+ MAC in its low seven bytes.
-			s.Reply("IStackStatusReply", handle, new FieldWriter()
-				.Mac(Mc.Mac).Bool(StackUp).Mac(0xFF00000000000000 | Nc.Mac).U16(PanId).Date(Mc.Firmware).ToString());
+			s.Reply(Mc, "IStackStatusReply", handle, new FieldWriter().Mac(Mc.Mac)
+				.U8(v[0].Major).U8(v[0].Minor).U8(v[1].Major).U8(v[1].Minor).Bool(StackUp).Mac(ExtPanId).U16(PanId).ToString());
 		}
 
+		private ulong ExtPanId { get { return 0xFF00000000000000 | Nc.Mac; } }
+
+		private FieldWriter NetworkInfo(FieldWriter w)
+		{
+			return w.U8(Channel).Mac(Nc.Mac).Mac(ExtPanId).Mac(ExtPanId ^ PanId).Mac(Nc.Mac).U16(PanId).U8(0);
+		}
+
+		/// <summary>The networks in reach (ours), then the end mark.</summary>
 		private void PublicNetworkInfo(Session s, ushort handle, FieldReader r)
 		{
 			s.Ack(handle, "HN_OK");
-			// One network in reach: ours; then the end mark.
-			s.Reply("IPublicNetworkInfoReply", handle, new FieldWriter()
-				.U8(11).Mac(Nc.Mac).Mac(0xFF00000000000000 | Nc.Mac).Mac(Nc.Mac ^ PanId).Mac(Nc.Mac).U16(PanId).U8(0).ToString());
+			s.Reply(Mc, "IPublicNetworkInfoReply", handle, NetworkInfo(new FieldWriter()).ToString());
 			s.Ack(handle, "HN_PUBLIC_NETWORK_INFO_COMPLETE");
 		}
 
+		/// <summary>Claims the network of an extended PAN id; only ours can be had.</summary>
 		private void Ownership(Session s, ushort handle, FieldReader r)
 		{
-			// Public network info as it was sent, then the key (0 = existing).
-			r.U8(); r.Mac(); ulong extPan = r.Mac(); r.Mac(); ulong ncMac = r.Mac(); r.U16(); r.U8();
-			byte key = r.More ? r.U8() : (byte)0;
-			bool allowed = ncMac == Nc.Mac;
+			ulong extPan = r.Mac();
+			byte key = r.U8();
+			bool allowed = extPan == ExtPanId;
 			if (allowed) StackUp = true;
 			s.Ack(handle, "HN_OK");
-			s.Reply("INCOwnershipReply", handle, new FieldWriter().U8(key).Bool(allowed).U8(11).Mac(Nc.Mac).Mac(extPan).Mac(Nc.Mac ^ PanId).Mac(ncMac).U16(PanId).U8(0).ToString());
+			s.Reply(Mc, "IOwnershipReply", handle, NetworkInfo(new FieldWriter().U8(key).Bool(allowed)).ToString());
+		}
+
+		private void Handles(Session s, ushort handle, FieldReader r)
+		{
+			s.Ack(handle, "HN_OK");
 		}
 
 		private void ModuleInfo(Session s, ushort handle, FieldReader r)
 		{
-			ulong mac = r.Mac();
-			Action<Module> answer = m =>
+			ToNode(s, handle, r.Mac(), m =>
 			{
 				DateTime c = m.Clock;
-				s.Reply("IModuleInfoReply", handle, new FieldWriter()
-					.Mac(m.Mac).U8(c.Year - 2000).U8(c.Month).U16(((c.Day - 1) * 24 + c.Hour) * 60 + c.Minute)
-					.U32(m.LogAddress).Bool(m.RelayClosed).U8(m.HzCode).Text(m.PartNo.PadRight(12, '0').Substring(0, 12))
-					.Date(m.Firmware).U8(Codes.ModuleType(m.Kind)).ToString());
-			};
-			if (mac == Mc.Mac) { s.Ack(handle, "HN_OK"); answer(Mc); }
-			else ToNode(s, handle, mac, answer);
+				var w = new FieldWriter().Mac(m.Mac);
+				// Firmware from command group 2 on sends year, month and minutes; older an absolute hour.
+				if (m.CommandVersion.Major >= 2)
+					w.U8(c.Year - 2000).U8(c.Month).U16(((c.Day - 1) * 24 + c.Hour) * 60 + c.Minute);
+				else
+					w.U32(Wire.AbsHour(c));
+				s.Reply(m, "IModuleInfoReply", handle, w.U32(m.LogAddress).Bool(m.RelayClosed).U8(m.HzCode)
+					.Text(m.PartNo.PadRight(12, '0').Substring(0, 12)).Date(m.Firmware).U8(Codes.TypeNumber(m.Kind)).ToString());
+			});
 		}
 
 		private void FeatureSet(Session s, ushort handle, FieldReader r)
 		{
-			ToNode(s, handle, r.Mac(), m => s.Reply("IGetFeatureSetReply", handle, new FieldWriter().Mac(m.Mac).Mac(m.Features).ToString()));
+			ToNode(s, handle, r.Mac(), m => s.Reply(m, "IGetFeatureSetReply", handle, new FieldWriter().Mac(m.Mac).U32((uint)m.Features).ToString()));
 		}
 
+		/// <summary>Signal in, signal out, and the round trip in ms (more hops from the Circle+ take longer).</summary>
 		private void Ping(Session s, ushort handle, FieldReader r)
 		{
-			ToNode(s, handle, r.Mac(), m => s.Reply("IPingReply", handle, new FieldWriter().Mac(m.Mac).U8(70).U8(68).U16(12).ToString()));
+			ToNode(s, handle, r.Mac(), m =>
+			{
+				int hops = m == Mc || m == Nc ? 1 : 2;
+				s.Reply(m, "IPingReply", handle, new FieldWriter().Mac(m.Mac).U8(80 - 6 * hops).U8(78 - 6 * hops).U16(9 * hops).ToString());
+			});
 		}
 
 		private void Calibration(Session s, ushort handle, FieldReader r)
@@ -184,55 +201,63 @@ namespace StickStandIn
 			ToNode(s, handle, r.Mac(), m =>
 			{
 				if (!m.HasRelay) return;
-				s.Reply("ICalibrationReply", handle, new FieldWriter().Mac(m.Mac).Float(m.GainA).Float(m.GainB).Float(m.OffsetTotal).Float(m.OffsetNoise).ToString());
+				s.Reply(m, "ICalibrationReply", handle, new FieldWriter().Mac(m.Mac).Float(m.GainA).Float(m.GainB).Float(m.OffsetTotal).Float(m.OffsetNoise).ToString());
 			});
 		}
 
+		/// <summary>Pulses of the last second and of the last 8 seconds, the hour's and all pulses counted, and (2.2) the timing swing.</summary>
 		private void PowerInfo(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
 			{
 				if (!m.HasRelay) return;
-				s.Reply("IPowerMeterInfoReply", handle, new FieldWriter()
-					.Mac(m.Mac).U16(m.Pulses(1)).U16(m.Pulses(8)).U32(m.HourPulses).U32((uint)m.TotalPulses).ToString());
+				var w = new FieldWriter().Mac(m.Mac).U16(m.Pulses(1)).U16(m.Pulses(8)).U32(m.HourPulses);
+				string impl = Codes.Implementation("IPowerMeterInfoReply", m.CommandVersion);
+				if (impl != "PWPowerMeterInfoReplyV2_0") w.U32((uint)m.TotalPulses);
+				if (impl == "PWPowerMeterInfoReplyV2_2") w.U16(0);
+				s.Reply(m, "IPowerMeterInfoReply", handle, w.ToString());
 			});
+		}
+
+		private static int DayOfWeek(DateTime c)
+		{
+			return c.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)c.DayOfWeek;
 		}
 
 		private void ClockInfo(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
 			{
+				if (!m.HasRelay) return;
 				DateTime c = m.Clock;
-				int dow = c.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)c.DayOfWeek;
-				s.Reply("IGetClockReply", handle, new FieldWriter().Mac(m.Mac).U8(c.Hour).U8(c.Minute).U8(c.Second).U8(dow).U8(0).U16(m.ScheduleCrc).ToString());
+				var w = new FieldWriter().Mac(m.Mac).U8(c.Hour).U8(c.Minute).U8(c.Second).U8(DayOfWeek(c));
+				if (Codes.Implementation("IGetClockReply", m.CommandVersion) != "PWGetClockReplyV1_0") w.U8(0).U16(m.ScheduleCrc);
+				s.Reply(m, "IGetClockReply", handle, w.ToString());
 			});
 		}
 
+		/// <summary>The Circle+'s real-time clock, which keeps the date too.</summary>
 		private void RtcClockInfo(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
 			{
 				if (m.Kind != Kind.CirclePlus) return;
 				DateTime c = m.Clock;
-				int dow = c.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)c.DayOfWeek;
-				// The real-time clock of the Circle+ counts in BCD, like the IO stack's BCD type.
-				s.Reply("IGetRTCClockReply", handle, new FieldWriter().Mac(m.Mac)
-					.Text(Bcd(c.Second) + Bcd(c.Minute) + Bcd(c.Hour) + Bcd(dow) + Bcd(c.Day) + Bcd(c.Month) + Bcd(c.Year - 2000)).ToString());
+				s.Reply(m, "IGetRTCClockReply", handle, new FieldWriter().Mac(m.Mac)
+					.U8(c.Second).U8(c.Minute).U8(c.Hour).U8(DayOfWeek(c)).U8(c.Day).U8(c.Month).U8(c.Year - 2000).ToString());
 			});
 		}
-
-		private static string Bcd(int v) { return v.ToString("00"); }
 
 		private void SetRelay(Session s, ushort handle, FieldReader r)
 		{
 			ulong mac = r.Mac();
-			bool on = r.Bool();
+			bool closed = r.Bool();
 			ToNode(s, handle, mac, m =>
 			{
 				if (!m.HasRelay) return;
-				m.SetRelay(on);
+				m.SetRelay(closed);
 				// The node confirms the position it now has.
-				s.Reply("ISetRelayReply", handle, new FieldWriter().Mac(m.Mac).Bool(m.RelayClosed).Bool(on).ToString());
+				s.Reply(m, "ISetRelayReply", handle, new FieldWriter().Mac(m.Mac).Bool(m.RelayClosed).ToString());
 			});
 		}
 
@@ -243,48 +268,49 @@ namespace StickStandIn
 			ToNode(s, handle, mac, m =>
 			{
 				if (address < Module.LogStart || address > Module.LogEnd) return;
-				s.Reply("IReadFlashReply", handle, new FieldWriter().Mac(m.Mac).Text(m.ReadEntry(address)).U32(address).ToString());
+				s.Reply(m, "IReadFlashReply", handle, new FieldWriter().Mac(m.Mac).U32(address).Text(m.ReadEntry(address)).ToString());
 			});
 		}
 
-		/// <summary>The Circle+'s table of joined nodes, one entry per index; an empty slot is all F.</summary>
+		/// <summary>The Circle+'s table of joined nodes: one reply per node with its index and the count.</summary>
 		private void Populate(Session s, ushort handle, FieldReader r)
 		{
-			ulong mac = r.Mac();
-			byte index = r.U8();
-			ToNode(s, handle, mac, m =>
+			ToNode(s, handle, r.Mac(), m =>
 			{
 				if (m.Kind != Kind.CirclePlus) return;
 				List<Module> nodes = Modules.Values.Where(x => x != Mc && x != Nc && x.Joined).ToList();
-				ulong node = index < nodes.Count ? nodes[index].Mac : ulong.MaxValue;
-				s.Reply("IPopulateModulesReply", handle, new FieldWriter().Mac(m.Mac).Mac(node).U8(index).ToString());
+				for (int i = 0; i < nodes.Count; i++)
+					s.Reply(m, "IPopulateModulesReply", handle, new FieldWriter().Mac(m.Mac).Mac(nodes[i].Mac).U8(i).U8(nodes.Count).ToString());
+				if (nodes.Count == 0)
+					s.Reply(m, "IPopulateModulesReply", handle, new FieldWriter().Mac(m.Mac).Mac(ulong.MaxValue).U8(0).U8(0).ToString());
 			});
 		}
 
-		private void SetYearMonthAndFlash(Session s, ushort handle, FieldReader r)
+		/// <summary>Sets the clock from year, month and minutes; with the flag the log is erased.</summary>
+		private void SetYearMonthFlash(Session s, ushort handle, FieldReader r)
 		{
 			ulong mac = r.Mac();
 			int year = r.U8(), month = r.U8(), minutes = r.U16();
-			uint address = r.U32();
+			bool resetLog = r.Bool();
 			ToNode(s, handle, mac, m =>
 			{
-				DateTime clock = new DateTime(2000 + year, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(month - 1).AddMinutes(minutes);
-				m.SetClockAndLogAddress(clock, Math.Max(address, Module.LogStart));
-				s.NodeAck(handle, m.Mac, "HN_OK");
+				if (!m.HasRelay) return;
+				m.SetClock(new DateTime(2000 + year, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(month - 1).AddMinutes(minutes).AddSeconds(m.Clock.Second), resetLog);
 			});
 		}
 
+		/// <summary>Seconds awake and minutes asleep of a sleeping node.</summary>
 		private void SetSleepBehaviour(Session s, ushort handle, FieldReader r)
 		{
 			ulong mac = r.Mac();
 			byte awake = r.U8();
-			int interval = r.U16();
+			int sleep = r.U16();
+			r.U16();
 			ToNode(s, handle, mac, m =>
 			{
 				if (!m.IsSed) return;
 				m.AwakeTime = Math.Max((int)awake, 1);
-				m.WakeInterval = Math.Max(interval, m.AwakeTime + 1);
-				s.NodeAck(handle, m.Mac, "HN_OK");
+				m.WakeInterval = Math.Max(sleep * 60, 1) + m.AwakeTime;
 			});
 		}
 
@@ -296,31 +322,19 @@ namespace StickStandIn
 			{
 				bool ok = m.Kind == Kind.Scan && delay > 0;
 				if (ok) { m.ScanSensitivity = sensitivity; m.ScanDaylightOverride = daylight; m.ScanSwitchDelay = delay; }
-				s.NodeAck(handle, m.Mac, ok ? "HN_ACKSETSCANPARAMS_ACK" : "HN_ACKSETSCANPARAMS_NACK");
+				s.NodeAck(m, handle, ok ? "HN_ACKSETSCANPARAMS_ACK" : "HN_ACKSETSCANPARAMS_NACK");
 			});
 		}
 
+		/// <summary>The node restarts after the delay: its clock starts again from its last setting, it stays in the network.</summary>
 		private void Reset(Session s, ushort handle, FieldReader r)
 		{
 			ulong mac = r.Mac();
 			byte delay = r.U8();
-			ToNode(s, handle, mac, m =>
-			{
-				m.ResetDelay = delay;
-				s.NodeAck(handle, m.Mac, "HN_OK");
-			});
+			ToNode(s, handle, mac, m => m.ResetDelay = delay);
 		}
 
-		private void AllowJoinRequest(Session s, ushort handle, FieldReader r)
-		{
-			AllowJoin = r.Bool();
-			s.Ack(handle, "HN_OK");
-			// A node that has left asks to join again when joining is allowed.
-			if (AllowJoin)
-				foreach (Module m in Modules.Values.Where(x => !x.Joined))
-					s.Unsolicited("IJoinPermissionRequest", new FieldWriter().Mac(m.Mac).ToString());
-		}
-
+		/// <summary>The host's answer to a node's join request: allowed, the node joins and says so.</summary>
 		private void JoinPermission(Session s, ushort handle, FieldReader r)
 		{
 			bool allow = r.Bool();
@@ -330,52 +344,37 @@ namespace StickStandIn
 			if (allow && Modules.TryGetValue(mac, out m) && !m.Joined)
 			{
 				m.Joined = true;
-				s.Unsolicited("IModuleJoinedRequest", new FieldWriter().Mac(m.Mac).ToString());
+				s.Unsolicited(m, "IModuleJoinedRequest", new FieldWriter().Mac(m.Mac).ToString());
 			}
 		}
 
-		private void RemoveNode(Session s, ushort handle, FieldReader r)
-		{
-			ulong nc = r.Mac();
-			ulong node = r.Mac();
-			ToNode(s, handle, nc, m =>
-			{
-				Module n;
-				bool found = Modules.TryGetValue(node, out n) && n != Nc && n != Mc && n.Joined;
-				if (found) n.Joined = false;
-				s.Reply("IRemoveNodeReply", handle, new FieldWriter().Mac(node).Mac(m.Mac).U8(found ? 1 : 0).ToString());
-			});
-		}
-
+		/// <summary>A sleeping node leaves the network; it asks to join again when it next wakes.</summary>
 		private void SelfRemoval(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
 			{
+				if (!m.IsSed) return;
 				m.Joined = false;
-				s.NodeAck(handle, m.Mac, "HN_ACKREQUESTSELFREMOVALFROMNETWORK");
+				s.NodeAck(m, handle, "HN_ACKREQUESTSELFREMOVALFROMNETWORK");
 			});
 		}
 
-		/// <summary>Switches the relays of the group: here the relay of the module with the group's MAC.</summary>
+		/// <summary>Switches the group (the module with the group's MAC) and broadcasts the new positions.</summary>
 		private void GroupSwitch(Session s, ushort handle, FieldReader r)
 		{
 			ulong group = r.Mac();
-			s.Ack(handle, "HN_OK");
 			Module m;
+			Modules.TryGetValue(group, out m);
+			s.Ack(handle, "HN_OK");
 			var values = new FieldWriter().Mac(group);
 			while (r.More)
 			{
 				byte port = r.U8();
-				bool on = r.Bool();
-				if (Modules.TryGetValue(group, out m) && m.HasRelay) m.SetRelay(on);
-				values.U8(port).Bool(on);
+				bool closed = r.Bool();
+				if (m != null && m.HasRelay) m.SetRelay(closed);
+				values.U8(port).Bool(closed);
 			}
-			s.Unsolicited("IBroadcastGroupSwitchReply", values.ToString());
-		}
-
-		private void Handles(Session s, ushort handle, FieldReader r)
-		{
-			s.Ack(handle, "HN_OK");
+			s.Unsolicited(Mc, "IBroadcastGroupSwitchReply", values.ToString());
 		}
 
 		/// <summary>Erases the stick's image flash, then takes the new image through XMODEM.</summary>
@@ -383,59 +382,77 @@ namespace StickStandIn
 		{
 			if (r.Mac() != Mc.Mac) { s.Ack(handle, "HN_COMMAND_NOT_ALLOWED"); return; }
 			Image = null;
+			Mc.ResidingImage = DateTime.MinValue;
 			s.Ack(handle, "HN_FLASH_ERASED");
 			s.ReceiveXModem(image =>
 			{
 				lock (_lock)
 				{
 					Image = image;
-					// The image carries its build time in its last four bytes (seconds since the epoch).
-					Mc.ResidingImage = image.Length >= 4 ? Wire.Epoch.AddSeconds(BitConverter.ToUInt32(image, image.Length - 4)) : DateTime.MinValue;
+					// The image carries its build time in its last four bytes (seconds since 1970, most significant first).
+					int n = image.Length;
+					while (n > 4 && image[n - 1] == 0) n--;
+					Mc.ResidingImage = n >= 4 ? Wire.Epoch.AddSeconds((uint)(image[n - 4] << 24 | image[n - 3] << 16 | image[n - 2] << 8 | image[n - 1])) : DateTime.MinValue;
 				}
 			});
 		}
 
 		private void EswValidate(Session s, ushort handle, FieldReader r)
 		{
-			ulong mac = r.Mac();
-			Action<Module> answer = m => s.Reply("IESWValidateReply", handle, new FieldWriter().Mac(m.Mac).Date(m.ResidingImage).ToString());
-			if (mac == Mc.Mac) { s.Ack(handle, "HN_OK"); answer(Mc); }
-			else ToNode(s, handle, mac, answer);
+			ToNode(s, handle, r.Mac(), m =>
+				s.Reply(m, "IESWValidateReply", handle, m.ResidingImage == DateTime.MinValue ? Wire.H64(m.Mac) + "FFFFFFFF" : new FieldWriter().Mac(m.Mac).Date(m.ResidingImage).ToString()));
 		}
 
-		/// <summary>The stick sends its residing image to a node, which then holds it.</summary>
+		/// <summary>The stick sends its image to a node, which then holds it.</summary>
 		private void EswSend(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
 			{
-				m.ResidingImage = Mc.ResidingImage;
-				s.Reply("IESWSendReply", handle, new FieldWriter().Mac(m.Mac).Date(m.ResidingImage).ToString());
+				bool ok = Mc.ResidingImage != DateTime.MinValue && m != Mc;
+				if (ok) m.ResidingImage = Mc.ResidingImage;
+				s.Reply(m, "IESWSendReply", handle, new FieldWriter().Mac(m.Mac).Bool(ok).ToString());
 			});
 		}
 
-		/// <summary>The node starts the image it holds: its firmware becomes the image's date.</summary>
+		/// <summary>The node starts the image it holds: its firmware becomes the image's.</summary>
 		private void EswActivate(Session s, ushort handle, FieldReader r)
 		{
 			ulong mac = r.Mac();
-			Action<Module> answer = m =>
+			r.U8();
+			ToNode(s, handle, mac, m =>
 			{
-				m.Firmware = m.ResidingImage;
-				s.NodeAck(handle, m.Mac, "HN_OK");
-			};
-			if (mac == Mc.Mac) { s.Ack(handle, "HN_OK"); answer(Mc); }
-			else ToNode(s, handle, mac, answer);
+				if (m.ResidingImage != DateTime.MinValue) m.Firmware = m.ResidingImage;
+			});
 		}
 
-		/// <summary>A sleeping node wakes: it announces itself, a Sense reports and logs, a Scan logs.</summary>
-		public void Wake(Session s, Module m)
+		/// <summary>
+		/// A sleeping node wakes: out of the network it asks to join; else it announces itself, a Sense
+		/// reports and logs its measurement, a Scan logs what it saw.
+		/// </summary>
+		public void Wake(Session s, Module m, bool first)
 		{
-			m.AwakeUntil = DateTime.UtcNow.AddSeconds(m.AwakeTime);
-			s.Unsolicited("IAnnounceAwakeRequest", new FieldWriter().Mac(m.Mac).U8(0).ToString());
-			if (m.Kind == Kind.Sense)
+			lock (_lock)
 			{
-				ushort t = m.RawTemperature, h = m.RawHumidity;
-				s.Unsolicited("ISenseReportRequest", new FieldWriter().Mac(m.Mac).U16(h).U16(t).ToString());
-				m.LogEvent((uint)(t << 16 | h));
+				if (!m.Joined)
+				{
+					s.Unsolicited(m, "IJoinPermissionRequest", new FieldWriter().Mac(m.Mac).ToString());
+					return;
+				}
+				m.AwakeUntil = DateTime.UtcNow.AddSeconds(m.AwakeTime);
+				// PWWakeupReason: maintenance 0, start-up 2, state change 3.
+				int reason = first ? 2 : m.Kind == Kind.Scan ? 3 : 0;
+				s.Unsolicited(m, "IAnnounceAwakeRequest", new FieldWriter().Mac(m.Mac).U8(reason).ToString());
+				if (m.Kind == Kind.Sense)
+				{
+					ushort h = m.RawHumidity, t = m.RawTemperature;
+					s.Unsolicited(m, "ISenseReportRequest", new FieldWriter().Mac(m.Mac).U16(h).U16(t).ToString());
+					m.LogEvent((uint)(h << 16 | t));
+				}
+				else if (m.Kind == Kind.Scan && !first)
+				{
+					// Motion on and off by turns (PWScanLoggedAction 1 and 2), with the light level.
+					m.LogEvent((uint)((m.Records.Count % 2 + 1) << 16 | m.LightLevel));
+				}
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace StickStandIn
 		public const string Header = "\x05\x05\x03\x03";
 		public const string Trailer = "\r\n";
 
-		/// <summary>Seconds since this date give the 8 hex chars of a date field (firmware timestamps).</summary>
+		/// <summary>Seconds since this date give the 8 hex chars of a date field (firmware timestamps, as the IO stack's ParseData reads them).</summary>
 		public static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		/// <summary>Hours since this date give an absolute hour (the old log layout and the Sense log).</summary>
@@ -35,10 +35,11 @@ namespace StickStandIn
 			return crc.ToString("X4");
 		}
 
-		/// <summary>A device to host frame. The handle (V2 sequence number) follows the code; the CRC covers code and data.</summary>
+		/// <summary>A device to host frame of base version 2: code, network handle, data, CRC over all three.</summary>
 		public static string Frame(string code, ushort handle, string data)
 		{
-			return Header + code + H16(handle) + data + Crc16(code + data) + Trailer;
+			string body = code + H16(handle) + data;
+			return Header + body + Crc16(body) + Trailer;
 		}
 
 		public static string H8(int v) { return ((byte)v).ToString("X2"); }
