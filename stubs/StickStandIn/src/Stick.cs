@@ -30,8 +30,8 @@ namespace StickStandIn
 			Add(new Module(0x0012A1000000B202, Kind.Circle, "9000001103") { Load = 61.5 });
 			Add(new Module(0x0012A1000000B203, Kind.Circle, "9000001103") { Load = 3.2, RelayClosed = false });
 			Add(new Module(0x0012A1000000B204, Kind.Switch, "9000001104") { WakeInterval = 4 });
-			Add(new Module(0x0012A1000000B205, Kind.Sense, "9000001105") { WakeInterval = 5 });
-			Add(new Module(0x0012A1000000B206, Kind.Scan, "9000001106") { WakeInterval = 6 });
+			Add(new Module(0x0012A1000000B205, Kind.Sense, "9000001105") { WakeInterval = 4 });
+			Add(new Module(0x0012A1000000B206, Kind.Scan, "9000001106") { WakeInterval = 5 });
 			int n = 0;
 			foreach (Module m in Modules.Values)
 			{
