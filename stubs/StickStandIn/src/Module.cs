@@ -32,14 +32,14 @@ namespace StickStandIn
 		/// <summary>Sleeping end devices: seconds between wake-ups, seconds awake.</summary>
 		public int WakeInterval = 15, AwakeTime = 2;
 		public DateTime AwakeUntil;
+		public int Wakes;
 		public byte ResetDelay;
 		public byte ScanSensitivity, ScanDaylightOverride, ScanSwitchDelay;
 		public DateTime ResidingImage;
 
 		/// <summary>Written log records, 16 hex chars each; record n sits at LogStart + 8n.</summary>
 		public readonly List<string> Records = new List<string>();
-		public ulong TotalPulses;
-		private double _hourPulses;
+		private double _hourPulses, _totalPulses;
 		private DateTime _lastTick, _hourStart;
 		private readonly object _lock = new object();
 
@@ -75,8 +75,8 @@ namespace StickStandIn
 			for (int i = 0; i < hours; i++, hour = hour.AddHours(1))
 			{
 				// Usage follows the time of day: more in the evening than at night.
-				double pulses = HasRelay ? Load * 3600 * (1 + 0.5 * Math.Sin((hour.Hour - 12) * Math.PI / 12)) : 0;
-				AddRecord(hour, (uint)pulses);
+				double pulses = Load * 3600 * (1 + 0.5 * Math.Sin((hour.Hour - 12) * Math.PI / 12));
+				HourRecord(hour, pulses);
 			}
 			_hourStart = hour;
 			_lastTick = now;
@@ -91,7 +91,7 @@ namespace StickStandIn
 			{
 				DateTime end = _hourStart.AddHours(1);
 				Count(end);
-				AddRecord(_hourStart, (uint)_hourPulses);
+				HourRecord(_hourStart, _hourPulses);
 				_hourPulses = 0;
 				_hourStart = end;
 			}
@@ -102,21 +102,30 @@ namespace StickStandIn
 		{
 			double p = RelayClosed && HasRelay ? Load * (until - _lastTick).TotalSeconds : 0;
 			_hourPulses += p;
-			TotalPulses += (ulong)p;
+			_totalPulses += p;
 			_lastTick = until;
+		}
+
+		/// <summary>What a module logs each hour: a Circle the pulses counted, a Sense humidity and temperature.</summary>
+		private void HourRecord(DateTime hour, double pulses)
+		{
+			if (HasRelay) AddRecord(hour, (uint)pulses);
+			else if (Kind == Kind.Sense) AddRecord(hour, (uint)(RawHumidity(hour + ClockOffset) << 16 | RawTemperature(hour + ClockOffset)));
 		}
 
 		/// <summary>One record: Circle and Scan as year, month, minutes and content; Sense as absolute hour and content.</summary>
 		private void AddRecord(DateTime at, uint content)
 		{
 			DateTime t = at + ClockOffset;
+			// A full log area is erased and written again from its start.
+			if (Records.Count >= (LogEnd + 8 - LogStart) / 8) Records.Clear();
 			if (Kind == Kind.Sense)
 				Records.Add(Wire.H32(Wire.AbsHour(t)) + Wire.H32(content));
 			else
 				Records.Add(new FieldWriter().U8(t.Year - 2000).U8(t.Month).U16(((t.Day - 1) * 24 + t.Hour) * 60 + t.Minute).U32(content).ToString());
 		}
 
-		/// <summary>Adds a record for an event (a Sense measurement, a Scan detection) at the module's clock.</summary>
+		/// <summary>Adds a record for an event (a Scan detection) at the module's clock.</summary>
 		public void LogEvent(uint content)
 		{
 			lock (_lock)
@@ -175,21 +184,28 @@ namespace StickStandIn
 			get { lock (_lock) { Advance(); return (uint)_hourPulses; } }
 		}
 
-		/// <summary>Sense raw values: temperature and humidity follow the time of day.</summary>
-		public ushort RawTemperature
+		public uint TotalPulses
 		{
-			get { double c = 20 + 3 * Math.Sin(Clock.TimeOfDay.TotalHours * Math.PI / 12); return (ushort)((c + 46.85) * 65536 / 175.72); }
+			get { lock (_lock) { Advance(); return (uint)_totalPulses; } }
+		}
+
+		/// <summary>Sense raw values (as the IO stack's SenseValuesCalculator reads them): temperature and humidity follow the time of day.</summary>
+		public static ushort RawTemperature(DateTime t)
+		{
+			double c = 20 + 3 * Math.Sin((t.TimeOfDay.TotalHours - 9) * Math.PI / 12);
+			return (ushort)((c + 46.85) * 65536 / 175.72);
+		}
+
+		public static ushort RawHumidity(DateTime t)
+		{
+			double rh = 50 - 10 * Math.Sin((t.TimeOfDay.TotalHours - 9) * Math.PI / 12);
+			return (ushort)((rh + 6) * 65536 / 125);
 		}
 
 		/// <summary>Scan light level: daylight from 6 to 18 h of the module's clock.</summary>
 		public ushort LightLevel
 		{
 			get { double h = Clock.TimeOfDay.TotalHours; return (ushort)(h < 6 || h > 18 ? 20 : 20 + 900 * Math.Sin((h - 6) * Math.PI / 12)); }
-		}
-
-		public ushort RawHumidity
-		{
-			get { double rh = 50 - 10 * Math.Sin(Clock.TimeOfDay.TotalHours * Math.PI / 12); return (ushort)((rh + 6) * 65536 / 125); }
 		}
 	}
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace StickStandIn
 {
@@ -43,7 +44,7 @@ namespace StickStandIn
 				// PWFeatureSet: power meter 1, relay 2, clock 4, log 8, schedule 16.
 				m.Features = m.HasRelay ? 31u : m.Kind == Kind.Sense || m.Kind == Kind.Scan ? 8u : 0u;
 				m.ResidingImage = m.Firmware;
-				m.StartLog(m.HasRelay ? 48 : 0);
+				m.StartLog(m.HasRelay || m.Kind == Kind.Sense ? 48 : 0);
 				n++;
 			}
 
@@ -122,7 +123,15 @@ namespace StickStandIn
 			if (m.IsSed && DateTime.UtcNow > m.AwakeUntil)
 				s.WhenAwake(m, () => { lock (_lock) answer(m); });
 			else
-				answer(m);
+				Later(RadioDelay, () => answer(m));
+		}
+
+		/// <summary>The time a node's answer takes through the network, after the stick's ack.</summary>
+		private const int RadioDelay = 60;
+
+		private void Later(int ms, Action a)
+		{
+			ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(ms); lock (_lock) a(); });
 		}
 
 		private void StackStatus(Session s, ushort handle, FieldReader r)
@@ -145,8 +154,11 @@ namespace StickStandIn
 		private void PublicNetworkInfo(Session s, ushort handle, FieldReader r)
 		{
 			s.Ack(handle, "HN_OK");
-			s.Reply(Mc, "IPublicNetworkInfoReply", handle, NetworkInfo(new FieldWriter()).ToString());
-			s.Ack(handle, "HN_PUBLIC_NETWORK_INFO_COMPLETE");
+			Later(RadioDelay, () =>
+			{
+				s.Reply(Mc, "IPublicNetworkInfoReply", handle, NetworkInfo(new FieldWriter()).ToString());
+				s.Ack(handle, "HN_PUBLIC_NETWORK_INFO_COMPLETE");
+			});
 		}
 
 		/// <summary>Claims the network of an extended PAN id; only ours can be had.</summary>
@@ -213,7 +225,7 @@ namespace StickStandIn
 				if (!m.HasRelay) return;
 				var w = new FieldWriter().Mac(m.Mac).U16(m.Pulses(1)).U16(m.Pulses(8)).U32(m.HourPulses);
 				string impl = Codes.Implementation("IPowerMeterInfoReply", m.CommandVersion);
-				if (impl != "PWPowerMeterInfoReplyV2_0") w.U32((uint)m.TotalPulses);
+				if (impl != "PWPowerMeterInfoReplyV2_0") w.U32(m.TotalPulses);
 				if (impl == "PWPowerMeterInfoReplyV2_2") w.U16(0);
 				s.Reply(m, "IPowerMeterInfoReply", handle, w.ToString());
 			});
@@ -383,18 +395,23 @@ namespace StickStandIn
 			if (r.Mac() != Mc.Mac) { s.Ack(handle, "HN_COMMAND_NOT_ALLOWED"); return; }
 			Image = null;
 			Mc.ResidingImage = DateTime.MinValue;
-			s.Ack(handle, "HN_FLASH_ERASED");
-			s.ReceiveXModem(image =>
+			s.Ack(handle, "HN_OK");
+			// Erasing the image flash takes a while.
+			Later(500, () =>
 			{
-				lock (_lock)
-				{
-					Image = image;
-					// The image carries its build time in its last four bytes (seconds since 1970, most significant first).
-					int n = image.Length;
-					while (n > 4 && image[n - 1] == 0) n--;
-					Mc.ResidingImage = n >= 4 ? Wire.Epoch.AddSeconds((uint)(image[n - 4] << 24 | image[n - 3] << 16 | image[n - 2] << 8 | image[n - 1])) : DateTime.MinValue;
-				}
+				s.Ack(handle, "HN_FLASH_ERASED");
+				s.ReceiveXModem(OnImage);
 			});
+		}
+
+		private void OnImage(byte[] image)
+		{
+			lock (_lock)
+			{
+				Image = image;
+				// An image starts with its build time: four bytes, seconds since 1970, most significant first.
+				Mc.ResidingImage = image.Length >= 4 ? Wire.Epoch.AddSeconds((uint)(image[0] << 24 | image[1] << 16 | image[2] << 8 | image[3])) : DateTime.MinValue;
+			}
 		}
 
 		private void EswValidate(Session s, ushort handle, FieldReader r)
@@ -439,19 +456,18 @@ namespace StickStandIn
 					return;
 				}
 				m.AwakeUntil = DateTime.UtcNow.AddSeconds(m.AwakeTime);
-				// PWWakeupReason: maintenance 0, start-up 2, state change 3.
-				int reason = first ? 2 : m.Kind == Kind.Scan ? 3 : 0;
+				// PWWakeupReason: maintenance 0, start-up 2, state change 3 (a Scan that saw motion start or end).
+				int reason = first ? 2 : m.Kind == Kind.Scan && (m.Wakes + 1) % 12 == 0 ? 3 : 0;
 				s.Unsolicited(m, "IAnnounceAwakeRequest", new FieldWriter().Mac(m.Mac).U8(reason).ToString());
 				if (m.Kind == Kind.Sense)
 				{
-					ushort h = m.RawHumidity, t = m.RawTemperature;
-					s.Unsolicited(m, "ISenseReportRequest", new FieldWriter().Mac(m.Mac).U16(h).U16(t).ToString());
-					m.LogEvent((uint)(h << 16 | t));
+					DateTime c = m.Clock;
+					s.Unsolicited(m, "ISenseReportRequest", new FieldWriter().Mac(m.Mac).U16(Module.RawHumidity(c)).U16(Module.RawTemperature(c)).ToString());
 				}
-				else if (m.Kind == Kind.Scan && !first)
+				else if (m.Kind == Kind.Scan && ++m.Wakes % 12 == 0)
 				{
-					// Motion on and off by turns (PWScanLoggedAction 1 and 2), with the light level.
-					m.LogEvent((uint)((m.Records.Count % 2 + 1) << 16 | m.LightLevel));
+					// Now and then it sees motion start or end (PWScanLoggedAction 1 and 2), logged with the light level.
+					m.LogEvent((uint)((m.Wakes / 12 % 2 + 1) << 16 | m.LightLevel));
 				}
 			}
 		}
