@@ -63,7 +63,8 @@ namespace StickStandIn
 			{
 				string text = buffer.ToString();
 				int start = text.IndexOf(Wire.Header, StringComparison.Ordinal);
-				if (start < 0) { buffer.Clear(); return; }
+				// Keep what may be the start of a header cut off by the connection.
+				if (start < 0) { buffer.Remove(0, Math.Max(0, buffer.Length - Wire.Header.Length + 1)); return; }
 				int end = text.IndexOf(Wire.Trailer, start, StringComparison.Ordinal);
 				if (end < 0) { buffer.Remove(0, start); return; }
 				string body = text.Substring(start + Wire.Header.Length, end - start - Wire.Header.Length);

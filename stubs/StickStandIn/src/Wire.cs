@@ -7,7 +7,8 @@ namespace StickStandIn
 {
 	/// <summary>
 	/// Frames, CRC and field encoding as the IO stack's request protocols and reply classes use them:
-	/// ENQ ENQ ETX ETX, command code (4 hex), data, CRC16 over code and data (4 hex), CR LF.
+	/// ENQ ENQ ETX ETX, command code (4 hex), data, CRC16 (4 hex), CR LF. The host's CRC covers code and
+	/// data; the stick's frames carry the request's network handle after the code, inside the CRC.
 	/// </summary>
 	internal static class Wire
 	{
@@ -46,8 +47,6 @@ namespace StickStandIn
 		public static string H16(int v) { return ((ushort)v).ToString("X4"); }
 		public static string H32(uint v) { return v.ToString("X8"); }
 		public static string H64(ulong v) { return v.ToString("X16"); }
-		public static string Bool(bool v) { return v ? "01" : "00"; }
-		public static string Float(float v) { return BitConverter.ToUInt32(BitConverter.GetBytes(v), 0).ToString("X8"); }
 		public static string Date(DateTime v) { return H32((uint)(v - Epoch).TotalSeconds); }
 		public static uint AbsHour(DateTime v) { return (uint)(v - AbsHourEpoch).TotalHours; }
 	}
@@ -75,7 +74,6 @@ namespace StickStandIn
 		public ushort U16() { return (ushort)Take(4); }
 		public byte U8() { return (byte)Take(2); }
 		public bool Bool() { return Take(2) != 0; }
-		public float Float() { return BitConverter.ToSingle(BitConverter.GetBytes((uint)Take(8)), 0); }
 	}
 
 	/// <summary>Builds reply data in field order.</summary>
@@ -85,11 +83,10 @@ namespace StickStandIn
 
 		public FieldWriter Mac(ulong v) { _sb.Append(Wire.H64(v)); return this; }
 		public FieldWriter U32(uint v) { _sb.Append(Wire.H32(v)); return this; }
-		public FieldWriter I32(int v) { _sb.Append(Wire.H32((uint)v)); return this; }
 		public FieldWriter U16(int v) { _sb.Append(Wire.H16(v)); return this; }
 		public FieldWriter U8(int v) { _sb.Append(Wire.H8(v)); return this; }
-		public FieldWriter Bool(bool v) { _sb.Append(Wire.Bool(v)); return this; }
-		public FieldWriter Float(float v) { _sb.Append(Wire.Float(v)); return this; }
+		public FieldWriter Bool(bool v) { _sb.Append(v ? "01" : "00"); return this; }
+		public FieldWriter Float(float v) { _sb.Append(Wire.H32(BitConverter.ToUInt32(BitConverter.GetBytes(v), 0))); return this; }
 		public FieldWriter Date(DateTime v) { _sb.Append(Wire.Date(v)); return this; }
 		public FieldWriter Text(string v) { _sb.Append(v); return this; }
 
