@@ -160,6 +160,8 @@ namespace Valnelix.Tests.Stick
 			var nc = (PWNCInterface)_f.Network.NCModule.Specialized;
 			e = StickFixture.Run(h => nc.SendGetRTCClockInfoRequest(null, h, PWRequestPriority.High));
 			Assert.Equal(PWCommandState.Success, e.CommandState);
+			// The Circle+'s real-time clock keeps the date as well.
+			Assert.InRange(((PWClockInfoResult)e.CommandResult).ClockInfo.Value, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
 
 			// Power needs the calibration first.
 			e = StickFixture.Run(h => nr.SendModuleCalibrationInfoRequest(null, h, PWRequestPriority.High));
