@@ -95,7 +95,7 @@ namespace Valnelix.Tests.Stick
 			{
 				PWModuleInterface m = _f.Network.GetModuleByMacId(item.Value);
 				// Sleeping nodes answer when they next wake.
-				if (m.ModuleInfo == null)
+				for (int i = 0; i < 3 && m.ModuleInfo == null; i++)
 					StickFixture.Run(h => m.SendModuleInfoRequest(null, h, PWRequestPriority.High));
 				nodes.Add(m);
 			}
