@@ -45,19 +45,14 @@ namespace Valnelix.IO.Utilities
         public Dictionary<PWModuleType, Dictionary<DateTime, PWSupportedProtocols>> DeviceToProtocols { get; private set; }
 
         /// <summary>
-        /// Reads the table. Lines are "C;code;interface;from command group version;class" and
+        /// Reads the table. Lines are "C;code;interface;from command group version;class" (names
+        /// under Valnelix.IO.Commands) and
         /// "F;module type;firmware timestamp (UTC);base version;command group version"; '#'
         /// starts a comment line.
         /// </summary>
         internal ProtocolDefinition(string pvTable)
         {
             DeviceToProtocols = new Dictionary<PWModuleType, Dictionary<DateTime, PWSupportedProtocols>>();
-            Dictionary<string, Type> types = new Dictionary<string, Type>();
-            foreach (Type t in typeof(ProtocolDefinition).Assembly.GetTypes())
-            {
-                if (t.Namespace != null && t.Namespace.StartsWith("Valnelix.IO.Commands", StringComparison.Ordinal) && !t.IsNested)
-                    types[t.Name] = t;
-            }
 
             using (StringReader reader = new StringReader(pvTable))
             {
@@ -72,9 +67,9 @@ namespace Valnelix.IO.Utilities
                     {
                         CommandRow row = new CommandRow();
                         row.Code = f[1];
-                        row.Interface = types[f[2]];
+                        row.Interface = GetCommandType(f[2]);
                         row.FromVersion = new PWSimpleVersion(f[3]);
-                        row.Implementation = f[4].Length > 0 ? types[f[4]] : null;
+                        row.Implementation = f[4].Length > 0 ? GetCommandType(f[4]) : null;
                         _commands.Add(row);
                     }
                     else if (f[0] == "F" && f.Length == 5)
@@ -91,6 +86,14 @@ namespace Valnelix.IO.Utilities
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A type named relative to Valnelix.IO.Commands, such as V10.PWAckReplyV1_0.
+        /// </summary>
+        private static Type GetCommandType(string pvName)
+        {
+            return typeof(ProtocolDefinition).Assembly.GetType("Valnelix.IO.Commands." + pvName, true);
         }
 
         public string GetCommandNumberFromInterface(Type pvInterface)
