@@ -424,6 +424,26 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void StickIsLocatedOnItsPortAndTheNetworkReopened()
+        {
+            Open();
+            PWCommandResultEventArgs located = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SystemLocateMCRequest("tag", (sender, handle, e) => { located = e; done.Set(); }, _stick.PortName);
+                Assert.True(done.WaitOne(15000));
+            }
+
+            Assert.Equal(PWCommandState.Success, located.CommandState);
+            Assert.Equal("tag", located.Tag);
+            Assert.Equal("", located.ErrorMessage);
+            PWPort port = Assert.Single(((PWLocateMCResult)located.CommandResult).Ports);
+            Assert.Equal(_stick.PortName, port.Identifier);
+            Assert.True(_net.IsPortOpen);
+            Assert.Equal(PWCommandState.Success, Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+        }
+
+        [Fact]
         public void ReopenedPortReceivesAgain()
         {
             Open();
