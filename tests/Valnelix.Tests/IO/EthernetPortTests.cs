@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Valnelix.Tests.IO
 {
+    [Collection("IO")]
     public class EthernetPortTests
     {
         [Fact]

@@ -15,6 +15,7 @@ namespace Valnelix.Tests.IO
     /// A network opened on a tcp:// port name, with a loopback listener in the test playing the
     /// stick: requests go out framed, replies come back through the queue into results.
     /// </summary>
+    [Collection("IO")]
     public class PWNetworkInterfaceTests : IDisposable
     {
         private const string McMac = "000D6F0000000001";
