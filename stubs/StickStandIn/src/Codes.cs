@@ -46,8 +46,9 @@ namespace StickStandIn
 				{
 					string[] f = line.Trim().Split(';');
 					if (f.Length != 5) continue;
+					// Class names are given under Valnelix.IO.Commands; the last part names them here.
 					if (f[0] == "C")
-						Rows.Add(new Row { Code = f[1], Interface = f[2], From = new Version(f[3]), Implementation = f[4] });
+						Rows.Add(new Row { Code = f[1], Interface = f[2].Substring(f[2].LastIndexOf('.') + 1), From = new Version(f[3]), Implementation = f[4].Substring(f[4].LastIndexOf('.') + 1) });
 					else if (f[0] == "F")
 					{
 						if (!Firmwares.ContainsKey(f[1])) Firmwares[f[1]] = new SortedDictionary<DateTime, Version[]>();

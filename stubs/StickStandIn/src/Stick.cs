@@ -18,6 +18,8 @@ namespace StickStandIn
 		public bool StackUp = true;
 		public ushort PanId = 0x4C2A;
 		public byte Channel = 11;
+		/// <summary>The Circle+ lets new modules join.</summary>
+		public bool JoinAllowed;
 		/// <summary>The firmware image last received through XMODEM.</summary>
 		public byte[] Image;
 
@@ -33,6 +35,8 @@ namespace StickStandIn
 			Add(new Module(0x0012A1000000B204, Kind.Switch, "9000001104") { WakeInterval = 4 });
 			Add(new Module(0x0012A1000000B205, Kind.Sense, "9000001105") { WakeInterval = 4 });
 			Add(new Module(0x0012A1000000B206, Kind.Scan, "9000001106") { WakeInterval = 5 });
+			// A new Circle in reach, not yet in the network.
+			Add(new Module(0x0012A1000000B207, Kind.Circle, "9000001103") { Load = 12.0, Joined = false });
 			int n = 0;
 			foreach (Module m in Modules.Values)
 			{
@@ -69,6 +73,7 @@ namespace StickStandIn
 				{ "ISetSleepBehaviourRequest", SetSleepBehaviour },
 				{ "ISetScanParametersRequest", SetScanParameters },
 				{ "IResetRequest", Reset },
+				{ "IAllowJoinRequest", AllowJoin },
 				{ "IJoinPermisionReply", JoinPermission },
 				{ "ISelfRemovalRequest", SelfRemoval },
 				{ "IBroadcastGroupSwitchRequest", GroupSwitch },
@@ -346,6 +351,20 @@ namespace StickStandIn
 			ToNode(s, handle, mac, m => m.ResetDelay = delay);
 		}
 
+		/// <summary>The Circle+ lets modules join, or stops; a powered module out of the network then asks to join.</summary>
+		private void AllowJoin(Session s, ushort handle, FieldReader r)
+		{
+			ulong mac = r.Mac();
+			bool allow = r.Bool();
+			ToNode(s, handle, mac, m =>
+			{
+				if (m.Kind != Kind.CirclePlus) return;
+				JoinAllowed = allow;
+				foreach (Module n in Modules.Values.Where(x => !x.Joined && !x.IsSed))
+					Later(1000, () => { if (JoinAllowed && !n.Joined) s.Unsolicited(n, "IJoinPermissionRequest", new FieldWriter().Mac(n.Mac).ToString()); });
+			});
+		}
+
 		/// <summary>The host's answer to a node's join request: allowed, the node joins and says so.</summary>
 		private void JoinPermission(Session s, ushort handle, FieldReader r)
 		{
@@ -356,11 +375,11 @@ namespace StickStandIn
 			if (allow && Modules.TryGetValue(mac, out m) && !m.Joined)
 			{
 				m.Joined = true;
-				s.Unsolicited(m, "IModuleJoinedRequest", new FieldWriter().Mac(m.Mac).ToString());
+				Later(RadioDelay, () => s.Unsolicited(m, "IModuleJoinedRequest", new FieldWriter().Mac(m.Mac).ToString()));
 			}
 		}
 
-		/// <summary>A sleeping node leaves the network; it asks to join again when it next wakes.</summary>
+		/// <summary>A sleeping node leaves the network; it asks to join again when it wakes while joining is allowed.</summary>
 		private void SelfRemoval(Session s, ushort handle, FieldReader r)
 		{
 			ToNode(s, handle, r.Mac(), m =>
@@ -443,7 +462,7 @@ namespace StickStandIn
 		}
 
 		/// <summary>
-		/// A sleeping node wakes: out of the network it asks to join; else it announces itself, a Sense
+		/// A sleeping node wakes: out of the network it asks to join (if joining is allowed); else it announces itself, a Sense
 		/// reports and logs its measurement, a Scan logs what it saw.
 		/// </summary>
 		public void Wake(Session s, Module m, bool first)
@@ -452,7 +471,7 @@ namespace StickStandIn
 			{
 				if (!m.Joined)
 				{
-					s.Unsolicited(m, "IJoinPermissionRequest", new FieldWriter().Mac(m.Mac).ToString());
+					if (JoinAllowed) s.Unsolicited(m, "IJoinPermissionRequest", new FieldWriter().Mac(m.Mac).ToString());
 					return;
 				}
 				m.AwakeUntil = DateTime.UtcNow.AddSeconds(m.AwakeTime);
