@@ -9,6 +9,10 @@ namespace Valnelix.Util
 	{
 		public object Key { get; set; }
 		public string Title { get; set; }
+		/// <summary>
+		/// The key under the name the combo boxes bind and select by.
+		/// </summary>
+		public object DataValue { get { return Key; } set { Key = value; } }
 
 		public PWItem(object key, string title)
 		{

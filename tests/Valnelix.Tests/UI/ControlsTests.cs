@@ -1,0 +1,86 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using Valnelix.UI;
+using Valnelix.UI.Controls;
+using Valnelix.UI.Forms;
+using Xunit;
+
+namespace Valnelix.Tests.UI
+{
+	[Collection("UI")]
+	public class ControlsTests
+	{
+		private static void Click(Control ctrl)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ctrl, new object[] { EventArgs.Empty });
+		}
+
+		private static Control FindByTag(Control parent, string tag)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				if (tag.Equals(c.Tag))
+					return c;
+				Control found = FindByTag(c, tag);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ButtonBarRaisesButtonPressedWithTheButtonOfACloseBarOnIt()
+		{
+			using (PWButtonBar bar = new PWButtonBar())
+			{
+				PWCloseBar closeBar = new PWCloseBar();
+				bar.Controls.Add(closeBar);
+				object pressed = null;
+				bar.ButtonPressed += delegate(object sender, EventArgs e) { pressed = sender; };
+
+				Control close = FindByTag(closeBar, "close");
+				Click(close);
+				Assert.Same(close, pressed);
+				Assert.IsType<PWImageControl>(pressed);
+			}
+		}
+
+		[Fact]
+		public void FormTranslatesItsControlsOnFirstShow()
+		{
+			PWTranslator.TranslateTextHandler handler = delegate(string owner, string code) { return code.Trim('{', '}').ToUpper(); };
+			PWTranslator.TranslateText += handler;
+			try
+			{
+				using (PWForm form = new PWForm())
+				{
+					form.Text = "{Backup}";
+					Label label = new Label();
+					label.Text = "{Restore}";
+					form.Controls.Add(label);
+					form.Show();
+					Application.DoEvents();
+					Assert.Equal("BACKUP", form.Text);
+					Assert.Equal("RESTORE", label.Text);
+					Assert.NotNull(form.Icon);
+					form.Close();
+				}
+			}
+			finally
+			{
+				PWTranslator.TranslateText -= handler;
+			}
+		}
+
+		[Fact]
+		public void MessageBoxWithTimeoutGivesItsDefault()
+		{
+			DateTime start = DateTime.Now;
+			DialogResult result = PWMessageBox.Show(null, "{Not all nodes updated. Retry?}", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning, 1, DialogResult.Retry);
+			Assert.Equal(DialogResult.Retry, result);
+			Assert.True(DateTime.Now - start >= TimeSpan.FromSeconds(1));
+			Assert.False(PWMessageBox.IsShowingModal);
+		}
+	}
+}
