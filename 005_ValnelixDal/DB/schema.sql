@@ -62,7 +62,8 @@ CREATE TABLE [Network] (
   [ChangedDate] DATETIME,
   [Status] INT DEFAULT 0,
   [Parameters] TEXT DEFAULT '',
-  [PortName] TEXT DEFAULT ''
+  [PortName] TEXT DEFAULT '',
+  [Type] TEXT DEFAULT ''
 );
 -- Appliances (PWAppliance): child of their module
 CREATE TABLE [Appliance] (
@@ -301,6 +302,13 @@ CREATE TABLE [Scan_Log] (
   [SwitchOnDate] DATETIME,
   [SwitchOffDate] DATETIME,
   [Minutes] INT DEFAULT 0,
+  [ChangedDate] DATETIME
+);
+-- Pulses per module and log time from pulse loggers (PWPulseLog), until summed into the appliance log
+CREATE TABLE [Pulse_Log] (
+  [ModuleID] INT DEFAULT 0,
+  [LogDate] DATETIME,
+  [PulseCount] DOUBLE DEFAULT 0,
   [ChangedDate] DATETIME
 );
 -- Processed flash log entries of power modules (PWPowerModuleLog); LogAddress = LogIndex / 4
