@@ -1,4 +1,12 @@
-// Namespaces that files of this part import while no type of them is in the build yet.
+// Namespaces that files of this part import but no type of which is in the tree.
+
+// NetworkSettingsPopup
+namespace Valnelix.Ape { }
+namespace Valnelix.UI.Layout { }
+// ScheduleSettingsPopup
+namespace Valnelix.UI.Tools { }
+// CircleSettingsPopup
+namespace Valnelix.Language { }
 
 // The popups (Popups/) wait for Valnelix.Core; PWTranslator imports their namespace.
 namespace Valnelix.UI.Popups { }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,7 +12,7 @@ namespace Valnelix.UI {
 	/// Shared helpers of the user interface: the font every control starts from, the start and end
 	/// of the UI in a program, the wait cursor and a sleep that keeps the windows painting.
 	/// </summary>
-	public static class Util {
+	public static partial class Util {
 		/// <summary>
 		/// The face of every control; Mono falls back to a font of the system when it is missing.
 		/// </summary>
@@ -71,12 +72,24 @@ namespace Valnelix.UI {
 		}
 
 		public delegate void ModuleInfoUpdateHandler(PWModule mod);
+		public delegate void ApplianceInfoUpdateHandler(PWAppliance appl);
+		public delegate void GroupInfoUpdateHandler(PWGroup group);
+		public delegate void TriggerInfoUpdateHandler(PWTrigger trigger);
+		public delegate void ScheduleInfoUpdateHandler(PWSchedule sched);
+		public delegate void NetworkInfoUpdateHandler(PWNetwork netw);
+		public delegate void GatewayInfoUpdateHandler(PWGateway gway);
 
 		/// <summary>
-		/// Raised when a module's data changed (from the core's object updates), so open lists
+		/// Raised when an object's data changed (from the core's object updates), so open lists
 		/// and popups show it.
 		/// </summary>
 		public static event ModuleInfoUpdateHandler onModuleInfoUpdate;
+		public static event ApplianceInfoUpdateHandler onApplianceInfoUpdate;
+		public static event GroupInfoUpdateHandler onGroupInfoUpdate;
+		public static event TriggerInfoUpdateHandler onTriggerInfoUpdate;
+		public static event ScheduleInfoUpdateHandler onScheduleInfoUpdate;
+		public static event NetworkInfoUpdateHandler onNetworkInfoUpdate;
+		public static event GatewayInfoUpdateHandler onGatewayInfoUpdate;
 
 		/// <summary>
 		/// The key of the module's icon in imglist, with its switch state on it; the icon is made
@@ -184,6 +197,232 @@ namespace Valnelix.UI {
 				}
 			}
 			return lvi;
+		}
+
+		private static string GetIcon(PWClassObject obj, ImageList imglist) {
+			if (imglist == null) {
+				return obj.ImageName;
+			}
+			return Valnelix.Images.Util.MakeIcon(imglist, obj.ImageName);
+		}
+
+		/// <summary>
+		/// The appliance's type icon with its switch state; a lock when it may not be switched
+		/// off.
+		/// </summary>
+		public static string GetApplianceImage(PWAppliance appl, ImageList imglist) {
+			PWType tp;
+			string name = PWAppliance.TypeList.TryGetValue(appl.Type ?? "", out tp) && !String.IsNullOrEmpty(tp.ImageName) ? tp.ImageName : appl.ImageName;
+			if (imglist == null) {
+				return name;
+			}
+			return Valnelix.Images.Util.MakeStatusIcon(imglist, name, appl.SwitchStatus, appl.DoNotSwitchOff);
+		}
+
+		public static string GetTriggerImage(PWTrigger trigger, ImageList imglist) {
+			return trigger.SwitchModule != null ? GetModuleImage(trigger.SwitchModule, imglist) : GetIcon(trigger, imglist);
+		}
+
+		public static string GetGroupImage(PWGroup grp, ImageList imglist) {
+			return GetIcon(grp, imglist);
+		}
+
+		public static string GetScheduleImage(PWSchedule sched, ImageList imglist) {
+			return GetIcon(sched, imglist);
+		}
+
+		public static string GetNetworkImage(PWNetwork netw, ImageList imglist) {
+			return GetIcon(netw, imglist);
+		}
+
+		public static string GetGatewayImage(PWGateway gway, ImageList imglist) {
+			return GetIcon(gway, imglist);
+		}
+
+		private static string Watt(double w) {
+			return String.Format("{0:0} W", w);
+		}
+
+		private static string KWh(double kwh) {
+			return String.Format("{0:0.000} kWh", kwh);
+		}
+
+		private static string DateTimeText(DateTime d) {
+			return d <= Constant.VALNELIX_MINDATE ? "" : PWFormat.ISODateTimeString(d);
+		}
+
+		/// <summary>
+		/// The text of the appliance's column col; null for a column that isn't the appliance's.
+		/// </summary>
+		public static string SetApplianceColumn(string col, PWAppliance appl, PWModule mod, PWRoom room) {
+			switch (col) {
+			case "name":
+				return appl.Name;
+			case "type":
+				PWType tp;
+				return PWAppliance.TypeList.TryGetValue(appl.Type ?? "", out tp) ? tp.Title : appl.Type;
+			case "module":
+				return mod == null ? "" : mod.ShortMACAddress;
+			case "usage":
+				return appl.IsProducer ? "" : Watt(appl.CurrentUsage);
+			case "production":
+				return appl.IsProducer ? Watt(-appl.CurrentUsage) : "";
+			case "usagetoday":
+				return KWh(appl.TotalUsageToday);
+			case "total":
+				return KWh(appl.TotalUsage);
+			case "totalsince":
+				return DateTimeText(appl.TotalResetDate);
+			case "lastcontact":
+				return DateTimeText(appl.LastSeenDate);
+			case "room":
+				return room == null ? "" : room.Name;
+			case "network":
+				return mod == null || mod.Network == null ? "" : mod.Network.Name;
+			case "logaddress":
+				return mod == null ? "" : mod.LogAddress.ToString();
+			case "assignedby":
+				// Its own schedule, or the group that gives it one.
+				PWScheduleItem item = appl.ActiveSchedule;
+				if (item.Id == 0 || appl.ScheduleItem.Id > 0) {
+					return item.Id == 0 ? "" : appl.Name;
+				}
+				foreach (PWGroup g in appl.Groups) {
+					if (g.ScheduleItem.Id == item.Id) {
+						return g.Name;
+					}
+				}
+				return "";
+			default:
+				return null;
+			}
+		}
+
+		public static string SetTriggerColumn(string col, PWTrigger trigger) {
+			switch (col) {
+			case "name":
+				return trigger.Name;
+			case "module":
+				return trigger.SwitchModule == null ? "" : trigger.SwitchModule.Name;
+			default:
+				return null;
+			}
+		}
+
+		public static string SetGroupColumn(string col, PWGroup grp) {
+			switch (col) {
+			case "name":
+				return grp.Name;
+			case "type":
+				return PWTranslator._T("{" + grp.Type + "}");
+			case "appliances":
+				return grp.Appliances.Count.ToString();
+			case "modules":
+				int n = 0;
+				foreach (PWAppliance appl in grp.Appliances) {
+					if (appl.Module != null) {
+						n++;
+					}
+				}
+				return n.ToString();
+			default:
+				return null;
+			}
+		}
+
+		public static string SetScheduleColumn(string col, PWSchedule sched) {
+			switch (col) {
+			case "name":
+				return sched.Name;
+			case "appliances":
+				return sched.AssignedAppliances.Count.ToString();
+			default:
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// An inactive network is shown grey.
+		/// </summary>
+		public static string SetNetworkColumn(string col, PWNetwork netw, ref Color c) {
+			c = netw.Active ? Color.Black : Color.Gray;
+			switch (col) {
+			case "name":
+				return netw.Name;
+			case "type":
+				return netw.Type;
+			case "address":
+				return netw.MACAddress;
+			case "port":
+				return netw.PortName;
+			case "modules":
+				return netw.Modules.Count.ToString();
+			default:
+				return null;
+			}
+		}
+
+		public static string SetGatewayColumn(string col, PWGateway gway, ref Color c) {
+			c = gway.Active ? Color.Black : Color.Gray;
+			switch (col) {
+			case "name":
+				return gway.Name;
+			case "type":
+				return gway.Type;
+			case "address":
+				return gway.Host;
+			case "modules":
+				return gway.Modules.Count.ToString();
+			default:
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// True when name is not empty and no other object of type t has it; otherwise says why
+		/// and gives false.
+		/// </summary>
+		private static bool CheckName(Type t, int id, string name) {
+			if (String.IsNullOrEmpty(name) || name.Trim().Length == 0) {
+				PWMessageBox.Show(null, "{Name is empty.}", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return false;
+			}
+			PWClassObject other = PWClassObject.GetByName(t, name);
+			if (other.Id > 0 && other.Id != id) {
+				PWMessageBox.Show(null, PWTranslator._F("{Name '{0}' is already used.}", name), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return false;
+			}
+			return true;
+		}
+
+		public static bool CheckApplianceName(int id, string name) {
+			return CheckName(typeof(PWAppliance), id, name);
+		}
+
+		public static bool CheckNetworkName(int id, string name) {
+			return CheckName(typeof(PWNetwork), id, name);
+		}
+
+		public static bool CheckScheduleName(int id, string name) {
+			return CheckName(typeof(PWSchedule), id, name);
+		}
+
+		/// <summary>
+		/// Deletes the modules from the database after the user agrees.
+		/// </summary>
+		public static void DeleteModules(List<PWModule> mods) {
+			if (mods.Count == 0) {
+				return;
+			}
+			if (PWMessageBox.Show(null, PWTranslator._F("{Delete {0} module(s)?}", mods.Count), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) {
+				return;
+			}
+			foreach (PWModule mod in mods) {
+				mod.Delete();
+				if (onModuleInfoUpdate != null) {
+					onModuleInfoUpdate(mod);
+				}
+			}
 		}
 	}
 }

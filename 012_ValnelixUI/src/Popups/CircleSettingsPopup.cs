@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Valnelix.Dal;
-using Calberix.UI;
-using Calberix.Language;
+using Valnelix.UI;
+using Valnelix.Language;
 
 namespace Valnelix.UI.Popups
 {

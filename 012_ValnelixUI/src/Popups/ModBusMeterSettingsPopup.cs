@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Valnelix.Dal;
 using Valnelix.Util;
-using Valnelix.UI.Util;
+using Valnelix.UI;
 using Valnelix.UI.Controls;
 using Valnelix.UI.Forms;
 
@@ -38,7 +38,7 @@ namespace Valnelix.UI.Popups
 
             // Static event: every open popup receives updates for all modules, so the handler
             // filters on its own module.
-            Valnelix.UI.Util.Util.onModuleInfoUpdate += new Valnelix.UI.Util.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
+            Valnelix.UI.Util.onModuleInfoUpdate += new Valnelix.UI.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
 
             lbImage.ImageList = Valnelix.Images.Util.GetImageList(48);
 
@@ -93,7 +93,7 @@ namespace Valnelix.UI.Popups
         {
             // Must mirror the subscription in the constructor, otherwise the static event keeps
             // this popup alive and keeps refreshing it after it closes.
-            Valnelix.UI.Util.Util.onModuleInfoUpdate -= new Valnelix.UI.Util.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
+            Valnelix.UI.Util.onModuleInfoUpdate -= new Valnelix.UI.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
             base.Exit();
         }
 
@@ -104,7 +104,7 @@ namespace Valnelix.UI.Popups
 
         private void SetImage(PWModule mod)
         {
-            lbImage.ImageKey = Valnelix.UI.Util.Util.GetModuleImage(mod, lbImage.ImageList);
+            lbImage.ImageKey = Valnelix.UI.Util.GetModuleImage(mod, lbImage.ImageList);
         }
 
         protected override void FillForm()

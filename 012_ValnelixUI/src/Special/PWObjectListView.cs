@@ -1703,10 +1703,10 @@ namespace Valnelix.UI.Special {
             string[] m = new string[] { "value", "usage", "lastcontact", "logaddress", "update" };
             _fastModuleCols = new List<string>(m);
         }
-        public void SetContextMenu(Valnelix.UI.Special.PWMenu.ContextMenuItem itms) {
+        public void SetContextMenu(PWMenu.ContextMenuItem itms) {
             PWMenu.SetContextMenu(cmPanels, this, cmPanels_Opening, cmPanels_ItemClicked, itms);
         }
-        public void SetContextMenuItem(Valnelix.UI.Special.PWMenu.ContextMenuItem itm, string title, Keys shortcut) {
+        public void SetContextMenuItem(PWMenu.ContextMenuItem itm, string title, Keys shortcut) {
             PWMenu.SetCustomItem(ContextMenuStrip, itm, title, shortcut);
         }
         /// <summary>
