@@ -1,4 +1,4 @@
-// Namespaces that files of this part import but no type of which is in the tree.
+// Namespaces that files import but no type of which is in the tree.
 
 // NetworkSettingsPopup
 namespace Valnelix.Ape { }
@@ -7,6 +7,9 @@ namespace Valnelix.UI.Layout { }
 namespace Valnelix.UI.Tools { }
 // CircleSettingsPopup
 namespace Valnelix.Language { }
+// Pages of the configuration wizard (014) and the update wizard (017)
+namespace Valnelix.UI.Wizard.Animation { }
+namespace Valnelix.UI.Wizard.Pages { }
 
 // The popups (Popups/) wait for Valnelix.Core; PWTranslator imports their namespace.
 namespace Valnelix.UI.Popups { }

@@ -11,7 +11,11 @@ namespace Valnelix.UI.Controls {
          None,
          Ok,
          Attention,
-         Unknown
+         Unknown,
+         // The names the update wizard uses: nothing shown, in progress, failed.
+         Idle = None,
+         Blinking = Unknown,
+         Error = Attention
       }
       private ButtonStatus status = ButtonStatus.None;
       /// <summary>
