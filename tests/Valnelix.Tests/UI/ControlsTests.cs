@@ -82,5 +82,26 @@ namespace Valnelix.Tests.UI
 			Assert.True(DateTime.Now - start >= TimeSpan.FromSeconds(1));
 			Assert.False(PWMessageBox.IsShowingModal);
 		}
+
+		[Fact]
+		public void SplashShowsUntilTheFirstScreenKillsIt()
+		{
+			SplashForm.Create("{SyteRio}", "2.22", new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc));
+			Form splash = null;
+			foreach (Form f in Application.OpenForms)
+			{
+				if (f is SplashForm)
+					splash = f;
+			}
+			Assert.NotNull(splash);
+			SplashForm.UpdateText("{Stopping programs...}");
+			Assert.Contains("{Stopping programs...}", (string)splash.Invoke(new Func<string>(delegate { return splash.Controls[2].Text; })));
+			SplashForm.Kill();
+			for (int i = 0; i < 50 && !splash.IsDisposed; i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.True(splash.IsDisposed);
+			// Killing again, with no splash up, does nothing.
+			SplashForm.Kill();
+		}
 	}
 }
