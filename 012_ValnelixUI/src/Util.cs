@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using Valnelix.Core;
 using Valnelix.Dal;
 using Valnelix.Images;
 using Valnelix.Util;
@@ -40,13 +41,52 @@ namespace Valnelix.UI {
 			if (owner != null) {
 				ResourceFrm.Init();
 			}
+			PWCore.onObjectUpdate -= new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
+			PWCore.onObjectUpdate += new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
 		}
 
 		/// <summary>
-		/// Called when the program ends: puts the cursor back.
+		/// Called when the program ends: stops passing on the core's updates and puts the cursor
+		/// back.
 		/// </summary>
 		public static void Exit() {
+			PWCore.onObjectUpdate -= new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
 			SetWaitCursor(false);
+		}
+
+		/// <summary>
+		/// Passes a changed object of the core on to the event of its kind.
+		/// </summary>
+		private static void PWCore_onObjectUpdate(PWClassObject obj) {
+			if (obj is PWModule) {
+				if (onModuleInfoUpdate != null) {
+					onModuleInfoUpdate(obj as PWModule);
+				}
+			} else if (obj is PWAppliance) {
+				if (onApplianceInfoUpdate != null) {
+					onApplianceInfoUpdate(obj as PWAppliance);
+				}
+			} else if (obj is PWGroup) {
+				if (onGroupInfoUpdate != null) {
+					onGroupInfoUpdate(obj as PWGroup);
+				}
+			} else if (obj is PWTrigger) {
+				if (onTriggerInfoUpdate != null) {
+					onTriggerInfoUpdate(obj as PWTrigger);
+				}
+			} else if (obj is PWSchedule) {
+				if (onScheduleInfoUpdate != null) {
+					onScheduleInfoUpdate(obj as PWSchedule);
+				}
+			} else if (obj is PWNetwork) {
+				if (onNetworkInfoUpdate != null) {
+					onNetworkInfoUpdate(obj as PWNetwork);
+				}
+			} else if (obj is PWGateway) {
+				if (onGatewayInfoUpdate != null) {
+					onGatewayInfoUpdate(obj as PWGateway);
+				}
+			}
 		}
 
 		public static void SetWaitCursor(bool wait) {

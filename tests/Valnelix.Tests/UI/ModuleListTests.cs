@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Valnelix.Core;
 using Valnelix.Dal;
 using Valnelix.Tests.Dal;
 using Xunit;
@@ -45,6 +47,33 @@ namespace Valnelix.Tests.UI
 				Assert.Single(lv.Items.Cast<ListViewItem>());
 				Assert.Equal("Freezer", item.SubItems["appliance"].Text);
 				Assert.Equal("{online}", item.SubItems["status"].Text);
+			}
+		}
+
+		[Fact]
+		public void ListsHearTheCoresModuleUpdatesUntilExit()
+		{
+			using (TestDatabase db = TestDatabase.FromTemplate())
+			{
+				PWModule mod = PWModule.Get(0);
+				mod.MACAddress = "000D6F0000A1B2C4";
+				mod.Store();
+				List<PWModule> heard = new List<PWModule>();
+				UIUtil.ModuleInfoUpdateHandler handler = delegate(PWModule m) { heard.Add(m); };
+				UIUtil.onModuleInfoUpdate += handler;
+				try
+				{
+					UIUtil.Init(null);
+					PWCore.OnModuleUpdate(mod);
+					PWCore.OnApplianceUpdate(PWAppliance.Get(0));
+					UIUtil.Exit();
+					PWCore.OnModuleUpdate(mod);
+					Assert.Equal(new[] { mod }, heard);
+				}
+				finally
+				{
+					UIUtil.onModuleInfoUpdate -= handler;
+				}
 			}
 		}
 	}
