@@ -33,23 +33,34 @@ namespace Valnelix.UI {
 		}
 
 		/// <summary>
-		/// Called once by a program before its first window. With an owner the shared icon lists
-		/// are made on the UI thread; with null (a program that shows no icons) they are left
-		/// until first use.
+		/// Called once by a program before its first window: texts in braces are translated from
+		/// then on and the core's object updates reach the lists. With an owner the shared icon
+		/// lists are made on the UI thread; with null (a program that shows no icons) they are
+		/// left until first use.
 		/// </summary>
 		public static void Init(Control owner) {
 			if (owner != null) {
 				ResourceFrm.Init();
 			}
+			PWTranslator.TranslateText -= new PWTranslator.TranslateTextHandler(Translate);
+			PWTranslator.TranslateText += new PWTranslator.TranslateTextHandler(Translate);
 			PWCore.onObjectUpdate -= new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
 			PWCore.onObjectUpdate += new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
 		}
 
 		/// <summary>
-		/// Called when the program ends: stops passing on the core's updates and puts the cursor
-		/// back.
+		/// The texts of the windows come from the program's translation table.
+		/// </summary>
+		private static string Translate(string owner, string code) {
+			return PWTranslate.T(code);
+		}
+
+		/// <summary>
+		/// Called when the program ends: stops translating and passing on the core's updates and
+		/// puts the cursor back.
 		/// </summary>
 		public static void Exit() {
+			PWTranslator.TranslateText -= new PWTranslator.TranslateTextHandler(Translate);
 			PWCore.onObjectUpdate -= new PWClassObject.ObjectUpdateHandler(PWCore_onObjectUpdate);
 			SetWaitCursor(false);
 		}

@@ -103,5 +103,43 @@ namespace Valnelix.Tests.UI
 			// Killing again, with no splash up, does nothing.
 			SplashForm.Kill();
 		}
+
+		[Fact]
+		public void AfterInitAMessageBoxShowsItsTextsTranslated()
+		{
+			Valnelix.UI.Util.Init(null);
+			try
+			{
+				string shown = null;
+				Form box = null;
+				Timer t = new Timer();
+				t.Interval = 100;
+				t.Tick += delegate
+				{
+					foreach (Form f in Application.OpenForms)
+					{
+						if (f.GetType().Name == "MessageForm" && f.Visible)
+							box = f;
+					}
+					if (box == null)
+						return;
+					t.Stop();
+					foreach (Control c in box.Controls)
+						shown += c.Text + "|";
+					((Button)box.AcceptButton).PerformClick();
+				};
+				t.Start();
+				DialogResult result = PWMessageBox.Show(null, "{Update not finished. Quit?}", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+				t.Dispose();
+				Assert.Equal(DialogResult.Yes, result);
+				Assert.Contains("|Update not finished. Quit?|", shown);
+				Assert.Contains("|Yes|", shown);
+				Assert.DoesNotContain("{", shown);
+			}
+			finally
+			{
+				Valnelix.UI.Util.Exit();
+			}
+		}
 	}
 }
