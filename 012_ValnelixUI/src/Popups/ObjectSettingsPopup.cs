@@ -22,10 +22,11 @@ namespace Valnelix.UI.Popups
 		private Label lbName;
 		private Label lbType;
 		private Label lbAppliances;
+		private PWClassObject _target;
 
 		protected ObjectSettingsPopup(PWClassObject obj, IDictionary<string, PWType> types)
 		{
-			_object = obj;
+			_target = obj;
 			lbName = new Label();
 			lbName.AutoSize = true;
 			lbName.Location = new Point(6, 4);
@@ -77,7 +78,7 @@ namespace Valnelix.UI.Popups
 		protected void FillForm(string name, string type, IList<PWAppliance> appliances)
 		{
 			base.FillForm();
-			SetEventScript(_object);
+			SetEventScript(_target);
 			tbName.Text = name;
 			cbType.SelectedValue = type;
 			lvAppliances.Items.Clear();
@@ -91,8 +92,8 @@ namespace Valnelix.UI.Popups
 		protected bool CheckName()
 		{
 			string name = tbName.Text.Trim();
-			PWClassObject other = name.Length == 0 ? null : PWClassObject.GetByName(_object.GetType(), name);
-			if(other == null || (other.Id > 0 && other.Id != _object.Id))
+			PWClassObject other = name.Length == 0 ? null : PWClassObject.GetByName(_target.GetType(), name);
+			if(other == null || (other.Id > 0 && other.Id != _target.Id))
 			{
 				PWMessageBox.Show(this, name.Length == 0 ? "{Name is empty.}" : _F("{Name '{0}' is already used.}", name), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
