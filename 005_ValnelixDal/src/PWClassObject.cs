@@ -330,9 +330,13 @@ namespace Valnelix.Dal
             return Get(t, ids.Count > 0 ? ids[0] : 0);
         }
 
+        /// <summary>The living object with the UUID, or a new object (Id 0) that gets the UUID, so
+        /// that storing it makes the object the UUID names (SmileP1Thread's meter modules).</summary>
         public static PWClassObject GetByUuid(Type t, string uuid)
         {
-            return Get(t, "UUID", uuid);
+            PWClassObject o = Get(t, "UUID", uuid);
+            if (o.Id <= 0 && !string.IsNullOrEmpty(uuid)) o["UUID"] = uuid;
+            return o;
         }
 
         public static PWClassObject FindByUuid(Type t, string uuid)
