@@ -97,6 +97,9 @@ namespace Valnelix.Core
             if (DateTime.TryParseExact(DatabaseVersion, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dbversion))
                 PWSettings.DatabaseVersion = dbversion;
 
+            // The IO stack keeps what it learns of the networks and modules (calibration) here.
+            PWNetworks.Instance.Storage = new HalStorage();
+
             PWSettings.Get -= Settings_Get;
             PWSettings.Set -= Settings_Set;
             PWSettings.Get += Settings_Get;
@@ -180,13 +183,17 @@ namespace Valnelix.Core
             }
         }
 
-        /// <summary>Opens the stick on every port of PWSettings.ComPortNames.</summary>
+        /// <summary>
+        /// Opens the stick on every port of PWSettings.ComPortNames (one only without the multiple
+        /// networks feature), as the port scan does, and finds the network's coordinator.
+        /// </summary>
         public static void OpenAllNetworks()
         {
             foreach (string port in PWSettings.ComPortNames)
             {
-                PWNetwork netw = PWIO.OpenNetwork(port);
+                PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
+                if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
                 lock (_openNetworks)
                 {
                     if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
@@ -523,6 +530,7 @@ namespace Valnelix.Core
             if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
             foreach (PWNetwork netw in OpenNetworks)
             {
+                NodeInfoThread.StartThread(netw, false);
                 RetreiveModuleLogThread.CreateThread(netw);
                 // Modules follow the schedules of their appliances.
                 foreach (PWModule mod in netw.Modules)
