@@ -39,7 +39,8 @@ namespace Valnelix.Dal
         public PWFirmwareUpdate(PWModule mod, string hwversion, string fwversion, string imagepath, int imagesize)
             : this(mod)
         {
-            HardwareType = hwversion;
+            // Keyed as PWPortal.FirmwareFiles keys the downloaded images: "{type}_{hwversion}".
+            HardwareType = string.Format("{0}_{1}", mod.Type, hwversion);
             FirmwareDate = fwversion;
             ImagePath = imagepath;
             ImageSize = imagesize;

@@ -96,8 +96,9 @@ namespace Valnelix.Tests.Portal
                 Assert.StartsWith("E_", emeter.MACAddress);
                 Assert.Equal(DeviceType.PWCentral, (DeviceType)emeter.Type);
                 PWCustomMeter meter = PWCustomMeter.Find(emeter);
-                Assert.InRange(meter.TotalUsage, Total(before, "electricity_consumed"), Total(after, "electricity_consumed"));
-                Assert.InRange(meter.TotalProduction, Total(before, "electricity_produced"), Total(after, "electricity_produced"));
+                // (kWh, to within the rounding of Wh to kWh)
+                Assert.InRange(meter.TotalUsage, Total(before, "electricity_consumed") - 1e-6, Total(after, "electricity_consumed") + 1e-6);
+                Assert.InRange(meter.TotalProduction, Total(before, "electricity_produced") - 1e-6, Total(after, "electricity_produced") + 1e-6);
                 Assert.Contains("0-0:96.1.1(", meter.LastTelegram);
                 Assert.Equal(PWGateway.GetBySerial("smilep1", "SMILE0042").Id, gw.Id);
                 Assert.Equal("pwcentral", emeter.Appliance.Type);

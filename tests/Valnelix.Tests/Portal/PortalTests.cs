@@ -121,8 +121,9 @@ namespace Valnelix.Tests.Portal
             string image = PWPortal.FirmwareFiles[PWModule.TYPE_NC + "_9000-0112-01"];
             Assert.Equal(Image(ImageTime), File.ReadAllBytes(image));
 
+            // Made as the firmware check makes it; the image is found through the downloaded files.
             FirmwareUpdate firmup = new FirmwareUpdate(nc, update.GetAttribute("HWVersion"), update.GetAttribute("NewFWVersion"),
-                image, int.Parse(update.GetAttribute("FileSize")));
+                PWPortal.StripName(update.GetAttribute("FileName")), int.Parse(update.GetAttribute("FileSize")));
             Assert.Equal(ImageTime, firmup.ImageTimeStamp);
             Assert.False(firmup.IsUpToDate);
         }
