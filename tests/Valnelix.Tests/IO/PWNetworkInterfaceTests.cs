@@ -15,6 +15,7 @@ namespace Valnelix.Tests.IO
     /// A network opened on a tcp:// port name, with a loopback listener in the test playing the
     /// stick: requests go out framed, replies come back through the queue into results.
     /// </summary>
+    [Collection("IO")]
     public class PWNetworkInterfaceTests : IDisposable
     {
         private const string McMac = "000D6F0000000001";
@@ -50,7 +51,7 @@ namespace Valnelix.Tests.IO
                 case "0023":
                     // year 24, December, minute 256, log address 0x44000, relay on, 50 Hz,
                     // part number, firmware, type NC.
-                    string type = data.Substring(0, 16) == NcMac ? "01" : "02";
+                    string type = data.Substring(0, 16) == NcMac ? "01" : data.EndsWith("5") ? "04" : "02";
                     return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
@@ -63,8 +64,19 @@ namespace Valnelix.Tests.IO
                 case "0048":
                     string record = "180C0100" + "0000012C";
                     return new[] { ack, LoopbackStick.Frame("0049", handle, data + record + record + record + record) };
+                case "003E":
+                    // 12:34:05 on day 2 of the week, schedule CRC ABCD.
+                    return new[] { ack, LoopbackStick.Frame("003F", handle, data + "0C220502" + "00" + "ABCD") };
+                case "0018":
+                    return new[] { ack, LoopbackStick.Frame("0019", handle, data + "000D6F0000000003" + "00" + "02"), LoopbackStick.Frame("0019", handle, data + "000D6F0000000004" + "01" + "02") };
+                case "004A":
+                    return new[] { ack, LoopbackStick.Frame("004C", handle, data + Firmware) };
+                case "0101":
+                    return new[] { ack, LoopbackStick.Ack(handle, "00C8") };
+                case "000B":
+                    return new[] { ack, LoopbackStick.Ack(handle, "00C5") };
             }
-            return new string[0];
+            return new[] { ack };
         }
 
         private void Open()
@@ -234,6 +246,202 @@ namespace Valnelix.Tests.IO
             Assert.Equal(PWModuleType.NC, modules[0].ModuleType);
             Assert.Equal(PWModuleType.NR, modules[1].ModuleType);
             Assert.IsType<PWNRInterface>(modules[2].Specialized);
+        }
+
+        [Fact]
+        public void ClockIsReadInTheLayoutOfTheModulesVersion()
+        {
+            Open();
+            PWModuleInterface nc = _net.NCModule;
+            Assert.Equal(PWCommandState.Success, Run(h => nc.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+
+            PWCommandResultEventArgs e = Run(h => ((PWNRInterface)nc.Specialized).SendGetClockInfoRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWClockInfoResult clock = (PWClockInfoResult)e.CommandResult;
+            Assert.Equal(new TimeSpan(12, 34, 5), clock.ClockInfo.Value.TimeOfDay);
+            Assert.Equal(0xABCD, clock.ScheduleCRC);
+        }
+
+        [Fact]
+        public void NodeTableIsReadInParts()
+        {
+            Open();
+
+            PWCommandResultEventArgs e = Run(h => ((PWNCInterface)_net.NCModule.Specialized).SendPopulateModulesRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWPopulateCommandResult table = (PWPopulateCommandResult)e.CommandResult;
+            Assert.Equal(new ulong[] { 0x000D6F0000000003, 0x000D6F0000000004 }, table.ModuleTable.Values);
+            Assert.Equal(2, e.PartCount);
+        }
+
+        [Fact]
+        public void JoinRequestIsAnsweredAndTheModuleAdded()
+        {
+            Open();
+            ulong asked = 0;
+            _net.RequestJoinPermission += (sender, e) => { asked = e.MacId; e.AllowNodeToJoin = true; };
+
+            _stick.Send(LoopbackStick.Frame("0006", 0x0100, "000D6F0000000009"));
+
+            for (int i = 0; i < 100 && _stick.Frames.Count < 2; i++)
+                Thread.Sleep(50);
+            Assert.Equal(Framed("0007" + "01" + "000D6F0000000009"), _stick.Frames[1]);
+            Assert.Equal(0x000D6F0000000009ul, asked);
+            Assert.NotNull(_net.GetModuleByMacId(0x000D6F0000000009));
+        }
+
+        [Fact]
+        public void FirmwareImageIsSentByXmodemAndValidated()
+        {
+            Open();
+            byte[] image = new byte[300];
+            for (int i = 0; i < image.Length; i++)
+                image[i] = (byte)(i * 7);
+            System.IO.MemoryStream received = new System.IO.MemoryStream();
+            _stick.Raw = (code, stream) =>
+            {
+                if (code != "000B")
+                    return;
+                Thread.Sleep(200);
+                stream.WriteByte(0x15);
+                while (true)
+                {
+                    int first = stream.ReadByte();
+                    if (first == 0x04)
+                    {
+                        stream.WriteByte(0x06);
+                        return;
+                    }
+                    byte[] block = new byte[132];
+                    block[0] = (byte)first;
+                    for (int got = 1; got < 132; )
+                        got += stream.Read(block, got, 132 - got);
+                    byte sum = 0;
+                    for (int i = 3; i < 131; i++)
+                        sum += block[i];
+                    Assert.Equal(0xFF, block[1] + block[2]);
+                    Assert.Equal(sum, block[131]);
+                    received.Write(block, 3, 128);
+                    Thread.Sleep(20);
+                    stream.WriteByte(0x06);
+                }
+            };
+
+            PWCommandState state = PWCommandState.Unsent;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SendEswImagePrepareRequest(null, (sender, handle, e) =>
+                {
+                    if (e.CommandState == PWCommandState.Sent || e.CommandState == PWCommandState.Error || e.CommandState == PWCommandState.Timeout)
+                    {
+                        state = e.CommandState;
+                        done.Set();
+                    }
+                }, PWRequestPriority.Normal, new System.IO.MemoryStream(image));
+                Assert.True(done.WaitOne(20000));
+            }
+
+            Assert.Equal(PWCommandState.Sent, state);
+            Assert.Equal(Framed("000B" + McMac), _stick.Frames[1]);
+            Assert.Equal(384, received.Length);
+            Assert.Equal(image, new ArraySegment<byte>(received.ToArray(), 0, 300));
+
+            PWCommandResultEventArgs v = Run(h => _net.SendEswImageValidationRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Success, v.CommandState);
+            Assert.Equal(new DateTime(2013, 6, 1, 0, 0, 0, DateTimeKind.Utc), _net.ResidingImageTimestamp);
+        }
+
+        [Fact]
+        public void ScanParametersAreSetAndConfirmed()
+        {
+            Open();
+            PWModuleInterface scan = _net.AddModuleByMacId(0x000D6F0000000005);
+            Assert.Equal(PWCommandState.Success, Run(h => scan.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+
+            PWCommandResultEventArgs e = Run(h => ((PWScanInterface)scan.Specialized).SendSetScanParametersRequest(null, h, PWRequestPriority.Normal,
+                Valnelix.IO.DataTypes.Scan.PWScanSensitivityMode.High, Valnelix.IO.DataTypes.Scan.PWScanDaylightOverride.On, 5));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            Assert.Equal(Framed("0101" + "000D6F0000000005" + "14" + "01" + "05"), _stick.Frames[2]);
+        }
+
+        [Fact]
+        public void SenseReportReachesTheSenseModule()
+        {
+            Open();
+            Valnelix.IO.DataTypes.EventArguments.PWSenseReportEventArgs report = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SenseReport += (sender, e) => { report = e; done.Set(); };
+
+                // raw humidity 0x8000 (56.5 %), raw temperature 0x6000 (about 19 degrees)
+                _stick.Send(LoopbackStick.Frame("0105", 0x0200, "000D6F0000000006" + "8000" + "6000"));
+
+                Assert.True(done.WaitOne(5000));
+            }
+            Assert.Equal(0x000D6F0000000006ul, report.Result.MacId);
+            Assert.Equal(56.5, report.Result.Humidity, 3);
+            Assert.Equal(-46.85 + 175.72 * 0.375, report.Result.Temperature, 3);
+            Assert.Equal(PWModuleType.SEDSense, _net.GetModuleByMacId(0x000D6F0000000006).ModuleType);
+            Assert.Same(report.Sense, _net.GetModuleByMacId(0x000D6F0000000006).Specialized);
+        }
+
+        [Fact]
+        public void GroupRelaysAreSwitchedByBroadcast()
+        {
+            Open();
+
+            PWCommandResultEventArgs e = Run(h => _net.SendSetBroadcastGroupRelayPositionRequest(null, h, PWRequestPriority.Normal, 0x000D6F00000000AA, true, PWPortMask.Port1 | PWPortMask.Port3));
+
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            // group mac, then per port its number and 00 for open
+            Assert.Equal(Framed("0047" + "000D6F00000000AA" + "0100" + "0300"), _stick.Frames[1]);
+        }
+
+        [Fact]
+        public void AwakeSleepingModuleIsAnnounced()
+        {
+            Open();
+            Valnelix.IO.DataTypes.EventArguments.PWAnnounceAwakeEventArgs awake = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                EventHandler<Valnelix.IO.DataTypes.EventArguments.PWAnnounceAwakeEventArgs> handler = (sender, e) => { awake = e; done.Set(); };
+                PWNetworks.Instance.AnnounceAwake += handler;
+                try
+                {
+                    _stick.Send(LoopbackStick.Frame("004F", 0x0300, "000D6F0000000007" + "05"));
+                    Assert.True(done.WaitOne(5000));
+                }
+                finally
+                {
+                    PWNetworks.Instance.AnnounceAwake -= handler;
+                }
+            }
+            Assert.Equal(PWWakeupReason.Button, awake.Reason);
+            Assert.Equal(0x000D6F0000000007ul, awake.Module.Module.MacId);
+            Assert.Equal(PWModuleType.SEDUnknown, awake.Module.Module.ModuleType);
+        }
+
+        [Fact]
+        public void StickIsLocatedOnItsPortAndTheNetworkReopened()
+        {
+            Open();
+            PWCommandResultEventArgs located = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SystemLocateMCRequest("tag", (sender, handle, e) => { located = e; done.Set(); }, _stick.PortName);
+                Assert.True(done.WaitOne(15000));
+            }
+
+            Assert.Equal(PWCommandState.Success, located.CommandState);
+            Assert.Equal("tag", located.Tag);
+            Assert.Equal("", located.ErrorMessage);
+            PWPort port = Assert.Single(((PWLocateMCResult)located.CommandResult).Ports);
+            Assert.Equal(_stick.PortName, port.Identifier);
+            Assert.True(_net.IsPortOpen);
+            Assert.Equal(PWCommandState.Success, Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
         }
 
         [Fact]
