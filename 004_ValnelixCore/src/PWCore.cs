@@ -36,7 +36,6 @@ namespace Valnelix.Core
         public static int DoBusy = 0;
 
         private static bool _isClosing;
-        private static readonly List<PWNetwork> _openNetworks = new List<PWNetwork>();
         private static readonly List<PWModule> _waitingSEDs = new List<PWModule>();
 
         #region database
@@ -172,14 +171,21 @@ namespace Valnelix.Core
         #endregion
 
         #region networks
+        /// <summary>The networks whose sticks are open (by OpenAllNetworks or the port scan).</summary>
         public static List<PWNetwork> OpenNetworks
         {
             get
             {
-                lock (_openNetworks)
+                List<PWNetwork> l = new List<PWNetwork>();
+                lock (PWIO.OpenNetworkInterfaces)
                 {
-                    return new List<PWNetwork>(_openNetworks);
+                    foreach (PWNetworkInterface ionetw in PWIO.OpenNetworkInterfaces)
+                    {
+                        PWNetwork netw = PWIO.GetNetwork(ionetw);
+                        if (netw.Id > 0 && !l.Contains(netw)) l.Add(netw);
+                    }
                 }
+                return l;
             }
         }
 
@@ -194,17 +200,7 @@ namespace Valnelix.Core
                 PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
                 if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
-                AddOpenNetwork(netw);
                 if (!F_MultipleNetworks) break;
-            }
-        }
-
-        /// <summary>A network that a thread opened (CheckNetworkThread) joins the open networks.</summary>
-        internal static void AddOpenNetwork(PWNetwork netw)
-        {
-            lock (_openNetworks)
-            {
-                if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
             }
         }
 
@@ -246,10 +242,6 @@ namespace Valnelix.Core
         {
             StopNetwork(netw);
             PWIO.CloseNetwork(netw);
-            lock (_openNetworks)
-            {
-                _openNetworks.Remove(netw);
-            }
         }
 
         public static void AddWaitingSED(PWModule mod)

@@ -53,7 +53,6 @@ namespace Valnelix.Core.Threads {
 					foreach (string port in ports) {
 						PWNetwork netw = ScanPortsThread.ScanPort(port, _allownew);
 						if (netw != null) {
-							PWCore.AddOpenNetwork(netw);
 							break;
 						}
 					}
