@@ -133,8 +133,7 @@ namespace Valnelix.Core
         public static Exception LastProcessError { get; private set; }
 
         /// <summary>
-        /// Registers the program; false when another instance of it is running already (it is
-        /// asked to show itself).
+        /// Registers the program; false when another instance of it is running already.
         /// </summary>
         public static bool RegisterOrShow()
         {
@@ -142,7 +141,6 @@ namespace Valnelix.Core
             int p;
             if (pid != null && int.TryParse(pid.ToString(), out p) && p != Process.GetCurrentProcess().Id && IsRunning(p))
             {
-                PWProcess.SetRegisterValue(ApplicationId, "Show", 1);
                 return false;
             }
             PWProcess.Register(ApplicationId, _arguments, StartupPath.TrimEnd('\\'), PWSettings.DatabasePath);
