@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Valnelix.Core;
+using Valnelix.PWChart;
+using Valnelix.Settings;
+using Valnelix.UI;
+using Valnelix.UI.Controls;
+using Valnelix.UI.Forms;
+using ZenmeVio.Screens;
+
+namespace ZenmeVio
+{
+	/// <summary>
+	/// The main window: the top bar, the screens (reports, schedules, settings) of which one shows
+	/// at a time, chosen by the name of the screen button that was pressed, and the bottom bar.
+	/// Closing goes through the process register: the close button writes a stop request, and the
+	/// heartbeat timer closes the window when it finds one.
+	/// </summary>
+	public partial class MainForm : PWForm
+	{
+		private static MainForm _instance;
+		private Dictionary<string, PWUserControl> _screens = new Dictionary<string, PWUserControl>();
+		private PWUserControl _activeScreen;
+		private System.Drawing.Pen borderPen = new Pen(Color.FromArgb(255, 26, 72, 106));
+
+		public static MainForm Instance
+		{
+			get { return _instance; }
+		}
+
+		public MainForm()
+		{
+			_instance = this;
+			InitializeComponent();
+			this.Icon = Calberix.calberix;
+			Valnelix.UI.Util.Init(this);
+			PWGraph.TranslateText -= PWTranslate.T;
+			PWGraph.TranslateText += PWTranslate.T;
+
+			_screens.Add("btSchedules", this.scSchedules);
+			this.tbTop.ButtonPressed += new EventHandler(ScreenButton_Pressed);
+			this.tbBottom.ButtonPressed += new EventHandler(ScreenButton_Pressed);
+		}
+
+		private void MainForm_Load(object sender, EventArgs e)
+		{
+			SplashForm.Kill();
+			GotoScreen("btSchedules");
+			tmHeartBeat.Start();
+		}
+
+		/// <summary>
+		/// The screen that shows now.
+		/// </summary>
+		public PWUserControl ActiveScreen
+		{
+			get { return _activeScreen; }
+		}
+
+		/// <summary>
+		/// Shows the screen of the screen button named buttonName (btReports, btSchedules,
+		/// btSettings); a screen that may not be left now keeps showing.
+		/// </summary>
+		public static void GotoScreen(string buttonName)
+		{
+			_instance._GotoScreen(buttonName);
+		}
+
+		private void _GotoScreen(string buttonName)
+		{
+			PWUserControl screen;
+			if (!_screens.TryGetValue(buttonName, out screen) || screen == _activeScreen)
+			{
+				return;
+			}
+			if (_activeScreen != null)
+			{
+				if (_activeScreen is PWMainPanel && !((PWMainPanel)_activeScreen).CheckMayLeave())
+				{
+					return;
+				}
+				_activeScreen.OnHide();
+				_activeScreen.Visible = false;
+			}
+			_activeScreen = screen;
+			screen.Dock = DockStyle.Fill;
+			screen.Visible = true;
+			screen.BringToFront();
+		}
+
+		private void ScreenButton_Pressed(object sender, EventArgs e)
+		{
+			GotoScreen(((Control)sender).Name);
+		}
+
+		private void tmHeartBeat_Tick(object sender, EventArgs e)
+		{
+			if (PWApplication.StopRequested)
+			{
+				tmHeartBeat.Stop();
+				WindowState = FormWindowState.Minimized;
+				Close();
+			}
+		}
+
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			tmHeartBeat.Stop();
+			foreach (PWUserControl screen in _screens.Values)
+			{
+				screen.Exit(true);
+			}
+			Exit();
+		}
+
+		private void MainForm_Paint(object sender, PaintEventArgs e)
+		{
+			// DrawRectangle paints one pixel beyond width and height.
+			Rectangle rc = ClientRectangle;
+			rc.Width -= 1;
+			rc.Height -= 1;
+			e.Graphics.DrawRectangle(borderPen, rc);
+		}
+	}
+}
