@@ -173,14 +173,6 @@ namespace ZenmeVio.Panels
 			}
 		}
 
-		/// <summary>
-		/// The schedule being edited.
-		/// </summary>
-		public PWSchedule Schedule
-		{
-			get { return _schedule; }
-		}
-
 		private void LoadList(PWSchedule select)
 		{
 			_filling = true;
@@ -261,9 +253,9 @@ namespace ZenmeVio.Panels
 		}
 
 		/// <summary>
-		/// Toggles the quarter hour under the point, on the week as shown.
+		/// Toggles a quarter hour of the week as shown (day 0 is Monday).
 		/// </summary>
-		public void ToggleQuarter(int day, int quarter)
+		private void ToggleQuarter(int day, int quarter)
 		{
 			int ix = day * PWSchedule.VALUES_PER_DAY + quarter;
 			_values[ix] = _values[ix] == 0 ? 1 : 0;
@@ -366,7 +358,7 @@ namespace ZenmeVio.Panels
 		/// <summary>
 		/// Stores name, flag and week, then sends the schedule to the appliances that follow it.
 		/// </summary>
-		public bool Save()
+		private bool Save()
 		{
 			if (_schedule == null)
 			{

@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Tests.Core;
+using Valnelix.Util;
+using Xunit;
+using ZenmeVio;
+
+namespace Valnelix.Tests.MainApp
+{
+    /// <summary>
+    /// The main application (EnergyManager.exe) as its window joins the screens: the top bar's
+    /// close button, the schedules screen, and the program started as a user starts it.
+    /// </summary>
+    [Collection("Database")]
+    public class MainAppTests
+    {
+        private static void Invoke(Control ctrl, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ctrl, new object[] { e });
+        }
+
+        private static Control FindByTag(Control parent, string tag)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (tag.Equals(c.Tag))
+                    return c;
+                Control found = FindByTag(c, tag);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        private static Control Find(Control parent, string name)
+        {
+            return parent.Controls.Find(name, true)[0];
+        }
+
+        private static bool PumpUntil(Func<bool> done, int ms)
+        {
+            DateTime until = DateTime.Now.AddMilliseconds(ms);
+            while (!done() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        [Fact]
+        public void CloseOnTheTopBarWritesTheStopRequestAndTheWindowClosesOnIt()
+        {
+            string id = "mainapptest_" + Guid.NewGuid().ToString("N");
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                PWApplication.ParseCommandArguments(new string[] { "/id=" + id });
+                try
+                {
+                    Assert.True(PWApplication.RegisterOrShow());
+                    MainForm form = new MainForm();
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.False(PWProcess.StopRequested(id));
+
+                    Invoke(FindByTag(form, "close"), "OnClick", EventArgs.Empty);
+                    Assert.True(PWProcess.StopRequested(id));
+                    // The window is still open until its heartbeat timer finds the request.
+                    Assert.True(PumpUntil(() => form.IsDisposed || !form.Visible, 5000));
+                }
+                finally
+                {
+                    PWApplication.Unregister();
+                    PWApplication.ParseCommandArguments(new string[] { "/id=" + Path.GetFileNameWithoutExtension(typeof(MainAppTests).Assembly.Location) });
+                }
+            }
+        }
+
+        [Fact]
+        public void ScheduleEditedOnTheSchedulesScreenIsStored()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                PWSchedule sched = PWSchedule.Get(0);
+                sched.Name = "Night";
+                sched.ScheduleValues = new int[7 * PWSchedule.VALUES_PER_DAY];
+                sched.Store();
+
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    ListBox list = (ListBox)Find(form, "lbSchedules");
+                    Assert.Same(sched, list.SelectedItem);
+
+                    // A click on the week: the third day row (Wednesday), at the middle of the
+                    // columns (12:00).
+                    Control week = Find(form, "pnWeek");
+                    int x = 30 + (week.Width - 31) / 2 + 2;
+                    int y = 16 + (week.Height - 17) * 5 / 14;
+                    Invoke(week, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                    Find(form, "tbName").Text = "Workday";
+                    Invoke(Find(form, "btSave"), "OnClick", EventArgs.Empty);
+                    form.Close();
+                }
+
+                PWSchedule stored = new PWSchedule(sched.Id);
+                Assert.Equal("Workday", stored.Name);
+                int[] values = stored.ScheduleValues;
+                Assert.Equal(1, values[2 * PWSchedule.VALUES_PER_DAY + 48]);
+                values[2 * PWSchedule.VALUES_PER_DAY + 48] = 0;
+                Assert.All(values, v => Assert.Equal(0, v));
+            }
+        }
+    }
+}
