@@ -9,7 +9,7 @@ namespace Valnelix.Core.Threads {
 	/// One thread per network that lets modules join: all modules, or only the allowed ones
 	/// (AddAllowed), and counts the allowed modules that are not online yet.
 	/// </summary>
-	internal class AcceptModulesThread : NetworkThreadClass {
+	public class AcceptModulesThread : NetworkThreadClass {
 
 		private List<string> _allowed = new List<string>();
 		private bool _onlyAllowed;

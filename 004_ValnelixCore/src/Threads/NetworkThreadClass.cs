@@ -10,7 +10,7 @@ namespace Valnelix.Core.Threads {
 	/// Base of the threads that serve one network each: at most one thread of a type per network.
 	/// The thread runs _subthread() in a loop, every second or when kicked, while it returns true.
 	/// </summary>
-	internal abstract class NetworkThreadClass : PWThread {
+	public abstract class NetworkThreadClass : PWThread {
 
 		private static Dictionary<Type, Dictionary<int, NetworkThreadClass>> _threads = new Dictionary<Type, Dictionary<int, NetworkThreadClass>>();
 
