@@ -9,7 +9,9 @@ using Valnelix.Settings;
 using Valnelix.UI;
 using Valnelix.UI.Controls;
 using Valnelix.UI.Forms;
+using Valnelix.Dal;
 using ZenmeVio.Screens;
+using ZenmeVio.Wizards;
 
 namespace ZenmeVio
 {
@@ -89,6 +91,35 @@ namespace ZenmeVio
 			screen.Dock = DockStyle.Fill;
 			screen.Visible = true;
 			screen.BringToFront();
+		}
+
+		/// <summary>
+		/// The "Add modules" wizard, on the open networks; it starts the core threads again when it
+		/// closes.
+		/// </summary>
+		public void StartAddModuleWizard()
+		{
+			PWCore.StopThreads();
+			AddModuleWizardForm.ShowModal(this, null);
+		}
+
+		/// <summary>
+		/// The meter wizard program, on this database; the window waits for it and then reads the
+		/// objects again.
+		/// </summary>
+		public void StartMeterWizard()
+		{
+			System.Diagnostics.Process proc = PWApplication.StartProgram(PWApplication.Paths.MeterWizardExe(), PWSettings.DatabasePath, PWSettings.ApplicationPath);
+			if (proc == null)
+			{
+				PWMessageBox.Show(this, PWApplication.LastProcessError == null ? "{Cannot start the meter wizard.}" : PWApplication.LastProcessError.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
+			while (!proc.WaitForExit(100))
+			{
+				Application.DoEvents();
+			}
+			PWClassObject.FlushStorageCache("MainForm.StartMeterWizard()");
 		}
 
 		private void ScreenButton_Pressed(object sender, EventArgs e)

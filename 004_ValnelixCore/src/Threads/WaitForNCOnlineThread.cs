@@ -5,7 +5,7 @@ namespace Valnelix.Core.Threads {
 	/// <summary>
 	/// One thread per network that asks its coordinator (NC) until it answers, every 5 seconds.
 	/// </summary>
-	internal class WaitForNCOnlineThread : NetworkThreadClass {
+	public class WaitForNCOnlineThread : NetworkThreadClass {
 
 		public static void StartThread(PWNetwork netw) {
 			if (GetThread(typeof(WaitForNCOnlineThread), netw) == null) {

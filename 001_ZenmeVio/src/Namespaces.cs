@@ -1,0 +1,5 @@
+// Namespaces that files import but no type of which is in the tree (an empty namespace of the
+// library is not seen by another assembly).
+
+// AddModuleWizardForm
+namespace Valnelix.Util.Semaphores { }
