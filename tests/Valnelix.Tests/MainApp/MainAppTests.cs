@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Valnelix.Core;
@@ -10,6 +12,7 @@ using Valnelix.Tests.Core;
 using Valnelix.Util;
 using Xunit;
 using ZenmeVio;
+using ZenmeVio.Wizards;
 
 namespace Valnelix.Tests.MainApp
 {
@@ -118,6 +121,67 @@ namespace Valnelix.Tests.MainApp
                 Assert.Equal(1, values[2 * PWSchedule.VALUES_PER_DAY + 48]);
                 values[2 * PWSchedule.VALUES_PER_DAY + 48] = 0;
                 Assert.All(values, v => Assert.Equal(0, v));
+            }
+        }
+    
+        [Fact]
+        public void AddModuleWizardOpensOnTheNetworkOfTheStick()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Process standIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe") + "\" " + port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string portName = "tcp://127.0.0.1:" + port;
+            try
+            {
+                Assert.Contains("listening", standIn.StandardOutput.ReadLine());
+                PWSettings.ComPortNames.Add(portName);
+                using (CoreFolder folder = new CoreFolder())
+                {
+                    folder.OpenNewDatabase("main.db3");
+                    PWCore.OpenAllNetworks();
+                    Assert.Single(PWCore.OpenNetworks);
+
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        bool onIdsPage = false;
+                        PWNetwork network = null;
+                        int seen = 0;
+                        Timer look = new Timer();
+                        look.Interval = 200;
+                        look.Tick += delegate
+                        {
+                            AddModuleWizardForm wizard = AddModuleWizardForm.Instance;
+                            // Closed a few ticks after it shows, once its dialog loop runs.
+                            if (wizard != null && wizard.Visible && ++seen == 3)
+                            {
+                                look.Stop();
+                                onIdsPage = wizard.pgEnterIDsPage.Visible;
+                                network = wizard.Network;
+                                wizard.DialogResult = DialogResult.Cancel;
+                            }
+                        };
+                        look.Start();
+                        form.StartAddModuleWizard();
+                        // One network: the wizard skips the network choice and asks for modules.
+                        Assert.True(onIdsPage);
+                        Assert.Same(PWCore.OpenNetworks[0], network);
+                        form.Close();
+                    }
+                }
+            }
+            finally
+            {
+                PWSettings.ComPortNames.Remove(portName);
+                if (!standIn.HasExited) standIn.Kill();
+                standIn.Dispose();
             }
         }
     }
