@@ -34,6 +34,7 @@ namespace ZenmeVio
 			this.btSettings = new Valnelix.UI.Controls.PWTextButton();
 			this.pnScreens = new Valnelix.UI.Controls.PWPanel();
 			this.scSchedules = new ZenmeVio.Screens.SchedulesScreen();
+			this.scSettings = new ZenmeVio.Screens.SettingsScreen();
 			this.tmHeartBeat = new System.Windows.Forms.Timer(this.components);
 			this.tbBottom.SuspendLayout();
 			this.pnScreens.SuspendLayout();
@@ -70,6 +71,7 @@ namespace ZenmeVio
 			// pnScreens
 			// 
 			this.pnScreens.Controls.Add(this.scSchedules);
+			this.pnScreens.Controls.Add(this.scSettings);
 			this.pnScreens.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.pnScreens.Location = new System.Drawing.Point(1, 81);
 			this.pnScreens.Name = "pnScreens";
@@ -85,6 +87,16 @@ namespace ZenmeVio
 			this.scSchedules.Size = new System.Drawing.Size(944, 647);
 			this.scSchedules.TabIndex = 0;
 			this.scSchedules.Visible = false;
+			// 
+			// scSettings
+			// 
+			this.scSettings.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.scSettings.Font = new System.Drawing.Font(Valnelix.UI.Util.FontName, 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.scSettings.Location = new System.Drawing.Point(0, 0);
+			this.scSettings.Name = "scSettings";
+			this.scSettings.Size = new System.Drawing.Size(944, 647);
+			this.scSettings.TabIndex = 1;
+			this.scSettings.Visible = false;
 			// 
 			// tmHeartBeat
 			// 
@@ -120,6 +132,7 @@ namespace ZenmeVio
 		private Valnelix.UI.Controls.PWTextButton btSettings;
 		private Valnelix.UI.Controls.PWPanel pnScreens;
 		private ZenmeVio.Screens.SchedulesScreen scSchedules;
+		private ZenmeVio.Screens.SettingsScreen scSettings;
 		private System.Windows.Forms.Timer tmHeartBeat;
 	}
 }

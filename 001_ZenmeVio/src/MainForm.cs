@@ -43,6 +43,7 @@ namespace ZenmeVio
 			PWGraph.TranslateText += PWTranslate.T;
 
 			_screens.Add("btSchedules", this.scSchedules);
+			_screens.Add("btSettings", this.scSettings);
 			this.tbTop.ButtonPressed += new EventHandler(ScreenButton_Pressed);
 			this.tbBottom.ButtonPressed += new EventHandler(ScreenButton_Pressed);
 		}

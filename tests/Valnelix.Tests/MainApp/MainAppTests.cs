@@ -10,6 +10,7 @@ using Valnelix.Dal;
 using Valnelix.Settings;
 using Valnelix.Tests.Core;
 using Valnelix.Util;
+using Valnelix.Util.PWEnum;
 using Xunit;
 using ZenmeVio;
 using ZenmeVio.Wizards;
@@ -124,6 +125,41 @@ namespace Valnelix.Tests.MainApp
             }
         }
     
+        [Fact]
+        public void TariffEnteredOnTheSettingsScreenIsStored()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Invoke(Find(form, "btSettings"), "OnClick", EventArgs.Empty);
+                    Application.DoEvents();
+                    Invoke(Find(form, "bttariffs"), "OnClick", EventArgs.Empty);
+                    Application.DoEvents();
+                    Control tariffs = Find(form, "pnTariffs");
+                    Assert.True(tariffs.Visible);
+
+                    Invoke(Find(tariffs, "btNew"), "OnClick", EventArgs.Empty);
+                    ((DateTimePicker)Find(tariffs, "dpStartDate")).Value = new DateTime(2024, 1, 1);
+                    Find(tariffs, "nbTariff").Text = "0.22";
+                    Find(tariffs, "nbPeakTariff").Text = "0.25";
+                    Find(tariffs, "nbCO2").Text = "0.5";
+                    Invoke(Find(tariffs, "btSave"), "OnClick", EventArgs.Empty);
+                    form.Close();
+                }
+
+                PWTariff stored = new PWTariff(PWTariff.GetByDate(new DateTime(2024, 6, 1), LogDataType.Electricity).Id);
+                Assert.True(stored.Id > 0);
+                Assert.Equal(0.22, stored.Tariff, 6);
+                Assert.Equal(0.25, stored.PeakTariff, 6);
+                Assert.Equal(0.5, stored.CO2PerkWh, 6);
+                Assert.Equal(0, PWTariff.GetByDate(new DateTime(2023, 12, 31), LogDataType.Electricity).Id);
+            }
+        }
+
         [Fact]
         public void AddModuleWizardOpensOnTheNetworkOfTheStick()
         {
