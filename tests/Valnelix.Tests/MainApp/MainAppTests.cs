@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -157,6 +158,66 @@ namespace Valnelix.Tests.MainApp
                 Assert.Equal(0.25, stored.PeakTariff, 6);
                 Assert.Equal(0.5, stored.CO2PerkWh, 6);
                 Assert.Equal(0, PWTariff.GetByDate(new DateTime(2023, 12, 31), LogDataType.Electricity).Id);
+            }
+        }
+
+        [Fact]
+        public void PersonalInfoConfirmedOnTheSettingsScreenIsStored()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                bool doNotSendInfo = PWSettings.DoNotSendInfo;
+                bool doNotSendData = PWSettings.DoNotSendData;
+                // Until the info is confirmed the panel asks for it once; the box is answered.
+                List<string> asked = new List<string>();
+                Timer answer = new Timer();
+                answer.Interval = 100;
+                answer.Tick += delegate
+                {
+                    foreach (Form box in Application.OpenForms)
+                    {
+                        if (box.GetType().Name == "MessageForm")
+                        {
+                            asked.Add(box.Text);
+                            box.Close();
+                            return;
+                        }
+                    }
+                };
+                try
+                {
+                    answer.Start();
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        Invoke(Find(form, "btSettings"), "OnClick", EventArgs.Empty);
+                        Application.DoEvents();
+                        Invoke(Find(form, "btsupport"), "OnClick", EventArgs.Empty);
+                        Control panel = Find(form, "pnPersonalInfo");
+                        Assert.True(PumpUntil(() => asked.Count == 1, 5000));
+
+                        ValdeTor.Controls.PersonalInfoPanel info = (ValdeTor.Controls.PersonalInfoPanel)Find(panel, "ctPersonalInfo");
+                        info.InfoControls["SendInfo"].CheckBox.Checked = true;
+                        info.InfoControls["FirstName"].TextBox.Text = "Ann";
+                        info.InfoControls["PostalCode"].TextBox.Text = "1234AB";
+                        info.InfoControls["EmailAddress"].TextBox.Text = "ann@example.org";
+                        Invoke(Find(panel, "btSave"), "OnClick", EventArgs.Empty);
+                        form.Close();
+                    }
+
+                    Assert.Equal("Ann", PWPersonalInfo.GetByName("FirstName").Value);
+                    Assert.Equal("ann@example.org", PWPersonalInfo.GetByName("EmailAddress").Value);
+                    Assert.False(PWSettings.DoNotSendInfo);
+                    Assert.True(PWSetting.GetByName("ConfirmedV2").Bool);
+                }
+                finally
+                {
+                    answer.Stop();
+                    PWSettings.DoNotSendInfo = doNotSendInfo;
+                    PWSettings.DoNotSendData = doNotSendData;
+                }
             }
         }
 
