@@ -281,5 +281,34 @@ namespace Valnelix.Tests.MainApp
                 standIn.Dispose();
             }
         }
+    
+        [Fact]
+        public void ProgramStartedAsAUserStartsItShowsItsWindowAndStopsOnAStopRequest()
+        {
+            string id = "mainapptest_" + Guid.NewGuid().ToString("N");
+            using (CoreFolder folder = new CoreFolder())
+            {
+                string db = folder.File("new.db3");
+                ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + Path.Combine(CoreFolder.Root, "bin", "EnergyManager.exe") + "\" /id=" + id + " /db=" + db);
+                si.UseShellExecute = false;
+                si.EnvironmentVariables["MONO_IOMAP"] = "all";
+                Process proc = Process.Start(si);
+                try
+                {
+                    // The window's heartbeat timer polls the register once it shows; the missing
+                    // database was made from the template.
+                    Assert.True(PumpUntil(() => PWProcess.IsRegistered(id) && PWProcess.GetHeartBeatAge(id) <= 1, 30000));
+                    Assert.True(File.Exists(db));
+                    PWProcess.SetRegisterValue(id, "Stop", PWStop.ThisInstance);
+                    Assert.True(proc.WaitForExit(20000));
+                    Assert.False(PWProcess.IsRegistered(id));
+                }
+                finally
+                {
+                    if (!proc.HasExited) proc.Kill();
+                    proc.Dispose();
+                }
+            }
+        }
     }
 }
