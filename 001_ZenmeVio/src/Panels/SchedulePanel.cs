@@ -123,7 +123,7 @@ namespace ZenmeVio.Panels
 			// btSave
 			// 
 			this.btSave.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-			this.btSave.Location = new Point(800, 30);
+			this.btSave.Location = new Point(545, 30);
 			this.btSave.Name = "btSave";
 			this.btSave.Size = new Size(90, 23);
 			this.btSave.TabIndex = 5;
