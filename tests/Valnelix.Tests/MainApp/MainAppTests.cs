@@ -283,6 +283,48 @@ namespace Valnelix.Tests.MainApp
         }
     
         [Fact]
+        public void AddModuleWizardWithoutANetworkSaysSoAndCloses()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                List<string> told = new List<string>();
+                Timer answer = new Timer();
+                answer.Interval = 100;
+                answer.Tick += delegate
+                {
+                    foreach (Form box in Application.OpenForms)
+                    {
+                        if (box.GetType().Name == "MessageForm")
+                        {
+                            foreach (Control c in box.Controls)
+                                told.Add(c.Text);
+                            box.Close();
+                            return;
+                        }
+                    }
+                };
+                try
+                {
+                    answer.Start();
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        form.StartAddModuleWizard();
+                        Assert.Contains("No NC available.", told);
+                        Assert.Null(AddModuleWizardForm.Instance);
+                        form.Close();
+                    }
+                }
+                finally
+                {
+                    answer.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void ProgramStartedAsAUserStartsItShowsItsWindowAndStopsOnAStopRequest()
         {
             string id = "mainapptest_" + Guid.NewGuid().ToString("N");
