@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -57,6 +58,30 @@ namespace Valnelix.Tests.MainApp
                 System.Threading.Thread.Sleep(20);
             }
             return done();
+        }
+
+        /// <summary>
+        /// Answers every message box with its default (closes it) and keeps its texts.
+        /// </summary>
+        private static Timer AnswerMessageBoxes(List<string> texts)
+        {
+            Timer answer = new Timer();
+            answer.Interval = 100;
+            answer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms)
+                {
+                    if (box.GetType().Name == "MessageForm")
+                    {
+                        foreach (Control c in box.Controls)
+                            texts.Add(c.Text);
+                        box.Close();
+                        return;
+                    }
+                }
+            };
+            answer.Start();
+            return answer;
         }
 
         [Fact]
@@ -127,6 +152,43 @@ namespace Valnelix.Tests.MainApp
         }
     
         [Fact]
+        public void ScheduleIsNotStoredUnderTheNameOfAnother()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                foreach (string name in new string[] { "Night", "Day" })
+                {
+                    PWSchedule sched = PWSchedule.Get(0);
+                    sched.Name = name;
+                    sched.ScheduleValues = new int[7 * PWSchedule.VALUES_PER_DAY];
+                    sched.Store();
+                }
+                List<string> told = new List<string>();
+                Timer answer = AnswerMessageBoxes(told);
+                try
+                {
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        ListBox list = (ListBox)Find(form, "lbSchedules");
+                        list.SelectedItem = PWSchedule.GetByName("Night");
+                        Find(form, "tbName").Text = "Day";
+                        Invoke(Find(form, "btSave"), "OnClick", EventArgs.Empty);
+                        Assert.Contains("Name 'Day' is already used.", told);
+                        form.Close();
+                    }
+                }
+                finally
+                {
+                    answer.Stop();
+                }
+                Assert.Equal(new[] { "Day", "Night" }, PWSchedule.List.Select(s => new PWSchedule(s.Id).Name).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
         public void TariffEnteredOnTheSettingsScreenIsStored()
         {
             using (CoreFolder folder = new CoreFolder())
@@ -171,23 +233,9 @@ namespace Valnelix.Tests.MainApp
                 bool doNotSendData = PWSettings.DoNotSendData;
                 // Until the info is confirmed the panel asks for it once; the box is answered.
                 List<string> asked = new List<string>();
-                Timer answer = new Timer();
-                answer.Interval = 100;
-                answer.Tick += delegate
-                {
-                    foreach (Form box in Application.OpenForms)
-                    {
-                        if (box.GetType().Name == "MessageForm")
-                        {
-                            asked.Add(box.Text);
-                            box.Close();
-                            return;
-                        }
-                    }
-                };
+                Timer answer = AnswerMessageBoxes(asked);
                 try
                 {
-                    answer.Start();
                     using (MainForm form = new MainForm())
                     {
                         form.Show();
@@ -196,7 +244,7 @@ namespace Valnelix.Tests.MainApp
                         Application.DoEvents();
                         Invoke(Find(form, "btsupport"), "OnClick", EventArgs.Empty);
                         Control panel = Find(form, "pnPersonalInfo");
-                        Assert.True(PumpUntil(() => asked.Count == 1, 5000));
+                        Assert.True(PumpUntil(() => asked.Contains("Check info and confirm."), 5000));
 
                         ValdeTor.Controls.PersonalInfoPanel info = (ValdeTor.Controls.PersonalInfoPanel)Find(panel, "ctPersonalInfo");
                         info.InfoControls["SendInfo"].CheckBox.Checked = true;
@@ -289,24 +337,9 @@ namespace Valnelix.Tests.MainApp
             {
                 folder.OpenNewDatabase("main.db3");
                 List<string> told = new List<string>();
-                Timer answer = new Timer();
-                answer.Interval = 100;
-                answer.Tick += delegate
-                {
-                    foreach (Form box in Application.OpenForms)
-                    {
-                        if (box.GetType().Name == "MessageForm")
-                        {
-                            foreach (Control c in box.Controls)
-                                told.Add(c.Text);
-                            box.Close();
-                            return;
-                        }
-                    }
-                };
+                Timer answer = AnswerMessageBoxes(told);
                 try
                 {
-                    answer.Start();
                     using (MainForm form = new MainForm())
                     {
                         form.Show();
