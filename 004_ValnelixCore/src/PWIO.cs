@@ -101,6 +101,9 @@ namespace Valnelix.Core
             {
                 _allowJoin[netw.MACId] = allow;
             }
+            PWNetworkInterface ionetw = GetInterface(netw);
+            PWNCInterface nc = ionetw == null || ionetw.NCModule == null ? null : ionetw.NCModule.Specialized as PWNCInterface;
+            if (nc != null) nc.SendAllowModulesToJoinRequest(null, null, PWRequestPriority.High, allow);
         }
 
         public static void ionetw_OnRequestJoinPermission(object sender, PWRequestJoinPermissionEventArgs e)
@@ -122,7 +125,7 @@ namespace Valnelix.Core
             PWNetworkInterface ionetw = sender as PWNetworkInterface;
             PWNetwork netw = ionetw == null ? null : GetNetwork(ionetw);
             PWModule mod = GetModule(e.Module.MacId);
-            if (mod.Id == 0) mod.Type = (int)e.Module.ModuleType;
+            if (mod.Id == 0) mod.Type = e.Module.ModuleType == PWModuleType.Unknown ? PWModule.TYPE_UNKNOWN : (int)e.Module.ModuleType;
             mod.Store();
             if (netw != null && netw.Id > 0 && (mod.Network == null || mod.Network.Id != netw.Id)) netw.AddModule(mod);
             UpdateModule(mod, DateTime.Now);

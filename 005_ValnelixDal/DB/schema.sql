@@ -360,3 +360,7 @@ INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Tariff','2','Gas','
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Tariff','257','Electricity production','production');
 INSERT INTO [Type] ([Class],[Code],[Title],[Image]) VALUES ('Room','unknown','Room','room');
 INSERT INTO [Setting] ([UUID],[Name],[CreatedDate],[Value]) VALUES ('00000000000000000000000000000001','DatabaseVersion','2011-06-02 00:00:00','2011-06-02');
+-- The yes/no items of the personal info (the wizard shows them as check boxes)
+INSERT INTO [Personal_Info] ([Name],[Type]) VALUES ('SendInfo','B');
+INSERT INTO [Personal_Info] ([Name],[Type]) VALUES ('SendData','B');
+INSERT INTO [Personal_Info] ([Name],[Type]) VALUES ('ReceiveUpdate','B');

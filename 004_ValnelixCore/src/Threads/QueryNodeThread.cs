@@ -54,6 +54,10 @@ namespace Valnelix.Core.Threads {
 					PWModuleInfoResult info = (PWModuleInfoResult)cmd.Result;
 					mod.LastInfoDate = DateTime.Now;
 					mod.RelayClosed = !info.RelayOpen;
+					// A module that joined before its type was known gets it from its info.
+					if (mod.Type == PWModule.TYPE_UNKNOWN && info.ModuleType != PWModuleType.Unknown) {
+						mod.Type = (int)info.ModuleType;
+					}
 					// The flash address of the current log record: 32 bytes per log address from
 					// the start of the log area.
 					if (info.Flash >= 278528) {

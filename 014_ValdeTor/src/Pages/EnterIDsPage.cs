@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Valnelix.Core;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Util;
@@ -81,7 +82,7 @@ namespace ValdeTor.Pages
                 string mac = id.Trim().ToUpper();
                 if (mac.Length > 16 || !PWBin.IsHex(mac))
                 {
-                    Wizard.Status = String.Format(_T("{'{0}' is not a valid ID.}"), id);
+                    Wizard.Status = _F("{'{0}' is not a valid ID.}", id);
                     return;
                 }
                 mac = PWFormat.ToMac(Network.MC.MACAddress, mac);
@@ -104,7 +105,7 @@ namespace ValdeTor.Pages
         private void tmWait_Tick(object sender, EventArgs e)
         {
             int left = AcceptModulesThread.GetNotYetOnlineModulesCount(Network);
-            Wizard.Status = String.Format(_T("{Waiting for modules: {0} left.}"), left);
+            Wizard.Status = _F("{Waiting for modules: {0} left.}", left);
             if (left > 0 && DateTime.Now.Subtract(_started).TotalSeconds < WaitSeconds)
                 return;
             tmWait.Stop();
@@ -115,7 +116,8 @@ namespace ValdeTor.Pages
             foreach (string mac in _macs)
             {
                 PWModule mod = PWModule.GetByAddress(mac);
-                if (mod.Id == 0 || !mod.Online)
+                // A module that joined is known by its MAC only; its info gives its type.
+                if (mod.Id == 0 || !mod.Online || !PWCore.QueryInfoWait(mod, 5, 1))
                     unknown.Add(mac);
             }
             Wizard.Status = "";
