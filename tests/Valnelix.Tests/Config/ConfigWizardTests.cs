@@ -147,6 +147,39 @@ namespace Valnelix.Tests.Config
         }
 
         [Fact]
+        public void WithoutThePortalTheProxyAndThenManualActivationFollow()
+        {
+            string validationUrl = PWSettings.ValidationUrl;
+            PWLicense license = PWPortal.License;
+            bool autoProxy = Http.UseAutoProxy;
+            // Nothing listens there.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            PWSettings.ValidationUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            try
+            {
+                Assert.True(PWPortal.StoreLicenseHash(new string('0', 64)));
+                _wizard.ToNextPage();
+                _wizard.ToNextPage();
+                Assert.True(_wizard.pgProxySettingsPage.Visible);
+                _wizard.ToNextPage();
+                Assert.True(_wizard.pgManuallyActivate.Visible);
+                Assert.StartsWith(PWSettings.ValidationUrl + "/activate", _wizard.pgManuallyActivate.tbUrl.Text);
+                // Activated elsewhere or not, the licence is validated again here and is not let through.
+                _wizard.ToNextPage();
+                Assert.True(_wizard.pgManuallyActivate.Visible);
+                Assert.Contains("License refused", _wizard.pgManuallyActivate.lbResult.Text);
+            }
+            finally
+            {
+                PWSettings.ValidationUrl = validationUrl;
+                PWPortal.License = license;
+                Http.UseAutoProxy = autoProxy;
+            }
+        }
+
+        [Fact]
         public void NetworkPageFindsTheNetworkOnItsPort()
         {
             PWNetwork netw = FindNetwork();
@@ -158,6 +191,10 @@ namespace Valnelix.Tests.Config
         public void ModulesOfTheIDsJoinAndGetTheirAppliance()
         {
             PWNetwork netw = FindNetwork();
+            _wizard.pgEnterIDsPage.tbIDs.Text = "B2-07";
+            _wizard.ToNextPage();
+            Assert.True(_wizard.pgEnterIDsPage.Visible);
+            Assert.Contains("is not a valid ID", _wizard.Status);
             // B207 is a Circle in reach that is not in the network yet; B2FF isn't there.
             _wizard.pgEnterIDsPage.WaitSeconds = 30;
             _wizard.pgEnterIDsPage.tbIDs.Text = "B207\r\nB2FF";
