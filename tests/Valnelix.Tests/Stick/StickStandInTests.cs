@@ -68,6 +68,8 @@ namespace Valnelix.Tests.Stick
 		}
 	}
 
+	// With the IO tests, one after another: they share the IO stack's singletons.
+	[Collection("IO")]
 	public class StickStandInTests : IClassFixture<StickFixture>
 	{
 		private readonly StickFixture _f;
