@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Valnelix.Core.Commands;
+using Valnelix.Core.Gateways;
+using Valnelix.Core.Meters;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Debug;
+using Valnelix.ExternalDevices.Helpers;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Results;
@@ -519,6 +522,53 @@ namespace Valnelix.Core
         }
         #endregion
 
+        #region meters
+        /// <summary>
+        /// The Modbus meter of the meter wizard as a module (found by the device's guid, made when
+        /// new) with its name, remarks, bus address and meter type; source names who adds it.
+        /// </summary>
+        public static PWCustomMeter AddMeter(string source, ModBusDevice device)
+        {
+            if (string.IsNullOrEmpty(device.Guid)) device.Guid = Guid.NewGuid().ToString();
+            PWModule mod = PWModule.GetByUuid(device.Guid);
+            if (mod.Id <= 0) mod.FirstSeenDate = DateTime.Now;
+            mod.Type = Definitions.ModBusMeter;
+            mod.Name = device.Name;
+            mod.CustomInfo = device.Remarks;
+            ModbusMeter meter = ModbusMeter.Get(mod);
+            meter.BusAddress = device.ModBusAddress;
+            meter.Model = device.Model;
+            meter.ModelGuid = device.ModelGuid;
+            mod.Store();
+            dbgWrite("{0}: Modbus meter {1} at {2}", source, mod.Name, device.ModBusAddress);
+            return PWCustomMeter.CheckMeter(mod, mod.LastSeenDate);
+        }
+
+        /// <summary>
+        /// The Ethernet module of the meter wizard as a gateway of type "modbus" (found by the
+        /// device's guid, made when new) with its name, remarks, host, port and type.
+        /// </summary>
+        public static ModbusGateway AddGateway(string source, EthernetDevice device)
+        {
+            if (string.IsNullOrEmpty(device.Guid)) device.Guid = Guid.NewGuid().ToString();
+            PWGateway gw = (PWGateway)PWClassObject.GetByUuid(typeof(PWGateway), device.Guid);
+            if (gw.Id <= 0) gw.FirstSeenDate = DateTime.Now;
+            gw.Type = ModbusGateway.TYPE;
+            gw.Name = device.Name;
+            gw.CustomInfo = device.Remarks;
+            gw.Host = device.Host;
+            gw.Port = device.Port;
+            gw.Model = device.Model;
+            ModbusGateway mg = ModbusGateway.Get(gw);
+            mg.ModelGuid = device.ModelGuid;
+            mg.SocketTimeout = device.SocketTimeout;
+            mg.Mode = device.Mode;
+            gw.Store();
+            dbgWrite("{0}: Ethernet module {1} at {2}:{3}", source, gw.Name, gw.Host, gw.Port);
+            return mg;
+        }
+        #endregion
+
         #region threads
         /// <summary>
         /// Starts the background threads and the web server, as the settings and the licence
@@ -551,6 +601,10 @@ namespace Valnelix.Core
             {
                 PWFP3PRLGThread.StartThread(serial);
             }
+            foreach (PWGateway gw in PWGateway.ListByType(ModbusGateway.TYPE))
+            {
+                ModbusGatewayThread.StartThread(gw);
+            }
             if (PWApplication.F_Webserver) PWApplication.StartWebServer();
         }
 
@@ -572,11 +626,12 @@ namespace Valnelix.Core
             foreach (PWNetwork netw in OpenNetworks) StopNetwork(netw);
         }
 
-        /// <summary>Stops the jobs that read the meters of the gateways (Smile P1, pulse loggers).</summary>
+        /// <summary>Stops the jobs that read the meters of the gateways (Smile P1, pulse loggers, Ethernet modules).</summary>
         public static void StopModBusThreads()
         {
             SmileP1Thread.StopThreads();
             PWFP3PRLGThread.StopThreads();
+            ModbusGatewayThread.StopThreads();
         }
 
         /// <summary>Runs the event thread of a schedule while it is enabled with events on.</summary>

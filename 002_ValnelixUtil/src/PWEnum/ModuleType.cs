@@ -3,10 +3,11 @@ using System;
 namespace Valnelix.Util.PWEnum
 {
 	/// <summary>
-	/// Kinds of modules that PWModule.Type does not hold as constants: the modules of a gateway.
+	/// Kinds of modules by PWModule.Type: the modules of a gateway are its sub meters (the Modbus
+	/// meters of an Ethernet module, PWModule.TYPE_SUBMETER).
 	/// </summary>
 	public enum ModuleType
 	{
-		Gateway = 1010,
+		Gateway = 1004,
 	}
 }

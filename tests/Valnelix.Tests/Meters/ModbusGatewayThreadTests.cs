@@ -1,0 +1,73 @@
+using System;
+using System.Threading;
+using Valnelix.Core;
+using Valnelix.Core.Gateways;
+using Valnelix.Dal;
+using Valnelix.ExternalDevices.Helpers;
+using Valnelix.Settings;
+using Xunit;
+
+namespace Valnelix.Tests.Meters
+{
+    /// <summary>
+    /// The polling thread that PWCore starts for each Ethernet module: it reads the Modbus meters
+    /// of the module from the meter stand-in.
+    /// </summary>
+    [Collection("Database")]
+    public class ModbusGatewayThreadTests : IDisposable
+    {
+        private readonly ExternalDevices.ModbusMeterStandIn _standIn = new ExternalDevices.ModbusMeterStandIn(1, 2);
+        private readonly MeterFolder _f = new MeterFolder();
+        private readonly bool _doNotSendData = PWSettings.DoNotSendData;
+
+        public ModbusGatewayThreadTests()
+        {
+            PWSettings.DoNotSendData = true;
+        }
+
+        public void Dispose()
+        {
+            PWCore.StopThreads();
+            PWSettings.DoNotSendData = _doNotSendData;
+            _f.Dispose();
+            _standIn.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            DateTime until = DateTime.Now.AddSeconds(30);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < until, "timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        [Fact]
+        public void ThePollingThreadReadsTheMetersOfAnEthernetModule()
+        {
+            EthernetDevice eth = new EthernetDevice("StandIn@127.0.0.1") { Host = "127.0.0.1", Port = _standIn.Port };
+            ModbusGateway gw = PWCore.AddGateway("test", eth);
+            PWCustomMeter[] meters = new PWCustomMeter[3];
+            for (byte unit = 1; unit <= 2; unit++)
+            {
+                ModBusDevice device = new ModBusDevice("Meter_0" + unit) { ModBusAddress = unit, Model = MeterFolder.StandInTypeName, ModelGuid = MeterFolder.StandInTypeGuid };
+                meters[unit] = PWCore.AddMeter("test", device);
+                gw.Gateway.AddModule(meters[unit].Module);
+            }
+            gw.Gateway.Store();
+
+            PWCore.StartThreads();
+            WaitFor(() => meters[1].TotalUsage > 0 && meters[2].TotalUsage > 0 && meters[2].TotalProduction > 0);
+            for (int unit = 1; unit <= 2; unit++)
+            {
+                // The stand-in's meters start at 1000 to 10000 kWh with a load of some kW.
+                Assert.InRange(meters[unit].TotalUsage, 1000, 20000);
+                Assert.InRange(meters[unit].CurrentUsage, 0, 10);
+                Assert.True(meters[unit].Module.LastSeenSeconds < 60);
+            }
+            Assert.NotEqual(meters[1].TotalUsage, meters[2].TotalUsage);
+            Assert.True(gw.Gateway.LastSeenSeconds < 60);
+        }
+    }
+}
