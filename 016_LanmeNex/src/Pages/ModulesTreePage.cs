@@ -12,7 +12,7 @@ using Valnelix.UI.Wizard.Controls;
 
 namespace LanmeNex.Pages
 {
-    public partial class ModulesTreePage : Valnelix.UI.Wizard.Controls.MeterWizardPage
+    public partial class ModulesTreePage : MeterWizardPage
     {
         public ModulesTreePage()
         {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Valnelix.UI;
 using Valnelix.UI.Wizard;
 using Valnelix.UI.Wizard.Controls;
-using Config;
+using ValdeTor;
 
 namespace LanmeNex.Pages
 {

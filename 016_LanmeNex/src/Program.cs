@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Valnelix.Core;
+using Valnelix.Settings;
+
+namespace LanmeNex
+{
+    static class Program
+    {
+        /// <summary>
+        /// Starts the meter wizard on the database of the arguments (/db=...), or on the default
+        /// database, made from the template when it isn't there yet; the wizard opens it itself.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            PWApplication.StartupPath = Application.StartupPath;
+            PWApplication.ParseCommandArguments(args);
+
+            if (!PWApplication.RegisterOrShow())
+                return;
+            try
+            {
+                if (PWSettings.DatabasePath == null)
+                    PWSettings.DatabasePath = PWApplication.Paths.ApplicationDBFile.FullName;
+                if (!File.Exists(PWSettings.DatabasePath))
+                    PWApplication.Paths.CreateNewDb(PWSettings.DatabasePath);
+                Application.Run(new MainForm(false));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(null, ex.Message, "Valnelix", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                PWCore.StopThreads();
+                PWCore.Close();
+                PWApplication.Unregister();
+            }
+        }
+    }
+}
