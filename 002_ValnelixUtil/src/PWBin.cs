@@ -60,8 +60,12 @@ namespace Valnelix.Util
 			return value.ToString("X16");
 		}
 
+		/// <summary>
+		/// The hex text as a number; no text (a module without a MAC, such as a Modbus meter) is 0.
+		/// </summary>
 		public static ulong HexStringToUInt64(string s)
 		{
+			if (String.IsNullOrEmpty(s)) return 0;
 			return ulong.Parse(s, NumberStyles.HexNumber);
 		}
 
