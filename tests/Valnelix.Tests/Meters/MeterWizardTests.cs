@@ -64,11 +64,7 @@ namespace Valnelix.Tests.Meters
             for (Type t = o.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo fi = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (fi == null) continue;
-                // A control the user fills in is on the screen: it has its window.
-                Control c = fi.GetValue(o) as Control;
-                if (c != null && !c.IsHandleCreated) c.Handle.ToString();
-                return (T)fi.GetValue(o);
+                if (fi != null) return (T)fi.GetValue(o);
             }
             throw new MissingFieldException(o.GetType().Name, name);
         }
