@@ -243,5 +243,29 @@ namespace Valnelix.Tests.Meters
             Assert.Single(PWGateway.ListByType("modbus"));
             Assert.Single(PWModule.ListByType(Definitions.ModBusMeter));
         }
+
+        [Fact]
+        public void AModuleDeletedOnTheTreeIsDeletedOnFinishAndItsMetersStayUnassigned()
+        {
+            MainForm wizard = Open();
+            AddEthernetModule(wizard, _standIn.Port);
+            AddModbusMeter(wizard);
+            Click(wizard.pgModbusMeterPage, "btSave_Click");
+            wizard.ToNextPage();
+            Assert.Single(PWGateway.ListByType("modbus"));
+            wizard.GoBack();
+            Assert.True(wizard.pgModulesTreePage.Visible);
+
+            TreeView tree = Field<TreeView>(wizard.pgModulesTreePage, "tvEthernetModules");
+            tree.SelectedNode = new List<TreeNode>(Enumerate(tree.Nodes)).Find(n => n.Tag is EthernetDevice && ((EthernetDevice)n.Tag).Name != "_unassigned_meters");
+            Click(wizard.pgModulesTreePage, "btDeleteModule_Click");
+            wizard.ToNextPage();
+
+            Assert.Empty(PWGateway.ListByType("modbus"));
+            List<PWModule> meters = PWModule.ListByType(Definitions.ModBusMeter);
+            Assert.Single(meters);
+            Assert.Equal("Kitchen", meters[0].Name);
+            Assert.Null(meters[0].Gateway);
+        }
     }
 }
