@@ -267,5 +267,24 @@ namespace Valnelix.Tests.Meters
             Assert.Equal("Kitchen", meters[0].Name);
             Assert.Null(meters[0].Gateway);
         }
+
+        [Fact]
+        public void AssigningMetersGivesTheStoredMeterItsAppliance()
+        {
+            MainForm wizard = Open();
+            AddEthernetModule(wizard, _standIn.Port);
+            AddModbusMeter(wizard);
+            Click(wizard.pgModbusMeterPage, "btSave_Click");
+            wizard.ToNextPage();
+            ListView meters = wizard.pgConfigureModulePage.lvModules;
+            Assert.Single(meters.Items);
+            Assert.Equal("Kitchen", meters.Items[0].SubItems[1].Text);
+            meters.Items[0].Text = "Kitchen meter";
+            wizard.ToNextPage();
+            Assert.True(wizard.pgFinishPage.Visible);
+
+            PWModule mod = PWModule.ListByType(Definitions.ModBusMeter)[0];
+            Assert.Equal("Kitchen meter", mod.Appliance.Name);
+        }
     }
 }

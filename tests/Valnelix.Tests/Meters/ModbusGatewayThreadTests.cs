@@ -56,6 +56,10 @@ namespace Valnelix.Tests.Meters
                 gw.Gateway.AddModule(meters[unit].Module);
             }
             gw.Gateway.Store();
+            PWAppliance kitchen = PWAppliance.Get(0);
+            kitchen.Name = "Kitchen";
+            kitchen.Store();
+            meters[1].Module.AddAppliance(kitchen);
 
             PWCore.StartThreads();
             WaitFor(() => meters[1].TotalUsage > 0 && meters[2].TotalUsage > 0 && meters[2].TotalProduction > 0);
@@ -68,6 +72,8 @@ namespace Valnelix.Tests.Meters
             }
             Assert.NotEqual(meters[1].TotalUsage, meters[2].TotalUsage);
             Assert.True(gw.Gateway.LastSeenSeconds < 60);
+            // The hour's usage goes into the log of the meter's appliance.
+            WaitFor(() => PWApplianceLog.GetData(new[] { kitchen }, DateTime.Today, DateTime.Today, kitchen.TariffType).Count == 1);
         }
     }
 }
