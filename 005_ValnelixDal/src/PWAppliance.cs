@@ -253,6 +253,12 @@ namespace Valnelix.Dal
         public PWRoom Room
         {
             get { return PWRoom.Find(GetParentId(typeof(PWRoom))); }
+            set
+            {
+                // null (the "none" entry) takes the appliance out of its room
+                if (value != null) value.AddAppliance(this);
+                else if (Room != null) Room.RemoveChild(this);
+            }
         }
 
         public IList<PWGroup> Groups

@@ -140,7 +140,7 @@ namespace Valnelix.Dal
         }
 
         /// <summary>Appliances that follow it, by their own schedule or their group's.</summary>
-        public IList<PWAppliance> AssignedAppliances
+        public List<PWAppliance> AssignedAppliances
         {
             get
             {
