@@ -11,5 +11,3 @@ namespace Valnelix.Language { }
 namespace Valnelix.UI.Wizard.Animation { }
 namespace Valnelix.UI.Wizard.Pages { }
 
-// The popups (Popups/) wait for Valnelix.Core; PWTranslator imports their namespace.
-namespace Valnelix.UI.Popups { }
