@@ -10,7 +10,7 @@ namespace Valnelix.Core.Threads {
 	/// Base of the threads that serve one network each: at most one thread of a type per network.
 	/// The thread runs _subthread() in a loop, every second or when kicked, while it returns true.
 	/// </summary>
-	internal abstract class NetworkThreadClass : PWThread {
+	public abstract class NetworkThreadClass : PWThread {
 
 		private static Dictionary<Type, Dictionary<int, NetworkThreadClass>> _threads = new Dictionary<Type, Dictionary<int, NetworkThreadClass>>();
 
@@ -30,6 +30,14 @@ namespace Valnelix.Core.Threads {
 				}
 			}
 			return null;
+		}
+
+		/// <summary>True while a thread of the type runs for any network.</summary>
+		public static bool IsAnyThreadRunning(Type type) {
+			lock (_threads) {
+				Dictionary<int, NetworkThreadClass> l;
+				return _threads.TryGetValue(type, out l) && new List<NetworkThreadClass>(l.Values).Exists(t => t.IsAlive);
+			}
 		}
 
 		public static void StopThread(Type type, PWNetwork netw) {

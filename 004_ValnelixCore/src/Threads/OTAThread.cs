@@ -34,7 +34,14 @@ namespace Valnelix.Core.Threads
             ACTIVATE_MC,
 
             RESET,
-            REBUILD
+            REBUILD,
+
+            // Names the update wizard's pages use.
+            CheckFirmware = VALIDATE,
+            SendFirmware = PREPARE,
+            GET_STATUS = GET_LOGDATA,
+            ACTIVATE_END_DEVICES = ACTIVATE_SEDS,
+            ACTIVATE_NON_ROUTERS = ACTIVATE
         }
 
         protected bool NetworkNeedsReopened { get; set; }

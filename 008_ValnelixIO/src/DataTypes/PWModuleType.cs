@@ -23,6 +23,22 @@ namespace Valnelix.IO.DataTypes
         PanickeyFob = 8,
         SEDUnknown = 9,
         ThirdParty = 10,
+        // Names of the update wizard's pages (017): the coordinator kinds and the SEDs by their
+        // values; the other router kinds, which no stick here reports, by values of their own.
+        CIRCLE = 0,
+        RedNodeNET = 0,
+        STEALTH = 1,
+        ROUTER = 2,
+        SWITCH = 3,
+        SCAN = 4,
+        SENSE = 5,
+        NS = 6,
+        STEAL = 11,
+        NE_USB = 12,
+        RedNode = 13,
+        RedNodeSWITCH = 14,
+        DarkNode = 15,
+        DarkNodeSWITCH = 16,
         Unknown = 255
     }
 }

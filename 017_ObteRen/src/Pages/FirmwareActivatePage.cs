@@ -6,6 +6,7 @@ using Valnelix.UI;
 using Valnelix.UI.Wizard.Forms;
 using Valnelix.Dal;
 using Valnelix.Core;
+using Valnelix.IO.DataTypes;
 using System.Drawing;
 using Valnelix.Images;
 using Valnelix.UI.Wizard;
@@ -159,7 +160,7 @@ namespace ObteRen.Pages
                 ListViewItem Itm = Valnelix.UI.Util.AddModuleItem(this.lvModules, Mod);
                 if (Itm != null && Mod.Online)
                 {
-                    switch (Mod.Type)
+                    switch ((PWModuleType)Mod.Type)
                     {
                         case PWModuleType.CIRCLE:
                             this._mcs.Add(Mod);

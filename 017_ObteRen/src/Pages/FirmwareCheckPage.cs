@@ -7,6 +7,7 @@ using System.Threading;
 
 using Valnelix.Core;
 using Valnelix.Core.Threads;
+using Valnelix.IO.DataTypes;
 using Valnelix.Dal;
 using Valnelix.Images;
 using Valnelix.Net;
@@ -95,7 +96,7 @@ namespace ObteRen.Pages
 				{
 					// Online state is cleared for types above CirclePlus, so these must report
 					// again before they leave the offline list.
-					if (m.Type > PWModuleType.CirclePlus)
+					if (m.Type > (int)PWModuleType.CirclePlus)
                     {
                         m.ClearOnline();
                     }

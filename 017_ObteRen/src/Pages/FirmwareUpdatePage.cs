@@ -7,6 +7,7 @@ using Valnelix.Dal;
 using Valnelix.Core;
 using Valnelix.Util;
 using Valnelix.Core.Threads;
+using Valnelix.IO.DataTypes;
 using Valnelix.Images;
 using System.Threading;
 using System.Drawing;
@@ -167,7 +168,7 @@ namespace ObteRen.Pages
                 fu.ReadyForActivate = fu.ReadyForReset = false;
                 fu.NeedsImage = true;
 
-                switch (module.Type)
+                switch ((PWModuleType)module.Type)
                 {
                     case PWModuleType.MC:
                         if (!_updatemcs.ContainsKey(module.Name))
@@ -463,7 +464,7 @@ namespace ObteRen.Pages
                 // module being sent now, blocks leaving the page rather than being skipped.
                 if (fu.NeedsImage && !fu.ReadyForReset && !fu.ReadyForActivate && module != OTAThread.CurrentModule(Network))
                 {
-                    switch (module.Type)
+                    switch ((PWModuleType)module.Type)
                     {
                         case PWModuleType.MC:
                             mcsell = true;

@@ -11,6 +11,7 @@ using Valnelix.UI.Wizard.Forms;
 using Valnelix.Core;
 using Valnelix.UI;
 using Valnelix.Core.Threads;
+using Valnelix.IO.DataTypes;
 using Valnelix.UI.Controls;
 
 namespace ObteRen.Pages
@@ -149,7 +150,7 @@ namespace ObteRen.Pages
                     // Only online modules that got a list row are sorted into the type lists.
                     if ((item != null) && (mod.Online == true))
                     {
-                        switch (mod.Type)
+                        switch ((PWModuleType)mod.Type)
                         {
                             case PWModuleType.RedNodeNET:
                                 _mcs.Add(mod);
