@@ -97,6 +97,9 @@ namespace Valnelix.Core
             if (DateTime.TryParseExact(DatabaseVersion, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dbversion))
                 PWSettings.DatabaseVersion = dbversion;
 
+            // The IO stack keeps what it learns of the networks and modules (calibration) here.
+            PWNetworks.Instance.Storage = new HalStorage();
+
             PWSettings.Get -= Settings_Get;
             PWSettings.Set -= Settings_Set;
             PWSettings.Get += Settings_Get;
@@ -180,18 +183,28 @@ namespace Valnelix.Core
             }
         }
 
-        /// <summary>Opens the stick on every port of PWSettings.ComPortNames.</summary>
+        /// <summary>
+        /// Opens the stick on every port of PWSettings.ComPortNames (one only without the multiple
+        /// networks feature), as the port scan does, and finds the network's coordinator.
+        /// </summary>
         public static void OpenAllNetworks()
         {
             foreach (string port in PWSettings.ComPortNames)
             {
-                PWNetwork netw = PWIO.OpenNetwork(port);
+                PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
-                lock (_openNetworks)
-                {
-                    if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
-                }
+                if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
+                AddOpenNetwork(netw);
                 if (!F_MultipleNetworks) break;
+            }
+        }
+
+        /// <summary>A network that a thread opened (CheckNetworkThread) joins the open networks.</summary>
+        internal static void AddOpenNetwork(PWNetwork netw)
+        {
+            lock (_openNetworks)
+            {
+                if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
             }
         }
 
@@ -324,18 +337,21 @@ namespace Valnelix.Core
             PWNRInterface nr = iomod == null ? null : iomod.Specialized as PWNRInterface;
             if (nr == null) return false;
             IOActivity(1);
-            nr.SendSetRelayPositionRequest(mod, SwitchResult, PWRequestPriority.High, !on);
+            SwitchCommand cmd = new SwitchCommand(mod, on);
+            cmd.PostTimeHandler = SwitchResult;
+            cmd.ApiHandle = nr.SendSetRelayPositionRequest(cmd, ApiCommand.ApiResultHandler, cmd.Priority, !on);
             return true;
         }
 
-        private static void SwitchResult(object sender, ulong handle, PWCommandResultEventArgs e)
+        private static void SwitchResult(ApiCommand cmd)
         {
+            if (!cmd.IsFinished) return;
             IOActivity(-1);
-            PWModule mod = e.Tag as PWModule;
-            if (mod != null && e.CommandState == PWCommandState.Finished)
+            if (cmd.IsSuccess)
             {
-                mod.Refresh();
-                OnModuleUpdate(mod);
+                cmd.Module.RelayClosed = ((SwitchCommand)cmd).SwitchOn;
+                PWIO.UpdateModule(cmd.Module, DateTime.Now);
+                OnModuleUpdate(cmd.Module);
             }
         }
         #endregion
@@ -523,6 +539,7 @@ namespace Valnelix.Core
             if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
             foreach (PWNetwork netw in OpenNetworks)
             {
+                NodeInfoThread.StartThread(netw, false);
                 RetreiveModuleLogThread.CreateThread(netw);
                 // Modules follow the schedules of their appliances.
                 foreach (PWModule mod in netw.Modules)

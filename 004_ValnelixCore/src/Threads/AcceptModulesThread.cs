@@ -2,28 +2,26 @@ using System;
 using System.Collections.Generic;
 
 using Valnelix.Dal;
-using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
 	/// <summary>
-	/// One thread per network that lets modules join while it runs and waits for the allowed
-	/// modules (AddAllowed) to come online: powered ones are pinged in turn, sleeping ones come
-	/// online when they wake and announce themselves (with sedsOnly only those are waited for).
+	/// One thread per network that lets modules join: all modules, or only the allowed ones
+	/// (AddAllowed), and counts the allowed modules that are not online yet.
 	/// </summary>
-	public class AcceptModulesThread : NetworkThreadClass {
+	internal class AcceptModulesThread : NetworkThreadClass {
 
 		private List<string> _allowed = new List<string>();
-		private bool _sedsOnly;
-		private DateTime _started = DateTime.Now;
+		private bool _onlyAllowed;
 
 		public static void StartThread(PWNetwork netw) {
 			StartThread(netw, false);
 		}
 
-		public static void StartThread(PWNetwork netw, bool sedsOnly) {
+		/// <summary>With onlyAllowed only the modules given by AddAllowed may join.</summary>
+		public static void StartThread(PWNetwork netw, bool onlyAllowed) {
 			if (GetThread(typeof(AcceptModulesThread), netw) == null) {
-				new AcceptModulesThread(netw, sedsOnly);
+				new AcceptModulesThread(netw, onlyAllowed);
 			}
 		}
 
@@ -37,46 +35,53 @@ namespace Valnelix.Core.Threads {
 
 		public static void AddAllowed(PWNetwork netw, string mac) {
 			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
-			if (thread == null) {
-				return;
-			}
-			lock (thread._allowed) {
-				if (!thread._allowed.Contains(mac)) {
-					thread._allowed.Add(mac);
-				}
-			}
-			thread.Kick();
-		}
-
-		/// <summary>The allowed modules that are not online yet; 0 when the thread does not run.</summary>
-		public static int GetNotYetOnlineModulesCount(PWNetwork netw) {
-			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
-			return thread == null ? 0 : thread.NotYetOnline().Count;
-		}
-
-		/// <summary>Seconds since the thread started; 0 when it does not run.</summary>
-		public static int GetThreadAge(PWNetwork netw) {
-			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
-			return thread == null ? 0 : (int)DateTime.Now.Subtract(thread._started).TotalSeconds;
-		}
-
-		public AcceptModulesThread(PWNetwork netw, bool sedsOnly)
-			: base(netw) {
-			_sedsOnly = sedsOnly;
-			_interval = 2000;
-		}
-
-		private List<PWModule> NotYetOnline() {
-			List<PWModule> l = new List<PWModule>();
-			lock (_allowed) {
-				foreach (string mac in _allowed) {
-					PWModule mod = PWModule.GetByAddress(mac);
-					if (!mod.Online) {
-						l.Add(mod);
+			if (thread != null) {
+				lock (thread._allowed) {
+					if (!thread._allowed.Contains(mac)) {
+						thread._allowed.Add(mac);
 					}
 				}
 			}
-			return l;
+		}
+
+		/// <summary>True while a thread of the network lets the module join.</summary>
+		public static bool IsAllowed(PWNetwork netw, string mac) {
+			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
+			if (thread == null) {
+				return false;
+			}
+			lock (thread._allowed) {
+				return !thread._onlyAllowed || thread._allowed.Contains(mac);
+			}
+		}
+
+		public static int GetNotYetOnlineModulesCount(PWNetwork netw) {
+			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
+			if (thread == null) {
+				return 0;
+			}
+			int count = 0;
+			lock (thread._allowed) {
+				foreach (string mac in thread._allowed) {
+					PWModule mod = PWModule.GetByAddress(mac);
+					if (mod.Id == 0 || !mod.Online) {
+						count++;
+					}
+				}
+			}
+			return count;
+		}
+
+		/// <summary>Seconds since the thread of the network started; 0 without one.</summary>
+		public static double GetThreadAge(PWNetwork netw) {
+			AcceptModulesThread thread = GetThread(typeof(AcceptModulesThread), netw) as AcceptModulesThread;
+			return thread == null ? 0 : DateTime.Now.Subtract(thread._started).TotalSeconds;
+		}
+
+		public AcceptModulesThread(PWNetwork netw, bool onlyAllowed)
+			: base(netw) {
+			_onlyAllowed = onlyAllowed;
+			_interval = 5000;
 		}
 
 		protected override bool _initThread() {
@@ -84,12 +89,18 @@ namespace Valnelix.Core.Threads {
 			return true;
 		}
 
+		/// <summary>Asks the allowed modules that are not online yet whether they are there.</summary>
 		protected override bool _subthread() {
-			foreach (PWModule mod in NotYetOnline()) {
+			List<string> macs;
+			lock (_allowed) {
+				macs = new List<string>(_allowed);
+			}
+			foreach (string mac in macs) {
+				PWModule mod = PWModule.GetByAddress(mac);
 				if (_stopThread) {
 					break;
 				}
-				if (!mod.IsSED && !_sedsOnly) {
+				if (mod.Id > 0 && !mod.Online && !mod.IsSED) {
 					QueryNodeThread.QueryNodeDirect(mod, 3, 0);
 				}
 			}

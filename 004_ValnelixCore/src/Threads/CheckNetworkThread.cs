@@ -1,44 +1,68 @@
 using System;
+using System.Collections.Generic;
+
+using Valnelix.Dal;
+using Valnelix.IO.Utilities;
+using Valnelix.Settings;
 using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
+
 	/// <summary>
-	/// Background thread that opens the networks of the configured ports every 30 seconds until
-	/// one is open; with startThreads the core's threads are started then. At most one instance.
+	/// Looks for a stick every 30 seconds, on the ports of PWSettings.ComPortNames (or all USB
+	/// serial ports), until a network is open.
 	/// </summary>
-	public class CheckNetworkThread : PWThread {
+	internal class CheckNetworkThread : PWThread {
 
 		private static CheckNetworkThread _instance;
-
-		private bool _startThreads;
+		private bool _allownew;
 
 		public static bool IsRunning {
 			get {
-				return _instance != null && _instance.IsAlive;
+				try {
+					return _instance != null && _instance.IsAlive;
+				} catch (Exception) {
+					return false;
+				}
 			}
 		}
 
-		public static void StartThread(bool startThreads) {
+		public static void StartThread(bool allownew) {
 			if (!IsRunning) {
-				_instance = new CheckNetworkThread(startThreads);
+				new CheckNetworkThread(allownew);
 			}
 		}
 
-		internal CheckNetworkThread(bool startThreads) {
-			_startThreads = startThreads;
+		public static void StopThread() {
+			if (IsRunning) {
+				_instance.Stop();
+			}
+			_instance = null;
+		}
+
+		internal CheckNetworkThread(bool allownew) {
+			_instance = this;
+			_allownew = allownew;
 			Start();
 		}
 
 		protected override void _Thread() {
-			while (!_stopThread && !PWProcess.IsTerminating) {
-				PWCore.OpenAllNetworks();
-				if (PWCore.OpenNetworks.Count > 0) {
-					if (_startThreads) {
-						PWCore.StartThreads();
+			try {
+				while (!_stopThread && PWCore.OpenNetworks.Count == 0) {
+					List<string> ports = PWSettings.ComPortNames.Count > 0 ? PWSettings.ComPortNames : VcpInfo.GetWorkingPortNames();
+					foreach (string port in ports) {
+						PWNetwork netw = ScanPortsThread.ScanPort(port, _allownew);
+						if (netw != null) {
+							PWCore.AddOpenNetwork(netw);
+							break;
+						}
 					}
-					return;
+					Wait(30 * 1000);
 				}
-				Wait(30000);
+			} catch (Exception ex) {
+				PWCore.dbgWrite("CheckNetworkThread: {0}", ex.Message);
+			} finally {
+				_instance = null;
 			}
 		}
 	}

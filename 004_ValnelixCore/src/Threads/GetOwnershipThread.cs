@@ -6,26 +6,27 @@ using Valnelix.IO;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Results;
+using Valnelix.IO.Utilities;
 using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
 	/// <summary>
-	/// Links the stick (MC) to the network of the NC again, e.g. after the MC was reset: asks the
-	/// stick for the networks it hears and claims the one of the NC with the existing (or the
-	/// public) key. Without retry it gives up after three tries, with retry after five minutes.
+	/// One thread per network that links the stick (MC) to the coordinator (NC) with the mac: it
+	/// finds the NC's network among the public networks and claims it, with the existing key of an
+	/// owned NC or the public key of a new one, every GET_OWNERSHIP_INTERVAL_SECONDS until the
+	/// stack is up (at most ten times unless keepTrying).
 	/// </summary>
-	public class GetOwnershipThread : NetworkThreadClass {
+	internal class GetOwnershipThread : NetworkThreadClass {
 
-		private string _ncMac;
+		private ulong _ncMac;
 		private bool _existingKey;
-		private bool _retry;
+		private bool _keepTrying;
 		private int _tries;
-		private DateTime _end = DateTime.Now.AddMinutes(5);
 
-		public static void StartThread(PWNetwork netw, string ncMac, bool existingKey, bool retry) {
+		public static void StartThread(PWNetwork netw, string ncMac, bool existingKey, bool keepTrying) {
 			if (GetThread(typeof(GetOwnershipThread), netw) == null) {
-				new GetOwnershipThread(netw, ncMac, existingKey, retry);
+				new GetOwnershipThread(netw, ncMac, existingKey, keepTrying);
 			}
 		}
 
@@ -33,43 +34,41 @@ namespace Valnelix.Core.Threads {
 			return GetThread(typeof(GetOwnershipThread), netw) != null;
 		}
 
-		public GetOwnershipThread(PWNetwork netw, string ncMac, bool existingKey, bool retry)
+		public GetOwnershipThread(PWNetwork netw, string ncMac, bool existingKey, bool keepTrying)
 			: base(netw) {
-			_ncMac = ncMac;
+			_ncMac = PWHexEncoding.HexStringToUInt64(ncMac);
 			_existingKey = existingKey;
-			_retry = retry;
-			_interval = 5000;
+			_keepTrying = keepTrying;
+			_interval = Constant.GET_OWNERSHIP_INTERVAL_SECONDS * 1000;
 		}
 
 		protected override bool _subthread() {
-			if (_ncMac == null || _network.MC == null) {
-				return false;
-			}
 			PWNetworkInterface ionetw = PWIO.GetInterface(_network);
-			if (ionetw != null && ClaimNetwork(ionetw)) {
+			if (ionetw == null || ionetw.StackIsUp) {
 				return false;
 			}
-			_tries++;
-			return _retry ? DateTime.Now < _end : _tries < 3;
-		}
-
-		private bool ClaimNetwork(PWNetworkInterface ionetw) {
-			ApiCommand info = new ApiCommand(ApiCommand.APICOMMAND.NETWORK_INFO, _network.MC);
-			info.ApiHandle = ionetw.SendPublicNetworkInfoRequest(info, ApiCommand.ApiResultHandler, PWRequestPriority.High);
-			if (!info.Wait(20000) || !info.IsSuccess || !(info.Result is PWPublicNetworkInfoResult)) {
+			if (!_keepTrying && ++_tries > 10) {
 				return false;
 			}
-			ulong nc = PWModule.GetByAddress(_ncMac).MACId;
-			foreach (PWPublicNetworkInfo pni in ((PWPublicNetworkInfoResult)info.Result).NetworkInfo) {
-				if (pni.NCMacId != nc) {
+			ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.NETWORK_INFO, _network.MC);
+			cmd.ApiHandle = ionetw.SendPublicNetworkInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.High);
+			PWPublicNetworkInfoResult networks = cmd.Wait(10000) && cmd.IsSuccess ? cmd.Result as PWPublicNetworkInfoResult : null;
+			if (networks == null) {
+				return true;
+			}
+			foreach (PWPublicNetworkInfo info in networks.NetworkInfo) {
+				if (info.NCMacId != _ncMac) {
 					continue;
 				}
-				ApiCommand own = new ApiCommand(ApiCommand.APICOMMAND.NETWORK_INFO, _network.MC);
-				own.ApiHandle = ionetw.SendNCOwnershipRequest(own, ApiCommand.ApiResultHandler, PWRequestPriority.High, pni, _existingKey ? PWOwnershipKey.Existing : PWOwnershipKey.Public);
-				PWOwnershipResult result = own.Wait(20000) && own.IsSuccess ? own.Result as PWOwnershipResult : null;
-				return result != null && result.Allowed;
+				ApiCommand claim = new ApiCommand(ApiCommand.APICOMMAND.OWNERSHIP, _network.MC);
+				claim.ApiHandle = ionetw.SendNCOwnershipRequest(claim, ApiCommand.ApiResultHandler, PWRequestPriority.High, info, _existingKey ? PWOwnershipKey.Existing : PWOwnershipKey.Public);
+				PWOwnershipResult result = claim.Wait(10000) && claim.IsSuccess ? claim.Result as PWOwnershipResult : null;
+				if (result != null && result.Allowed && ionetw.StackIsUp) {
+					PWCore.dbgWrite("GetOwnershipThread: {0} linked to NC {1}", _network.Name, PWHexEncoding.UInt64ToHexString(_ncMac));
+					return false;
+				}
 			}
-			return false;
+			return true;
 		}
 	}
 }

@@ -7,18 +7,30 @@ using Valnelix.IO;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Results;
-using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
 	/// <summary>
-	/// One pass per network: reads the NC's node table, stores each node as a module of the
-	/// network and asks it for its info. The MC, the NC and the nodes found are collected in
-	/// AllFoundModules (over all networks, until ClearFoundModules).
+	/// Reads the node table of a network's coordinator (NC) and stores the modules in it as modules
+	/// of the network; all modules found go into AllFoundModules.
 	/// </summary>
-	public class InventoryScanThread : NetworkThreadClass {
+	internal class InventoryScanThread : NetworkThreadClass {
 
 		private static List<PWModule> _found = new List<PWModule>();
+
+		public static void ClearFoundModules() {
+			lock (_found) {
+				_found.Clear();
+			}
+		}
+
+		public static IEnumerable<PWModule> AllFoundModules {
+			get {
+				lock (_found) {
+					return new List<PWModule>(_found);
+				}
+			}
+		}
 
 		public static void StartThread(PWNetwork netw) {
 			if (GetThread(typeof(InventoryScanThread), netw) == null) {
@@ -31,73 +43,51 @@ namespace Valnelix.Core.Threads {
 		}
 
 		public static bool IsAnyRunning {
-			get { return IsAnyThreadRunning(typeof(InventoryScanThread)); }
-		}
-
-		public static List<PWModule> AllFoundModules {
-			get {
-				lock (_found) {
-					return new List<PWModule>(_found);
-				}
-			}
-		}
-
-		public static void ClearFoundModules() {
-			lock (_found) {
-				_found.Clear();
-			}
+			get { return IsAnyRunning(typeof(InventoryScanThread)); }
 		}
 
 		public InventoryScanThread(PWNetwork netw)
 			: base(netw) {
 		}
 
+		protected override bool _subthread() {
+			AddFound(_network.MC);
+			PWModule nc = _network.NC;
+			PWModuleInterface iomod = nc.Id > 0 ? PWIO.GetInterface(nc) : null;
+			PWNCInterface ncif = iomod == null ? null : iomod.Specialized as PWNCInterface;
+			if (ncif == null) {
+				return false;
+			}
+			AddFound(nc);
+			ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.NODE_TABLE, nc);
+			cmd.ApiHandle = ncif.SendPopulateModulesRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
+			PWPopulateCommandResult table = cmd.Wait(60000) && cmd.IsSuccess ? cmd.Result as PWPopulateCommandResult : null;
+			if (table != null) {
+				foreach (ulong mac in table.ModuleTable.Values) {
+					if (mac == 0 || mac == ulong.MaxValue) {
+						continue;
+					}
+					PWModule mod = PWIO.GetModule(mac);
+					if (mod.Id == 0) {
+						mod.Type = PWModule.TYPE_NR;
+						mod.Store();
+					}
+					if (mod.Network == null || mod.Network.Id != _network.Id) {
+						_network.AddModule(mod);
+					}
+					AddFound(mod);
+				}
+			}
+			// One pass only.
+			return false;
+		}
+
 		private static void AddFound(PWModule mod) {
 			lock (_found) {
-				if (!_found.Contains(mod)) {
+				if (mod.Id > 0 && !_found.Contains(mod)) {
 					_found.Add(mod);
 				}
 			}
-		}
-
-		protected override bool _subthread() {
-			PWNetworkInterface ionetw = PWIO.GetInterface(_network);
-			PWNCInterface nc = ionetw == null || ionetw.NCModule == null ? null : ionetw.NCModule.Specialized as PWNCInterface;
-			AddFound(_network.MC);
-			if (nc == null) {
-				return false;
-			}
-			AddFound(_network.NC);
-			ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.NETWORK_INFO, _network.NC);
-			cmd.ApiHandle = nc.SendPopulateModulesRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.High);
-			if (!cmd.Wait(60000) || !cmd.IsSuccess || !(cmd.Result is PWPopulateCommandResult)) {
-				return false;
-			}
-			foreach (ulong mac in ((PWPopulateCommandResult)cmd.Result).ModuleTable.Values) {
-				if (_stopThread) {
-					break;
-				}
-				PWModule mod = PWIO.GetModule(mac);
-				PWModuleInterface iomod = ionetw.GetModuleByMacId(mac) ?? ionetw.AddModuleByMacId(mac);
-				if (iomod.ModuleInfo == null) {
-					ApiCommand info = new ApiCommand(ApiCommand.APICOMMAND.MODULE_INFO, mod);
-					info.ApiHandle = iomod.SendModuleInfoRequest(info, ApiCommand.ApiResultHandler, PWRequestPriority.High);
-					info.Wait(10000);
-				}
-				if (mod.Id == 0 && iomod.ModuleInfo != null) {
-					mod.Type = (int)iomod.ModuleType;
-				}
-				mod.Store();
-				if (mod.Network == null || mod.Network.Id != _network.Id) {
-					_network.AddModule(mod);
-				}
-				if (iomod.ModuleInfo != null) {
-					QueryNodeThread.QueryNodeInfoDirect(mod, iomod, 10, 0);
-					PWIO.UpdateModule(mod, DateTime.Now);
-				}
-				AddFound(mod);
-			}
-			return false;
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Valnelix.Core.Threads {
 	/// Base of the threads that serve one network each: at most one thread of a type per network.
 	/// The thread runs _subthread() in a loop, every second or when kicked, while it returns true.
 	/// </summary>
-	public abstract class NetworkThreadClass : PWThread {
+	internal abstract class NetworkThreadClass : PWThread {
 
 		private static Dictionary<Type, Dictionary<int, NetworkThreadClass>> _threads = new Dictionary<Type, Dictionary<int, NetworkThreadClass>>();
 
@@ -32,13 +32,23 @@ namespace Valnelix.Core.Threads {
 			return null;
 		}
 
-		/// <summary>True while a thread of the type runs for any network.</summary>
-		public static bool IsAnyThreadRunning(Type type) {
+		/// <summary>True while a thread of the type serves any network.</summary>
+		public static bool IsAnyRunning(Type type) {
 			lock (_threads) {
 				Dictionary<int, NetworkThreadClass> l;
-				return _threads.TryGetValue(type, out l) && new List<NetworkThreadClass>(l.Values).Exists(t => t.IsAlive);
+				if (_threads.TryGetValue(type, out l)) {
+					foreach (NetworkThreadClass thread in l.Values) {
+						if (thread.IsAlive) {
+							return true;
+						}
+					}
+				}
 			}
+			return false;
 		}
+
+		/// <summary>When the thread started.</summary>
+		protected DateTime _started = DateTime.Now;
 
 		public static void StopThread(Type type, PWNetwork netw) {
 			PWThread thread = GetThread(type, netw);

@@ -1,18 +1,15 @@
-using System;
 using System.Collections.Generic;
 
 using Valnelix.Dal;
-using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
 	/// <summary>
-	/// One thread per network for the modules whose switch groups are to be sent
-	/// (PWModule.SendBroadcastGroups). The IO stack has no request that stores a group in a
-	/// module: groups are switched from here (PWCore.SwitchGroup), so a module's groups count as
-	/// sent once it is online.
+	/// One thread per network for the modules whose switch groups (broadcast groups) changed. The
+	/// IO stack has no request that stores a group in a module; a group is switched by its
+	/// broadcast when it is switched, so the thread marks the modules' groups as sent.
 	/// </summary>
-	public class SendSwitchGroupThread : NetworkThreadClass {
+	internal class SendSwitchGroupThread : NetworkThreadClass {
 
 		private List<PWModule> _modules = new List<PWModule>();
 
@@ -33,7 +30,7 @@ namespace Valnelix.Core.Threads {
 		}
 
 		public static void KickThread(PWNetwork netw) {
-			PWThread thread = GetThread(typeof(SendSwitchGroupThread), netw);
+			Valnelix.Util.PWThread thread = GetThread(typeof(SendSwitchGroupThread), netw);
 			if (thread != null) {
 				thread.Kick();
 			}
@@ -55,10 +52,10 @@ namespace Valnelix.Core.Threads {
 
 		protected override bool _subthread() {
 			lock (_modules) {
-				foreach (PWModule mod in _modules.FindAll(m => m.Online)) {
+				foreach (PWModule mod in _modules) {
 					mod.SendBroadcastGroups = false;
-					_modules.Remove(mod);
 				}
+				_modules.Clear();
 			}
 			return true;
 		}

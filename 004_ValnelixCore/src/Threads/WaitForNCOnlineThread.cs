@@ -1,17 +1,11 @@
-using System;
-
 using Valnelix.Dal;
-using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
 	/// <summary>
-	/// One thread per network that waits until the network's NC (Circle+) answers again, e.g.
-	/// after the stick or the NC were reset; it gives up after five minutes.
+	/// One thread per network that asks its coordinator (NC) until it answers, every 5 seconds.
 	/// </summary>
-	public class WaitForNCOnlineThread : NetworkThreadClass {
-
-		private DateTime _end = DateTime.Now.AddMinutes(5);
+	internal class WaitForNCOnlineThread : NetworkThreadClass {
 
 		public static void StartThread(PWNetwork netw) {
 			if (GetThread(typeof(WaitForNCOnlineThread), netw) == null) {
@@ -24,7 +18,7 @@ namespace Valnelix.Core.Threads {
 		}
 
 		public static bool IsAnyRunning {
-			get { return IsAnyThreadRunning(typeof(WaitForNCOnlineThread)); }
+			get { return IsAnyRunning(typeof(WaitForNCOnlineThread)); }
 		}
 
 		public WaitForNCOnlineThread(PWNetwork netw)
@@ -34,14 +28,11 @@ namespace Valnelix.Core.Threads {
 
 		protected override bool _subthread() {
 			PWModule nc = _network.NC;
-			if (nc.Id == 0 || !PWIO.GetInterface(_network).StackIsUp) {
-				// The stick tells again whether its stack is up and which NC it has.
-				PWIO.CheckStackStatus(_network);
+			if (nc.Id == 0) {
 				nc = ScanPortsThread.FindNC(_network);
-			} else if (!nc.Online) {
-				QueryNodeThread.QueryNodeDirect(nc, 5, 0);
 			}
-			return (nc == null || !nc.Online) && DateTime.Now < _end;
+			// Ends when the NC answered.
+			return !(nc != null && nc.Id > 0 && QueryNodeThread.QueryNodeDirect(nc, 3, 0));
 		}
 	}
 }

@@ -15,6 +15,7 @@ namespace Valnelix.Tests.IO
     /// A network opened on a tcp:// port name, with a loopback listener in the test playing the
     /// stick: requests go out framed, replies come back through the queue into results.
     /// </summary>
+    [Collection("IO")]
     public class PWNetworkInterfaceTests : IDisposable
     {
         private const string McMac = "000D6F0000000001";
@@ -421,6 +422,26 @@ namespace Valnelix.Tests.IO
             Assert.Equal(PWWakeupReason.Button, awake.Reason);
             Assert.Equal(0x000D6F0000000007ul, awake.Module.Module.MacId);
             Assert.Equal(PWModuleType.SEDUnknown, awake.Module.Module.ModuleType);
+        }
+
+        [Fact]
+        public void StickIsLocatedOnItsPortAndTheNetworkReopened()
+        {
+            Open();
+            PWCommandResultEventArgs located = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                _net.SystemLocateMCRequest("tag", (sender, handle, e) => { located = e; done.Set(); }, _stick.PortName);
+                Assert.True(done.WaitOne(15000));
+            }
+
+            Assert.Equal(PWCommandState.Success, located.CommandState);
+            Assert.Equal("tag", located.Tag);
+            Assert.Equal("", located.ErrorMessage);
+            PWPort port = Assert.Single(((PWLocateMCResult)located.CommandResult).Ports);
+            Assert.Equal(_stick.PortName, port.Identifier);
+            Assert.True(_net.IsPortOpen);
+            Assert.Equal(PWCommandState.Success, Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
         }
 
         [Fact]
