@@ -170,6 +170,7 @@ namespace Valnelix.Core
         public static void UpdateModule(PWModule mod, DateTime date)
         {
             if (date > mod.LastSeenDate) mod.LastSeenDate = date;
+            if (mod.FirstSeenDate <= Constant.VALNELIX_EPOCH) mod.FirstSeenDate = date;
             bool online = mod.Online;
         }
 

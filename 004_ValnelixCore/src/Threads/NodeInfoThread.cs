@@ -10,7 +10,7 @@ namespace Valnelix.Core.Threads {
 	/// One thread per network that asks its modules for their info in turn, so that relay state,
 	/// log address and firmware stay fresh; preferred appliances (those on screen) go first.
 	/// </summary>
-	public class NodeInfoThread : NetworkThreadClass {
+	internal class NodeInfoThread : NetworkThreadClass {
 
 		private static List<PWAppliance> _preferedAppliances = new List<PWAppliance>();
 

@@ -12,7 +12,7 @@ namespace Valnelix.Core.Threads {
 	/// value of the current quarter hour itself (0 is off, any other value on) when a module is
 	/// added and whenever the value changes.
 	/// </summary>
-	public class SendScheduleThread : NetworkThreadClass {
+	internal class SendScheduleThread : NetworkThreadClass {
 
 		private List<PWModule> _modules = new List<PWModule>();
 		private Dictionary<int, int> _applied = new Dictionary<int, int>();

@@ -6,7 +6,7 @@ using Valnelix.UI;
 using Valnelix.UI.Wizard.Forms;
 using Valnelix.Dal;
 using Valnelix.Core;
-using Valnelix.IO.DataTypes;
+using PWModuleType = Valnelix.IO.DataTypes.PWModuleType;
 using System.Drawing;
 using Valnelix.Images;
 using Valnelix.UI.Wizard;

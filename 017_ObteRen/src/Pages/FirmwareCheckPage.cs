@@ -7,7 +7,7 @@ using System.Threading;
 
 using Valnelix.Core;
 using Valnelix.Core.Threads;
-using Valnelix.IO.DataTypes;
+using PWModuleType = Valnelix.IO.DataTypes.PWModuleType;
 using Valnelix.Dal;
 using Valnelix.Images;
 using Valnelix.Net;

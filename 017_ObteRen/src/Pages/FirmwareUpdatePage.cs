@@ -7,7 +7,7 @@ using Valnelix.Dal;
 using Valnelix.Core;
 using Valnelix.Util;
 using Valnelix.Core.Threads;
-using Valnelix.IO.DataTypes;
+using PWModuleType = Valnelix.IO.DataTypes.PWModuleType;
 using Valnelix.Images;
 using System.Threading;
 using System.Drawing;

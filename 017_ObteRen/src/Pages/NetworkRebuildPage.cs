@@ -11,7 +11,7 @@ using Valnelix.UI.Wizard.Forms;
 using Valnelix.Core;
 using Valnelix.UI;
 using Valnelix.Core.Threads;
-using Valnelix.IO.DataTypes;
+using PWModuleType = Valnelix.IO.DataTypes.PWModuleType;
 using Valnelix.UI.Controls;
 
 namespace ObteRen.Pages

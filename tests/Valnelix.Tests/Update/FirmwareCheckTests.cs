@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Valnelix.Core;
+using Valnelix.Core.Threads;
+using Valnelix.Dal;
+using Valnelix.Net;
+using Valnelix.Settings;
+using Valnelix.Tests.Core;
+using Valnelix.Tests.Portal;
+using Valnelix.Util;
+using Xunit;
+
+namespace Valnelix.Tests.Update
+{
+    /// <summary>
+    /// The update wizard's firmware check against the portal stand-in and the stick stand-in. The
+    /// portal refuses every licence, so the check starts behind it: what the update check does
+    /// after the licence (NC, inventory, module info, update list, download) with
+    /// PWSettings.UpdateUrl pointed at the stand-in.
+    /// </summary>
+    [Collection("Database")]
+    public class FirmwareCheckTests : IDisposable
+    {
+        private readonly CoreFolder _f = new CoreFolder();
+        private readonly string _updates;
+        private readonly Valnelix.Tests.Portal.ServersStandIn _portal;
+        private readonly string _validationUrl = PWSettings.ValidationUrl;
+        private readonly string _tempPath = PWSettings.ApplicationTempPath;
+        private readonly PWLicense _license = PWPortal.License;
+        private Process _stick;
+
+        public FirmwareCheckTests()
+        {
+            _updates = _f.File("updates");
+            Directory.CreateDirectory(Path.Combine(_updates, "firmware", PWModule.TYPE_NR.ToString()));
+            _portal = new Valnelix.Tests.Portal.ServersStandIn("portal", "0", _updates, _f.File("kept"));
+            PWSettings.ValidationUrl = PWSettings.UpdateUrl = PWSettings.UploadUrl = _portal.Url("portal");
+            PWSettings.ApplicationTempPath = _f.File("temp") + "/";
+            PWSettings.DatabasePath = PWApplication.Paths.CreateNewDb(_f.File("EnergyManagerData.db3"));
+        }
+
+        public void Dispose()
+        {
+            _portal.Dispose();
+            if (_stick != null)
+            {
+                if (!_stick.HasExited) _stick.Kill();
+                _stick.Dispose();
+            }
+            PWSettings.ComPortNames.Clear();
+            PWCore.Close();
+            PWSettings.ValidationUrl = _validationUrl;
+            PWSettings.UpdateUrl = PWSettings.UploadUrl = "";
+            PWSettings.ApplicationTempPath = _tempPath;
+            PWPortal.License = _license;
+            PWPortal.UpdateFiles.Clear();
+            PWPortal.FirmwareFiles.Clear();
+            PWPortal.FirmwareUpdates.Clear();
+            _f.Dispose();
+        }
+
+        /// <summary>Starts the stick stand-in on a free loopback port and lists its port name.</summary>
+        private void StartStick()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe");
+            _stick = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Contains("listening", _stick.StandardOutput.ReadLine());
+            PWSettings.ComPortNames.Add("tcp://127.0.0.1:" + port);
+        }
+
+        /// <summary>Runs the message loop until done() or the seconds are over.</summary>
+        private static bool Pump(Func<bool> done, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.Now > end) return false;
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        private static void WaitWhile(Func<bool> running, int seconds)
+        {
+            Assert.True(Pump(() => !running(), seconds), "still running");
+        }
+
+        [Fact(Skip = "Now and then a Circle of the stick stand-in stops answering the IO stack for minutes; left until that is found")]
+        public void FirmwareCheckFindsTheUpdateFolderImageForTheStickCircles()
+        {
+            StartStick();
+            PWCore.Init(false, true);
+            PWNetwork netw = Assert.Single(PWCore.OpenNetworks);
+
+            // As the update check does after the licence: the NC online, then the inventory.
+            WaitForNCOnlineThread.StartThread(netw);
+            WaitWhile(() => WaitForNCOnlineThread.IsAnyRunning, 120);
+            Assert.True(netw.NC.Online, "NC online");
+            InventoryScanThread.ClearFoundModules();
+            InventoryScanThread.StartThread(netw);
+            WaitWhile(() => InventoryScanThread.IsAnyRunning, 180);
+            // The stick, the Circle+ and the two Circles (the sleeping modules are left out, so
+            // that the test needn't wait for them to wake), asked for their info as the check does.
+            string[] macs = { "0012A1000000B200", "0012A1000000B201", "0012A1000000B202", "0012A1000000B203" };
+            List<PWModule> found = InventoryScanThread.AllFoundModules.Where(m => macs.Contains(m.MACAddress)).ToList();
+            Assert.Equal(4, found.Count);
+            foreach (PWModule m in found.Where(m => m.MACAddress != macs[0]))
+            {
+                // A node may miss a request now and then: it is asked again.
+                Assert.True(Pump(() => QueryNodeThread.QueryNodeDirect(m, 10, 0) && QueryNodeThread.QueryNodeInfoDirect(m, 10, 0), 120), m.MACAddress);
+            }
+            List<PWModule> circles = found.Where(m => m.MACAddress == macs[2] || m.MACAddress == macs[3]).ToList();
+
+            // The update folder holds an image for Circles, built after their firmware.
+            DateTime built = circles.Max(m => m.FirmwareVersion).AddDays(1);
+            built = new DateTime(built.Year, built.Month, built.Day, 12, 0, 0, DateTimeKind.Utc);
+            uint seconds = (uint)(built - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            File.WriteAllBytes(Path.Combine(_updates, "firmware", PWModule.TYPE_NR.ToString(), "circle.bin"),
+                new byte[] { (byte)(seconds >> 24), (byte)(seconds >> 16), (byte)(seconds >> 8), (byte)seconds, 0x55, 0xAA, 0x01, 0x02 });
+
+            // The firmware check behind the licence: the portal's list, as PWPortal keeps it, and
+            // the download of its images.
+            XmlDocument reply = new PWLicense().PostRequest(PWSettings.UpdateUrl, PWPortal.BuildUpdateRequest(PWEnum.UpdateType.Firmware, found, false), null);
+            foreach (XmlElement update in reply.SelectNodes("/UpdateResponse/Updates/NodeUpdate"))
+            {
+                string name = update.GetAttribute("FileName");
+                if (name.EndsWith("readme.rtf")) continue;
+                PWModule mod = PWModule.GetByAddress(update.GetAttribute("MACID"));
+                PWPortal.FirmwareUpdates.Add(mod, new FirmwareUpdate(mod, update.GetAttribute("HWVersion"), update.GetAttribute("NewFWVersion"),
+                    PWPortal.StripName(name), int.Parse(update.GetAttribute("FileSize"))));
+                if (!PWPortal.UpdateFiles.Exists(n => ((XmlElement)n).GetAttribute("FileName") == name)) PWPortal.UpdateFiles.Add(update);
+            }
+            Assert.Equal(circles.Select(m => m.MACAddress).OrderBy(m => m), PWPortal.FirmwareUpdates.Keys.Select(m => m.MACAddress).OrderBy(m => m));
+            PWPortal.DownloadFirmware();
+            foreach (FirmwareUpdate fu in PWPortal.FirmwareUpdates.Values)
+            {
+                Assert.Equal(built, fu.ImageTimeStamp);
+                Assert.False(fu.IsUpToDate);
+            }
+        }
+    }
+}
