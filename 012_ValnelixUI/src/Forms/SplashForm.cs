@@ -95,7 +95,26 @@ namespace Valnelix.UI.Forms
                 return;
             try
             {
-                frm.Invoke(new MethodInvoker(frm.Close));
+                // Mono ends the application when the splash's loop ends while no other loop runs
+                // (a first screen's Load comes before its loop): it is hidden, and closed once the
+                // caller's loop runs.
+                frm.Invoke(new MethodInvoker(frm.Hide));
+                if (Application.MessageLoop)
+                    frm.Invoke(new MethodInvoker(frm.Close));
+                else
+                {
+                    Thread caller = Thread.CurrentThread;
+                    EventHandler idle = null;
+                    idle = delegate
+                    {
+                        // Mono raises Idle on every thread that runs a loop.
+                        if (Thread.CurrentThread != caller)
+                            return;
+                        Application.Idle -= idle;
+                        try { frm.Invoke(new MethodInvoker(frm.Close)); } catch { }
+                    };
+                    Application.Idle += idle;
+                }
             }
             catch
             {
