@@ -331,7 +331,9 @@ namespace Valnelix.Core
         {
             try
             {
-                Process.Start(file.FullName);
+                // Mono runs a document as a program: on Linux it goes to the desktop's opener.
+                if (Path.DirectorySeparatorChar == '/') Process.Start("xdg-open", "\"" + file.FullName + "\"");
+                else Process.Start(file.FullName);
             }
             catch (Exception ex)
             {

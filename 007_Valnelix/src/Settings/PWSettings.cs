@@ -635,7 +635,7 @@ namespace Valnelix.Settings
                 // The assembly's version build field counts days from 1 January 2000 UTC. For
                 // example, a build field of 100 gives 10 April 2000.
                 DateTime buildDate = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                Version version = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
+                Version version = (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(PWSettings).Assembly).GetName().Version;
                 buildDate = buildDate.AddDays(version.Build);
                 return buildDate.ToUniversalTime();
             }
