@@ -1,0 +1,82 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SyteRio;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Tests.Core;
+using Xunit;
+
+namespace Valnelix.Tests.Backup
+{
+    /// <summary>The database import tool (/doimport), clicked as a user does.</summary>
+    [Collection("Database")]
+    public class ImportFormTests
+    {
+        /// <summary>A backup of a database with a Kitchen holding an appliance on a module, and an
+        /// appliance without one.</summary>
+        private static string Backup(CoreFolder f, string name, string mac)
+        {
+            string db = f.OpenNewDatabase(name + ".db3");
+            PWModule module = PWModule.Get(0);
+            module.MACAddress = mac;
+            module.Store();
+            PWAppliance fridge = PWAppliance.Get(0);
+            fridge.Name = "Fridge";
+            fridge.Store();
+            module.AddAppliance(fridge);
+            PWAppliance lamp = PWAppliance.Get(0);
+            lamp.Name = "Lamp";
+            lamp.Store();
+            PWRoom room = PWRoom.Get(0);
+            room.Name = "Kitchen";
+            room.Store();
+            room.AddAppliance(fridge);
+            PWCore.Close();
+            PWBackup.SaveBackupAndWait(db, f.File(name + ".lemn"));
+            return f.File(name + ".lemn");
+        }
+
+        [Fact]
+        public void ImportThenAddMergesAsSetAndSavesABackup()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string a = Backup(f, "a", "000D6F0000D00001");
+                string b = Backup(f, "b", "000D6F0000D00002");
+                using (ImportForm form = new ImportForm())
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    form.Show();
+                    driver.File(a);
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    Assert.True(MainFormTests.Get(form, "btImport").Enabled);
+                    DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+
+                    driver.File(b);
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    // defaults: rooms merged, appliances without a module left out; a prefix typed
+                    MainFormTests.Get(form, "tbPrefix").Text = " B-";
+                    DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+
+                    driver.File(f.File("merged.lemn"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btSave"));
+                    DialogDriver.Pump(() => false, 1);
+                    string log = MainFormTests.Get(form, "tbLog").Text;
+                    Assert.Contains("Found 2 appliances.", log);
+                    Assert.Contains("Finished.", log);
+                    Assert.DoesNotContain("Error", log);
+                    form.Close();
+                }
+                PWSettings.DatabaseVersion = new System.DateTime(2099, 1, 1);
+                PWSettings.DatabasePath = PWBackup.RestoreBackup(f.File("merged.lemn"), f.File("merged.db3"));
+                PWCore.InitDatabase();
+                Assert.Equal(new[] { "B-Fridge", "Fridge", "Lamp" }, PWAppliance.List.Select(x => x.Name).OrderBy(x => x).ToArray());
+                PWRoom kitchen = Assert.Single(PWRoom.List);
+                Assert.Equal(2, kitchen.Appliances.Count);
+                Assert.Equal(2, PWModule.List.Count);
+            }
+        }
+    }
+}

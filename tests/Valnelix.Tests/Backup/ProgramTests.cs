@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using SyteRio;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Tests.Core;
+using Xunit;
+
+namespace Valnelix.Tests.Backup
+{
+    /// <summary>CalberixBackup.exe with its switches, and its crash and exit handlers.</summary>
+    [Collection("Database")]
+    public class ProgramTests
+    {
+        /// <summary>
+        /// Runs bin/CalberixBackup.exe in dir, with a process register of its own there (so that
+        /// no program of another test is stopped).
+        /// </summary>
+        private static void Run(string dir, string args)
+        {
+            ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + Path.Combine(CoreFolder.Root, "bin", "CalberixBackup.exe") + "\" " + args);
+            si.UseShellExecute = false;
+            si.WorkingDirectory = dir;
+            si.EnvironmentVariables["MONO_IOMAP"] = "all";
+            si.EnvironmentVariables["XDG_DATA_HOME"] = dir;
+            using (Process p = Process.Start(si))
+            {
+                Assert.True(p.WaitForExit(120000));
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        private static void Invoke(string method, params object[] args)
+        {
+            typeof(MainForm).Assembly.GetType("SyteRio.Program").GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+        }
+
+        [Fact]
+        public void SilentBackupWritesABackupIntoTheWorkingFolder()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = MainFormTests.NewDatabase(f, "data.db3", "Kitchen");
+                Run(f.Dir, "/silentbackup /db=\"" + db + "\"");
+
+                string backup = Assert.Single(Directory.GetFiles(f.Dir, "*" + PWBackup.SYTERIO_FILE_EXTENTION));
+                // the silent backup opens no database, so it carries the version of a program
+                // that has none open; restored as such a program does
+                PWSettings.DatabaseVersion = new DateTime(2099, 1, 1);
+                PWSettings.DatabasePath = PWBackup.RestoreBackup(backup, f.File("restored.db3"));
+                Assert.Equal("Kitchen", MainFormTests.RoomName());
+            }
+        }
+
+        [Fact]
+        public void ConversionMakesAnSqliteDatabaseWithTheObjectsOfTheAccessOne()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                // an .mdb of the Access stand-in (the template DB\empty.mdb is made by stubs/AccessMdb)
+                f.OpenNewDatabase("data.mdb");
+                Assert.False(PWDBObject.IsSqlite);
+                PWModule module = PWModule.Get(0);
+                module.MACAddress = "000D6F0000C00001";
+                module.Store();
+                PWAppliance appl = PWAppliance.Get(0);
+                appl.Name = "Fridge";
+                appl.Store();
+                module.AddAppliance(appl);
+                PWRoom room = PWRoom.Get(0);
+                room.Name = "Kitchen";
+                room.Store();
+                room.AddAppliance(appl);
+                PWCore.Close();
+
+                Run(f.Dir, "/tosqlite /db=\"" + f.File("data.mdb") + "\"");
+
+                Assert.False(File.Exists(f.File("data.mdb")));
+                Assert.True(File.Exists(f.File("data.mdb.old")));
+                PWSettings.DatabasePath = f.File("data.db3");
+                PWCore.InitDatabase();
+                Assert.True(PWDBObject.IsSqlite);
+                PWAppliance fridge = Assert.Single(PWAppliance.List);
+                Assert.Equal("Fridge", fridge.Name);
+                Assert.Equal("000D6F0000C00001", fridge.Module.MACAddress);
+                Assert.Equal("Kitchen", fridge.Room.Name);
+            }
+        }
+
+        [Fact]
+        public void ExitRemovesATemporaryDatabaseThatWasNotSaved()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = MainFormTests.NewDatabase(f, "temp.db3", "Kitchen");
+                PWSettings.TempDatabase = db;
+                try
+                {
+                    Invoke("Application_ApplicationExit", null, EventArgs.Empty);
+                    Assert.False(File.Exists(db));
+                }
+                finally
+                {
+                    PWSettings.TempDatabase = null;
+                    PWSettings.ReadOnly = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void CrashAsksToSendDebugInfoAndEndsTheProgram()
+        {
+            using (CoreFolder f = new CoreFolder())
+            using (MainForm form = new MainForm())
+            {
+                f.OpenNewDatabase("data.db3");
+                form.Show();
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    driver.Answer = DialogResult.No;
+                    Invoke("Application_ThreadException", null, new System.Threading.ThreadExceptionEventArgs(new InvalidOperationException("boom")));
+                    Assert.Equal("Fatal error: boom\nSend debug info?", Assert.Single(driver.Messages));
+                }
+                Assert.False(PWCore.IsOpen);
+                Assert.True(form.IsDisposed || !form.Visible);
+            }
+            // Application.Exit leaves a quit for the next loop of this thread: it is taken here.
+            using (Form rest = new Form())
+            {
+                rest.Load += delegate { rest.BeginInvoke(new MethodInvoker(rest.Close)); };
+                Application.Run(rest);
+            }
+        }
+    }
+}
