@@ -76,7 +76,8 @@ namespace Valnelix.Core
         /// </summary>
         public static void InitDatabase()
         {
-            if (PWSettings.DatabasePath == null) throw new PWException(PWTranslate.T("{No database selected.}"));
+            // Without a database nothing is opened: the backup program checks the path after this.
+            if (PWSettings.DatabasePath == null) return;
             if (!File.Exists(PWSettings.DatabasePath)) throw new PWException(PWTranslate.F("{Database '{0}' not found.}", PWSettings.DatabasePath));
             string path = PWSettings.DatabasePath;
             if (PWSettings.WorkFile != null)

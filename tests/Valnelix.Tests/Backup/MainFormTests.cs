@@ -75,6 +75,23 @@ namespace Valnelix.Tests.Backup
         }
 
         [Fact]
+        public void BackUpWithoutADatabaseSaysItsLocationIsUnknown()
+        {
+            using (CoreFolder f = new CoreFolder())
+            using (MainForm form = new MainForm())
+            {
+                PWSettings.DatabasePath = null;
+                form.Show();
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    DialogDriver.Click(Get(form, "btBackup"));
+                    Assert.Equal("Database location unknown.", Assert.Single(driver.Messages));
+                }
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void WindowShowsTheVersionAndItsTopBarCloseButtonClosesIt()
         {
             using (CoreFolder f = new CoreFolder())
