@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using SyteRio;
 using Valnelix.Core;
@@ -88,6 +89,26 @@ namespace Valnelix.Tests.Backup
                 Assert.Equal("Fridge", fridge.Name);
                 Assert.Equal("000D6F0000C00001", fridge.Module.MACAddress);
                 Assert.Equal("Kitchen", fridge.Room.Name);
+            }
+        }
+
+        [Fact]
+        public void TheMainProgramStoppedAtTheStartIsStartedAgainAtTheEnd()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                string db = MainFormTests.NewDatabase(f, "data.db3", "Kitchen");
+                // the main program in the register of the run: how to start it, no process
+                string register = Path.Combine(f.Dir, PWSettings.RegistrySubPath, "Processes");
+                Directory.CreateDirectory(register);
+                File.WriteAllLines(Path.Combine(register, PWApplication.SourceId + ".reg"), new[] {
+                    "FileName=/bin/sh", "Arguments=-c \"touch started\"", "WorkingDirectory=" + f.Dir, "Pid=0", "Stop=0" });
+
+                // a conversion of a database that is SQLite already ends at once
+                Run(f.Dir, "/tosqlite /db=\"" + db + "\"");
+
+                Assert.False(File.Exists(Path.Combine(register, PWApplication.SourceId + ".reg")));
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(f.File("started")), 10000));
             }
         }
 
