@@ -36,7 +36,6 @@ namespace Valnelix.Core
         public static int DoBusy = 0;
 
         private static bool _isClosing;
-        private static readonly List<PWNetwork> _openNetworks = new List<PWNetwork>();
         private static readonly List<PWModule> _waitingSEDs = new List<PWModule>();
 
         #region database
@@ -97,6 +96,9 @@ namespace Valnelix.Core
             DateTime dbversion;
             if (DateTime.TryParseExact(DatabaseVersion, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dbversion))
                 PWSettings.DatabaseVersion = dbversion;
+
+            // The IO stack keeps what it learns of the networks and modules (calibration) here.
+            PWNetworks.Instance.Storage = new HalStorage();
 
             PWSettings.Get -= Settings_Get;
             PWSettings.Set -= Settings_Set;
@@ -170,28 +172,35 @@ namespace Valnelix.Core
         #endregion
 
         #region networks
+        /// <summary>The networks whose sticks are open (by OpenAllNetworks or the port scan).</summary>
         public static List<PWNetwork> OpenNetworks
         {
             get
             {
-                lock (_openNetworks)
+                List<PWNetwork> l = new List<PWNetwork>();
+                lock (PWIO.OpenNetworkInterfaces)
                 {
-                    return new List<PWNetwork>(_openNetworks);
+                    foreach (PWNetworkInterface ionetw in PWIO.OpenNetworkInterfaces)
+                    {
+                        PWNetwork netw = PWIO.GetNetwork(ionetw);
+                        if (netw.Id > 0 && !l.Contains(netw)) l.Add(netw);
+                    }
                 }
+                return l;
             }
         }
 
-        /// <summary>Opens the stick on every port of PWSettings.ComPortNames.</summary>
+        /// <summary>
+        /// Opens the stick on every port of PWSettings.ComPortNames (one only without the multiple
+        /// networks feature), as the port scan does, and finds the network's coordinator.
+        /// </summary>
         public static void OpenAllNetworks()
         {
             foreach (string port in PWSettings.ComPortNames)
             {
-                PWNetwork netw = PWIO.OpenNetwork(port);
+                PWNetwork netw = ScanPortsThread.ScanPort(port, true);
                 if (netw == null) continue;
-                lock (_openNetworks)
-                {
-                    if (!_openNetworks.Contains(netw)) _openNetworks.Add(netw);
-                }
+                if (IsStackUp(netw)) ScanPortsThread.FindNC(netw);
                 if (!F_MultipleNetworks) break;
             }
         }
@@ -234,10 +243,6 @@ namespace Valnelix.Core
         {
             StopNetwork(netw);
             PWIO.CloseNetwork(netw);
-            lock (_openNetworks)
-            {
-                _openNetworks.Remove(netw);
-            }
         }
 
         public static void AddWaitingSED(PWModule mod)
@@ -325,18 +330,21 @@ namespace Valnelix.Core
             PWNRInterface nr = iomod == null ? null : iomod.Specialized as PWNRInterface;
             if (nr == null) return false;
             IOActivity(1);
-            nr.SendSetRelayPositionRequest(mod, SwitchResult, PWRequestPriority.High, !on);
+            SwitchCommand cmd = new SwitchCommand(mod, on);
+            cmd.PostTimeHandler = SwitchResult;
+            cmd.ApiHandle = nr.SendSetRelayPositionRequest(cmd, ApiCommand.ApiResultHandler, cmd.Priority, !on);
             return true;
         }
 
-        private static void SwitchResult(object sender, ulong handle, PWCommandResultEventArgs e)
+        private static void SwitchResult(ApiCommand cmd)
         {
+            if (!cmd.IsFinished) return;
             IOActivity(-1);
-            PWModule mod = e.Tag as PWModule;
-            if (mod != null && e.CommandState == PWCommandState.Finished)
+            if (cmd.IsSuccess)
             {
-                mod.Refresh();
-                OnModuleUpdate(mod);
+                cmd.Module.RelayClosed = ((SwitchCommand)cmd).SwitchOn;
+                PWIO.UpdateModule(cmd.Module, DateTime.Now);
+                OnModuleUpdate(cmd.Module);
             }
         }
         #endregion
@@ -524,6 +532,7 @@ namespace Valnelix.Core
             if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
             foreach (PWNetwork netw in OpenNetworks)
             {
+                NodeInfoThread.StartThread(netw, false);
                 RetreiveModuleLogThread.CreateThread(netw);
                 // Modules follow the schedules of their appliances.
                 foreach (PWModule mod in netw.Modules)

@@ -47,8 +47,19 @@ namespace Valnelix.Tests.Core
                 case "0023":
                     string type = data.Substring(0, 16) == NcMac ? "01" : "02";
                     return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
+                case "000D":
+                    return new[] { ack, LoopbackStick.Frame("000E", handle, data.Substring(0, 16) + "4B4B0010") };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };
+                case "0026":
+                    // gain A 1.0, gain B, offsets 0.
+                    return new[] { ack, LoopbackStick.Frame("0027", handle, data + "3F800000" + "00000000" + "00000000" + "00000000") };
+                case "0012":
+                    return new[] { ack, LoopbackStick.Frame("0013", handle, data + "001C" + "00E0" + "00000010" + "00000000" + "0000") };
+                case "0048":
+                    // Four records of an hour each: 2024-12 minute 256, 300 pulses.
+                    string record = "180C0100" + "0000012C";
+                    return new[] { ack, LoopbackStick.Frame("0049", handle, data + record + record + record + record) };
             }
             return new string[0];
         }
@@ -69,11 +80,9 @@ namespace Valnelix.Tests.Core
 
         private PWAppliance ApplianceOnTheNC(PWNetwork netw)
         {
-            PWModule nc = PWModule.Get(0);
-            nc.MACAddress = NcMac;
-            nc.Type = PWModule.TYPE_NC;
-            nc.Store();
-            netw.AddModule(nc);
+            // The coordinator is stored when the network is opened.
+            PWModule nc = netw.NC;
+            Assert.Equal(NcMac, nc.MACAddress);
             PWAppliance appl = PWAppliance.Get(0);
             appl.Name = "Lamp";
             appl.Store();
@@ -99,6 +108,38 @@ namespace Valnelix.Tests.Core
         }
 
         [Fact]
+        public void LogOfTheModuleIsRetrievedAndStored()
+        {
+            PWCore.OpenAllNetworks();
+            PWAppliance appl = ApplianceOnTheNC(PWCore.OpenNetworks[0]);
+            PWModule nc = appl.Module;
+            // The info gives the protocol and the current log address (the first one), the power
+            // its calibration.
+            Assert.True(PWCore.QueryInfoWait(nc.Network.MC, 3, 1));
+            Assert.True(PWCore.QueryInfoWait(nc, 3, 1));
+            Assert.Equal(0, nc.LogAddress);
+            PWCore.QueryPowerInfo(nc, 3000);
+            Assert.Equal(101, nc.PowerUsage);
+
+            PWCore.StartThreads();
+            try
+            {
+                Assert.NotNull(WaitForFrame("0048" + NcMac));
+                int rows = 0;
+                for (int i = 0; i < 50 && rows == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    rows = Convert.ToInt32(PWDBObject.FetchRow("SELECT COUNT(*) AS [n] FROM [Module_Data_Buffer] WHERE [ModuleID]=" + nc.Id)["n"]);
+                }
+                Assert.True(rows > 0);
+            }
+            finally
+            {
+                PWCore.StopThreads();
+            }
+        }
+
+        [Fact]
         public void ApplianceIsSwitchedThroughTheStick()
         {
             PWCore.OpenAllNetworks();
@@ -114,6 +155,9 @@ namespace Valnelix.Tests.Core
 
             Assert.True(PWCore.SwitchAppliance(appl, false));
             Assert.NotNull(WaitForFrame("0017" + NcMac + "00"));
+            // The module's relay follows the reply.
+            for (int i = 0; i < 50 && appl.Module.RelayClosed; i++) Thread.Sleep(100);
+            Assert.False(appl.Module.RelayClosed);
             Assert.True(PWCore.SwitchAppliance(appl, true));
             Assert.NotNull(WaitForFrame("0017" + NcMac + "01"));
 
