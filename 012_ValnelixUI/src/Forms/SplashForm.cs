@@ -71,7 +71,11 @@ namespace Valnelix.UI.Forms
                 {
                     _instance = frm;
                 }
-                Application.Run(frm);
+                // A modal loop: under Mono the end of Application.Run on this thread would end
+                // the program while the first screen's loop has not begun (it kills the splash
+                // in its Load).
+                frm.ShowDialog();
+                frm.Dispose();
                 shown.Set();
             });
             t.IsBackground = true;
@@ -95,26 +99,7 @@ namespace Valnelix.UI.Forms
                 return;
             try
             {
-                // Mono ends the application when the splash's loop ends while no other loop runs
-                // (a first screen's Load comes before its loop): it is hidden, and closed once the
-                // caller's loop runs.
-                frm.Invoke(new MethodInvoker(frm.Hide));
-                if (Application.MessageLoop)
-                    frm.Invoke(new MethodInvoker(frm.Close));
-                else
-                {
-                    Thread caller = Thread.CurrentThread;
-                    EventHandler idle = null;
-                    idle = delegate
-                    {
-                        // Mono raises Idle on every thread that runs a loop.
-                        if (Thread.CurrentThread != caller)
-                            return;
-                        Application.Idle -= idle;
-                        try { frm.Invoke(new MethodInvoker(frm.Close)); } catch { }
-                    };
-                    Application.Idle += idle;
-                }
+                frm.Invoke(new MethodInvoker(frm.Close));
             }
             catch
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -140,20 +141,37 @@ namespace Valnelix.Tests.Backup
             {
                 f.OpenNewDatabase("data.db3");
                 form.Show();
-                using (DialogDriver driver = new DialogDriver(form))
+                // the end of the program is asked of every window: the test's windows refuse it,
+                // so that the test host lives on
+                bool exitAsked = false;
+                FormClosingEventHandler refuse = delegate(object sender, FormClosingEventArgs e)
                 {
-                    driver.Answer = DialogResult.No;
-                    Invoke("Application_ThreadException", null, new System.Threading.ThreadExceptionEventArgs(new InvalidOperationException("boom")));
-                    Assert.Equal("Fatal error: boom\nSend debug info?", Assert.Single(driver.Messages));
+                    if (e.CloseReason == CloseReason.ApplicationExitCall)
+                    {
+                        exitAsked = true;
+                        e.Cancel = true;
+                    }
+                };
+                Form[] open = Application.OpenForms.Cast<Form>().ToArray();
+                foreach (Form w in open)
+                    w.FormClosing += refuse;
+                try
+                {
+                    using (DialogDriver driver = new DialogDriver(form))
+                    {
+                        driver.Answer = DialogResult.No;
+                        Invoke("Application_ThreadException", null, new ThreadExceptionEventArgs(new InvalidOperationException("boom")));
+                        Assert.Equal("Fatal error: boom\nSend debug info?", Assert.Single(driver.Messages));
+                    }
+                }
+                finally
+                {
+                    foreach (Form w in open)
+                        w.FormClosing -= refuse;
                 }
                 Assert.False(PWCore.IsOpen);
-                Assert.True(form.IsDisposed || !form.Visible);
-            }
-            // Application.Exit leaves a quit for the next loop of this thread: it is taken here.
-            using (Form rest = new Form())
-            {
-                rest.Load += delegate { rest.BeginInvoke(new MethodInvoker(rest.Close)); };
-                Application.Run(rest);
+                Assert.True(exitAsked);
+                form.Close();
             }
         }
     }
