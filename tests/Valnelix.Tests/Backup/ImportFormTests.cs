@@ -43,6 +43,7 @@ namespace Valnelix.Tests.Backup
         {
             using (CoreFolder f = new CoreFolder())
             {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
                 string a = Backup(f, "a", "000D6F0000D00001");
                 string b = Backup(f, "b", "000D6F0000D00002");
                 using (ImportForm form = new ImportForm())
@@ -76,6 +77,32 @@ namespace Valnelix.Tests.Backup
                 PWRoom kitchen = Assert.Single(PWRoom.List);
                 Assert.Equal(2, kitchen.Appliances.Count);
                 Assert.Equal(2, PWModule.List.Count);
+                PWSettings.ApplicationTempPath = null;
+            }
+        }
+
+        [Fact]
+        public void NewThenAddGivesAnEmptyDatabaseWithTheBackupAdded()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
+                string a = Backup(f, "a", "000D6F0000D00003");
+                using (ImportForm form = new ImportForm())
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    form.Show();
+                    DialogDriver.Click(MainFormTests.Get(form, "btNewDatabase"));
+                    Assert.Equal("Add", ((Valnelix.UI.Controls.PWTextButton)MainFormTests.Get(form, "btImport")).Title);
+                    driver.File(a);
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+                    form.Close();
+                }
+                PWCore.InitDatabase();
+                Assert.Equal("Fridge", Assert.Single(PWAppliance.List).Name);
+                Assert.Equal("Kitchen", Assert.Single(PWRoom.List).Name);
+                PWSettings.ApplicationTempPath = null;
             }
         }
     }

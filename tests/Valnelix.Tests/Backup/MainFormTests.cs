@@ -47,6 +47,7 @@ namespace Valnelix.Tests.Backup
             using (CoreFolder f = new CoreFolder())
             using (MainForm form = new MainForm())
             {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
                 string db = NewDatabase(f, "data.db3", "Kitchen");
                 string backup = f.File("kitchen.lemn");
                 form.Show();
@@ -71,6 +72,7 @@ namespace Valnelix.Tests.Backup
                 Assert.Equal("Kitchen", RoomName());
                 Assert.True(File.Exists(db + ".old"));
                 form.Close();
+                PWSettings.ApplicationTempPath = null;
             }
         }
 
@@ -171,6 +173,7 @@ namespace Valnelix.Tests.Backup
             using (CoreFolder f = new CoreFolder())
             using (MainForm form = new MainForm())
             {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
                 string db = NewDatabase(f, "data.db3", "Kitchen");
                 // made by a program of a newer database version
                 PWSettings.DatabaseVersion = new DateTime(2030, 1, 1);
@@ -195,6 +198,7 @@ namespace Valnelix.Tests.Backup
                 Assert.Equal("Kitchen", RoomName());
                 Assert.False(File.Exists(db + ".old"));
                 form.Close();
+                PWSettings.ApplicationTempPath = null;
             }
         }
     }
