@@ -105,5 +105,31 @@ namespace Valnelix.Tests.Backup
                 PWSettings.ApplicationTempPath = null;
             }
         }
+
+        [Fact]
+        public void AFailedAddIsNotSaved()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
+                string a = Backup(f, "a", "000D6F0000D00004");
+                using (ImportForm form = new ImportForm())
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    form.Show();
+                    DialogDriver.Click(MainFormTests.Get(form, "btNewDatabase"));
+                    driver.File(a);
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    // the checked copy of the backup (the database last opened) is gone before it is added
+                    File.Delete(PWSettings.DatabasePath);
+                    DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btSave"));
+                    Assert.Contains("Error: ", MainFormTests.Get(form, "tbLog").Text);
+                    Assert.Equal("Database location unknown.", Assert.Single(driver.Messages));
+                    form.Close();
+                }
+                PWSettings.ApplicationTempPath = null;
+            }
+        }
     }
 }
