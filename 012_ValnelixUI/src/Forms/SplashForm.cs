@@ -71,7 +71,11 @@ namespace Valnelix.UI.Forms
                 {
                     _instance = frm;
                 }
-                Application.Run(frm);
+                // A modal loop: under Mono the end of Application.Run on this thread would end
+                // the program while the first screen's loop has not begun (it kills the splash
+                // in its Load).
+                frm.ShowDialog();
+                frm.Dispose();
                 shown.Set();
             });
             t.IsBackground = true;
