@@ -33,8 +33,9 @@ namespace Valnelix.Core
         private static void Networks_AnnounceAwake(object sender, PWAnnounceAwakeEventArgs e)
         {
             SEDAwakeHandler h = onSEDAwake;
+            if (h == null) return;
             PWModule mod = GetModule(e.Module.Module.MacId);
-            if (h != null && mod.Id > 0) h(mod, e.Reason);
+            if (mod.Id > 0) h(mod, e.Reason);
         }
 
         public static PWNetwork GetNetwork(PWNetworkInterface ionetw)

@@ -757,6 +757,7 @@ namespace Valnelix.Dal
             // the indexes of modules by MAC address and of minute-log rows hold objects of the file too
             lock (PWModule._macToModule) PWModule._macToModule.Clear();
             lock (PWMinuteLog._cache) PWMinuteLog._cache.Clear();
+            lock (PWCustomMeter._meters) PWCustomMeter._meters.Clear();
             if (OnCacheCleared != null) OnCacheCleared();
         }
         #endregion

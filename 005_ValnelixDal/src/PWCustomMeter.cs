@@ -10,7 +10,7 @@ namespace Valnelix.Dal
     /// </summary>
     public class PWCustomMeter
     {
-        private static Dictionary<int, PWCustomMeter> _meters = new Dictionary<int, PWCustomMeter>();
+        internal static Dictionary<int, PWCustomMeter> _meters = new Dictionary<int, PWCustomMeter>();
 
         public PWModule Module;
         public double TotalUsage;
