@@ -7,6 +7,7 @@ using Valnelix.IO.DataTypes;
 using Valnelix.IO.Results;
 using Valnelix.IO.Results.Flash;
 using Valnelix.IO.Network;
+using Valnelix.IO;
 using Valnelix.IO.Queue;
 
 using Valnelix.Settings;

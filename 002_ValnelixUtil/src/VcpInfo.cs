@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 
-namespace Valnelix.IO.Utilities
+namespace Valnelix.Util
 {
     /// <summary>
     /// The serial ports a USB stick (a virtual COM port) can be on: every COM port on Windows,
