@@ -33,6 +33,7 @@ namespace ZenmeVio
 			this.tbBottom = new Valnelix.UI.Controls.PWButtonBar();
 			this.btSettings = new Valnelix.UI.Controls.PWTextButton();
 			this.pnScreens = new Valnelix.UI.Controls.PWPanel();
+			this.pnReports = new ZenmeVio.Panels.GraphsPanel();
 			this.scSchedules = new ZenmeVio.Screens.SchedulesScreen();
 			this.scSettings = new ZenmeVio.Screens.SettingsScreen();
 			this.tmHeartBeat = new System.Windows.Forms.Timer(this.components);
@@ -70,6 +71,7 @@ namespace ZenmeVio
 			// 
 			// pnScreens
 			// 
+			this.pnScreens.Controls.Add(this.pnReports);
 			this.pnScreens.Controls.Add(this.scSchedules);
 			this.pnScreens.Controls.Add(this.scSettings);
 			this.pnScreens.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -77,6 +79,16 @@ namespace ZenmeVio
 			this.pnScreens.Name = "pnScreens";
 			this.pnScreens.Size = new System.Drawing.Size(944, 647);
 			this.pnScreens.TabIndex = 1;
+			// 
+			// pnReports
+			// 
+			this.pnReports.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.pnReports.Font = new System.Drawing.Font(Valnelix.UI.Util.FontName, 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.pnReports.Location = new System.Drawing.Point(0, 0);
+			this.pnReports.Name = "pnReports";
+			this.pnReports.Size = new System.Drawing.Size(944, 647);
+			this.pnReports.TabIndex = 0;
+			this.pnReports.Visible = false;
 			// 
 			// scSchedules
 			// 
@@ -131,6 +143,7 @@ namespace ZenmeVio
 		private Valnelix.UI.Controls.PWButtonBar tbBottom;
 		private Valnelix.UI.Controls.PWTextButton btSettings;
 		private Valnelix.UI.Controls.PWPanel pnScreens;
+		private ZenmeVio.Panels.GraphsPanel pnReports;
 		private ZenmeVio.Screens.SchedulesScreen scSchedules;
 		private ZenmeVio.Screens.SettingsScreen scSettings;
 		private System.Windows.Forms.Timer tmHeartBeat;

@@ -42,6 +42,7 @@ namespace ZenmeVio
 			PWGraph.TranslateText -= PWTranslate.T;
 			PWGraph.TranslateText += PWTranslate.T;
 
+			_screens.Add("btReports", this.pnReports);
 			_screens.Add("btSchedules", this.scSchedules);
 			_screens.Add("btSettings", this.scSettings);
 			this.tbTop.ButtonPressed += new EventHandler(ScreenButton_Pressed);
@@ -50,8 +51,8 @@ namespace ZenmeVio
 
 		private void MainForm_Load(object sender, EventArgs e)
 		{
-			SplashForm.Kill();
-			GotoScreen("btSchedules");
+			// The reports show first; they close the splash.
+			GotoScreen("btReports");
 			tmHeartBeat.Start();
 		}
 

@@ -23,7 +23,11 @@ namespace Valnelix.UI {
 			Duplicate = 256,
 			Enable = 512,
 			Disable = 1024,
-			Properties = 2048
+			Properties = 2048,
+			COMPARISON = 4096,
+			CALIBRATE = 8192,
+			CHARTLINECOLOR = 16384,
+			ALL_APPLIANCE = Properties | COMPARISON
 		}
 
 		private const string TITLE = "miTitle";
