@@ -51,9 +51,11 @@ namespace ZenmeVio
 
 		private void MainForm_Load(object sender, EventArgs e)
 		{
+			// The heartbeat runs before the reports show: on a new database they send the user
+			// on to the personal info, which asks for it in a message box.
+			tmHeartBeat.Start();
 			// The reports show first; they close the splash.
 			GotoScreen("btReports");
-			tmHeartBeat.Start();
 		}
 
 		/// <summary>

@@ -84,6 +84,20 @@ namespace Valnelix.Tests.MainApp
             return answer;
         }
 
+        /// <summary>
+        /// The reports screen shows first; with the personal info confirmed and a tariff for
+        /// every day it asks nothing and stays.
+        /// </summary>
+        private static void ReportsReady()
+        {
+            PWSetting.GetByName("ConfirmedV2").Bool = true;
+            PWTariff tariff = PWTariff.Get(0);
+            tariff.Name = "Electricity";
+            tariff["TariffType"] = (int)LogDataType.Electricity;
+            tariff["StartDate"] = new DateTime(2000, 1, 1);
+            tariff.Store();
+        }
+
         [Fact]
         public void CloseOnTheTopBarWritesTheStopRequestAndTheWindowClosesOnIt()
         {
@@ -91,6 +105,7 @@ namespace Valnelix.Tests.MainApp
             using (CoreFolder folder = new CoreFolder())
             {
                 folder.OpenNewDatabase("main.db3");
+                ReportsReady();
                 PWApplication.ParseCommandArguments(new string[] { "/id=" + id });
                 try
                 {
@@ -119,6 +134,7 @@ namespace Valnelix.Tests.MainApp
             using (CoreFolder folder = new CoreFolder())
             {
                 folder.OpenNewDatabase("main.db3");
+                ReportsReady();
                 PWSchedule sched = PWSchedule.Get(0);
                 sched.Name = "Night";
                 sched.ScheduleValues = new int[7 * PWSchedule.VALUES_PER_DAY];
@@ -128,6 +144,7 @@ namespace Valnelix.Tests.MainApp
                 {
                     form.Show();
                     Application.DoEvents();
+                    MainForm.GotoScreen("btSchedules");
                     ListBox list = (ListBox)Find(form, "lbSchedules");
                     Assert.Same(sched, list.SelectedItem);
 
@@ -157,6 +174,7 @@ namespace Valnelix.Tests.MainApp
             using (CoreFolder folder = new CoreFolder())
             {
                 folder.OpenNewDatabase("main.db3");
+                ReportsReady();
                 foreach (string name in new string[] { "Night", "Day" })
                 {
                     PWSchedule sched = PWSchedule.Get(0);
@@ -172,6 +190,7 @@ namespace Valnelix.Tests.MainApp
                     {
                         form.Show();
                         Application.DoEvents();
+                        MainForm.GotoScreen("btSchedules");
                         ListBox list = (ListBox)Find(form, "lbSchedules");
                         list.SelectedItem = PWSchedule.GetByName("Night");
                         Find(form, "tbName").Text = "Day";
@@ -289,6 +308,7 @@ namespace Valnelix.Tests.MainApp
                 using (CoreFolder folder = new CoreFolder())
                 {
                     folder.OpenNewDatabase("main.db3");
+                    ReportsReady();
                     PWCore.OpenAllNetworks();
                     Assert.Single(PWCore.OpenNetworks);
 
@@ -336,6 +356,7 @@ namespace Valnelix.Tests.MainApp
             using (CoreFolder folder = new CoreFolder())
             {
                 folder.OpenNewDatabase("main.db3");
+                ReportsReady();
                 List<string> told = new List<string>();
                 Timer answer = AnswerMessageBoxes(told);
                 try
