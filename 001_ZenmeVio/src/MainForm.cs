@@ -42,6 +42,7 @@ namespace ZenmeVio
 			PWGraph.TranslateText -= PWTranslate.T;
 			PWGraph.TranslateText += PWTranslate.T;
 
+			_screens.Add("btReports", this.pnReports);
 			_screens.Add("btSchedules", this.scSchedules);
 			_screens.Add("btSettings", this.scSettings);
 			this.tbTop.ButtonPressed += new EventHandler(ScreenButton_Pressed);
@@ -50,9 +51,11 @@ namespace ZenmeVio
 
 		private void MainForm_Load(object sender, EventArgs e)
 		{
-			SplashForm.Kill();
-			GotoScreen("btSchedules");
+			// The heartbeat runs before the reports show: on a new database they send the user
+			// on to the personal info, which asks for it in a message box.
 			tmHeartBeat.Start();
+			// The reports show first; they close the splash.
+			GotoScreen("btReports");
 		}
 
 		/// <summary>
