@@ -227,8 +227,19 @@ namespace Valnelix.IO.Network
         private void Network_AnnounceAwake(object sender, PWAnnounceAwakeEventArgs e)
         {
             EventHandler<PWAnnounceAwakeEventArgs> handler = AnnounceAwake;
-            if (handler != null)
-                handler(sender, e);
+            if (handler == null)
+                return;
+            // A listener that fails doesn't keep the others from hearing of the awake module.
+            foreach (EventHandler<PWAnnounceAwakeEventArgs> h in handler.GetInvocationList())
+            {
+                try
+                {
+                    h(sender, e);
+                }
+                catch (Exception)
+                {
+                }
+            }
         }
     }
 }
