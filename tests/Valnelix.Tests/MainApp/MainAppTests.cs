@@ -393,8 +393,7 @@ namespace Valnelix.Tests.MainApp
                 {
                     // The window's heartbeat timer polls the register once it shows; the missing
                     // database was made from the template.
-                    Assert.True(PumpUntil(() => PWProcess.IsRegistered(id) && PWProcess.GetHeartBeatAge(id) <= 1, 30000));
-                    Assert.True(File.Exists(db));
+                    Assert.True(PumpUntil(() => PWProcess.IsRegistered(id) && PWProcess.GetHeartBeatAge(id) <= 1 && File.Exists(db), 30000));
                     PWProcess.SetRegisterValue(id, "Stop", PWStop.ThisInstance);
                     Assert.True(proc.WaitForExit(20000));
                     Assert.False(PWProcess.IsRegistered(id));
