@@ -20,6 +20,16 @@ namespace Valnelix.UI.Controls
         /// </summary>
         public Type ItemType { get; set; }
 
+        /// <summary>
+        /// Adds a row keyed and titled by text, standing for obj.
+        /// </summary>
+        public ListViewItem AddItem(Valnelix.Dal.PWClassObject obj, string type, string text, string imageKey)
+        {
+            ListViewItem item = Items.Add(text, text, imageKey);
+            item.Tag = obj;
+            return item;
+        }
+
         private int _sortColumn;
         /// <summary>
         /// The column the rows are sorted on.
