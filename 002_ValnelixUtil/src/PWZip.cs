@@ -16,9 +16,16 @@ namespace Valnelix.Util
 
 		public static string ReadZipComment(string zip)
 		{
-			using (ZipFile zf = new ZipFile(zip))
+			try
 			{
-				return zf.ZipFileComment;
+				using (ZipFile zf = new ZipFile(zip))
+				{
+					return zf.ZipFileComment;
+				}
+			}
+			catch (ZipException ex)
+			{
+				throw new PWException(ex.Message, ex);
 			}
 		}
 

@@ -162,6 +162,9 @@ namespace Valnelix.Core
         {
             if (IsOpen) Close();
             if (PWSettings.DatabasePath == null || !File.Exists(PWSettings.DatabasePath)) return;
+            // Opened as usual first, so PWSettings.DatabaseVersion is what the database says.
+            InitDatabase();
+            Close();
             PWDBObject.Open(PWSettings.DatabasePath);
             try
             {

@@ -107,6 +107,37 @@ namespace Valnelix.Tests.Backup
         }
 
         [Fact]
+        public void AFileThatIsNoBackupIsRefusedAndTheMergeStillSaves()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                PWSettings.ApplicationTempPath = f.File("temp") + "/";
+                string a = Backup(f, "a", "000D6F0000D00005");
+                File.WriteAllText(f.File("notes.txt"), "not a backup");
+                using (ImportForm form = new ImportForm())
+                using (DialogDriver driver = new DialogDriver(form))
+                {
+                    form.Show();
+                    DialogDriver.Click(MainFormTests.Get(form, "btNewDatabase"));
+                    driver.File(a);
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+                    driver.File(f.File("notes.txt"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    driver.File(f.File("merged.lemn"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btSave"));
+                    DialogDriver.Pump(() => false, 1);
+                    Assert.Contains("Error on validating backup file: ", MainFormTests.Get(form, "tbLog").Text);
+                    form.Close();
+                }
+                PWSettings.DatabasePath = PWBackup.RestoreBackup(f.File("merged.lemn"), f.File("merged.db3"));
+                PWCore.InitDatabase();
+                Assert.Equal("Fridge", Assert.Single(PWAppliance.List).Name);
+                PWSettings.ApplicationTempPath = null;
+            }
+        }
+
+        [Fact]
         public void AFailedAddIsNotSaved()
         {
             using (CoreFolder f = new CoreFolder())

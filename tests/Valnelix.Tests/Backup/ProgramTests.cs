@@ -50,9 +50,8 @@ namespace Valnelix.Tests.Backup
                 Run(f.Dir, "/silentbackup /db=\"" + db + "\"");
 
                 string backup = Assert.Single(Directory.GetFiles(f.Dir, "*" + PWBackup.SYTERIO_FILE_EXTENTION));
-                // the silent backup opens no database, so it carries the version of a program
-                // that has none open; restored as such a program does
-                PWSettings.DatabaseVersion = new DateTime(2099, 1, 1);
+                // stamped with the version of the database: a program with one of this build open restores it
+                PWSettings.DatabaseVersion = new DateTime(2012, 9, 1);
                 PWSettings.DatabasePath = PWBackup.RestoreBackup(backup, f.File("restored.db3"));
                 Assert.Equal("Kitchen", MainFormTests.RoomName());
             }
