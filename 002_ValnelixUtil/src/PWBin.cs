@@ -29,7 +29,7 @@ namespace Valnelix.Util
 		}
 
 		/// <summary>
-		/// MD5 of the UTF-8 bytes of s, as 32 lower-case hex digits.
+		/// MD5 of the UTF-8 bytes of s, as 32 upper-case hex digits.
 		/// </summary>
 		public static string MD5(string s)
 		{
@@ -39,7 +39,7 @@ namespace Valnelix.Util
 				StringBuilder sb = new StringBuilder(32);
 				foreach (byte b in hash)
 				{
-					sb.Append(b.ToString("x2"));
+					sb.Append(b.ToString("X2"));
 				}
 				return sb.ToString();
 			}

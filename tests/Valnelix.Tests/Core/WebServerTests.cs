@@ -42,9 +42,11 @@ namespace Valnelix.Tests.Core
             _folder.Dispose();
         }
 
-        private void Start()
+        private void Start(string user = null, string password = null)
         {
             Hashtable settings = new Hashtable();
+            if (user != null) settings["server.user"] = user;
+            if (password != null) settings["server.password"] = password;
             settings["server.port"] = _port;
             settings["server.root"] = _root;
             settings["server.accesslog"] = _folder.File("access.log");
@@ -52,19 +54,20 @@ namespace Valnelix.Tests.Core
             Assert.True(_server.IsRunning);
         }
 
-        private string Get(string path)
+        private string Get(string path, ICredentials cred = null)
         {
             using (WebClient wc = new WebClient())
             {
+                wc.Credentials = cred;
                 return wc.DownloadString(string.Format("http://127.0.0.1:{0}/{1}", _port, path));
             }
         }
 
-        private HttpStatusCode Status(string path)
+        private HttpStatusCode Status(string path, ICredentials cred = null)
         {
             try
             {
-                Get(path);
+                Get(path, cred);
                 return HttpStatusCode.OK;
             }
             catch (WebException ex)
@@ -91,6 +94,17 @@ namespace Valnelix.Tests.Core
             Assert.Equal(HttpStatusCode.NotFound, Status("sub/missing.pte"));
             Assert.Equal(HttpStatusCode.NotFound, Status("../" + Path.GetFileName(_folder.Dir) + "/EnergyManagerData.db3"));
             Assert.Contains("GET /sub/page", File.ReadAllText(_folder.File("access.log")));
+        }
+
+        [Fact]
+        public void BasicAuthAcceptsTheRightPasswordOnly()
+        {
+            File.WriteAllText(Path.Combine(_root, "index.pte"), "ok");
+            Start("admin", "5ebe2294ecd0e0f08eab7690d2a6ee69"); // httpd.ini holds the MD5 of "secret"
+
+            Assert.Equal("ok", Get("", new NetworkCredential("admin", "secret")));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status("", new NetworkCredential("admin", "wrong")));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status(""));
         }
 
         private byte[] GetBytes(string path)

@@ -32,9 +32,9 @@ namespace Valnelix.Tests.Util
         }
 
         [Fact]
-        public void Md5IsLowerCaseHexOfUtf8()
+        public void Md5IsUpperCaseHexOfUtf8()
         {
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", PWBin.MD5("abc"));
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", PWBin.MD5("abc"));
             Assert.Equal("cba", PWBin.Reverse("abc"));
         }
     }
