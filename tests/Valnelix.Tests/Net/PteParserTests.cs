@@ -82,6 +82,7 @@ namespace Valnelix.Tests.Net
 
             Assert.Equal("true 42", Render("<%= file.exists('data.txt') %> <%= file.read('data.txt') %>"));
             Assert.Equal("a+b%26c", Render("<%= http.urlencode('a b&c') %>"));
+            Assert.Equal("[]", Render("[<%= http.get('http://127.0.0.1:1/') %>]"));
             Assert.Equal("2.57 3", Render("<%= math.round(2.567, 2) %> <%= math.max(1, 3) %>"));
             Assert.Equal("12 2", Render("<% $m = regex.match('(\\d+)', 'ab12') %><%= $m[1] %> <%= regex.matches('\\d', 'a1b2').count %>"));
             Assert.Equal(DateTime.Now.Year + " 8080", Render("<%= system.now.year %> <%= system.setting('server.port') %>"));

@@ -20,8 +20,8 @@ namespace Valnelix.Net.PTE.Objects
       switch (name)
       {
         case "get":
-          // The page text, or null when the server can't be reached
-          return Http.GetRequest(expr.Expect1Arg(_type.Name + "." + name, typeof(PWString)).ToString());
+          // The page text, or empty text when the server can't be reached
+          return Http.GetRequest(expr.Expect1Arg(_type.Name + "." + name, typeof(PWString)).ToString()) ?? "";
 
         case "post":
           {
