@@ -126,9 +126,9 @@ namespace Valnelix.Core.Threads
 
                     try
                     {
-                        // One slot per quarter hour across the week, 672 in total. Example:
-                        // Tuesday (2) 13:47 gives (2*24+13)*4+3 = 247.
-                        int idx = ((int)lasttm.DayOfWeek * 24 + lasttm.Hour) * 4 + lasttm.Minute / 15;
+                        // One slot per quarter hour across the week from Monday, 672 in total.
+                        // Example: Tuesday (1) 13:47 gives (1*24+13)*4+3 = 151.
+                        int idx = (((int)lasttm.DayOfWeek + 6) % 7 * 24 + lasttm.Hour) * 4 + lasttm.Minute / 15;
                         double val = sched.ScheduleValues[idx];
 
                         // "edge" carries the change from the last value; an unchanged value gives
