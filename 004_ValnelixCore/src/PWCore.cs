@@ -13,6 +13,7 @@ using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Results;
 using Valnelix.IO;
+using Valnelix.Net.PTE.Parser;
 using Valnelix.Settings;
 using Valnelix.Util;
 
@@ -446,6 +447,35 @@ namespace Valnelix.Core
             script += head + "\r\n<% /function %>\r\n";
             return true;
         }
+
+        /// <summary>
+        /// Runs the event script of obj as EventScriptTestPopup does, with the event's values in
+        /// $_args, then its handler on&lt;event&gt;($object, $args) when it has one.
+        /// </summary>
+        public static void RunEventScript(PWClassObject obj, string ev, object[] args)
+        {
+            string root = PWApplication.EventScriptsRootFolder;
+            string path = Path.Combine(root, obj.EventScriptFile);
+            if (!File.Exists(path)) return;
+            PteParser parser = new PteParser(null, "eventscript", root, path, null);
+            try
+            {
+                parser.Set("_event", ev);
+                parser.Set("_object", obj.Name);
+                parser.Set("_id", obj.Id);
+                parser.Set("_args", args);
+                parser.RunScript(path);
+                if (parser.CheckFunction("on" + ev, 2) != null) parser.CallFunction("on" + ev, obj.Name, parser.Get("_args"));
+            }
+            catch (Exception ex)
+            {
+                dbgWrite("Event script {0}: {1}", path, ex.Message);
+            }
+            finally
+            {
+                parser.Exit();
+            }
+        }
         #endregion
 
         #region appliances
@@ -577,6 +607,7 @@ namespace Valnelix.Core
         /// </summary>
         public static void StartThreads()
         {
+            if (PWApplication.F_EventScripting) PWClassObject.EventScriptHandler = RunEventScript;
             ObjectUpdateThread.StartThread();
             if (PWSettings.WorkFile != null) WorkFileFlushThread.StartThread();
             if (!PWSettings.ReadOnly && !PWSettings.DoNotSendData) PortalUploadThread.ScheduleUpload();
@@ -611,6 +642,7 @@ namespace Valnelix.Core
 
         public static void StopThreads()
         {
+            PWClassObject.EventScriptHandler = null;
             ObjectUpdateThread.StopThread();
             WorkFileFlushThread.StopThread();
             PortalUploadThread.StopThread();

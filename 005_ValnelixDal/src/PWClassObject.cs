@@ -693,10 +693,18 @@ namespace Valnelix.Dal
             if (h != null) h(this);
         }
 
-        /// <summary>An event of the object (e.g. "onln", "pwru") with its values.</summary>
+        public delegate void ObjectEventHandler(PWClassObject obj, string name, object[] args);
+
+        /// <summary>Runs the event scripts; PWCore sets it when the licence allows event scripting.</summary>
+        public static ObjectEventHandler EventScriptHandler;
+
+        /// <summary>An event of the object (e.g. "onln", "pwru") with its values; runs the
+        /// object's event script when it is enabled for the event.</summary>
         public void DoEvent(string name, params object[] args)
         {
             PWDBObject.Trace(TableName, "{0} {1}: {2}", Name, name, args == null ? "" : string.Join(",", Array.ConvertAll(args, a => Convert.ToString(a, CultureInfo.InvariantCulture))));
+            ObjectEventHandler h = EventScriptHandler;
+            if (h != null && EventEnabled && Array.IndexOf(EventTypes.Split(','), name) >= 0) h(this, name, args);
         }
         #endregion
 

@@ -196,6 +196,68 @@ namespace Valnelix.Tests.Core
         }
 
         [Fact]
+        public void ModuleEventRunsItsEventScript()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                f.OpenNewDatabase("EnergyManagerData.db3");
+                string script = Path.Combine(Directory.CreateDirectory(PWApplication.EventScriptsRootFolder).FullName, Path.GetFileName(f.Dir) + ".pte");
+                File.WriteAllText(script, "<% function onpwru($object, $args) %>file.write('" + f.File("event.txt") + "', $object + ' ' + $args[0])<% /function %>");
+                PWModule mod = PWModule.Get(0);
+                mod.MACAddress = "000D6F0000000009";
+                mod.Type = PWModule.TYPE_NR;
+                mod.EventScriptFile = Path.GetFileName(script);
+                mod.EventTypes = ",pwru";
+                mod.EventEnabled = true;
+                mod.Store();
+                // as PWCore.StartThreads does when the licence allows event scripting
+                PWClassObject.EventScriptHandler = PWCore.RunEventScript;
+                try
+                {
+                    mod.PowerUsage = 120;
+                    Assert.Equal(mod.Name + " 120", File.ReadAllText(f.File("event.txt")));
+                }
+                finally
+                {
+                    PWClassObject.EventScriptHandler = null;
+                    File.Delete(script);
+                }
+            }
+        }
+
+        [Fact]
+        public void ScheduleThreadReadsTodaysValueMondayFirst()
+        {
+            using (CoreFolder f = new CoreFolder())
+            {
+                f.OpenNewDatabase("EnergyManagerData.db3");
+                PWSchedule sched = PWSchedule.Get(0);
+                sched.Name = "Week";
+                int[] v = new int[7 * 96];
+                for (int i = 0; i < v.Length; i++) v[i] = i / 96 + 1;
+                sched.ScheduleValues = v;
+                sched.EventTypes = ",edge";
+                sched.EventEnabled = true;
+                sched.Store();
+                object[] edge = null;
+                PWClassObject.EventScriptHandler = (o, ev, args) => edge = args;
+                try
+                {
+                    // as PWCore.StartScheduleThread does when the licence allows event scripting
+                    Valnelix.Core.Threads.ScheduleTimerEventThread.StartThread(sched);
+                    for (int i = 0; i < 750 && edge == null; i++) System.Threading.Thread.Sleep(100);
+                    DateTime t = (DateTime)edge[0];
+                    Assert.Equal(t.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)t.DayOfWeek, (double)edge[1]);
+                }
+                finally
+                {
+                    Valnelix.Core.Threads.ScheduleTimerEventThread.StopThreads();
+                    PWClassObject.EventScriptHandler = null;
+                }
+            }
+        }
+
+        [Fact]
         public void LicenceCheckRefusesWithoutLicence()
         {
             using (CoreFolder f = new CoreFolder())
