@@ -144,7 +144,7 @@ namespace Valnelix.UI.Controls {
 		public int SelectValue(Object value) {
 			int i;
 			for (i = Items.Count - 1; i >= 0; i--) {
-				if ((value is string && ((PWItem)Items[i]).DataValue.ToString() == value.ToString()) ||
+				if (Items[i] is string ? Items[i].Equals(value) : (value is string && ((PWItem)Items[i]).DataValue.ToString() == value.ToString()) ||
 					(value is Enum && ((PWItem)Items[i]).DataValue is Enum && ((int)((PWItem)Items[i]).DataValue == (int)value)) ||
 					((PWItem)Items[i]).DataValue == value) {
 					base.SelectedItem = Items[i];
@@ -159,7 +159,7 @@ namespace Valnelix.UI.Controls {
 		public object SelectedValue {
 			get {
 				if (SelectedIndex >= 0) {
-					return ((PWItem)SelectedItem).DataValue;
+					return SelectedItem is string ? SelectedItem : ((PWItem)SelectedItem).DataValue;
 				} else {
 					return null;
 				}
