@@ -279,16 +279,16 @@ namespace Valnelix.UI.Popups
 			tbNetwork.Text = mod.Network == null ? "" : mod.Network.Name;
 
 			List<PWItem> rooms = new List<PWItem>();
-			rooms.Add(new PWItem(0, _T("{- none -}")));
+			rooms.Add(new PWItem(null, _T("{- none -}")));
 			foreach(PWRoom r in PWRoom.List)
-				rooms.Add(new PWItem(r.Id, r.Name));
+				rooms.Add(new PWItem(r, r.Name));
 			cbRoom.Data = rooms;
-			cbRoom.SelectedValue = mod.Room == null ? 0 : mod.Room.Id;
+			cbRoom.SelectedValue = mod.Room;
 			lbRoomDate.Text = mod.Room == null || mod.RoomLinkDate == DateTime.MaxValue ? "" : _F("{since {0}}", mod.RoomLinkDate.ToShortDateString());
 
 			pnWakeUp.Visible = mod.IsSED;
-			cbSedMaintenanceInterval.SelectedValue = mod.GetSedMaintenanceInterval();
-			cbSedMaintenanceDuration.SelectedValue = mod.GetSedMaintenanceDuration();
+			cbSedMaintenanceInterval.SelectedValue = mod.GetSedMaintenanceInterval().ToString();
+			cbSedMaintenanceDuration.SelectedValue = mod.GetSedMaintenanceDuration().ToString();
 			imSedMaintenanceDuration.SetToDefault(mod.SedMaintenanceInterval < 0 && mod.SedMaintenanceDuration < 0);
 		}
 
@@ -296,12 +296,12 @@ namespace Valnelix.UI.Popups
 		{
 			if(!base.Save())
 				return false;
-			int roomId = cbRoom.SelectedValue is int ? (int)cbRoom.SelectedValue : 0;
+			PWRoom room = cbRoom.SelectedValue as PWRoom;
 			foreach(PWModule mod in _modules)
 			{
 				if(_modules.Count == 1 && tbName.Text.Trim().Length > 0)
 					mod.Name = tbName.Text.Trim();
-				mod.Room = roomId > 0 ? PWRoom.Get(roomId) : null;
+				mod.Room = room;
 				if(mod.IsSED)
 				{
 					bool custom = imSedMaintenanceDuration.IsCustom;
@@ -319,8 +319,8 @@ namespace Valnelix.UI.Popups
 		protected override void SetToDefaults()
 		{
 			base.SetToDefaults();
-			cbSedMaintenanceInterval.SelectedValue = PWModule.SedDefaultMaintenanceInterval;
-			cbSedMaintenanceDuration.SelectedValue = PWModule.SedDefaultMaintenanceDuration;
+			cbSedMaintenanceInterval.SelectedValue = PWModule.SedDefaultMaintenanceInterval.ToString();
+			cbSedMaintenanceDuration.SelectedValue = PWModule.SedDefaultMaintenanceDuration.ToString();
 			imSedMaintenanceDuration.SetToDefault(true);
 		}
 
@@ -345,9 +345,9 @@ namespace Valnelix.UI.Popups
 		/// </summary>
 		private void btRoom_Click(object sender, EventArgs e)
 		{
-			int roomId = cbRoom.SelectedValue is int ? (int)cbRoom.SelectedValue : 0;
-			if(roomId > 0)
-				ShowSettings(this, PWRoom.Get(roomId));
+			PWRoom room = cbRoom.SelectedValue as PWRoom;
+			if(room != null)
+				ShowSettings(this, room);
 		}
 	}
 }
