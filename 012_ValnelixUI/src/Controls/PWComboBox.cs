@@ -159,7 +159,7 @@ namespace Valnelix.UI.Controls {
 		public object SelectedValue {
 			get {
 				if (SelectedIndex >= 0) {
-					return SelectedItem is string ? SelectedItem : ((PWItem)SelectedItem).DataValue;
+					return base.SelectedItem is string ? base.SelectedItem : ((PWItem)SelectedItem).DataValue;
 				} else {
 					return null;
 				}
