@@ -19,6 +19,11 @@ namespace ZenmeVio.Panels
 			return PWAppliance.List;
 		}
 
+		protected override void LoadObjects()
+		{
+			lvObjects.LoadAppliances(PWAppliance.List);
+		}
+
 		protected override PWClassObject CreateObject()
 		{
 			return PWAppliance.Get(0);

@@ -19,6 +19,11 @@ namespace ZenmeVio.Panels
 			return PWGroup.List;
 		}
 
+		protected override void LoadObjects()
+		{
+			lvObjects.LoadGroups(PWGroup.List);
+		}
+
 		protected override PWClassObject CreateObject()
 		{
 			return PWGroup.Get(0);

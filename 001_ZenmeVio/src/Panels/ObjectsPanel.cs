@@ -6,16 +6,19 @@ using System.Windows.Forms;
 using Valnelix.Dal;
 using Valnelix.UI;
 using Valnelix.UI.Controls;
+using Valnelix.UI.Popups;
+using Valnelix.UI.Special;
 
 namespace ZenmeVio.Panels
 {
 	/// <summary>
 	/// Base of the settings panels that list objects of one kind by name (appliances, rooms,
-	/// groups): select one to rename it, add a new one, delete one.
+	/// groups): select one to rename it, add a new one, delete one; double-click, Alt+Enter or
+	/// the list's menu opens the object's settings popup.
 	/// </summary>
 	public abstract class ObjectsPanel : PWSubPanel
 	{
-		protected ListBox lbObjects;
+		protected PWObjectListView lvObjects;
 		protected Label lbName;
 		protected PWTextBox tbName;
 		protected PWTextButton btNew;
@@ -24,7 +27,7 @@ namespace ZenmeVio.Panels
 
 		protected ObjectsPanel()
 		{
-			this.lbObjects = new ListBox();
+			this.lvObjects = new PWObjectListView();
 			this.lbName = new Label();
 			this.tbName = new PWTextBox();
 			this.btNew = new PWTextButton();
@@ -32,14 +35,21 @@ namespace ZenmeVio.Panels
 			this.btSave = new PWTextButton();
 			this.pnBottom.SuspendLayout();
 			this.SuspendLayout();
-			this.lbObjects.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
-			this.lbObjects.DisplayMember = "Name";
-			this.lbObjects.IntegralHeight = false;
-			this.lbObjects.Location = new Point(10, 10);
-			this.lbObjects.Name = "lbObjects";
-			this.lbObjects.Size = new Size(250, 480);
-			this.lbObjects.TabIndex = 0;
-			this.lbObjects.SelectedIndexChanged += new EventHandler(lbObjects_SelectedIndexChanged);
+			this.lvObjects.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
+			this.lvObjects.FullRowSelect = true;
+			this.lvObjects.HideSelection = false;
+			this.lvObjects.LargeImageList = Valnelix.Images.Util.GetImageList(32);
+			this.lvObjects.Location = new Point(10, 10);
+			this.lvObjects.MultiSelect = false;
+			this.lvObjects.Name = "lvObjects";
+			this.lvObjects.Size = new Size(250, 480);
+			this.lvObjects.SmallImageList = Valnelix.Images.Util.GetImageList(20);
+			this.lvObjects.TabIndex = 0;
+			this.lvObjects.View = View.Details;
+			this.lvObjects.SetContextMenu(PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Properties);
+			this.lvObjects.OnMenuOpen += new PWObjectListView.MenuOpeningHandler(lvObjects_OnMenuOpen);
+			this.lvObjects.KeyUp += new KeyEventHandler(lvObjects_KeyUp);
+			this.lvObjects.SelectedIndexChanged += new EventHandler(lvObjects_SelectedIndexChanged);
 			this.lbName.AutoSize = true;
 			this.lbName.BackColor = Color.Transparent;
 			this.lbName.Location = new Point(275, 13);
@@ -68,13 +78,14 @@ namespace ZenmeVio.Panels
 			this.pnBottom.Controls.Add(this.btNew);
 			this.pnBottom.Controls.Add(this.btDelete);
 			this.pnBottom.Controls.Add(this.btSave);
-			this.Controls.Add(this.lbObjects);
+			this.Controls.Add(this.lvObjects);
 			this.Controls.Add(this.lbName);
 			this.Controls.Add(this.tbName);
 			this.Size = new Size(946, 655);
 			this.pnBottom.ResumeLayout(false);
 			this.ResumeLayout(false);
 			this.PerformLayout();
+			SettingsPopup.OnAfterShowSettings += new SettingsPopup.AfterShowSettingsHandler(SettingsPopup_OnAfterShowSettings);
 		}
 
 		/// <summary>
@@ -87,9 +98,21 @@ namespace ZenmeVio.Panels
 		/// </summary>
 		protected abstract PWClassObject CreateObject();
 
+		/// <summary>
+		/// Fills the list; a kind the list view has no loader for gets a row by name.
+		/// </summary>
+		protected virtual void LoadObjects()
+		{
+			lvObjects.ClearItems();
+			foreach (PWClassObject obj in GetObjects())
+			{
+				lvObjects.AddItem(obj, "object", obj.Name, obj.ImageName);
+			}
+		}
+
 		protected PWClassObject Selected
 		{
-			get { return lbObjects.SelectedItem as PWClassObject; }
+			get { return lvObjects.SelectedItems.Count > 0 ? PWObjectListView.GetObject(lvObjects.SelectedItems[0]) : null; }
 		}
 
 		public override void Init(bool firsttime)
@@ -97,30 +120,71 @@ namespace ZenmeVio.Panels
 			base.Init(firsttime);
 			if (firsttime)
 			{
-				GetTabOrder().AddToTabOrder(lbObjects, tbName, btNew, btDelete, btSave);
+				lvObjects.Columns.Add("name", _T("{Name}"), 225);
+				GetTabOrder().AddToTabOrder(lvObjects, tbName, btNew, btDelete, btSave);
 			}
 			LoadList(Selected);
 		}
 
 		protected void LoadList(PWClassObject select)
 		{
-			lbObjects.Items.Clear();
-			foreach (object obj in GetObjects())
+			LoadObjects();
+			ListViewItem lvi = lvObjects.GetItem(select);
+			if (lvi == null && lvObjects.Items.Count > 0)
 			{
-				lbObjects.Items.Add(obj);
+				lvi = lvObjects.Items[0];
 			}
-			if (select != null && lbObjects.Items.Contains(select))
+			if (lvi != null)
 			{
-				lbObjects.SelectedItem = select;
+				lvi.Selected = lvi.Focused = true;
+				lvi.EnsureVisible();
 			}
-			else if (lbObjects.Items.Count > 0)
-			{
-				lbObjects.SelectedIndex = 0;
-			}
-			lbObjects_SelectedIndexChanged(lbObjects, EventArgs.Empty);
+			lvObjects_SelectedIndexChanged(lvObjects, EventArgs.Empty);
 		}
 
-		protected virtual void lbObjects_SelectedIndexChanged(object sender, EventArgs e)
+		/// <summary>
+		/// A popup that saved may have renamed the object or changed what the list shows.
+		/// </summary>
+		private void SettingsPopup_OnAfterShowSettings(PWClassObject obj, bool saved)
+		{
+			if (saved && Visible)
+			{
+				LoadList(Selected);
+			}
+		}
+
+		private void lvObjects_OnMenuOpen(ListViewItem targetitem, System.ComponentModel.CancelEventArgs e)
+		{
+			PWMenu.SetTitle(lvObjects, Title);
+			PWMenu.EnableItems(lvObjects, Selected == null ? PWMenu.ContextMenuItem.New : PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Properties);
+		}
+
+		/// <summary>
+		/// The keys of the list's menu: Ctrl+N new, F2 rename, Delete, Alt+Enter properties.
+		/// </summary>
+		private void lvObjects_KeyUp(object sender, KeyEventArgs e)
+		{
+			switch (e.KeyData)
+			{
+				case Keys.Control | Keys.N:
+					btNew_Click(sender, e);
+					break;
+				case Keys.F2:
+					tbName.Focus();
+					break;
+				case Keys.Delete:
+					btDelete_Click(sender, e);
+					break;
+				case Keys.Alt | Keys.Enter:
+					lvObjects.ShowSettingsDialog(null);
+					break;
+				default:
+					return;
+			}
+			e.Handled = true;
+		}
+
+		protected virtual void lvObjects_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			tbName.Text = Selected == null ? "" : Selected.Name;
 			tbName.Enabled = btDelete.Enabled = btSave.Enabled = Selected != null;

@@ -2,44 +2,69 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Valnelix.Dal;
+using Valnelix.UI;
 using Valnelix.UI.Controls;
+using Valnelix.UI.Special;
 
 namespace ZenmeVio.Panels
 {
 	/// <summary>
-	/// Settings / System: the networks with their port, coordinator and number of modules.
+	/// Settings / System: the networks with their port, coordinator and number of modules;
+	/// double-click or Alt+Enter opens a network's settings, and from there its modules'.
 	/// </summary>
 	public class SystemPanel : PWSubPanel
 	{
-		private ListView lvNetworks;
+		private PWObjectListView lvNetworks;
 
 		public SystemPanel()
 		{
 			Title = "{System}";
-			this.lvNetworks = new ListView();
+			this.lvNetworks = new PWObjectListView();
 			this.lvNetworks.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.lvNetworks.Columns.Add("{Network}", 200);
-			this.lvNetworks.Columns.Add("{Port}", 200);
-			this.lvNetworks.Columns.Add("{Coordinator}", 200);
-			this.lvNetworks.Columns.Add("{Modules}", 100);
 			this.lvNetworks.FullRowSelect = true;
+			this.lvNetworks.LargeImageList = Valnelix.Images.Util.GetImageList(32);
 			this.lvNetworks.Location = new Point(10, 10);
+			this.lvNetworks.MultiSelect = false;
 			this.lvNetworks.Name = "lvNetworks";
 			this.lvNetworks.Size = new Size(920, 480);
+			this.lvNetworks.SmallImageList = Valnelix.Images.Util.GetImageList(20);
 			this.lvNetworks.View = View.Details;
+			this.lvNetworks.SetContextMenu(PWMenu.ContextMenuItem.Properties);
+			this.lvNetworks.OnMenuOpen += delegate { PWMenu.SetTitle(lvNetworks, "{Network}"); };
+			this.lvNetworks.KeyUp += new KeyEventHandler(lvNetworks_KeyUp);
+			this.lvNetworks.OnItemUpdated += new PWObjectListView.ItemUpdatedHandler(lvNetworks_OnItemUpdated);
 			this.Controls.Add(this.lvNetworks);
 		}
 
 		public override void Init(bool firsttime)
 		{
 			base.Init(firsttime);
-			lvNetworks.Items.Clear();
-			foreach (PWNetwork netw in PWNetwork.List)
+			if (firsttime)
 			{
-				ListViewItem item = lvNetworks.Items.Add(netw.Name);
-				item.SubItems.Add(netw.PortName);
-				item.SubItems.Add(netw.NC == null ? "" : netw.NC.MACAddress);
-				item.SubItems.Add(netw.Modules.Count.ToString());
+				lvNetworks.Columns.Add("name", _T("{Network}"), 200);
+				lvNetworks.Columns.Add("port", _T("{Port}"), 200);
+				lvNetworks.Columns.Add("coordinator", _T("{Coordinator}"), 200);
+				lvNetworks.Columns.Add("modules", _T("{Modules}"), 100);
+			}
+			lvNetworks.LoadNetworks(PWNetwork.List);
+		}
+
+		/// <summary>
+		/// The coordinator column, which the list view doesn't fill: the network's NC.
+		/// </summary>
+		private bool lvNetworks_OnItemUpdated(ListViewItem lvi, PWClassObject obj)
+		{
+			PWNetwork netw = (PWNetwork)obj;
+			lvi.SubItems["coordinator"].Text = netw.NC == null ? "" : netw.NC.MACAddress;
+			return true;
+		}
+
+		private void lvNetworks_KeyUp(object sender, KeyEventArgs e)
+		{
+			if (e.KeyData == (Keys.Alt | Keys.Enter))
+			{
+				lvNetworks.ShowSettingsDialog(null);
+				e.Handled = true;
 			}
 		}
 	}

@@ -79,9 +79,9 @@ namespace ZenmeVio.Panels
 			return tariff;
 		}
 
-		protected override void lbObjects_SelectedIndexChanged(object sender, EventArgs e)
+		protected override void lvObjects_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			base.lbObjects_SelectedIndexChanged(sender, e);
+			base.lvObjects_SelectedIndexChanged(sender, e);
 			PWTariff tariff = Selected as PWTariff;
 			if (dpStartDate == null)
 			{
