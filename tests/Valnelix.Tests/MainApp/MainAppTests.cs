@@ -208,6 +208,49 @@ namespace Valnelix.Tests.MainApp
         }
 
         [Fact]
+        public void AppliancePopupOpenedFromTheAppliancesListSaves()
+        {
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                ReportsReady();
+                PWAppliance appl = PWAppliance.Get(0);
+                appl.Name = "Fridge";
+                appl.Store();
+                Timer edit = new Timer();
+                edit.Interval = 100;
+                edit.Tick += delegate
+                {
+                    foreach (Form popup in Application.OpenForms)
+                    {
+                        if (popup is Valnelix.UI.Popups.ApplianceSettingsPopup && popup.Visible)
+                        {
+                            edit.Stop();
+                            Find(popup, "tbName").Text = "Freezer";
+                            Invoke(Find(popup, "btSave"), "OnClick", EventArgs.Empty);
+                            return;
+                        }
+                    }
+                };
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Invoke(Find(form, "btSettings"), "OnClick", EventArgs.Empty);
+                    Invoke(Find(form, "btappliances"), "OnClick", EventArgs.Empty);
+                    ListView list = (ListView)Find(Find(form, "pnAppliances"), "lvObjects");
+                    list.Items[0].Selected = true;
+                    edit.Start();
+                    Invoke(list, "OnDoubleClick", EventArgs.Empty);
+                    edit.Stop();
+                    Assert.Equal("Freezer", list.Items[0].Text);
+                    form.Close();
+                }
+                Assert.Equal("Freezer", new PWAppliance(appl.Id).Name);
+            }
+        }
+
+        [Fact]
         public void TariffEnteredOnTheSettingsScreenIsStored()
         {
             using (CoreFolder folder = new CoreFolder())
