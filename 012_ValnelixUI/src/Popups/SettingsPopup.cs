@@ -725,6 +725,9 @@ namespace Valnelix.UI.Popups
 
 		int _settingDialogHeight = 0;
 		int _eventPanelHeight = 0;
+		// The height last given to the event panel: Mono's layout puts a hidden docked panel back
+		// to its designer height, so the panel's own Height is no measure of what it takes.
+		int _eventPanelShownHeight = 0;
 
 		private void tmOpener_Tick(object sender, System.EventArgs e)
 		{
@@ -745,12 +748,12 @@ namespace Valnelix.UI.Popups
 			if(_settingDialogHeight == 0)
 			{
 			    _settingDialogHeight = Height;
-			    _eventPanelHeight = pnEventScript.Height;
+			    _eventPanelHeight = _eventPanelShownHeight = pnEventScript.Height;
 			}
 
 			pnEventScript.Visible = _object != null && PWApplication.F_EventScripting;
 
-			int settingsPanelHeight = Height - pnEventScript.Height;
+			int settingsPanelHeight = Height - _eventPanelShownHeight;
 
 			gbEventScript.Enabled = !ReadOnly && ckEventScript.Checked;
 			gbEventScript.Visible = ckEventScript.Checked;
@@ -760,7 +763,7 @@ namespace Valnelix.UI.Popups
 			// follows, so the settings area keeps its size.
 			int newHeight = pnEventScript.Visible ? (ckEventScript.Checked ? _eventPanelHeight : ckEventScript.Top + ckEventScript.Height) : 0;
 
-			pnEventScript.Height = newHeight;
+			pnEventScript.Height = _eventPanelShownHeight = newHeight;
 			Height = settingsPanelHeight + newHeight;
 		}
 
