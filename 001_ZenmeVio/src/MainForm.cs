@@ -54,13 +54,16 @@ namespace ZenmeVio
 			// The heartbeat runs before the reports show: on a new database they send the user
 			// on to the personal info, which asks for it in a message box.
 			tmHeartBeat.Start();
+			// The splash's message loop ends before the window shows: under Mono it would take
+			// the X events a visible window waits for (the reports' tree scrolls when it opens).
+			SplashForm.Kill();
 		}
 
 		private void MainForm_Shown(object sender, EventArgs e)
 		{
-			// The reports show first, once the window shows; they close the splash. A screen made
-			// visible while the window is still hidden would show (and Init) again with the
-			// window, and the settings would leave the panel the reports sent the user to.
+			// The reports show first, once the window shows. A screen made visible while the
+			// window is still hidden would show (and Init) again with the window, and the
+			// settings would leave the panel the reports sent the user to.
 			GotoScreen("btReports");
 		}
 
