@@ -8,6 +8,7 @@ using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.UI;
 using Valnelix.UI.Controls;
+using Valnelix.UI.Popups;
 
 namespace ZenmeVio.Panels
 {
@@ -15,7 +16,7 @@ namespace ZenmeVio.Panels
 	/// The switching schedules: the list of schedules on the left, the selected schedule's name,
 	/// its disabled flag and its week on the right (a row per day from Monday, a cell per quarter
 	/// hour; a click switches the quarter hour between off and on). Save stores the schedule and
-	/// sends it to the appliances that follow it.
+	/// sends it to the appliances that follow it; a double-click on the list opens its popup.
 	/// </summary>
 	public class SchedulePanel : PWSubPanel
 	{
@@ -65,6 +66,7 @@ namespace ZenmeVio.Panels
 			this.lbSchedules.Size = new Size(200, 490);
 			this.lbSchedules.TabIndex = 0;
 			this.lbSchedules.SelectedIndexChanged += new EventHandler(lbSchedules_SelectedIndexChanged);
+			this.lbSchedules.DoubleClick += new EventHandler(lbSchedules_DoubleClick);
 			// 
 			// lbName
 			// 
@@ -221,6 +223,20 @@ namespace ZenmeVio.Panels
 				return;
 			}
 			Show(lbSchedules.SelectedItem as PWSchedule);
+		}
+
+		/// <summary>
+		/// A double-click opens the schedule's settings popup (name, disabled flag, the appliances
+		/// that follow it); what it saved shows here.
+		/// </summary>
+		private void lbSchedules_DoubleClick(object sender, EventArgs e)
+		{
+			PWSchedule sched = _schedule;
+			if (sched != null && CheckMayLeave() && SettingsPopup.ShowSettings(this, sched))
+			{
+				LoadList(sched);
+				Show(sched);
+			}
 		}
 
 		private void Field_Changed(object sender, EventArgs e)
