@@ -46,7 +46,6 @@ namespace ZenmeVio.Panels
 			this.lvObjects.SmallImageList = Valnelix.Images.Util.GetImageList(20);
 			this.lvObjects.TabIndex = 0;
 			this.lvObjects.View = View.Details;
-			this.lvObjects.SetContextMenu(PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Properties);
 			this.lvObjects.OnMenuOpen += new PWObjectListView.MenuOpeningHandler(lvObjects_OnMenuOpen);
 			this.lvObjects.KeyUp += new KeyEventHandler(lvObjects_KeyUp);
 			this.lvObjects.SelectedIndexChanged += new EventHandler(lvObjects_SelectedIndexChanged);
@@ -121,6 +120,7 @@ namespace ZenmeVio.Panels
 			if (firsttime)
 			{
 				lvObjects.Columns.Add("name", _T("{Name}"), 225);
+				lvObjects.SetContextMenu(PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Properties);
 				GetTabOrder().AddToTabOrder(lvObjects, tbName, btNew, btDelete, btSave);
 			}
 			LoadList(Selected);

@@ -29,7 +29,6 @@ namespace ZenmeVio.Panels
 			this.lvNetworks.Size = new Size(920, 480);
 			this.lvNetworks.SmallImageList = Valnelix.Images.Util.GetImageList(20);
 			this.lvNetworks.View = View.Details;
-			this.lvNetworks.SetContextMenu(PWMenu.ContextMenuItem.Properties);
 			this.lvNetworks.OnMenuOpen += delegate { PWMenu.SetTitle(lvNetworks, "{Network}"); };
 			this.lvNetworks.KeyUp += new KeyEventHandler(lvNetworks_KeyUp);
 			this.lvNetworks.OnItemUpdated += new PWObjectListView.ItemUpdatedHandler(lvNetworks_OnItemUpdated);
@@ -45,6 +44,7 @@ namespace ZenmeVio.Panels
 				lvNetworks.Columns.Add("port", _T("{Port}"), 200);
 				lvNetworks.Columns.Add("coordinator", _T("{Coordinator}"), 200);
 				lvNetworks.Columns.Add("modules", _T("{Modules}"), 100);
+				lvNetworks.SetContextMenu(PWMenu.ContextMenuItem.Properties);
 			}
 			lvNetworks.LoadNetworks(PWNetwork.List);
 		}
