@@ -38,6 +38,8 @@ namespace Valnelix.Core
         {
             if (code == null || code.Length == 0) return code;
             string text;
+            // A rich text box gives its code with the line break of its last paragraph.
+            if (code.StartsWith("{rtf:")) code = code.TrimEnd();
             if (Table.TryGetValue(code, out text)) return text;
             if (code.StartsWith("{") && code.EndsWith("}"))
             {

@@ -127,6 +127,7 @@ namespace Valnelix.UI {
                case "PWComboBox":
                   _T((PWComboBox)ctrl);
                   break;
+               case "PWRtfBox":
                case "RichTextBox":
                   if(!ctrl.Text.StartsWith("{")) {
                      break; // Only translate '{' texts
