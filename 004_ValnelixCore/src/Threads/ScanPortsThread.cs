@@ -326,6 +326,8 @@ namespace Valnelix.Core.Threads
                     {
                         return null;
                     }
+                    // Named as the scripts name a network made for an MC: the last digits of its MAC.
+                    network.Name = PWHexEncoding.UInt64ToHexString(ionetw.MacId).Substring(10);
                 }
                 network.OnlineCount = 0;
                 network.OnlineExpected = 0;

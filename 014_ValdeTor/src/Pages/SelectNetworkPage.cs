@@ -25,6 +25,7 @@ namespace ValdeTor.Pages
             lbNetworks = new ListBox();
             lbNetworks.Location = new Point(10, 10);
             lbNetworks.Name = "lbNetworks";
+            lbNetworks.DisplayMember = "Name";
             lbNetworks.Size = new Size(360, 180);
             Controls.Add(lbNetworks);
             tmScan = new Timer();
