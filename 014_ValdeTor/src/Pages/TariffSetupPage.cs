@@ -60,7 +60,7 @@ namespace ValdeTor.Pages
             PWTariff tariff = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.Electricity);
             if (tariff.Id == 0)
             {
-                tariff.Name = "{Electricity}";
+                tariff.Name = _T("{Electricity}");
                 tariff["TariffType"] = (int)PWEnum.LogDataType.Electricity;
             }
             tariff["Tariff"] = price;
