@@ -36,9 +36,10 @@ namespace ZenmeVio
 		public MainForm()
 		{
 			_instance = this;
+			// Translation first: the screens made in InitializeComponent translate their lists.
+			Valnelix.UI.Util.Init(this);
 			InitializeComponent();
 			this.Icon = Calberix.calberix;
-			Valnelix.UI.Util.Init(this);
 			PWGraph.TranslateText -= PWTranslate.T;
 			PWGraph.TranslateText += PWTranslate.T;
 

@@ -105,7 +105,7 @@ namespace ZenmeVio.Panels
 			label10.ImeMode = System.Windows.Forms.ImeMode.NoControl;
 			label10.Location = new System.Drawing.Point(2, 6);
 			label10.Name = "label10";
-			label10.Size = new System.Drawing.Size(112, 13);
+			label10.Size = new System.Drawing.Size(112, 14);
 			label10.TabIndex = 57;
 			label10.Text = "{Switch now}";
 			label10.TextAlign = System.Drawing.ContentAlignment.TopCenter;
@@ -199,7 +199,7 @@ namespace ZenmeVio.Panels
 			this.label3.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.label3.Location = new System.Drawing.Point(143, 14);
 			this.label3.Name = "label3";
-			this.label3.Size = new System.Drawing.Size(59, 13);
+			this.label3.Size = new System.Drawing.Size(59, 14);
 			this.label3.TabIndex = 57;
 			this.label3.Text = "{From}";
 			this.label3.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -209,7 +209,7 @@ namespace ZenmeVio.Panels
 			this.label4.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.label4.Location = new System.Drawing.Point(143, 44);
 			this.label4.Name = "label4";
-			this.label4.Size = new System.Drawing.Size(59, 13);
+			this.label4.Size = new System.Drawing.Size(59, 14);
 			this.label4.TabIndex = 56;
 			this.label4.Text = "{Until}";
 			this.label4.TextAlign = System.Drawing.ContentAlignment.TopRight;
