@@ -147,6 +147,30 @@ namespace Valnelix.Tests.Config
         }
 
         [Fact]
+        public void DoNotSendInfoSwitchDoesNotPassTheLicence()
+        {
+            using (Portal.ServersStandIn portal = new Portal.ServersStandIn("portal", "0", _folder.File("updates"), _folder.File("kept")))
+            {
+                string validationUrl = PWSettings.ValidationUrl;
+                PWLicense license = PWPortal.License;
+                try
+                {
+                    PWApplication.ParseCommandArguments(new string[] { "/donotsendinfo", "/donotsenddata", "/validationurl=" + portal.Url("portal") });
+                    Assert.True(PWPortal.StoreLicenseHash(new string('0', 64)));
+                    _wizard.ToNextPage();
+                    _wizard.ToNextPage();
+                    Assert.True(_wizard.pgEnterLicense.Visible);
+                    Assert.Contains("License refused", _wizard.pgEnterLicense.lbResult.Text);
+                }
+                finally
+                {
+                    PWSettings.ValidationUrl = validationUrl;
+                    PWPortal.License = license;
+                }
+            }
+        }
+
+        [Fact]
         public void WithoutThePortalTheProxyAndThenManualActivationFollow()
         {
             string validationUrl = PWSettings.ValidationUrl;

@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.Tests.Core;
+using Xunit;
+using ZenmeVio.Wizards;
+
+namespace Valnelix.Tests.MainApp
+{
+    /// <summary>
+    /// The main application's add-module wizard on the network of the stick stand-in.
+    /// </summary>
+    [Collection("Database")]
+    public class AddModuleWizardTests
+    {
+        private static bool Pump(Func<bool> done, int seconds)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        [Fact]
+        public void TwoModulesJoinByTheirIDsAndGetTheirAppliances()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Process standIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            string portName = "tcp://127.0.0.1:" + port;
+            try
+            {
+                Assert.Contains("listening", standIn.StandardOutput.ReadLine());
+                PWSettings.ComPortNames.Add(portName);
+                using (CoreFolder folder = new CoreFolder())
+                using (Form owner = new Form())
+                {
+                    folder.OpenNewDatabase("main.db3");
+                    PWCore.OpenAllNetworks();
+                    AddModuleWizardForm wizard = new AddModuleWizardForm(owner);
+                    wizard.Show();
+                    Assert.True(Pump(() => wizard.pgEnterIDsPage.Visible, 10));
+                    // B207 and B208 are Circles in reach, outside the network.
+                    wizard.pgEnterIDsPage.WaitSeconds = 30;
+                    wizard.pgEnterIDsPage.tbIDs.Text = "B207\r\nB208";
+                    wizard.ToNextPage();
+                    Assert.True(Pump(() => wizard.pgConfigureModulePage.Visible, 60), "the modules joined");
+                    foreach (ListViewItem item in wizard.pgConfigureModulePage.lvModules.Items)
+                        item.Text = "Lamp " + ((PWModule)item.Tag).MACAddress.Substring(12);
+                    wizard.ToNextPage();
+                    foreach (string id in new string[] { "B207", "B208" })
+                    {
+                        PWModule mod = PWModule.GetByAddress("0012A1000000" + id);
+                        Assert.True(mod.Online);
+                        Assert.Equal(wizard.Network.Id, mod.Network.Id);
+                        Assert.Equal("Lamp " + id, mod.Appliance.Name);
+                    }
+                    wizard.Close();
+                }
+            }
+            finally
+            {
+                PWSettings.ComPortNames.Remove(portName);
+                if (!standIn.HasExited) standIn.Kill();
+                standIn.Dispose();
+            }
+        }
+    }
+}
