@@ -207,6 +207,7 @@ namespace Valnelix.Tests.Config
         public void NetworkPageFindsTheNetworkOnItsPort()
         {
             PWNetwork netw = FindNetwork();
+            Assert.Equal("00B200", _wizard.pgSelectNetworkPage.lbNetworks.Text);
             Assert.Equal("0012A1000000B200", netw.MC.MACAddress);
             Assert.Equal("0012A1000000B201", netw.NC.MACAddress);
         }

@@ -50,6 +50,7 @@ namespace Valnelix.Tests.Core
             // Codes that are not in the table lose their braces, rich text codes their marker too.
             Assert.Equal("No such text", PWTranslate.T("{No such text}"));
             Assert.Equal("Prepare the update.", PWTranslate.T("{rtf:Prepare the update.}"));
+            Assert.Equal("Modules added.", PWTranslate.T("{rtf:Modules added.}\n"));
             Assert.Equal("plain", PWTranslate.T("plain"));
             Assert.Equal(new List<string> { "off", "medium", "high" }, PWTranslate.TranslateList("{off|medium|high}"));
             // A text that doesn't format comes back translated.

@@ -95,6 +95,7 @@ namespace Valnelix.Tests.MainApp
                     PWLevelTreeView tree = (PWLevelTreeView)form.Controls.Find("tvAppliances", true)[0];
                     GraphControl chart = (GraphControl)form.Controls.Find("gcChart", true)[0];
                     Assert.True(tree.Visible);
+                    Assert.Equal("Usage", form.Controls.Find("cbViewType", true)[0].Text);
                     // The appliance is in the tree's "Appliances" branch, under its type's node;
                     // selecting it redraws.
                     TreeNode node = PWLevelTreeView.FindNode(tree, appl);
