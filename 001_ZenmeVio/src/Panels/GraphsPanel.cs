@@ -30,6 +30,8 @@ namespace ZenmeVio.Panels
 		public GraphsPanel()
 		{
 			InitializeComponent();
+			// The bar's colour behind its image (a blank placeholder here), for its white texts.
+			this.pnBottom.BackColor = System.Drawing.Color.FromArgb(26, 72, 106);
 			
 			//Lookup icons
 			this.tvAppliances.ImageList = Valnelix.Images.Util.GetImageList(32);

@@ -25,8 +25,6 @@ namespace Valnelix.UI.Controls
             // Replaces the background image set by the designer, so it must follow
             // InitializeComponent.
             this.pnBottom.BackgroundImage = Calberix.calberix_center_bar_80;
-            // The bar's colour behind its image (a blank placeholder here), for its white texts.
-            this.pnBottom.BackColor = System.Drawing.Color.FromArgb(26, 72, 106);
 
         }
 
