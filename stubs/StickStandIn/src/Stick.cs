@@ -35,8 +35,9 @@ namespace StickStandIn
 			Add(new Module(0x0012A1000000B204, Kind.Switch, "9000001104") { WakeInterval = 4 });
 			Add(new Module(0x0012A1000000B205, Kind.Sense, "9000001105") { WakeInterval = 4 });
 			Add(new Module(0x0012A1000000B206, Kind.Scan, "9000001106") { WakeInterval = 5 });
-			// New Circles in reach, not yet in the network.
+			// A new Circle in reach, not yet in the network.
 			Add(new Module(0x0012A1000000B207, Kind.Circle, "9000001103") { Load = 12.0, Joined = false });
+			// A second one, so that two modules can join by their IDs.
 			Add(new Module(0x0012A1000000B208, Kind.Circle, "9000001103") { Load = 95.0, Joined = false });
 			int n = 0;
 			foreach (Module m in Modules.Values)
