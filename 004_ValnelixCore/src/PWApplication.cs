@@ -114,8 +114,9 @@ namespace Valnelix.Core
                     if (value != null) ((List<string>)pi.GetValue(null, null)).AddRange(value.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries));
                     return;
                 }
-                // DoNotSendInfo and DoNotSendData are the user's choice on the personal info pages, not switches.
-                if (!pi.CanWrite || pi.Name == "DoNotSendInfo" || pi.Name == "DoNotSendData") return;
+                // DoNotSendInfo and DoNotSendData are the user's choice on the personal info pages, not switches;
+                // ReadOnly (also set by TempDatabase) lets PWPortal.CheckLicense pass, so neither is a switch either.
+                if (!pi.CanWrite || pi.Name == "DoNotSendInfo" || pi.Name == "DoNotSendData" || pi.Name == "ReadOnly" || pi.Name == "TempDatabase") return;
                 if (pi.PropertyType == typeof(bool))
                     pi.SetValue(null, value == null || value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase), null);
                 else if (pi.PropertyType == typeof(int))

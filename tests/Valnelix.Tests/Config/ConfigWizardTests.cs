@@ -147,7 +147,7 @@ namespace Valnelix.Tests.Config
         }
 
         [Fact]
-        public void DoNotSendInfoSwitchDoesNotPassTheLicence()
+        public void NoSwitchPassesTheLicence()
         {
             using (Portal.ServersStandIn portal = new Portal.ServersStandIn("portal", "0", _folder.File("updates"), _folder.File("kept")))
             {
@@ -155,7 +155,7 @@ namespace Valnelix.Tests.Config
                 PWLicense license = PWPortal.License;
                 try
                 {
-                    PWApplication.ParseCommandArguments(new string[] { "/donotsendinfo", "/donotsenddata", "/validationurl=" + portal.Url("portal") });
+                    PWApplication.ParseCommandArguments(new string[] { "/donotsendinfo", "/donotsenddata", "/readonly", "/tempdatabase=x", "/validationurl=" + portal.Url("portal") });
                     Assert.True(PWPortal.StoreLicenseHash(new string('0', 64)));
                     _wizard.ToNextPage();
                     _wizard.ToNextPage();
