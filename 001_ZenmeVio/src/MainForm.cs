@@ -108,22 +108,13 @@ namespace ZenmeVio
 		}
 
 		/// <summary>
-		/// The meter wizard program, on this database; the window waits for it and then reads the
-		/// objects again.
+		/// The meter wizard, as a child of this window (no licence, tariff or personal pages); it
+		/// stops the meter threads when it stores, so the core threads start again when it closes.
 		/// </summary>
 		public void StartMeterWizard()
 		{
-			System.Diagnostics.Process proc = PWApplication.StartProgram(PWApplication.Paths.MeterWizardExe(), PWSettings.DatabasePath, PWSettings.ApplicationPath);
-			if (proc == null)
-			{
-				PWMessageBox.Show(this, PWApplication.LastProcessError == null ? "{Cannot start the meter wizard.}" : PWApplication.LastProcessError.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
-				return;
-			}
-			while (!proc.WaitForExit(100))
-			{
-				Application.DoEvents();
-			}
-			PWClassObject.FlushStorageCache("MainForm.StartMeterWizard()");
+			LanmeNex.MainForm.ShowModal(this);
+			PWCore.StartThreads();
 		}
 
 		private void ScreenButton_Pressed(object sender, EventArgs e)

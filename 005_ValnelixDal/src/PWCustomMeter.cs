@@ -5,8 +5,8 @@ namespace Valnelix.Dal
 {
     /// <summary>
     /// The readings of a meter reached through a gateway or logger (P1 gateway, pulse logger): its
-    /// module, with the meter's totals and current values as last read. Hourly readings go into the
-    /// appliance log of the module's appliance.
+    /// module, with the meter's totals and current values as last read. The growth of its readings per
+    /// hour goes into the appliance log of the module's appliance.
     /// </summary>
     public class PWCustomMeter
     {
@@ -18,6 +18,9 @@ namespace Valnelix.Dal
         public double CurrentUsage;
         public double CurrentProduction;
         public string LastTelegram;
+        /// <summary>The hour of the last reading, the reading at its start and the use stored for it.</summary>
+        private DateTime _hour;
+        private double _hourStart, _hourUsage;
 
         private PWCustomMeter(PWModule mod)
         {
@@ -63,12 +66,40 @@ namespace Valnelix.Dal
             return CheckMeter(mod, seen);
         }
 
-        /// <summary>The kWh (or m3) of an hour of the module's meter, into its appliance's log.</summary>
-        public static void CheckMeterUsage(PWModule mod, DateTime hour, double usage, PWEnum.LogDataType type)
+        /// <summary>
+        /// A reading of the module's meter (kWh or m3; for electricity the net of consumed less
+        /// produced) at the date: the hour of the meter's previous reading gets the difference, an
+        /// hour below 0 as production, into the log of the module's appliance. The reading's own
+        /// hour gets what was counted since its first reading. Readings older than that hour are
+        /// left out.
+        /// </summary>
+        public static void CheckMeterUsage(PWModule mod, DateTime date, double reading, PWEnum.LogDataType type)
         {
             PWAppliance appl = mod.Appliance;
             if (appl == null) return;
-            PWApplianceLog.SetHourUsage(appl, hour, usage, (type & PWEnum.LogDataType.Produced) != 0);
+            PWCustomMeter m = Find(mod) ?? CheckMeter(mod, mod.LastSeenDate);
+            DateTime hour = date.Date.AddHours(date.Hour);
+            lock (m)
+            {
+                if (hour < m._hour) return;
+                if (hour > m._hour)
+                {
+                    if (m._hour > DateTime.MinValue) m.SetHourUsage(appl, reading - m._hourStart);
+                    m._hour = hour;
+                    m._hourStart = reading;
+                    m._hourUsage = 0;
+                }
+                m.SetHourUsage(appl, reading - m._hourStart);
+            }
+        }
+
+        /// <summary>The use of the hour so far; what was stored for it under the other sign
+        /// (usage, production) is cleared.</summary>
+        private void SetHourUsage(PWAppliance appl, double usage)
+        {
+            if (_hourUsage * usage < 0) PWApplianceLog.SetHourUsage(appl, _hour, 0, _hourUsage < 0);
+            PWApplianceLog.SetHourUsage(appl, _hour, usage, false);
+            _hourUsage = usage;
         }
     }
 }

@@ -22,9 +22,6 @@ namespace Valnelix.Core.Threads
 
         private static Dictionary<int, ModbusGatewayThread> _instances = new Dictionary<int, ModbusGatewayThread>();
 
-        /// <summary>Per module: the hour and the meter's totals (usage, production) first read in it.</summary>
-        private Dictionary<int, KeyValuePair<DateTime, double[]>> _hourStart = new Dictionary<int, KeyValuePair<DateTime, double[]>>();
-
         public static void StartThread(PWGateway gw)
         {
             lock (_instances)
@@ -118,23 +115,9 @@ namespace Valnelix.Core.Threads
             foreach (PWModule mod in meters.Values)
             {
                 PWCustomMeter cm = PWCustomMeter.Find(mod);
-                if (cm != null && cm.TotalUsage > 0) LogHour(mod, cm);
+                // The net reading, as the P1 gateway's: the hour's growth goes into the appliance's log.
+                if (cm != null && cm.TotalUsage > 0) PWCustomMeter.CheckMeterUsage(mod, DateTime.Now, cm.TotalUsage - cm.TotalProduction, PWEnum.LogDataType.ElectricityUsage);
             }
-        }
-
-        /// <summary>
-        /// What the meter counted since the hour's first reading goes into its appliance's log of
-        /// the hour (usage and production).
-        /// </summary>
-        private void LogHour(PWModule mod, PWCustomMeter cm)
-        {
-            DateTime hour = DateTime.Today.AddHours(DateTime.Now.Hour);
-            KeyValuePair<DateTime, double[]> start;
-            if (!_hourStart.TryGetValue(mod.Id, out start) || start.Key != hour)
-                _hourStart[mod.Id] = start = new KeyValuePair<DateTime, double[]>(hour, new double[] { cm.TotalUsage, cm.TotalProduction });
-            PWCustomMeter.CheckMeterUsage(mod, hour, cm.TotalUsage - start.Value[0], PWEnum.LogDataType.ElectricityUsage);
-            if (cm.TotalProduction > 0)
-                PWCustomMeter.CheckMeterUsage(mod, hour, cm.TotalProduction - start.Value[1], PWEnum.LogDataType.ElectricityProduction);
         }
     }
 }

@@ -351,6 +351,58 @@ namespace Valnelix.Tests.MainApp
         }
     
         [Fact]
+        public void MeterWizardOpensInTheWindowWithoutLicencePages()
+        {
+            bool doNotSendData = PWSettings.DoNotSendData;
+            PWSettings.DoNotSendData = true;
+            using (CoreFolder folder = new CoreFolder())
+            {
+                folder.OpenNewDatabase("main.db3");
+                ReportsReady();
+                try
+                {
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        LanmeNex.MainForm wizard = null;
+                        bool onTree = false;
+                        Timer look = new Timer();
+                        look.Interval = 200;
+                        look.Tick += delegate
+                        {
+                            foreach (Form f in Application.OpenForms)
+                            {
+                                if (f is LanmeNex.MainForm && f.Visible)
+                                {
+                                    look.Stop();
+                                    wizard = (LanmeNex.MainForm)f;
+                                    onTree = wizard.pgModulesTreePage.Visible;
+                                    wizard.DialogResult = DialogResult.Cancel;
+                                    return;
+                                }
+                            }
+                        };
+                        look.Start();
+                        form.StartMeterWizard();
+                        // Child mode: owned by the window, on the meter tree, no licence, tariff or personal pages.
+                        Assert.Same(form, wizard.Owner);
+                        Assert.True(onTree);
+                        Assert.Null(wizard.pgEnterLicense);
+                        Assert.Null(wizard.pgTariffSetupPage);
+                        Assert.Null(wizard.pgPersonalInfoPage);
+                        form.Close();
+                    }
+                }
+                finally
+                {
+                    PWCore.StopThreads();
+                    PWSettings.DoNotSendData = doNotSendData;
+                }
+            }
+        }
+
+        [Fact]
         public void AddModuleWizardWithoutANetworkSaysSoAndCloses()
         {
             using (CoreFolder folder = new CoreFolder())

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using Valnelix.Core;
@@ -109,6 +111,32 @@ namespace Valnelix.Tests.Portal
                 // The hourly counters of the last day are read into the log.
                 WaitFor(() => emeter.LastRecievedLogDate >= DateTime.Now.AddHours(-1).AddMinutes(-1));
             }
+        }
+
+        [Fact]
+        public void SmileThreadLogsWhatTheCountersGrewBetweenHourlyReadings()
+        {
+            PWModule meter = PWModule.GetByUuid(new string('A', 32));
+            meter.Store();
+            PWAppliance p1 = PWAppliance.Get(0);
+            p1.Name = "P1";
+            p1.Store();
+            meter.AddAppliance(p1);
+            // The thread's hourly readings (kWh, tariffs summed): net 80, 81, 80.5.
+            DateTime ten = DateTime.Today.AddHours(10);
+            var logs = new SortedDictionary<string, SortedDictionary<DateTime, double>>();
+            logs["electricity_consumed"] = new SortedDictionary<DateTime, double> { { ten, 100 }, { ten.AddHours(1), 101.5 }, { ten.AddHours(2), 102 } };
+            logs["electricity_produced"] = new SortedDictionary<DateTime, double> { { ten, 20 }, { ten.AddHours(1), 20.5 }, { ten.AddHours(2), 21.5 } };
+            var data = new Dictionary<PWModule, SortedDictionary<string, SortedDictionary<DateTime, double>>> { { meter, logs } };
+            typeof(PWCore).Assembly.GetType("Valnelix.Core.Threads.SmileP1Thread").GetMethod("ProcessLog", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { data });
+
+            // An hour gets the growth to the next reading; a net hour below 0 is production.
+            PWApplianceLog used = PWApplianceLog.Get(ten, p1.Id, (int)LogDataType.Electricity);
+            PWApplianceLog produced = PWApplianceLog.Get(ten, p1.Id, (int)LogDataType.ElectricityProduction);
+            Assert.Equal(1.0, used.GetHour(10), 6);
+            Assert.Equal(0.0, produced.GetHour(10), 6);
+            Assert.Equal(0.0, used.GetHour(11), 6);
+            Assert.Equal(0.5, produced.GetHour(11), 6);
         }
 
         [Fact]
