@@ -21,13 +21,16 @@ namespace Valnelix.IO.Queue
             _maxSize = pvMaxSize;
         }
 
+        /// <summary>
+        /// True when Peek and Dequeue give an item: requests that are skipped don't count.
+        /// </summary>
         public bool HasItems
         {
             get
             {
                 lock (_lock)
                 {
-                    return _items.Count > 0;
+                    return Peek() != null;
                 }
             }
         }
