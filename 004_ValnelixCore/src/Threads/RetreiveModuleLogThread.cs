@@ -263,6 +263,8 @@ namespace Valnelix.Core.Threads {
 			switch ((PWModuleType)mod.Type) {
 				case PWModuleType.CirclePlus:
 				case PWModuleType.Circle:
+					// The kWh of the entries need the calibration of the meter, which is asked for once.
+					if ((iomod.Specialized as PWNRInterface).Calibration == null) (iomod.Specialized as PWNRInterface).SendModuleCalibrationInfoRequest(mod, null, PWRequestPriority.Normal);
 					cmd.ApiHandle = (iomod.Specialized as PWNRInterface).SendPowerMeterLogRequest(cmd, Core.Commands.ApiCommand.ApiResultHandler, PWRequestPriority.Normal, cmd.BlockNr);
 					break;
 				case PWModuleType.Sense:

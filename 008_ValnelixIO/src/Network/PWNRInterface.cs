@@ -25,7 +25,9 @@ namespace Valnelix.IO.Network
         internal override void LoadData(PWModuleData pvData)
         {
             if (pvData.Properties.ContainsKey("GainA") && pvData.Properties.ContainsKey("GainB")
-                && pvData.Properties.ContainsKey("OffsetTotal") && pvData.Properties.ContainsKey("OffsetNoise"))
+                && pvData.Properties.ContainsKey("OffsetTotal") && pvData.Properties.ContainsKey("OffsetNoise")
+                // Gains of 0 were never filled: the calibration is then read from the module.
+                && Convert.ToSingle(pvData.Properties["GainA"]) != 0)
             {
                 Calibration = new PWModuleCalibrationInfoResult(Module.MacId,
                     Convert.ToSingle(pvData.Properties["GainA"]), Convert.ToSingle(pvData.Properties["GainB"]),
@@ -45,8 +47,8 @@ namespace Valnelix.IO.Network
         }
 
         /// <summary>
-        /// Reads the calibration; a successful read is kept in Calibration before the caller's
-        /// handler runs.
+        /// Reads the calibration; a successful read is kept in Calibration, and with the module's
+        /// stored data, before the caller's handler runs.
         /// </summary>
         public ulong SendModuleCalibrationInfoRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority)
         {
@@ -56,7 +58,18 @@ namespace Valnelix.IO.Network
         private void AfterCalibrationRequest(object sender, ulong commandHandle, PWCommandResultEventArgs e)
         {
             if (e.CommandState == PWCommandState.Success && e.CommandResult is PWModuleCalibrationInfoResult)
+            {
                 Calibration = (PWModuleCalibrationInfoResult)e.CommandResult;
+                if (PWNetworks.Instance.Storage == null) return;
+                try
+                {
+                    Module.SaveData();
+                }
+                catch (Exception exc)
+                {
+                    Module.NetworkInterface.LogMessage("The calibration is not stored: " + exc.Message, PWMessageType.HostDataException);
+                }
+            }
         }
 
         public ulong SendPowerMeterInfoRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority)
