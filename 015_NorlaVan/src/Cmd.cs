@@ -490,17 +490,16 @@ namespace NorlaVan
             Cmd cmd = new Cmd("ReadModuleLog", mod, retries);
             if (mod.IoMod.Specialized is PWNRInterface)
             {
-                // The index is scaled by 4 before the cast, so index 5 sends 20. Indexes from
-                // 16384 upward wrap in the ushort cast.
-                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)(index << 2));
+                // The index is the log address (32 bytes of flash each), as the module info gives it.
+                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)index);
             }
             else if (mod.IoMod.Specialized is PWSenseInterface)
             {
-                cmd.handle = (mod.IoMod.Specialized as PWSenseInterface).SendSenseLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)(index << 2));
+                cmd.handle = (mod.IoMod.Specialized as PWSenseInterface).SendSenseLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)index);
             }
             else if (mod.IoMod.Specialized is PWScanInterface)
             {
-                cmd.handle = (mod.IoMod.Specialized as PWScanInterface).SendScanLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)(index << 2));
+                cmd.handle = (mod.IoMod.Specialized as PWScanInterface).SendScanLogRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High, (ushort)index);
             }
             else
             {

@@ -217,12 +217,12 @@ namespace Valnelix.Tests.IO
             PWCommandResultEventArgs e = Run(h => meter.SendPowerMeterLogRequest(null, h, PWRequestPriority.Normal, 2));
 
             Assert.Equal(PWCommandState.Success, e.CommandState);
-            // 0x44000 + 2 * 8
-            Assert.Equal(Framed("0048" + NcMac + "00044010"), _stick.Frames[1]);
+            // 0x44000 + 2 * 32
+            Assert.Equal(Framed("0048" + NcMac + "00044040"), _stick.Frames[1]);
             PWCircleLogDataResult log = (PWCircleLogDataResult)e.CommandResult;
             Assert.Equal(4, log.LogData.Count);
-            Assert.Equal(0x44010u, log.LogData[0].FlashAddress);
-            Assert.Equal(0x44018u, log.LogData[1].FlashAddress);
+            Assert.Equal(0x44040u, log.LogData[0].FlashAddress);
+            Assert.Equal(0x44048u, log.LogData[1].FlashAddress);
             Assert.Equal(300, log.LogData[3].RawPulses);
             Assert.Equal(new DateTime(2024, 12, 1, 4, 16, 0, DateTimeKind.Utc), log.LogData[0].YearMonthMinute.Value);
         }

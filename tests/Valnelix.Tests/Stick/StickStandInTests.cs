@@ -183,7 +183,7 @@ namespace Valnelix.Tests.Stick
 				StickFixture.Run(h => circle.SendModuleInfoRequest(null, h, PWRequestPriority.High));
 			// The entry before the one being written now is full.
 			int index = (int)((circle.ModuleInfo.Flash - 0x44000) >> 5) - 1;
-			var e = StickFixture.Run(h => nr.SendPowerMeterLogRequest(null, h, PWRequestPriority.High, (ushort)(index << 2)));
+			var e = StickFixture.Run(h => nr.SendPowerMeterLogRequest(null, h, PWRequestPriority.High, (ushort)index));
 			Assert.Equal(PWCommandState.Success, e.CommandState);
 			var log = (PWCircleLogDataResult)e.CommandResult;
 			Assert.Equal(4, log.LogData.Count);

@@ -22,15 +22,15 @@ namespace Valnelix.IO.Results.Flash
         internal static ulong SendReadDefaultLogRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, UInt16 blockNumber, PWModuleInterface module, Type resultType, UInt16 partCount, UInt32 minFlashConstraint, UInt32 maxFlashConstraint)
         {
             module.NetworkInterface.ThrowCommandCheck(true, false);
-            // Each block spans 8 units of flash address, so block 2 with the default minimum
-            // 278528 gives 278528 + 16 = 278544.
-            UInt32 ctr = (uint)(minFlashConstraint + (blockNumber * 8));
-            // With the defaults, the highest accepted block is (471032 - 278528) / 8 = 24063;
+            // Each block (log address) spans 32 bytes of flash, so block 2 with the default minimum
+            // 278528 gives 278528 + 64 = 278592.
+            UInt32 ctr = (uint)(minFlashConstraint + (blockNumber * 32));
+            // With the defaults, the highest accepted block is (471032 - 278528) / 32 = 6015;
             // anything above it fails this check.
             if (ctr < minFlashConstraint | ctr > maxFlashConstraint)
             {
-                module.NetworkInterface.LogMessage("The blocknumbermust be between 0 and " + (int)((maxFlashConstraint - minFlashConstraint) / 8), PWMessageType.IOException);
-                throw new ArgumentOutOfRangeException("The blocknumbermust be between 0 and " + (int)((maxFlashConstraint - minFlashConstraint) / 8));
+                module.NetworkInterface.LogMessage("The blocknumbermust be between 0 and " + (int)((maxFlashConstraint - minFlashConstraint) / 32), PWMessageType.IOException);
+                throw new ArgumentOutOfRangeException("The blocknumbermust be between 0 and " + (int)((maxFlashConstraint - minFlashConstraint) / 32));
             }
             // The request is created for the given module, so the block is read from that module's
             // flash.
