@@ -170,6 +170,9 @@ namespace Valnelix.Tests.Diag
 				ListView lv = (ListView)typeof(LogDump).GetField("lvLog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dump);
 				Assert.True(DiagFixture.WaitFor(() => lv.Items.Count >= 8, 30), "log rows: " + lv.Items.Count);
 				Assert.Contains(lv.Items.Cast<ListViewItem>(), i => i.SubItems[2].Text.Length > 0);
+				// The rows are those of the blocks asked for, from the start block on.
+				NumericUpDown start = (NumericUpDown)typeof(LogDump).GetField("udStart", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dump);
+				Assert.Equal(start.Value.ToString(), lv.Items[0].Text);
 			}
 		}
 
