@@ -106,10 +106,10 @@ namespace StickStandIn
 			_lastTick = until;
 		}
 
-		/// <summary>What a module logs each hour: a Circle the pulses counted, a Sense humidity and temperature.</summary>
+		/// <summary>What a module logs each hour: a Circle the pulses counted (stamped at the hour's end, as firmware after mid 2009 does), a Sense humidity and temperature.</summary>
 		private void HourRecord(DateTime hour, double pulses)
 		{
-			if (HasRelay) AddRecord(hour, (uint)pulses);
+			if (HasRelay) AddRecord(hour.AddHours(1), (uint)pulses);
 			else if (Kind == Kind.Sense) AddRecord(hour, (uint)(RawHumidity(hour + ClockOffset) << 16 | RawTemperature(hour + ClockOffset)));
 		}
 
