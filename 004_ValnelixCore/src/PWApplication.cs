@@ -213,6 +213,7 @@ namespace Valnelix.Core
             {
                 string file = exe.FullName;
                 if (Path.DirectorySeparatorChar == '/') file = file.Replace('\\', '/');
+                if (Path.DirectorySeparatorChar == '/' && appPath != null) appPath = appPath.Replace('\\', '/');
                 ProcessStartInfo si = new ProcessStartInfo(file, dbPath == null ? "" : "/db=\"" + dbPath + "\"");
                 si.WorkingDirectory = appPath;
                 si.UseShellExecute = false;

@@ -90,6 +90,17 @@ namespace Valnelix.Tests.Update
         }
 
         [Fact]
+        public void DownloadedInstallerStartsInTheProgramsFolder()
+        {
+            // As the update check starts each downloaded installer: in the programs' folder, whose
+            // setting ends with a backslash. The stand-in given a database exits with its usage (2).
+            PWSettings.ApplicationPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            Process p = PWApplication.StartProgram(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe")), PWSettings.DatabasePath, PWSettings.ApplicationPath);
+            Assert.True(p.WaitForExit(30000));
+            Assert.Equal(2, p.ExitCode);
+        }
+
+        [Fact]
         public void UpdateCheckReportsThatThePortalRefusesTheLicence()
         {
             // Not a licence: a hash that no portal knows, so that the check goes to the portal,
