@@ -69,6 +69,8 @@ namespace Valnelix.Core
         {
             InitDatabase();
             if (openNetworks) OpenAllNetworks();
+            // The windows hear of the modules of the open networks through this thread.
+            if (openNetworks) ObjectUpdateThread.StartThread();
             if (startThreads) StartThreads();
         }
 

@@ -69,7 +69,7 @@ namespace Valnelix.Core.Threads {
 					}
 					PWModule mod = PWIO.GetModule(mac);
 					if (mod.Id == 0) {
-						mod.Type = PWModule.TYPE_NR;
+						mod.FirstSeenDate = DateTime.Now;
 						mod.Store();
 					}
 					if (mod.Network == null || mod.Network.Id != _network.Id) {

@@ -53,6 +53,7 @@ namespace Valnelix.Core.Threads {
 				if (cmd.Wait(seconds * 1000) && cmd.IsSuccess && cmd.Result is PWModuleInfoResult) {
 					PWModuleInfoResult info = (PWModuleInfoResult)cmd.Result;
 					mod.LastInfoDate = DateTime.Now;
+					PWIO.UpdateModule(mod, DateTime.Now);
 					mod.RelayClosed = !info.RelayOpen;
 					// A module that joined before its type was known gets it from its info.
 					if (mod.Type == PWModule.TYPE_UNKNOWN && info.ModuleType != PWModuleType.Unknown) {
