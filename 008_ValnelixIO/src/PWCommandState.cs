@@ -11,7 +11,7 @@ namespace Valnelix.IO
         Sending = 2,
         WaitingResponse = 3,
         StillReceiving = 3,
-        Sent = 4,
+        Sent = 5,
         Success = 5,
         Finished = 5,
         Timeout = 6,
