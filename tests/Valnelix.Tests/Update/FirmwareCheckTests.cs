@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using ObteRen;
 using Valnelix.Core;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
@@ -21,10 +22,10 @@ using Xunit;
 namespace Valnelix.Tests.Update
 {
     /// <summary>
-    /// The update wizard's firmware check against the portal stand-in and the stick stand-in. The
+    /// The update wizard's firmware update against the portal stand-in and the stick stand-in. The
     /// portal refuses every licence, so the check starts behind it: what the update check does
     /// after the licence (NC, inventory, module info, update list, download) with
-    /// PWSettings.UpdateUrl pointed at the stand-in.
+    /// PWSettings.UpdateUrl pointed at the stand-in, then the wizard's pages from Preparation on.
     /// </summary>
     [Collection("Database")]
     public class FirmwareCheckTests : IDisposable
@@ -64,6 +65,7 @@ namespace Valnelix.Tests.Update
             PWPortal.UpdateFiles.Clear();
             PWPortal.FirmwareFiles.Clear();
             PWPortal.FirmwareUpdates.Clear();
+            UpdateWizardData.AllUpdatableModules.Clear();
             _f.Dispose();
         }
 
@@ -98,11 +100,58 @@ namespace Valnelix.Tests.Update
             Assert.True(Pump(() => !running(), seconds), "still running");
         }
 
-        [Fact(Skip = "Now and then a Circle of the stick stand-in stops answering the IO stack for minutes; left until that is found")]
-        public void FirmwareCheckFindsTheUpdateFolderImageForTheStickCircles()
+        [Fact]
+        public void FirmwareUpdateBringsTheStickCirclesTheUpdateFolderImage()
         {
             StartStick();
-            PWCore.Init(false, true);
+            // The wizard's window opens the database and the stick's network (PWCore.Init).
+            MainForm form = new MainForm();
+            List<string> boxes = new List<string>();
+            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
+            watch.Interval = 100;
+            // Every box is answered with its default button (Yes to the activation warning).
+            watch.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                {
+                    if (f.GetType().Name != "MessageForm" || !f.Visible) continue;
+                    boxes.Add(string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    ((Button)f.AcceptButton).PerformClick();
+                    return;
+                }
+            };
+            try
+            {
+                form.Show();
+                watch.Start();
+                List<PWModule> circles = CheckAndDownload();
+
+                // The pages after the update check, which leaves the modules it found.
+                UpdateWizardData.AllUpdatableModules.AddRange(InventoryScanThread.AllFoundModules);
+                form.GotoPage(form.pgPreparationPage);
+                form.ToNextPage();
+                Assert.True(Pump(() => form.pgFinishPage.Visible, 600), form.Status);
+                Assert.All(boxes, b => Assert.Contains(PWTranslate.T("{During activation, the nodes will switch off and on again!}"), b));
+                foreach (PWModule m in circles)
+                {
+                    Assert.True(QueryNodeThread.QueryNodeInfoDirect(m, 10, 2), m.MACAddress);
+                    Assert.Equal(PWPortal.FirmwareUpdates.Values.First().ImageTimeStamp, m.FirmwareVersion);
+                }
+            }
+            finally
+            {
+                watch.Dispose();
+                form.Close();
+                form.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The update check behind the licence: NC online, inventory, module info, the portal's
+        /// list as PWPortal keeps it and the download of its images; gives the Circles.
+        /// </summary>
+        private List<PWModule> CheckAndDownload()
+        {
             PWNetwork netw = Assert.Single(PWCore.OpenNetworks);
 
             // As the update check does after the licence: the NC online, then the inventory.
@@ -150,6 +199,7 @@ namespace Valnelix.Tests.Update
                 Assert.Equal(built, fu.ImageTimeStamp);
                 Assert.False(fu.IsUpToDate);
             }
+            return circles;
         }
     }
 }
