@@ -47,23 +47,26 @@ namespace Valnelix.IO.Queue
         {
             lock (_lock)
             {
-                T item = Peek();
-                if (item != null)
-                    _items.Remove(item);
-                return item;
+                foreach (T item in _items)
+                {
+                    if (!Skip(item))
+                    {
+                        _items.Remove(item);
+                        return item;
+                    }
+                }
+                return null;
             }
         }
 
+        /// <summary>
+        /// The first request, also one that Dequeue would skip: with items there is always one.
+        /// </summary>
         public T Peek()
         {
             lock (_lock)
             {
-                foreach (T item in _items)
-                {
-                    if (!Skip(item))
-                        return item;
-                }
-                return null;
+                return _items.Count > 0 ? _items.First.Value : null;
             }
         }
 
