@@ -168,8 +168,8 @@ namespace Valnelix.Tests.Update
             Assert.Equal(4, found.Count);
             foreach (PWModule m in found.Where(m => m.MACAddress != macs[0]))
             {
-                // A node may miss a request now and then: it is asked again.
-                Assert.True(Pump(() => QueryNodeThread.QueryNodeDirect(m, 10, 0) && QueryNodeThread.QueryNodeInfoDirect(m, 10, 0), 120), m.MACAddress);
+                // Asked for its info as the update check does, which counts as being heard from.
+                Assert.True(PWCore.QueryInfoWait(m, 5, 1), m.MACAddress);
             }
             List<PWModule> circles = found.Where(m => m.MACAddress == macs[2] || m.MACAddress == macs[3]).ToList();
 
