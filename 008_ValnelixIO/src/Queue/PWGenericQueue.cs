@@ -50,26 +50,23 @@ namespace Valnelix.IO.Queue
         {
             lock (_lock)
             {
-                foreach (T item in _items)
-                {
-                    if (!Skip(item))
-                    {
-                        _items.Remove(item);
-                        return item;
-                    }
-                }
-                return null;
+                T item = Peek();
+                if (item != null)
+                    _items.Remove(item);
+                return item;
             }
         }
 
-        /// <summary>
-        /// The first request, also one that Dequeue would skip: with items there is always one.
-        /// </summary>
         public T Peek()
         {
             lock (_lock)
             {
-                return _items.Count > 0 ? _items.First.Value : null;
+                foreach (T item in _items)
+                {
+                    if (!Skip(item))
+                        return item;
+                }
+                return null;
             }
         }
 
