@@ -21,16 +21,13 @@ namespace Valnelix.IO.Queue
             _maxSize = pvMaxSize;
         }
 
-        /// <summary>
-        /// True when Peek and Dequeue give an item: requests that are skipped don't count.
-        /// </summary>
         public bool HasItems
         {
             get
             {
                 lock (_lock)
                 {
-                    return Peek() != null;
+                    return _items.Count > 0;
                 }
             }
         }
@@ -50,23 +47,26 @@ namespace Valnelix.IO.Queue
         {
             lock (_lock)
             {
-                T item = Peek();
-                if (item != null)
-                    _items.Remove(item);
-                return item;
+                foreach (T item in _items)
+                {
+                    if (!Skip(item))
+                    {
+                        _items.Remove(item);
+                        return item;
+                    }
+                }
+                return null;
             }
         }
 
+        /// <summary>
+        /// The first request, also one that Dequeue would skip: with items there is always one.
+        /// </summary>
         public T Peek()
         {
             lock (_lock)
             {
-                foreach (T item in _items)
-                {
-                    if (!Skip(item))
-                        return item;
-                }
-                return null;
+                return _items.Count > 0 ? _items.First.Value : null;
             }
         }
 
