@@ -88,15 +88,7 @@ namespace Valnelix.Tests.Config
         /// <summary>The stick stand-in on a free port, reached through the port names of the settings.</summary>
         private void StartStick()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe");
-            _stick = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.Contains("listening", _stick.StandardOutput.ReadLine());
-            _portName = "tcp://127.0.0.1:" + port;
-            PWSettings.ComPortNames.Add(_portName);
+            _stick = Valnelix.Tests.Stick.StickFixture.StartStandIn(out _portName);
         }
 
         /// <summary>The network page scans the ports and offers the network found; Next takes it.</summary>

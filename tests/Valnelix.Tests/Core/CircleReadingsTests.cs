@@ -1,8 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Valnelix.Core;
 using Valnelix.Dal;
@@ -25,19 +22,8 @@ namespace Valnelix.Tests.Core
 
         public CircleReadingsTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _standIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe") + "\" " + port)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            Assert.Contains("listening", _standIn.StandardOutput.ReadLine());
-            _portName = "tcp://127.0.0.1:" + port;
+            _standIn = Valnelix.Tests.Stick.StickFixture.StartStandIn(out _portName);
             _folder.OpenNewDatabase("EnergyManagerData.db3");
-            PWSettings.ComPortNames.Add(_portName);
 
             PWCore.OpenAllNetworks();
             PWNetwork netw = PWCore.OpenNetworks[0];

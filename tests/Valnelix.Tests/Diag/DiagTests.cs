@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -30,18 +28,7 @@ namespace Valnelix.Tests.Diag
 
 		public DiagFixture()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			_standIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe") + "\" " + port)
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-			});
-			Assert.Contains("listening", _standIn.StandardOutput.ReadLine());
-			PortName = "tcp://127.0.0.1:" + port;
-			PWSettings.ComPortNames.Add(PortName);
+			_standIn = Valnelix.Tests.Stick.StickFixture.StartStandIn(out PortName);
 			PWSettings.AdminMode = true;
 			Form = new MainForm();
 			Form.Show();

@@ -1,8 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using Valnelix.Core;
 using Valnelix.Dal;
@@ -33,16 +30,10 @@ namespace Valnelix.Tests.MainApp
         [Fact]
         public void TwoModulesJoinByTheirIDsAndGetTheirAppliances()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Process standIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-            string portName = "tcp://127.0.0.1:" + port;
+            string portName;
+            Process standIn = Valnelix.Tests.Stick.StickFixture.StartStandIn(out portName);
             try
             {
-                Assert.Contains("listening", standIn.StandardOutput.ReadLine());
-                PWSettings.ComPortNames.Add(portName);
                 using (CoreFolder folder = new CoreFolder())
                 using (Form owner = new Form())
                 {

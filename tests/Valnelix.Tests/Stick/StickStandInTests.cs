@@ -25,23 +25,26 @@ namespace Valnelix.Tests.Stick
 
 		public StickFixture()
 		{
+			_standIn = StartStandIn(out PortName);
+			Network = PWNetworks.Instance.OpenPWNetworkInterface(PWSettings.ComPortNames.Last(), PWSendingMode.Serial);
+		}
+
+		/// <summary>
+		/// Starts the stand-in on a free loopback port and adds its port name to the settings' port
+		/// names, where the programs take the stick's port from.
+		/// </summary>
+		public static Process StartStandIn(out string portName)
+		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe");
-			_standIn = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port)
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-			});
-			string line = _standIn.StandardOutput.ReadLine();
-			Assert.Contains("listening", line);
-
-			// The programs take the stick's port from the port names in the settings.
-			PortName = "tcp://127.0.0.1:" + port;
-			PWSettings.ComPortNames.Add(PortName);
-			Network = PWNetworks.Instance.OpenPWNetworkInterface(PWSettings.ComPortNames.Last(), PWSendingMode.Serial);
+			Process standIn = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+			Assert.Contains("listening", standIn.StandardOutput.ReadLine());
+			portName = "tcp://127.0.0.1:" + port;
+			PWSettings.ComPortNames.Add(portName);
+			return standIn;
 		}
 
 		public void Dispose()

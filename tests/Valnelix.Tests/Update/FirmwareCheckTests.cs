@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -72,14 +70,8 @@ namespace Valnelix.Tests.Update
         /// <summary>Starts the stick stand-in on a free loopback port and lists its port name.</summary>
         private void StartStick()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StickStandIn.exe");
-            _stick = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.Contains("listening", _stick.StandardOutput.ReadLine());
-            PWSettings.ComPortNames.Add("tcp://127.0.0.1:" + port);
+            string portName;
+            _stick = Valnelix.Tests.Stick.StickFixture.StartStandIn(out portName);
         }
 
         /// <summary>Runs the message loop until done() or the seconds are over.</summary>
