@@ -65,7 +65,7 @@ namespace Valnelix.Core
                 throw new PWException(PWTranslate.T("{The file is not a valid Valnelix Source backup file}"));
             }
             string comment = PWZip.ReadZipComment(plufilename);
-            if (comment.IndexOf("\n\r\n\r") == 0)
+            if (comment.IndexOf("\n\r\n\r") < 0)
             {
                 throw new PWException(PWTranslate.T("{The file is not a valid Valnelix Source backup file}"));
             }

@@ -70,10 +70,11 @@ namespace Valnelix.Dal
         /// A reading of the module's meter (kWh or m3; for electricity the net of consumed less
         /// produced) at the date: the hour of the meter's previous reading gets the difference, an
         /// hour below 0 as production, into the log of the module's appliance. The reading's own
-        /// hour gets what was counted since its first reading. Readings older than that hour are
-        /// left out.
+        /// hour gets what was counted since its first reading; for a live reading (keepStored, a
+        /// meter read now) added to what the log held for the hour, as after a restart. Readings
+        /// older than that hour are left out.
         /// </summary>
-        public static void CheckMeterUsage(PWModule mod, DateTime date, double reading, PWEnum.LogDataType type)
+        public static void CheckMeterUsage(PWModule mod, DateTime date, double reading, PWEnum.LogDataType type, bool keepStored = false)
         {
             PWAppliance appl = mod.Appliance;
             if (appl == null) return;
@@ -86,11 +87,19 @@ namespace Valnelix.Dal
                 {
                     if (m._hour > DateTime.MinValue) m.SetHourUsage(appl, reading - m._hourStart);
                     m._hour = hour;
-                    m._hourStart = reading;
-                    m._hourUsage = 0;
+                    m._hourUsage = keepStored ? StoredHourUsage(appl, hour) : 0;
+                    m._hourStart = reading - m._hourUsage;
                 }
                 m.SetHourUsage(appl, reading - m._hourStart);
             }
+        }
+
+        /// <summary>What the log holds for the hour: usage less production.</summary>
+        private static double StoredHourUsage(PWAppliance appl, DateTime hour)
+        {
+            int type = appl.TariffType;
+            return PWApplianceLog.Get(hour.Date, appl.Id, type).GetHour(hour.Hour)
+                - PWApplianceLog.Get(hour.Date, appl.Id, type | (int)PWEnum.LogDataType.Produced).GetHour(hour.Hour);
         }
 
         /// <summary>The use of the hour so far; what was stored for it under the other sign

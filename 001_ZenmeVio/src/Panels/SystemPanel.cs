@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Valnelix.Dal;
 using Valnelix.UI;
 using Valnelix.UI.Controls;
+using Valnelix.UI.Popups;
 using Valnelix.UI.Special;
 
 namespace ZenmeVio.Panels
@@ -33,6 +34,7 @@ namespace ZenmeVio.Panels
 			this.lvNetworks.KeyUp += new KeyEventHandler(lvNetworks_KeyUp);
 			this.lvNetworks.OnItemUpdated += new PWObjectListView.ItemUpdatedHandler(lvNetworks_OnItemUpdated);
 			this.Controls.Add(this.lvNetworks);
+			SettingsPopup.OnAfterShowSettings += new SettingsPopup.AfterShowSettingsHandler(SettingsPopup_OnAfterShowSettings);
 		}
 
 		public override void Init(bool firsttime)
@@ -47,6 +49,17 @@ namespace ZenmeVio.Panels
 				lvNetworks.SetContextMenu(PWMenu.ContextMenuItem.Properties);
 			}
 			lvNetworks.LoadNetworks(PWNetwork.List);
+		}
+
+		/// <summary>
+		/// A popup that saved may have renamed a network.
+		/// </summary>
+		private void SettingsPopup_OnAfterShowSettings(PWClassObject obj, bool saved)
+		{
+			if (saved && Visible)
+			{
+				lvNetworks.LoadNetworks(PWNetwork.List);
+			}
 		}
 
 		/// <summary>

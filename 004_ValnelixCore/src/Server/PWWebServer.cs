@@ -692,6 +692,8 @@ namespace Valnelix.Core.Server
 
         public bool PageHandler(HttpListenerContext ctx, string path, string sessionid)
         {
+            // Mono's listener disposes the end points when the response is closed: the access log takes them first.
+            IPEndPoint remote = ctx.Request.RemoteEndPoint, local = ctx.Request.LocalEndPoint;
             try
             {
                 if (path == null || path.Length == 0)
@@ -824,11 +826,11 @@ namespace Valnelix.Core.Server
                     if (accesslog.Length > 0)
                     {
                         // Do not log autoscript
-                        if(ctx.Request.LocalEndPoint.Address.ToString() != ctx.Request.RemoteEndPoint.Address.ToString()
+                        if(local.Address.ToString() != remote.Address.ToString()
                             || ctx.Request.Url.OriginalString != _autoPageUrl)
                         {
                             string line = string.Format("{0} - {1} - [{2}] \"{3} {4} HTTP/{5}\" {6} {7} \"{8}\" \"{9}\"\r\n", 
-                                ctx.Request.RemoteEndPoint.Address.ToString() + ":" + ctx.Request.LocalEndPoint.Port.ToString(), 
+                                remote.Address.ToString() + ":" + local.Port.ToString(), 
                                 _username,
                                 PWFormat.ISODateStringTZ(DateTime.Now),
                                 ctx.Request.HttpMethod,

@@ -115,8 +115,9 @@ namespace Valnelix.Core.Threads
             foreach (PWModule mod in meters.Values)
             {
                 PWCustomMeter cm = PWCustomMeter.Find(mod);
-                // The net reading, as the P1 gateway's: the hour's growth goes into the appliance's log.
-                if (cm != null && cm.TotalUsage > 0) PWCustomMeter.CheckMeterUsage(mod, DateTime.Now, cm.TotalUsage - cm.TotalProduction, PWEnum.LogDataType.ElectricityUsage);
+                // The net reading, as the P1 gateway's: the hour's growth goes into the appliance's log,
+                // added to what it held (a restart within the hour).
+                if (cm != null && cm.TotalUsage > 0) PWCustomMeter.CheckMeterUsage(mod, DateTime.Now, cm.TotalUsage - cm.TotalProduction, PWEnum.LogDataType.ElectricityUsage, true);
             }
         }
     }

@@ -114,6 +114,8 @@ namespace Valnelix.Tests.Backup
                 PWSettings.ApplicationTempPath = f.File("temp") + "/";
                 string a = Backup(f, "a", "000D6F0000D00005");
                 File.WriteAllText(f.File("notes.txt"), "not a backup");
+                // a zip without the backup comment
+                Valnelix.Util.PWZip.CreateNewZipFile(f.File("x.lemn"), new FileInfo(f.File("notes.txt")), null, null);
                 using (ImportForm form = new ImportForm())
                 using (DialogDriver driver = new DialogDriver(form))
                 {
@@ -124,10 +126,13 @@ namespace Valnelix.Tests.Backup
                     DialogDriver.Click(MainFormTests.Get(form, "btImport"));
                     driver.File(f.File("notes.txt"));
                     DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
+                    driver.File(f.File("x.lemn"));
+                    DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
                     driver.File(f.File("merged.lemn"));
                     DialogDriver.Click(MainFormTests.Get(form, "btSave"));
                     DialogDriver.Pump(() => false, 1);
-                    Assert.Contains("Error on validating backup file: ", MainFormTests.Get(form, "tbLog").Text);
+                    string log = MainFormTests.Get(form, "tbLog").Text;
+                    Assert.Equal(2, log.Split(new[] { "Error on validating backup file: " }, System.StringSplitOptions.None).Length - 1);
                     form.Close();
                 }
                 PWSettings.DatabasePath = PWBackup.RestoreBackup(f.File("merged.lemn"), f.File("merged.db3"));

@@ -43,12 +43,11 @@ namespace Valnelix.Tests.Meters
             }
         }
 
-        [Fact]
-        public void ThePollingThreadReadsTheMetersOfAnEthernetModule()
+        /// <summary>An Ethernet module with the stand-in's two meters, the first on a Kitchen.</summary>
+        private ModbusGateway Gateway(PWCustomMeter[] meters, out PWAppliance kitchen)
         {
             EthernetDevice eth = new EthernetDevice("StandIn@127.0.0.1") { Host = "127.0.0.1", Port = _standIn.Port };
             ModbusGateway gw = PWCore.AddGateway("test", eth);
-            PWCustomMeter[] meters = new PWCustomMeter[3];
             for (byte unit = 1; unit <= 2; unit++)
             {
                 ModBusDevice device = new ModBusDevice("Meter_0" + unit) { ModBusAddress = unit, Model = MeterFolder.StandInTypeName, ModelGuid = MeterFolder.StandInTypeGuid };
@@ -56,11 +55,19 @@ namespace Valnelix.Tests.Meters
                 gw.Gateway.AddModule(meters[unit].Module);
             }
             gw.Gateway.Store();
-            PWAppliance kitchen = PWAppliance.Get(0);
+            kitchen = PWAppliance.Get(0);
             kitchen.Name = "Kitchen";
             kitchen.Store();
             meters[1].Module.AddAppliance(kitchen);
+            return gw;
+        }
 
+        [Fact]
+        public void ThePollingThreadReadsTheMetersOfAnEthernetModule()
+        {
+            PWCustomMeter[] meters = new PWCustomMeter[3];
+            PWAppliance kitchen;
+            ModbusGateway gw = Gateway(meters, out kitchen);
             PWCore.StartThreads();
             WaitFor(() => meters[1].TotalUsage > 0 && meters[2].TotalUsage > 0 && meters[2].TotalProduction > 0);
             for (int unit = 1; unit <= 2; unit++)
@@ -74,6 +81,28 @@ namespace Valnelix.Tests.Meters
             Assert.True(gw.Gateway.LastSeenSeconds < 60);
             // The hour's usage goes into the log of the meter's appliance.
             WaitFor(() => PWApplianceLog.GetData(new[] { kitchen }, DateTime.Today, DateTime.Today, kitchen.TariffType).Count == 1);
+        }
+
+        [Fact]
+        public void ARestartWithinTheHourGoesOnFromWhatTheHourHad()
+        {
+            PWCustomMeter[] meters = new PWCustomMeter[3];
+            PWAppliance kitchen;
+            Gateway(meters, out kitchen);
+            DateTime now = DateTime.Now;
+            // what the run before the restart logged for this hour
+            PWApplianceLog.SetHourUsage(kitchen, now, 0.07, false);
+            PWCore.StartThreads();
+            WaitFor(() => meters[1].TotalUsage > 0);
+            PWCore.StopThreads();
+            Assert.Equal(0.07, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType).GetHour(now.Hour), 6);
+            // the next readings: 0.02 kWh more, then 0.2 kWh produced; one value for the hour
+            double reading = meters[1].TotalUsage - meters[1].TotalProduction;
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, now, reading + 0.02, PWEnum.LogDataType.ElectricityUsage, true);
+            Assert.Equal(0.09, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType).GetHour(now.Hour), 6);
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, now, reading - 0.18, PWEnum.LogDataType.ElectricityUsage, true);
+            Assert.Equal(0, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType).GetHour(now.Hour));
+            Assert.Equal(0.11, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType | (int)PWEnum.LogDataType.Produced).GetHour(now.Hour), 6);
         }
     }
 }
