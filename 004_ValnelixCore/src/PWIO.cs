@@ -124,9 +124,14 @@ namespace Valnelix.Core
         public static void ionetw_ModuleJoinedNetwork(object sender, PWModuleJoinedNetworkEventArgs e)
         {
             PWNetworkInterface ionetw = sender as PWNetworkInterface;
-            PWNetwork netw = ionetw == null ? null : GetNetwork(ionetw);
-            PWModule mod = GetModule(e.Module.MacId);
-            if (mod.Id == 0) mod.Type = e.Module.ModuleType == PWModuleType.Unknown ? PWModule.TYPE_UNKNOWN : (int)e.Module.ModuleType;
+            AddModule(ionetw == null ? null : GetNetwork(ionetw), e.Module);
+        }
+
+        /// <summary>A module of the network (one that joined, or a member that answered) is stored as a module of the network.</summary>
+        public static void AddModule(PWNetwork netw, PWModuleInterface iomod)
+        {
+            PWModule mod = GetModule(iomod.MacId);
+            if (mod.Id == 0) mod.Type = iomod.ModuleType == PWModuleType.Unknown ? PWModule.TYPE_UNKNOWN : (int)iomod.ModuleType;
             mod.Store();
             if (netw != null && netw.Id > 0 && (mod.Network == null || mod.Network.Id != netw.Id)) netw.AddModule(mod);
             UpdateModule(mod, DateTime.Now);

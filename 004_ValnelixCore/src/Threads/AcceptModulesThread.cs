@@ -89,7 +89,7 @@ namespace Valnelix.Core.Threads {
 			return true;
 		}
 
-		/// <summary>Asks the allowed modules that are not online yet whether they are there.</summary>
+		/// <summary>Asks the allowed modules that are not online yet (or not stored) whether they are there.</summary>
 		protected override bool _subthread() {
 			List<string> macs;
 			lock (_allowed) {
@@ -102,6 +102,9 @@ namespace Valnelix.Core.Threads {
 				}
 				if (mod.Id > 0 && !mod.Online && !mod.IsSED) {
 					QueryNodeThread.QueryNodeDirect(mod, 3, 0);
+				} else if (mod.Id == 0) {
+					// A member of the network that doesn't join again answers a direct query.
+					QueryNodeThread.QueryNetworkMemberDirect(_network, mac, 3, 0);
 				}
 			}
 			return true;

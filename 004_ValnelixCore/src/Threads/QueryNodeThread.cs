@@ -6,6 +6,7 @@ using Valnelix.IO;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Results;
+using Valnelix.Util;
 
 namespace Valnelix.Core.Threads {
 
@@ -18,9 +19,10 @@ namespace Valnelix.Core.Threads {
 		/// <summary>Pings the module; true when it answered within the seconds, in retries+1 tries.</summary>
 		public static bool QueryNodeDirect(PWModule mod, int seconds, int retries) {
 			PWModuleInterface iomod = PWIO.GetInterface(mod);
-			if (iomod == null) {
-				return false;
-			}
+			return iomod != null && QueryNodeDirect(mod, iomod, seconds, retries);
+		}
+
+		public static bool QueryNodeDirect(PWModule mod, PWModuleInterface iomod, int seconds, int retries) {
 			for (int i = 0; i <= retries; i++) {
 				ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.PING, mod);
 				try {
@@ -34,6 +36,24 @@ namespace Valnelix.Core.Threads {
 				}
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Pings a module that isn't stored through the network's stick: a member of the network
+		/// answers, and is then stored as a module of the network, as one that joined.
+		/// </summary>
+		public static bool QueryNetworkMemberDirect(PWNetwork netw, string mac, int seconds, int retries) {
+			PWNetworkInterface ionetw = PWIO.GetInterface(netw);
+			if (ionetw == null) {
+				return false;
+			}
+			PWModule mod = PWIO.GetModule(PWBin.HexStringToUInt64(mac));
+			PWModuleInterface iomod = ionetw.AddModuleByMacId(mod.MACId);
+			if (!QueryNodeDirect(mod, iomod, seconds, retries)) {
+				return false;
+			}
+			PWIO.AddModule(netw, iomod);
+			return true;
 		}
 
 		public static bool QueryNodeInfoDirect(PWModule mod, int seconds, int retries) {
