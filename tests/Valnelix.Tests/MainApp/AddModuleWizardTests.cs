@@ -27,8 +27,12 @@ namespace Valnelix.Tests.MainApp
             return done();
         }
 
-        [Fact]
-        public void TwoModulesJoinByTheirIDsAndGetTheirAppliances()
+        // B207 and B208 are Circles in reach, outside the network: they join. B202 and B203 are
+        // Circles of the network already, which don't join again: they answer when asked.
+        [Theory]
+        [InlineData("B207", "B208")]
+        [InlineData("B202", "0012A1000000B203")]
+        public void TwoModulesAreAddedByTheirIDsAndGetTheirAppliances(string first, string second)
         {
             string portName;
             Process standIn = Valnelix.Tests.Stick.StickFixture.StartStandIn(out portName);
@@ -42,20 +46,23 @@ namespace Valnelix.Tests.MainApp
                     AddModuleWizardForm wizard = new AddModuleWizardForm(owner);
                     wizard.Show();
                     Assert.True(Pump(() => wizard.pgEnterIDsPage.Visible, 10));
-                    // B207 and B208 are Circles in reach, outside the network.
                     wizard.pgEnterIDsPage.WaitSeconds = 30;
-                    wizard.pgEnterIDsPage.tbIDs.Text = "B207\r\nB208";
+                    wizard.pgEnterIDsPage.tbIDs.Text = first + "\r\n" + second;
                     wizard.ToNextPage();
-                    Assert.True(Pump(() => wizard.pgConfigureModulePage.Visible, 60), "the modules joined");
+                    Assert.True(Pump(() => wizard.pgConfigureModulePage.Visible, 60), "the modules were found");
                     foreach (ListViewItem item in wizard.pgConfigureModulePage.lvModules.Items)
                         item.Text = "Lamp " + ((PWModule)item.Tag).MACAddress.Substring(12);
                     wizard.ToNextPage();
-                    foreach (string id in new string[] { "B207", "B208" })
+                    Assert.True(wizard.pgConfigureSedPage.Visible);
+                    wizard.ToNextPage();
+                    Assert.True(wizard.pgFinishPage.Visible);
+                    foreach (string id in new string[] { first, second })
                     {
-                        PWModule mod = PWModule.GetByAddress("0012A1000000" + id);
+                        PWModule mod = PWModule.GetByAddress("0012A1000000" + id.Substring(id.Length - 4));
                         Assert.True(mod.Online);
+                        Assert.Equal(PWModule.TYPE_NR, mod.Type);
                         Assert.Equal(wizard.Network.Id, mod.Network.Id);
-                        Assert.Equal("Lamp " + id, mod.Appliance.Name);
+                        Assert.Equal("Lamp " + id.Substring(id.Length - 4), mod.Appliance.Name);
                     }
                     wizard.Close();
                 }
