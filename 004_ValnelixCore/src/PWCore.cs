@@ -260,6 +260,29 @@ namespace Valnelix.Core
             {
                 if (!_waitingSEDs.Contains(mod)) _waitingSEDs.Add(mod);
             }
+            PWIO.onSEDAwake -= WaitingSEDAwake;
+            PWIO.onSEDAwake += WaitingSEDAwake;
+        }
+
+        /// <summary>
+        /// A waiting sleeping module that announces itself awake is sent its wake-up interval (in
+        /// minutes); once that is done it is configured (interval 0) and leaves the waiting list.
+        /// </summary>
+        private static void WaitingSEDAwake(PWModule mod, PWWakeupReason reason)
+        {
+            lock (_waitingSEDs)
+            {
+                if (!_waitingSEDs.Contains(mod)) return;
+            }
+            PWModuleInterface iomod = PWIO.GetInterface(mod);
+            PWSleepyEndDeviceInterface sed = iomod == null ? null : iomod.Specialized as PWSleepyEndDeviceInterface;
+            if (sed == null) return;
+            sed.SendSetSleepBehaviourRequest(null, (sender, handle, e) =>
+            {
+                if (e.CommandState != PWCommandState.Success) return;
+                mod.WakeUpInterval = 0;
+                RemoveWaitingSED(mod);
+            }, PWRequestPriority.High, (byte)mod.GetSedMaintenanceDuration(), mod.WakeUpInterval, mod.WakeUpInterval);
         }
 
         public static void RemoveWaitingSED(PWModule mod)
