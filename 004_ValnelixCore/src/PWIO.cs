@@ -35,7 +35,10 @@ namespace Valnelix.Core
             SEDAwakeHandler h = onSEDAwake;
             if (h == null) return;
             PWModule mod = GetModule(e.Module.Module.MacId);
-            if (mod.Id > 0) h(mod, e.Reason);
+            if (mod.Id == 0) return;
+            // A module that announces itself awake is heard from.
+            UpdateModule(mod, DateTime.Now);
+            h(mod, e.Reason);
         }
 
         public static PWNetwork GetNetwork(PWNetworkInterface ionetw)
