@@ -1433,6 +1433,8 @@ namespace Valnelix.Core.Threads
                         if (mod == null || (!todo.Contains(mod) && !retry.Contains(mod)))
                         {
                             mod = todo[0];
+                            // A module with no update to activate has no log to read before activation.
+                            if (GetUpdate(mod) == null || !GetUpdate(mod).ReadyForActivate) { todo.Remove(mod); continue; }
                             if (mod.IsSED) continue;
                         }
                         if (mod.IsSED && mod.LastSeenSeconds > 10) continue;
