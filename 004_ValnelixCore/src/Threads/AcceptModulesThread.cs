@@ -101,7 +101,7 @@ namespace Valnelix.Core.Threads {
 					break;
 				}
 				if (mod.Id > 0 && !mod.Online && !mod.IsSED) {
-					QueryNodeThread.QueryNodeDirect(mod, 3, 0);
+					QueryNodeThread.QueryNodeInfoDirect(mod, 3, 0);
 				}
 			}
 			return true;
