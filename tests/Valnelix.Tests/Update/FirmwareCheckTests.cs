@@ -119,15 +119,22 @@ namespace Valnelix.Tests.Update
                 List<PWModule> circles = CheckAndDownload();
 
                 // The pages after the update check, which leaves the modules it found.
-                UpdateWizardData.AllUpdatableModules.AddRange(InventoryScanThread.AllFoundModules);
                 form.GotoPage(form.pgPreparationPage);
                 form.ToNextPage();
                 Assert.True(Pump(() => form.pgFinishPage.Visible, 600), form.Status);
                 Assert.All(boxes, b => Assert.Contains(PWTranslate.T("{During activation, the nodes will switch off and on again!}"), b));
-                foreach (PWModule m in circles)
+                DateTime? built = PWPortal.GetFirmwareUpdate(circles[0]).ImageTimeStamp;
+
+                // The database holds the Circles' new firmware as the rebuild left it, read
+                // afresh; then the Circles of the stand-in report it.
+                PWCore.Close();
+                PWCore.Init(false, true);
+                foreach (PWModule c in circles)
                 {
+                    PWModule m = PWModule.GetByAddress(c.MACAddress);
+                    Assert.Equal(built, m.FirmwareVersion);
                     Assert.True(QueryNodeThread.QueryNodeInfoDirect(m, 10, 2), m.MACAddress);
-                    Assert.Equal(PWPortal.FirmwareUpdates.Values.First().ImageTimeStamp, m.FirmwareVersion);
+                    Assert.Equal(built, m.FirmwareVersion);
                 }
             }
             finally
@@ -146,24 +153,27 @@ namespace Valnelix.Tests.Update
         {
             PWNetwork netw = Assert.Single(PWCore.OpenNetworks);
 
-            // As the update check does after the licence: the NC online, then the inventory.
+            // As the update check does after the licence (its states 11 to 14): the stack is up,
+            // the NC online, then the inventory, and the info of every module found.
+            Assert.True(PWCore.IsStackUp(netw));
+            netw.StackWasUp = true;
             WaitForNCOnlineThread.StartThread(netw);
             WaitWhile(() => WaitForNCOnlineThread.IsAnyRunning, 120);
             Assert.True(netw.NC.Online, "NC online");
             InventoryScanThread.ClearFoundModules();
             InventoryScanThread.StartThread(netw);
             WaitWhile(() => InventoryScanThread.IsAnyRunning, 180);
-            // The stick, the Circle+ and the two Circles (the sleeping modules are left out, so
-            // that the test needn't wait for them to wake), asked for their info as the check does.
-            string[] macs = { "0012A1000000B200", "0012A1000000B201", "0012A1000000B202", "0012A1000000B203" };
-            List<PWModule> found = InventoryScanThread.AllFoundModules.Where(m => macs.Contains(m.MACAddress)).ToList();
-            Assert.Equal(4, found.Count);
-            foreach (PWModule m in found.Where(m => m.MACAddress != macs[0]))
+            // The stick, the Circle+, the two Circles and the sleeping Switch, Sense and Scan, each
+            // asked for its info as the check does (on a new database the sleeping ones too).
+            List<PWModule> found = InventoryScanThread.AllFoundModules.ToList();
+            Assert.Equal(7, found.Count);
+            UpdateWizardData.AllUpdatableModules.AddRange(found);
+            foreach (PWModule m in found)
             {
-                // Asked for its info as the update check does, which counts as being heard from.
-                Assert.True(PWCore.QueryInfoWait(m, 5, 1), m.MACAddress);
+                Assert.True(PWCore.QueryInfoWait(m, 3, 1), m.MACAddress);
             }
-            List<PWModule> circles = found.Where(m => m.MACAddress == macs[2] || m.MACAddress == macs[3]).ToList();
+            List<PWModule> circles = found.Where(m => m.Type == PWModule.TYPE_NR).ToList();
+            Assert.Equal(2, circles.Count);
 
             // The update folder holds an image for Circles, built after their firmware.
             DateTime built = circles.Max(m => m.FirmwareVersion).AddDays(1);
