@@ -101,7 +101,7 @@ namespace Valnelix.Core.Threads {
 					break;
 				}
 				if (mod.Id > 0 && !mod.Online && !mod.IsSED) {
-					QueryNodeThread.QueryNodeDirect(mod, 3, 0);
+					QueryNodeThread.QueryNodeInfoDirect(mod, 3, 0);
 				} else if (mod.Id == 0) {
 					// A member of the network that doesn't join again answers a direct query.
 					QueryNodeThread.QueryNetworkMemberDirect(_network, mac, 3, 0);
