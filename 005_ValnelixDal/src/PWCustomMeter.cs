@@ -103,10 +103,10 @@ namespace Valnelix.Dal
         }
 
         /// <summary>The use of the hour so far; what was stored for it under the other sign
-        /// (usage, production) is cleared.</summary>
+        /// (usage, production) is cleared, also when the use comes back to 0 from below.</summary>
         private void SetHourUsage(PWAppliance appl, double usage)
         {
-            if (_hourUsage * usage < 0) PWApplianceLog.SetHourUsage(appl, _hour, 0, _hourUsage < 0);
+            if (_hourUsage * usage < 0 || _hourUsage < 0 && usage == 0) PWApplianceLog.SetHourUsage(appl, _hour, 0, _hourUsage < 0);
             PWApplianceLog.SetHourUsage(appl, _hour, usage, false);
             _hourUsage = usage;
         }

@@ -104,5 +104,23 @@ namespace Valnelix.Tests.Meters
             Assert.Equal(0, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType).GetHour(now.Hour));
             Assert.Equal(0.11, PWApplianceLog.Get(now, kitchen.Id, kitchen.TariffType | (int)PWEnum.LogDataType.Produced).GetHour(now.Hour), 6);
         }
+
+        [Fact]
+        public void AnHourThatGoesBelowItsStartAndBackHoldsItsNetGrowthAlone()
+        {
+            PWCustomMeter[] meters = new PWCustomMeter[3];
+            PWAppliance kitchen;
+            Gateway(meters, out kitchen);
+            DateTime hour = DateTime.Today.AddHours(7);
+            // below the hour's start, back to it, a restart, above it
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, hour.AddMinutes(5), 100.00, PWEnum.LogDataType.ElectricityUsage, true);
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, hour.AddMinutes(15), 99.75, PWEnum.LogDataType.ElectricityUsage, true);
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, hour.AddMinutes(25), 100.00, PWEnum.LogDataType.ElectricityUsage, true);
+            lock (PWCustomMeter._meters) PWCustomMeter._meters.Clear();
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, hour.AddMinutes(35), 100.00, PWEnum.LogDataType.ElectricityUsage, true);
+            PWCustomMeter.CheckMeterUsage(meters[1].Module, hour.AddMinutes(45), 100.50, PWEnum.LogDataType.ElectricityUsage, true);
+            Assert.Equal(0.5, PWApplianceLog.Get(hour, kitchen.Id, kitchen.TariffType).GetHour(7), 6);
+            Assert.Equal(0, PWApplianceLog.Get(hour, kitchen.Id, kitchen.TariffType | (int)PWEnum.LogDataType.Produced).GetHour(7));
+        }
     }
 }
