@@ -125,7 +125,7 @@ namespace StickStandIn
 				case Kind.CirclePlus: return 1;
 				case Kind.Circle: return 2;
 				case Kind.Switch: return 3;
-				case Kind.Scan: return 4;
+				case Kind.Scan: return 6;
 				default: return 5;
 			}
 		}

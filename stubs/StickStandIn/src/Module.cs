@@ -77,6 +77,8 @@ namespace StickStandIn
 				// Usage follows the time of day: more in the evening than at night.
 				double pulses = Load * 3600 * (1 + 0.5 * Math.Sin((hour.Hour - 12) * Math.PI / 12));
 				HourRecord(hour, pulses);
+				// A Scan saw someone come at 10 past and leave at 40 past (PWScanLoggedAction 1 and 0, with a light level).
+				if (Kind == Kind.Scan) { AddRecord(hour.AddMinutes(10), 1u << 16 | 300); AddRecord(hour.AddMinutes(40), 300); }
 			}
 			_hourStart = hour;
 			_lastTick = now;

@@ -50,7 +50,7 @@ namespace StickStandIn
 				// PWFeatureSet: power meter 1, relay 2, clock 4, log 8, schedule 16.
 				m.Features = m.HasRelay ? 31u : m.Kind == Kind.Sense || m.Kind == Kind.Scan ? 8u : 0u;
 				m.ResidingImage = m.Firmware;
-				m.StartLog(m.HasRelay || m.Kind == Kind.Sense ? 48 : 0);
+				m.StartLog(m.HasRelay || m.Kind == Kind.Sense ? 48 : m.Kind == Kind.Scan ? 4 : 0);
 				n++;
 			}
 
@@ -487,8 +487,8 @@ namespace StickStandIn
 				}
 				else if (m.Kind == Kind.Scan && ++m.Wakes % 12 == 0)
 				{
-					// Now and then it sees motion start or end (PWScanLoggedAction 1 and 2), logged with the light level.
-					m.LogEvent((uint)((m.Wakes / 12 % 2 + 1) << 16 | m.LightLevel));
+					// Now and then it sees motion start or end (PWScanLoggedAction 1 and 0), logged with the light level.
+					m.LogEvent((uint)((m.Wakes / 12 % 2) << 16 | m.LightLevel));
 				}
 			}
 		}

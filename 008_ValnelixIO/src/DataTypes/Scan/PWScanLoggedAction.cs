@@ -5,8 +5,7 @@ namespace Valnelix.IO.DataTypes.Scan
     /// </summary>
     public enum PWScanLoggedAction
     {
-        Unknown = 0,
-        MotionOn = 1,
-        MotionOff = 2
+        MotionOff = 0,
+        MotionOn = 1
     }
 }
