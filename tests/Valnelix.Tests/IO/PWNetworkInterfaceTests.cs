@@ -51,7 +51,7 @@ namespace Valnelix.Tests.IO
                 case "0023":
                     // year 24, December, minute 256, log address 0x44000, relay on, 50 Hz,
                     // part number, firmware, type NC.
-                    string type = data.Substring(0, 16) == NcMac ? "01" : data.EndsWith("5") ? "04" : "02";
+                    string type = data.Substring(0, 16) == NcMac ? "01" : data.EndsWith("5") ? "06" : "02";
                     return new[] { ack, LoopbackStick.Frame("0024", handle, data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + type) };
                 case "0017":
                     return new[] { ack, LoopbackStick.Frame("001A", handle, data) };

@@ -118,7 +118,7 @@ namespace Valnelix.Tests.Stick
 			Assert.Equal(PWModuleType.NC, _f.Network.NCModule.ModuleType);
 			Assert.Equal(2, nodes.Count(m => m.ModuleType == PWModuleType.NR));
 			// The sleeping ones answered when they woke.
-			Assert.Equal(new List<PWModuleType> { PWModuleType.SEDSwitch, PWModuleType.SEDScan, PWModuleType.SEDSense },
+			Assert.Equal(new List<PWModuleType> { PWModuleType.SEDSwitch, PWModuleType.SEDSense, PWModuleType.SEDScan },
 				nodes.Where(m => m.ModuleType != PWModuleType.NR).Select(m => m.ModuleType).OrderBy(t => (int)t).ToList());
 		}
 
