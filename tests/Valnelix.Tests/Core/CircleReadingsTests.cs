@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Valnelix.Core;
+using Valnelix.Core.Commands;
+using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Settings;
 using Xunit;
@@ -10,7 +14,7 @@ namespace Valnelix.Tests.Core
 {
     /// <summary>
     /// A Circle of the stick stand-in, stored as the add-module wizard leaves it (calibration not
-    /// yet read), read through PWCore when its network is opened again.
+    /// yet read), read through PWCore when its network is opened again; and the stand-in's Scan.
     /// </summary>
     [Collection("Database")]
     public class CircleReadingsTests : IDisposable
@@ -82,6 +86,28 @@ namespace Valnelix.Tests.Core
             {
                 PWCore.StopThreads();
             }
+        }
+
+        [Fact]
+        public void AScanMetThroughTheStickIsStoredAsAScanAndItsMotionReachesTheScanLog()
+        {
+            PWNetwork netw = PWCore.OpenNetworks[0];
+            InventoryScanThread.StartThread(netw);
+            for (int i = 0; i < 300 && InventoryScanThread.IsThreadRunning(netw); i++) Thread.Sleep(100);
+            PWModule scan = PWModule.GetByAddress(0x0012A1000000B206);
+            Assert.True(scan.Id > 0);
+            // A sleeping module answers while awake (every 5 s).
+            Assert.True(PWCore.QueryInfoWait(scan, 8, 1));
+            Assert.Equal(PWModule.TYPE_SCAN, PWModule.GetByAddress(0x0012A1000000B206).Type);
+
+            // Its oldest log address, complete, read as the log thread reads it: its request, then
+            // its result handler. The stand-in's Scan saw someone come and go twice there.
+            Assert.True(scan.LogAddress >= 2);
+            LogDataCommand cmd = RetreiveModuleLogThread.RequestLogData(scan, PWIO.GetInterface(scan), 0);
+            Assert.True(cmd.Wait(16000) && cmd.IsSuccess);
+            List<Hashtable> periods = PWDBObject.FetchList("SELECT [Minutes] FROM [Scan_Log] WHERE [ModuleID]=" + scan.Id + " AND [SwitchOffDate] IS NOT NULL");
+            Assert.Equal(2, periods.Count);
+            Assert.All(periods, p => Assert.Equal(30, Convert.ToInt32(p["Minutes"])));
         }
     }
 }
