@@ -16,7 +16,7 @@ namespace NorlaVan
 {
 	class Module
 	{
-		private static string[]					_types = new string[] {"MC", "NC", "NR", "SWT", "SCN", "SNS"};
+		private static string[]					_types = new string[] {"MC", "NC", "NR", "SWT", "NS", "SNS", "SCN"};
 		
 		public static Dictionary<string, Module>List = new Dictionary<string, Module>();
 		public static Queue<Module>				UpdateList = new Queue<Module>();
