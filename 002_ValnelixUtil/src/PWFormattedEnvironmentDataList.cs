@@ -11,7 +11,12 @@ namespace Valnelix.Util
 	{
 		public List<PWFormattedEnvironmentData> list;
 		public int datacount;
-		public int interval;	// minutes per period
+		/// <summary>Minutes per period, which is the resolution the chart labels by.</summary>
+		public int interval
+		{
+			get { return (int)resolution; }
+			set { resolution = (PWEnum.LogPeriodType)value; }
+		}
 		public double mintemperature;
 		public double maxtemperature;
 		public double averagetemperature;

@@ -497,9 +497,6 @@ namespace Valnelix.Dal
       {
         return;
       }
-      // Sums are only totalled in statistics view; the callers divide them by datacount at the
-      // end, and empty slots are counted too.
-      if (info.viewtype == PWEnum.LogViewType.Statistics)
       {
         info.maxvalue = Math.Max(info.maxvalue, data.temperature);
         info.minvalue = Math.Min(info.minvalue, data.temperature);
@@ -519,6 +516,11 @@ namespace Valnelix.Dal
         {
           info.maxhumidity = data.humidity;
         }
+      }
+      // Sums are only totalled in statistics view; the callers divide them by datacount at the
+      // end, and empty slots are counted too.
+      if (info.viewtype == PWEnum.LogViewType.Statistics)
+      {
         info.averagetemperature += data.temperature;
         info.averagehumidity += data.humidity;
       }

@@ -8,13 +8,15 @@ using Valnelix.Core.Commands;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Settings;
+using Valnelix.Util;
+using Valnelix.Util.PWEnum;
 using Xunit;
 
 namespace Valnelix.Tests.Core
 {
     /// <summary>
     /// A Circle of the stick stand-in, stored as the add-module wizard leaves it (calibration not
-    /// yet read), read through PWCore when its network is opened again; and the stand-in's Scan.
+    /// yet read), read through PWCore when its network is opened again; and the stand-in's Scan and Sense.
     /// </summary>
     [Collection("Database")]
     public class CircleReadingsTests : IDisposable
@@ -88,26 +90,64 @@ namespace Valnelix.Tests.Core
             }
         }
 
-        [Fact]
-        public void AScanMetThroughTheStickIsStoredAsAScanAndItsMotionReachesTheScanLog()
+        /// <summary>A sleeping module of the stand-in, stored by the inventory and asked for its info (it answers while awake, every 4 or 5 s); then its oldest log address, complete, read as the log thread reads it: its request, then its result handler.</summary>
+        private PWModule MeetAndReadOldestLogAddress(ulong mac)
         {
             PWNetwork netw = PWCore.OpenNetworks[0];
             InventoryScanThread.StartThread(netw);
             for (int i = 0; i < 300 && InventoryScanThread.IsThreadRunning(netw); i++) Thread.Sleep(100);
-            PWModule scan = PWModule.GetByAddress(0x0012A1000000B206);
-            Assert.True(scan.Id > 0);
-            // A sleeping module answers while awake (every 5 s).
-            Assert.True(PWCore.QueryInfoWait(scan, 8, 1));
-            Assert.Equal(PWModule.TYPE_SCAN, PWModule.GetByAddress(0x0012A1000000B206).Type);
-
-            // Its oldest log address, complete, read as the log thread reads it: its request, then
-            // its result handler. The stand-in's Scan saw someone come and go twice there.
-            Assert.True(scan.LogAddress >= 2);
-            LogDataCommand cmd = RetreiveModuleLogThread.RequestLogData(scan, PWIO.GetInterface(scan), 0);
+            PWModule mod = PWModule.GetByAddress(mac);
+            Assert.True(mod.Id > 0);
+            Assert.True(PWCore.QueryInfoWait(mod, 8, 1));
+            mod = PWModule.GetByAddress(mac);
+            Assert.True(mod.LogAddress >= 2);
+            LogDataCommand cmd = RetreiveModuleLogThread.RequestLogData(mod, PWIO.GetInterface(mod), 0);
             Assert.True(cmd.Wait(16000) && cmd.IsSuccess);
+            return mod;
+        }
+
+        [Fact]
+        public void AScanMetThroughTheStickIsStoredAsAScanAndItsMotionReachesTheScanLog()
+        {
+            PWModule scan = MeetAndReadOldestLogAddress(0x0012A1000000B206);
+            Assert.Equal(PWModule.TYPE_SCAN, scan.Type);
+            // The stand-in's Scan saw someone come and go twice there.
             List<Hashtable> periods = PWDBObject.FetchList("SELECT [Minutes] FROM [Scan_Log] WHERE [ModuleID]=" + scan.Id + " AND [SwitchOffDate] IS NOT NULL");
             Assert.Equal(2, periods.Count);
             Assert.All(periods, p => Assert.Equal(30, Convert.ToInt32(p["Minutes"])));
+        }
+
+        [Fact]
+        public void ASensesHourlyClimateReachesTheSenseLog()
+        {
+            PWModule sense = MeetAndReadOldestLogAddress(0x0012A1000000B205);
+            Assert.Equal(PWModule.TYPE_SENSE, sense.Type);
+            // Four hours, each as the stand-in logged it (by the hour of its UTC clock).
+            List<Hashtable> rows = PWDBObject.FetchList("SELECT [LogDate],[Temperature],[Humidity] FROM [Sense_Log] WHERE [ModuleID]=" + sense.Id);
+            Assert.Equal(4, rows.Count);
+            foreach (Hashtable r in rows)
+            {
+                double h = ((DateTime)r["LogDate"]).TimeOfDay.TotalHours;
+                double temperature = 20 + 3 * Math.Sin((h - 9) * Math.PI / 12), humidity = 50 - 10 * Math.Sin((h - 9) * Math.PI / 12);
+                Assert.InRange(Convert.ToDouble(r["Temperature"]), temperature - 0.01, temperature + 0.01);
+                Assert.InRange(Convert.ToDouble(r["Humidity"]), humidity - 0.01, humidity + 0.01);
+            }
+
+            // As the Reports' climate chart gets them: per hour, labelled by the hour, its humidity
+            // scale set by the highest reading.
+            DateTime from = DateTime.MaxValue, until = DateTime.MinValue;
+            double highest = 0;
+            foreach (Hashtable r in rows)
+            {
+                DateTime d = (DateTime)r["LogDate"];
+                if (d < from) from = d;
+                if (d > until) until = d.AddHours(1);
+                highest = Math.Max(highest, Math.Round(Convert.ToDouble(r["Humidity"]), 1));
+            }
+            PWFormattedEnvironmentDataList data = PWSenseLog.FormatData(PWSenseLog.GetData(new List<PWModule> { sense }, from, until, 60),
+                from, until, LogPeriodType.Hour, LogViewType.ClimateChart, LogDataType.Temperature | LogDataType.Humidity);
+            Assert.Equal(LogPeriodType.Hour, data.resolution);
+            Assert.Equal(highest, data.maxhumidity, 1);
         }
     }
 }

@@ -12,10 +12,10 @@ namespace Valnelix.IO.Results.Flash
         public ushort RawHumidity { get; private set; }
         public ushort RawTemperature { get; private set; }
 
-        /// <summary>The record's date is in the old format, as the module's clock was not set.</summary>
+        /// <summary>The record's date is missing or before the epoch, as the module's clock was not set.</summary>
         public bool DateNotSynced
         {
-            get { return PreEswR07; }
+            get { return YearMonthMinute == null || YearMonthMinute.Value < GlobalSettings.ValnelixEpoch; }
         }
 
         public double Temperature
