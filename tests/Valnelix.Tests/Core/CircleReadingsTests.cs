@@ -125,25 +125,22 @@ namespace Valnelix.Tests.Core
             // Four hours, each as the stand-in logged it (by the hour of its UTC clock).
             List<Hashtable> rows = PWDBObject.FetchList("SELECT [LogDate],[Temperature],[Humidity] FROM [Sense_Log] WHERE [ModuleID]=" + sense.Id);
             Assert.Equal(4, rows.Count);
-            foreach (Hashtable r in rows)
-            {
-                double h = ((DateTime)r["LogDate"]).TimeOfDay.TotalHours;
-                double temperature = 20 + 3 * Math.Sin((h - 9) * Math.PI / 12), humidity = 50 - 10 * Math.Sin((h - 9) * Math.PI / 12);
-                Assert.InRange(Convert.ToDouble(r["Temperature"]), temperature - 0.01, temperature + 0.01);
-                Assert.InRange(Convert.ToDouble(r["Humidity"]), humidity - 0.01, humidity + 0.01);
-            }
-
-            // As the Reports' climate chart gets them: per hour, labelled by the hour, its humidity
-            // scale set by the highest reading.
             DateTime from = DateTime.MaxValue, until = DateTime.MinValue;
             double highest = 0;
             foreach (Hashtable r in rows)
             {
                 DateTime d = (DateTime)r["LogDate"];
+                double h = d.TimeOfDay.TotalHours;
+                double temperature = 20 + 3 * Math.Sin((h - 9) * Math.PI / 12), humidity = 50 - 10 * Math.Sin((h - 9) * Math.PI / 12);
+                Assert.InRange(Convert.ToDouble(r["Temperature"]), temperature - 0.01, temperature + 0.01);
+                Assert.InRange(Convert.ToDouble(r["Humidity"]), humidity - 0.01, humidity + 0.01);
                 if (d < from) from = d;
-                if (d > until) until = d.AddHours(1);
+                if (d.AddHours(1) > until) until = d.AddHours(1);
                 highest = Math.Max(highest, Math.Round(Convert.ToDouble(r["Humidity"]), 1));
             }
+
+            // As the Reports' climate chart gets them: per hour, labelled by the hour, its humidity
+            // scale set by the highest reading.
             PWFormattedEnvironmentDataList data = PWSenseLog.FormatData(PWSenseLog.GetData(new List<PWModule> { sense }, from, until, 60),
                 from, until, LogPeriodType.Hour, LogViewType.ClimateChart, LogDataType.Temperature | LogDataType.Humidity);
             Assert.Equal(LogPeriodType.Hour, data.resolution);
