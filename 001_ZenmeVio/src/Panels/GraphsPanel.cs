@@ -1316,8 +1316,7 @@ namespace ZenmeVio.Panels
 
 		/// <summary>
 		/// Both timers are paused so no refresh runs while the export dialog and writing are busy.
-		/// They are restarted even after an error. An early return inside the try skips the
-		/// restart.
+		/// They are restarted even after an error or an early return.
 		/// </summary>
 		public void CreateCSVHoursPerAppliance(string name)
 		{
@@ -1338,9 +1337,12 @@ namespace ZenmeVio.Panels
 			{
 				PWMessageBox.Show(this, err.Message);
 			}
-			this.Parent.UseWaitCursor = false;
-			this.tmUsage.Start();
-			this.tmRefresh.Start();
+			finally
+			{
+				this.Parent.UseWaitCursor = false;
+				this.tmUsage.Start();
+				this.tmRefresh.Start();
+			}
 		}
 		public void CreateCSV(string name)
 		{
@@ -1442,8 +1444,11 @@ namespace ZenmeVio.Panels
 			{
 				PWMessageBox.Show(this, err.Message);
 			}
-			this.tmUsage.Start();
-			this.tmRefresh.Start();
+			finally
+			{
+				this.tmUsage.Start();
+				this.tmRefresh.Start();
+			}
 		}
 
 		private void btRefresh_Click(object sender, System.EventArgs e)
