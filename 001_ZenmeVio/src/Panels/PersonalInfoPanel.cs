@@ -129,10 +129,11 @@ namespace ZenmeVio.Panels
 
         private void EnableEmailUpdate()
         {
-			// This always resets ReceiveUpdate to unchecked and hides the section. The e-mail
-			// field is then re-enabled or hidden according to the two opt-out flags.
-			this.ctEmailUpdate.Visible = false;
-            ctEmailUpdate.InfoControls["ReceiveUpdate"].CheckBox.Checked = false;
+			// This syncs ReceiveUpdate with the stored flag and shows the section only when personal
+			// info is not shared and usage data is. The e-mail field is then re-enabled or hidden
+			// according to the two opt-out flags.
+			this.ctEmailUpdate.Visible = _doNotSendInfo && !_doNotSendData;
+            ctEmailUpdate.InfoControls["ReceiveUpdate"].CheckBox.Checked = _receiveUpdate;
             if (_doNotSendInfo)
 			{
 				if (_doNotSendData)
