@@ -224,10 +224,16 @@ namespace Valnelix.Util
 			if (_sema > 0)
 			{
 				_sema--;
+				_threadTrigger.Reset();
 				return true;
 			}
 			// Waits without limit, and the event resets itself when it releases the waiter.
-			return _threadTrigger.WaitOne(-1, false);
+			bool signalled = _threadTrigger.WaitOne(-1, false);
+			if (signalled && _sema > 0)
+			{
+				_sema--;
+			}
+			return signalled;
 		}
 
 		public void Clear()
@@ -743,7 +749,7 @@ namespace Valnelix.Util
 						}
 						else
 						{
-							var arr = fline.Split(new char[] { '=' });
+							var arr = fline.Split(new char[] { '=' }, 2);
 							// The key is lowercased, and spaces before '=' are kept. A line with
 							// no '=' passes an empty value.
 							string arg = arr[0].ToLower();
