@@ -472,13 +472,19 @@ namespace Valnelix.PWChart
                 // The total is off-peak plus peak. A NoValue in either part makes the sum huge,
                 // and the line chart variant then leaves that point out.
                 usagetotaldata[index] = scale*(usage + peakusage);
-                maxv = Math.Max(maxv, usagetotaldata[index]);
-                minv = Math.Min(minv, usagetotaldata[index]);
+                if (usage != NoValue && peakusage != NoValue)
+                {
+                    maxv = Math.Max(maxv, usagetotaldata[index]);
+                    minv = Math.Min(minv, usagetotaldata[index]);
+                }
                 productiondata[index] = scale*production;
                 productionpeakdata[index] = scale*peakproduction;
                 productiontotaldata[index] = scale*(production + peakproduction); 
-                maxv = Math.Max(maxv, productiontotaldata[index]);
-                minv = Math.Min(minv, productiontotaldata[index]); 
+                if (production != NoValue && peakproduction != NoValue)
+                {
+                    maxv = Math.Max(maxv, productiontotaldata[index]);
+                    minv = Math.Min(minv, productiontotaldata[index]); 
+                }
                 if (index > pindex)
                 {
                     index = Math.Max(index, pindex);
@@ -563,8 +569,11 @@ namespace Valnelix.PWChart
                         usagedata[i] += productiondata[i];
                         usagepeakdata[i] += productionpeakdata[i];
                         usagetotaldata[i] += productiontotaldata[i];
-                        maxv = Math.Max(maxv, usagetotaldata[i]);
-                        minv = Math.Min(minv, usagetotaldata[i]);
+                        if (Math.Abs(usagetotaldata[i]) < NoValue)
+                        {
+                            maxv = Math.Max(maxv, usagetotaldata[i]);
+                            minv = Math.Min(minv, usagetotaldata[i]);
+                        }
                     }
                     hasoffpeak = false;
                     hasusage = true;
@@ -594,8 +603,11 @@ namespace Valnelix.PWChart
                             totalsoffpeak[i] = usagepeakdata[i] - productionpeakdata[i];
                             totalspeak[i] = usagetotaldata[i] - productiontotaldata[i];
                         }
-                        maxv = Math.Max(maxv, totalspeak[i]);
-                        minv = Math.Min(minv, totalspeak[i]);
+                        if (Math.Abs(totalspeak[i]) < NoValue)
+                        {
+                            maxv = Math.Max(maxv, totalspeak[i]);
+                            minv = Math.Min(minv, totalspeak[i]);
+                        }
                     }
                 }
             }
@@ -1083,6 +1095,8 @@ namespace Valnelix.PWChart
                         // Only the Minutes view collects points.
                         index++;
                         occupationdata[index] = item.occupation;
+                        maxv = Math.Max(maxv, occupationdata[index]);
+                        minv = Math.Min(minv, occupationdata[index]);
                         break;
                 }
                 if (index > pindex)
@@ -1279,7 +1293,7 @@ namespace Valnelix.PWChart
             PWEnum.LogDataType datatype = alist.list[0].datatype;
             // Empty entries are inserted at the front of alist for every clist date earlier than
             // alist's first date. This assumes both lists are in ascending date order.
-            while (clist.list[i].date < alist.list[i].date)
+            while (i < nc && clist.list[i].date < alist.list[i].date)
             {
                 PWFormattedLogData item = clist.list[i];
                 PWFormattedLogData pdl = new PWFormattedLogData(datatype);
