@@ -54,7 +54,10 @@ namespace Valnelix.Core
                 if (name.Length == 0)
                     break;
                 if (name.ToLower().Contains("readme."))
-                    break;
+                {
+                    i_file++;
+                    continue;
+                }
                 name = PWSettings.GetTempFileName(name);
                 int firmtype = GetFirmwareType(i_file);
                 if (firmtype < 0)
@@ -295,7 +298,7 @@ namespace Valnelix.Core
 
         public static XmlElement AddXMLPersonalInfo()
         {
-            XmlElement elmt = null;
+            XmlElement elmt = new XmlDocument().CreateElement("PersonalInfo");
             List<PWPersonalInfo> mylist = PWPersonalInfo.List;
             List<DictionaryEntry> list = new List<DictionaryEntry>();
             for (int i = 0; i < 100; i++)
@@ -1007,11 +1010,13 @@ namespace Valnelix.Core
                 {
                     firstdate = DateTime.Now.AddYears(-1);
                     tomorrow = DateTime.Today;
+                    oldestlogdate = firstdate;
                 }
                 else if (PWSettings.FullXmlUpload)
                 {
                     firstdate = Constant.VALNELIX_VALIDDATE;
                     tomorrow = DateTime.Today;
+                    oldestlogdate = firstdate;
                 }
                 else
                 {
