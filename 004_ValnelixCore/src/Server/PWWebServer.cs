@@ -75,6 +75,8 @@ namespace Valnelix.Core.Server
 
         private void _Init(int port, string root)
         {
+            if (_settings == null)
+                _settings = new Hashtable();
             if (_instance == null || !_instance.IsRunning)
                 _instance = this;
             _port = port;
@@ -206,7 +208,7 @@ namespace Valnelix.Core.Server
 
         public bool AuthenticationHandler(HttpListenerContext ctx)
         {
-            if (ctx.Request.Url.Host.ToLower() == "localhost" || ctx.Request.Url.Host.ToLower() == "127.0.0.1")
+            if (ctx.Request.RemoteEndPoint != null && IPAddress.IsLoopback(ctx.Request.RemoteEndPoint.Address))
             {
                 if (ctx.Request.Url.PathAndQuery == "/favicon.ico" || ctx.Request.Url.PathAndQuery.StartsWith("/sys/"))
                 {
@@ -433,7 +435,7 @@ namespace Valnelix.Core.Server
                             }
                             else
                             {
-                                to = to.AddDays(days-1);
+                                to = from.AddDays(days-1);
                             }
                         }
                         break;
