@@ -266,7 +266,11 @@ namespace Valnelix.Core.Server
                 // This age check uses FirstSeenDate, while the type change measures from
                 // CreatedDate.
                 if (DateTime.Now.Subtract(appl.FirstSeenDate).TotalHours > 1)
-                   appl = PWCore.CopyAppliance(appl, null, null);
+                {
+                  PWAppliance copyappl = PWCore.CopyAppliance(appl, null, null);
+                  appl.Delete();
+                  appl = copyappl;
+                }
               }
               appl.IsProducer = isProducer;
               appl.Store();
