@@ -373,7 +373,7 @@ namespace Valnelix.Core.Server
 						{
 							foreach(PWRoom room in rooms)
 							{
-								_roomList[room.Id.ToString()] = new PteRoom(room);
+								_roomList[room.UUId] = new PteRoom(room);
 							}
 						}
 						else
@@ -442,7 +442,7 @@ namespace Valnelix.Core.Server
 						{
 							foreach(PWSchedule schedule in schedules)
 							{
-								_scheduleList[schedule.Id.ToString()] = new PteSchedule(schedule);
+								_scheduleList[schedule.UUId] = new PteSchedule(schedule);
 							}
 						}
 						else
