@@ -134,7 +134,8 @@ namespace Valnelix.Core.Threads
         {
             OTAThread thrd = GetThread(netw);
             if (thrd != null && thrd._currentModules.Count > 0)
-                return thrd._currentModules.Dequeue();
+                lock (thrd._currentModules)
+                    return thrd._currentModules.Count > 0 ? thrd._currentModules.Dequeue() : null;
             else
                 return null;
         }
@@ -333,7 +334,7 @@ namespace Valnelix.Core.Threads
                 FileStream fs = null;
 
                 // Only one attempt; the loop also ends as soon as the thread is asked to stop.
-                for (int retry = 0; retry < 1 && !thrd.ShouldStop; retry++)
+                for (int retry = 0; retry < 1 && (thrd == null || !thrd.ShouldStop); retry++)
                 {
                     try
                     {
@@ -362,7 +363,7 @@ namespace Valnelix.Core.Threads
                                 {
                                     // Queued on every status poll so anyone watching sees progress
                                     // updates while the transfer runs.
-                                    otathrd._currentModules.Enqueue(mod);
+                                    lock (otathrd._currentModules) otathrd._currentModules.Enqueue(mod);
                                     otathrd._currentModule = mod;
                                 }
 
@@ -418,6 +419,7 @@ namespace Valnelix.Core.Threads
             fwup.Phase = phase;
             if (thrd!= null)
             {
+                lock (thrd._currentModules)
                 if(!thrd._currentModules.Contains(fwup.Module))
                 thrd._currentModules.Enqueue(fwup.Module);
                 thrd._currentModule = fwup.Module;
@@ -445,7 +447,7 @@ namespace Valnelix.Core.Threads
                 PWModuleInterface pwmodif = PWIO.GetInterface(mod);
                 if (otathrd != null)
                 {
-                    otathrd._currentModules.Enqueue(mod);
+                    lock (otathrd._currentModules) otathrd._currentModules.Enqueue(mod);
                     otathrd._currentModule = mod;
                 }
                 if (CompareResidingImage(otathrd, mod, fwup))
@@ -470,7 +472,7 @@ namespace Valnelix.Core.Threads
 
                     // Up to 3 send attempts with a 5-second pause after each one that does not end
                     // in a ready module.
-                    for (int retry = 0; retry < 3 && !thrd.ShouldStop; retry++)
+                    for (int retry = 0; retry < 3 && (thrd == null || !thrd.ShouldStop); retry++)
                     {
                         try
                         {
@@ -479,7 +481,7 @@ namespace Valnelix.Core.Threads
                             // Tries up to 5 times (1 for a sleeping device) to reach the module.
                             // Each try switches to the module's protocol version if it differs
                             // from the coordinator's.
-                            for (int proupgrade = 0; proupgrade < (mod.IsSED ? 1 : 5) && !thrd.ShouldStop; proupgrade++)
+                            for (int proupgrade = 0; proupgrade < (mod.IsSED ? 1 : 5) && (thrd == null || !thrd.ShouldStop); proupgrade++)
                             {
                                 if (mod.ProtocolMajorVersionNumber != mod.Network.MC.ProtocolMajorVersionNumber)
                                     PWCore.SwitchProtocol(mod.Network, -mod.ProtocolMajorVersionNumber);
@@ -532,7 +534,7 @@ namespace Valnelix.Core.Threads
                                     break;
                                 if (otathrd != null)
                                 {
-                                    otathrd._currentModules.Enqueue(mod);
+                                    lock (otathrd._currentModules) otathrd._currentModules.Enqueue(mod);
                                     otathrd._currentModule = mod;
                                 }
                                 cmd.Wait(500);
@@ -554,7 +556,7 @@ namespace Valnelix.Core.Threads
                         }
                         catch (Exception ex)
                         {
-                            if (!thrd.ShouldStop)
+                            if (thrd == null || !thrd.ShouldStop)
                                 Trace.WriteLine(string.Format("SendImageAndWait error: {0}", ex.Message));
                             else
                                 break;
@@ -564,7 +566,7 @@ namespace Valnelix.Core.Threads
                 }
                 catch (Exception ex)
                 {
-                    if (!thrd.ShouldStop)
+                    if (thrd == null || !thrd.ShouldStop)
                         Trace.WriteLine(string.Format("SendImageAndWait error: {0}", ex.Message));
                 }
                 return false;
@@ -580,7 +582,7 @@ namespace Valnelix.Core.Threads
                 fwup.Progress = 100;
                 if (otathrd != null)
                 {
-                    otathrd._currentModules.Enqueue(mod);
+                    lock (otathrd._currentModules) otathrd._currentModules.Enqueue(mod);
                     otathrd._currentModule = mod;
                 }
             }
@@ -666,7 +668,7 @@ namespace Valnelix.Core.Threads
         public void SetPhase(PWModule mod, FirmwareUpdate fwup, string phase)
         {
             fwup.Phase = phase;
-            if (!_currentModules.Contains(mod)) _currentModules.Enqueue(mod);
+            lock (_currentModules) if (!_currentModules.Contains(mod)) _currentModules.Enqueue(mod);
             _currentModule = mod;
         }
 
@@ -744,7 +746,7 @@ namespace Valnelix.Core.Threads
                             lock (_updates)
                             {
                                 if (!_updates.ContainsKey(netw.NC))
-                                    _updates[netw.NC] = updates.ContainsKey(netw.NC) ?updates[netw.NC] : null ;
+                                    _updates[netw.NC] = updates != null && updates.ContainsKey(netw.NC) ?updates[netw.NC] : null ;
                             }
                         }
                         if (!thrd._modules.Contains(netw.MC))
@@ -753,7 +755,7 @@ namespace Valnelix.Core.Threads
                         lock (_updates)
                         {
                             if (!_updates.ContainsKey(netw.MC))
-                                _updates[netw.MC] = updates.ContainsKey(netw.MC) ? updates[netw.MC] : null;
+                                _updates[netw.MC] = updates != null && updates.ContainsKey(netw.MC) ? updates[netw.MC] : null;
                         }
                     }
                 }
@@ -949,7 +951,8 @@ namespace Valnelix.Core.Threads
                             return;
                         ModulesLeftToDo = motodo.Count + sedtodo.Count;
 
-                        FirmwareUpdate fwup = _awakesedupdates.Dequeue();
+                        FirmwareUpdate fwup;
+                        lock (_awakesedupdates) fwup = _awakesedupdates.Dequeue();
                         // Only a device seen in the last 2 seconds is tried, and only if it is
                         // still waiting, so a repeated wake event does not validate twice.
                         if (fwup.Module.LastSeenSeconds <= 2 && sedtodo.Remove(fwup))
@@ -1097,7 +1100,8 @@ namespace Valnelix.Core.Threads
                     while (sedtodo.Count > 0 && _awakesedupdates.Count > 0)
                     {
                         ModulesLeftToDo = skipped + motodo.Count + sedtodo.Count + moretry.Count;
-                        FirmwareUpdate fwup = _awakesedupdates.Dequeue();
+                        FirmwareUpdate fwup;
+                        lock (_awakesedupdates) fwup = _awakesedupdates.Dequeue();
                         // Waits up to 20 seconds after a wake, longer than the validate stage,
                         // because preparing takes time.
                         if (fwup.Module.LastSeenSeconds <= 20 && sedtodo.Remove(fwup))
@@ -1110,10 +1114,6 @@ namespace Valnelix.Core.Threads
                                 if (!PrepareImageAndWait(fwup) || !SendImageAndWait(fwup))
                                     if (fwup.BootLoadAbortCount < 5)
                                         sedtodo.Add(fwup);
-                            // Runs after the block above on every device, so a device can be
-                            // prepared and sent twice and added to sedtodo twice.
-                            if (!PrepareImageAndWait(fwup) || !SendImageAndWait(fwup))
-                                sedtodo.Add(fwup);
                             fwup.Duration = DateTime.Now.Subtract(starttime);
                             KeepNodesOnline(netw, false);
                             Thread.Sleep(100);
@@ -1277,7 +1277,8 @@ namespace Valnelix.Core.Threads
                             while(_awakesedupdates.Count > 0)
                             {                           
                                 ApiCommand.CancelAll(netw);
-                                FirmwareUpdate fwup = _awakesedupdates.Dequeue();
+                                FirmwareUpdate fwup;
+                                lock (_awakesedupdates) fwup = _awakesedupdates.Dequeue();
                                 // Only a device seen within the last 10 seconds is handled; other
                                 // wake events are dropped after a 200 ms pause.
                                 if (fwup.Module.LastSeenSeconds < 10 && postponed.Remove(fwup))
@@ -1397,8 +1398,9 @@ namespace Valnelix.Core.Threads
             if (thrd != null)
             {
                 FirmwareUpdate fwupd = GetUpdate(mod);
-                if (fwupd != null && !thrd._awakesedupdates.Contains(fwupd))
-                    thrd._awakesedupdates.Enqueue(fwupd);
+                lock (thrd._awakesedupdates)
+                    if (fwupd != null && !thrd._awakesedupdates.Contains(fwupd))
+                        thrd._awakesedupdates.Enqueue(fwupd);
             }
         }
         /// <summary>
@@ -1752,7 +1754,7 @@ namespace Valnelix.Core.Threads
                             while ((stat = PWRequestQueueManager.GetRequestStatus(cmd.ApiHandle)) != null)
                             {
                                 fwup.Progress = (int)Math.Round((100D / stat.PartCount * (stat.PartIndex + 1D)), 0);
-                                _currentModules.Enqueue(mod);
+                                lock (_currentModules) _currentModules.Enqueue(mod);
                                 _currentModule = mod;
 
                                 cmd.Wait(500);
@@ -1788,7 +1790,7 @@ namespace Valnelix.Core.Threads
                 SetPhase(mod, fwup, success ? "prepared" : "failed");
                 fwup.FailedCount = success ? 0 : fwup.FailedCount + 1;
                 fwup.Progress = 100;
-                _currentModules.Enqueue(mod);
+                lock (_currentModules) _currentModules.Enqueue(mod);
                 _currentModule = mod;
             }
 
@@ -1804,7 +1806,7 @@ namespace Valnelix.Core.Threads
                     return false;
 
                 PWModuleInterface pwmodif = PWIO.GetInterface(mod);
-                _currentModules.Enqueue(mod);
+                lock (_currentModules) _currentModules.Enqueue(mod);
                 _currentModule = mod;
                 if (CompareResidingImage(this, mod, fwup))
                     return true;
@@ -1820,7 +1822,7 @@ namespace Valnelix.Core.Threads
                     {
                         cordfwup.ReadyForActivate = false;
                         SetPhase(mod.Network.MC, cordfwup, "");
-                        _currentModules.Enqueue(mod.Network.MC);
+                        lock (_currentModules) _currentModules.Enqueue(mod.Network.MC);
                         _currentModule = mod.Network.MC;
                     }
 
@@ -1875,7 +1877,7 @@ namespace Valnelix.Core.Threads
                                 PWCommandResultEventArgs stat;
                                 if ((stat = PWRequestQueueManager.GetRequestStatus(cmd.ApiHandle)) == null)
                                     break;
-                                _currentModules.Enqueue(mod);
+                                lock (_currentModules) _currentModules.Enqueue(mod);
                                 _currentModule = mod;
                                 cmd.Wait(500);
                             }
@@ -1919,7 +1921,7 @@ namespace Valnelix.Core.Threads
                 SetPhase(mod, fwup, fwup.ReadyForActivate ? "prepared" : ((mod.IsSED && fwup.FailedCount == 0) ? "waiting" : "failed"));
                 fwup.FailedCount = fwup.ReadyForActivate ? 0 : fwup.FailedCount + 1;
                 fwup.Progress = 100;
-                _currentModules.Enqueue(mod);
+                lock (_currentModules) _currentModules.Enqueue(mod);
                 _currentModule = mod;
             }
         }
@@ -1943,14 +1945,14 @@ namespace Valnelix.Core.Threads
                     cmd.Module.DelayedLogNeedsCleared = true;
                 ((PWClassObject)cmd.Module).Store();
 
-                // GetThread returns null after the network's thread has ended, which makes this
-                // call throw.
-                GetThread(cmd.Module.Network).SetPhase(cmd.Module, fwup, "waiting");
+                // GetThread returns null after the network's thread has ended; the static SetPhase
+                // then only sets the phase text.
+                SetPhase(GetThread(cmd.Module.Network), fwup, "waiting");
             }
             else if (cmd.IsError)
             {
                 fwup.Progress = 100;
-                GetThread(cmd.Module.Network).SetPhase(cmd.Module, fwup, "failed");
+                SetPhase(GetThread(cmd.Module.Network), fwup, "failed");
                 fwup.FailedCount++;
             }
         }
@@ -1963,12 +1965,12 @@ namespace Valnelix.Core.Threads
             {
                 fwup.IsReset = true;
                 fwup.ReadyForActivate = false;
-                GetThread(cmd.Module.Network).SetPhase(cmd.Module, fwup, "waiting");
+                SetPhase(GetThread(cmd.Module.Network), fwup, "waiting");
             }
             else if (cmd.IsError)
             {
                 fwup.Progress = 100;
-                GetThread(cmd.Module.Network).SetPhase(cmd.Module, fwup, "failed");
+                SetPhase(GetThread(cmd.Module.Network), fwup, "failed");
                 fwup.FailedCount++;
             }
         }
@@ -2009,7 +2011,7 @@ namespace Valnelix.Core.Threads
         {
             PWModule mod = fwup.Module;
 
-            _currentModules.Enqueue(mod);
+            lock (_currentModules) _currentModules.Enqueue(mod);
             _currentModule = mod;
             try
             {
@@ -2068,7 +2070,7 @@ namespace Valnelix.Core.Threads
         {
             PWModule mod = fwup.Module;
 
-            _currentModules.Enqueue(mod);
+            lock (_currentModules) _currentModules.Enqueue(mod);
             _currentModule = mod;
             try
             {
