@@ -363,6 +363,13 @@ namespace Valnelix.Core.Threads
               laddr = addr;
             }
 
+            // Once the resume point has reached MaxLogIndex after a wrap, continue from index 1;
+            // lastentry stays the entry at MaxLogIndex as the base for the next deltas.
+            if (mi.CurrentLogIndex < laddr && laddr >= mi.MaxLogIndex)
+            {
+              laddr = 0;
+            }
+
             // A current index below the resume point means the log wrapped, so read up to
             // MaxLogIndex first.
             int caddr = (mi.CurrentLogIndex < laddr) ? mi.MaxLogIndex : mi.CurrentLogIndex;
