@@ -139,7 +139,7 @@ namespace Valnelix.Core.Threads
 
             lock (PWNetworks.Instance.NetworkList)
             {
-                foreach (PWNetworkInterface iface in PWNetworks.Instance.NetworkList)
+                foreach (PWNetworkInterface iface in new List<PWNetworkInterface>(PWNetworks.Instance.NetworkList))
                 {
                     // Interfaces without a port name are closed and removed along the way; an
                     // existing one on the same port is returned instead of opening again.
@@ -450,7 +450,10 @@ namespace Valnelix.Core.Threads
                             FindNC(network);
                         }
 
-                        FoundMCs.Add(network);
+                        lock (FoundMCs)
+                        {
+                            FoundMCs.Add(network);
+                        }
                         // Without multiple networks, the scan ends at the first new MC.
                         if (!PWApplication.F_MultipleNetworks) break;
                     }
