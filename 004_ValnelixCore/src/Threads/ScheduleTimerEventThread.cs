@@ -116,11 +116,11 @@ namespace Valnelix.Core.Threads
 
                     if (_stopThread || sched.IsDeleted || !sched.EventEnabled || sched.Disabled) break;
 
-                    // Fires only in the first 10 seconds of a minute; with the one-minute gap
+                    // Fires only in the first 10 seconds of a minute; with the same-minute check
                     // below, that gives at most one event per minute.
                     if (DateTime.Now.Second > 10) continue;
 
-                    if (DateTime.Now.Subtract(lasttm).TotalMinutes < 1) continue;
+                    if (DateTime.Now.Ticks / TimeSpan.TicksPerMinute == lasttm.Ticks / TimeSpan.TicksPerMinute) continue;
 
                     lasttm = DateTime.Now;
 
