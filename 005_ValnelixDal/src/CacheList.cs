@@ -147,7 +147,6 @@ namespace Valnelix.Dal
             lock (rows)
             {
                 rows.Clear();
-                rows = new Dictionary<int, CachedRow>(cacheSize);
             }
         }
 
