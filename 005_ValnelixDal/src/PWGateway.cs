@@ -243,9 +243,8 @@ namespace Valnelix.Dal
             {
                 if (ID > 0)
                 {
-                    // Uses the cached value, which stays at its default until LastSeenDate is read
-                    // or set.
-                    return (int)DateTime.Now.Subtract(_lastSeenDate).TotalSeconds;
+                    // Reads LastSeenDate, which also refreshes the cached value.
+                    return (int)DateTime.Now.Subtract(LastSeenDate).TotalSeconds;
                 }
                 else return Int32.MaxValue;
             }
