@@ -354,7 +354,7 @@ namespace Valnelix.Dal
             }
             foreach (LogDataType d in dts)
             {
-                lastDates[d] = minDate;
+                lastDates[d] = minDate.AddHours(-1);
             }
 
             PWFormattedLogData item;
@@ -369,6 +369,7 @@ namespace Valnelix.Dal
                 // 12:00 after 09:00 adds 10:00 and 11:00.
                 while (basedate.AddHours(1) < date)
                 {
+                    basedate = basedate.AddHours(1);
                     for (int i = 0; i < 60; i += interval)
                     {
                         item = new PWFormattedLogData(dt);
@@ -376,7 +377,6 @@ namespace Valnelix.Dal
                         item.index = i;
                         PWApplianceLog.AddToList(l, item);
                     }
-                    basedate = basedate.AddHours(1);
                 }
                 lastDates[dt] = date;
                 LogDataType logtype = dt & LogDataType.DATAGROUPMASK;
@@ -423,7 +423,7 @@ namespace Valnelix.Dal
                 DateTime dmin = lastDates[LogDataType.ELECTRICITY];
                 DateTime dmax = dmin.Date.AddDays(1);
 
-                basedate = lastDates[LogDataType.ELECTRICITY].AddMinutes(interval);
+                basedate = lastDates[LogDataType.ELECTRICITY].AddHours(1);
                 while (basedate.Date < dmax.Date)
                 {
                     item = new PWFormattedLogData(LogDataType.ELECTRICITY);
