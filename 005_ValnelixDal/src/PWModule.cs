@@ -954,7 +954,7 @@ namespace Valnelix.Dal
                     bool rc = true;
                     // The parent's relay counts as closed only when every member's relay is
                     // closed, so one open member opens the parent.
-                    foreach (PWModule mod in ParentModule._combinedModules)
+                    foreach (PWModule mod in ParentModule.CombinedModules)
                     {
                         rc &= mod._relayClosed;
                     }
@@ -1293,7 +1293,7 @@ namespace Valnelix.Dal
                 if (ParentModule != null)
                 {
                     double powuse = 0;
-                    foreach (PWModule mod in ParentModule._combinedModules)
+                    foreach (PWModule mod in ParentModule.CombinedModules)
                     {
                         powuse += mod.PowerUsage;
                     }
@@ -1373,7 +1373,7 @@ namespace Valnelix.Dal
             get
             {
                 if (!IsSED) return (LastInfoSeconds > ExpirationTimeoutSeconds);
-                return Alive;
+                return !Alive;
             }
         }
         public bool Ignore
@@ -2404,7 +2404,7 @@ namespace Valnelix.Dal
                 // the module has a relay, and the failure count restarts.
                 if (IsCombi)
                 {
-                    foreach (PWModule mod in _combinedModules) mod.SendBroadcastGroups = value;
+                    foreach (PWModule mod in CombinedModules) mod.SendBroadcastGroups = value;
                 }
                 else
                 {
@@ -2677,13 +2677,13 @@ namespace Valnelix.Dal
             // counted twice.
             if (!_comboLogCache.TryGetValue(logdate, out powerusage))
             {
-                _comboLogCache[logdate] = powerusage = new Dictionary<PWModule, double>(_combinedModules.Count);
+                _comboLogCache[logdate] = powerusage = new Dictionary<PWModule, double>(CombinedModules.Count);
             }
             powerusage[mod]=usage;
             total = 0;
             // Returns a total only once every combined module has reported for this slot. Until
             // then it returns false and total stays 0.
-            if (powerusage.Count != _combinedModules.Count) return false;
+            if (powerusage.Count != CombinedModules.Count) return false;
             foreach (KeyValuePair<PWModule, double> p in powerusage) total += p.Value;
             return true;
                
