@@ -211,8 +211,8 @@ namespace Valnelix.Dal
           lastdate = _sensloglastdate[mod] = maxdatetable == null ? date : (DateTime)maxdatetable["ld"];
         }
         // get data from hours
-        lastdate = lastdate.AddMinutes(-lastdate.Minute);
-        DateTime logdate = date.AddMinutes(-date.Minute);
+        lastdate = lastdate.Date.AddHours(lastdate.Hour);
+        DateTime logdate = date.Date.AddHours(date.Hour);
         // only add a new entry when the hour is past the last one
         if (logdate > lastdate)
         {
@@ -497,6 +497,12 @@ namespace Valnelix.Dal
       {
         return;
       }
+      if (double.IsNaN(data.temperature) || double.IsNaN(data.humidity))
+      {
+        // Empty slots only hold their place: no extremes, sums or count.
+        info.list.Add(data);
+        return;
+      }
       {
         info.maxvalue = Math.Max(info.maxvalue, data.temperature);
         info.minvalue = Math.Min(info.minvalue, data.temperature);
@@ -518,7 +524,7 @@ namespace Valnelix.Dal
         }
       }
       // Sums are only totalled in statistics view; the callers divide them by datacount at the
-      // end, and empty slots are counted too.
+      // end.
       if (info.viewtype == PWEnum.LogViewType.Statistics)
       {
         info.averagetemperature += data.temperature;
