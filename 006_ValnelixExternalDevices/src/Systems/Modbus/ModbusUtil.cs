@@ -82,7 +82,7 @@ namespace Valnelix.ExternalDevices.Systems.Modbus
         {
             if (data == null || data.Length < 6) return null;
             var length = data[5];
-            if ((data.Length - 6) > length) return null;
+            if ((data.Length - 6) != length) return null;
             var ret = new ModbusFrame();
             ret.Data = new byte[length];
             Array.Copy(data, 6, ret.Data, 0, data.Length - 6);
