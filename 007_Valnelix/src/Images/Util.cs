@@ -27,8 +27,8 @@ namespace Valnelix.Images {
         public static Dictionary<int, ImageList> _trans_icons = new Dictionary<int, ImageList>();
 
         private static List<SwitchState> _switchStateValues = new List<SwitchState> { SwitchState.None, SwitchState.Removed, SwitchState.Online, SwitchState.Offline, SwitchState.Unknown, SwitchState.OfflineInCircle, SwitchState.Disabled, SwitchState.Pressed, SwitchState.Awake, SwitchState.SettingsPending };
-        private static List<string> _switchStateNames = new List<string> { "none", "removed", "on", "off", "unknown", "offline", "disabled", "pressed", "awake", "settings_pending" };
-        private static List<string> _stateNames = new List<string> { "locked", "hidden", "none", "removed", "on", "off", "unknown", "offline", "disabled", "pressed", "awake", "settings_pending" };
+        private static List<string> _switchStateNames = new List<string> { "none", "removed", "on", "off", "unknown", "offline", "disabled", "pressed", "awake", "pending" };
+        private static List<string> _stateNames = new List<string> { "locked", "hidden", "none", "removed", "on", "off", "unknown", "offline", "disabled", "pressed", "awake", "pending" };
 
         private static Regex _lockMatch = new Regex(@"(.*)_locked$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static Regex _stateMatch = new Regex(@"(.*)_(\w+)$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
@@ -91,8 +91,8 @@ namespace Valnelix.Images {
             Bitmap tmp_bmp = new Bitmap(img);
             img.Dispose();
             ProcessBitmap(ref tmp_bmp, SemiTransperant_Filter);
-            // GetHbitmap yields a GDI bitmap handle that is not released here.
-            img = Image.FromHbitmap(tmp_bmp.GetHbitmap());
+            // The result is a separate copy that keeps the alpha channel.
+            img = new Bitmap(tmp_bmp);
             tmp_bmp.Dispose();
             return img;
         }
@@ -257,6 +257,7 @@ namespace Valnelix.Images {
                 }
                 String staststr = "";
                 ImageList target = usetranslist ? GetTransparentImageList(imglist.ImageSize.Width) : _GetImageList(imglist.ImageSize.Width);
+                if (!usetranslist && icons_48 == null) icons_48 = GetImageList(ResourceFrm.Resources.icons_48);
                 ImageList source = usetranslist ? icons_trans_48 : icons_48;
                 // Suffixes are taken off one at a time until a base name in the source list
                 // matches; a name with no match and no underscore is returned unchanged, with no
