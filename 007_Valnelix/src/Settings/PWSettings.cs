@@ -161,10 +161,10 @@ namespace Valnelix.Settings
 
         public static string WorkFolder { get { return _workfolder; } set { _workfolder = value; } }
         /// <summary>
-        /// Doubled backslashes are collapsed, so a work folder that already ends in "\" still gives
+        /// Trailing backslashes on the work folder are trimmed, so a work folder that already ends in "\" still gives
         /// a single separator.
         /// </summary>
-        public static string WorkFile { get { return (_workfolder == null) ? null : (_workfolder + "\\workfile.plw").Replace("\\\\", "\\"); } }
+        public static string WorkFile { get { return (_workfolder == null) ? null : _workfolder.TrimEnd('\\') + "\\workfile.plw"; } }
         public static int FlushInterval { get { return _flushinterval; } set { _flushinterval = value; } }
 
         public static bool SilentBackup { get; set; }
@@ -272,7 +272,13 @@ namespace Valnelix.Settings
         public static string GetTempFileName(string name)
         {
             string filename = ApplicationTempPath + name;
-            while (!PWFile.Delete(filename)) filename = filename.Replace("\\" + name, "/~" + name);
+            string prefix = "\\";
+            while (!PWFile.Delete(filename))
+            {
+                string next = "/~" + prefix.Substring(1);
+                filename = filename.Replace(prefix + name, next + name);
+                prefix = next;
+            }
             return filename;
         }
 
