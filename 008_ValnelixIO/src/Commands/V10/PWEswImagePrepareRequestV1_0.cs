@@ -391,9 +391,8 @@ namespace Valnelix.IO.Commands.V10
                         _failcnt = 0;
                         break;
                     case ASCII_NAK:
-                        // NAKs after the last block are not counted here, because the EOT handling
-                        // below finishes the transfer.
-                        if (!_lastBlock)
+                        // NAKs count towards the retry limit; a NAKed last block is sent again
+                        // before the EOT handling below.
                         {   
                             _failcnt++;
                             if (_failcnt > RETRIES)
@@ -431,9 +430,8 @@ namespace Valnelix.IO.Commands.V10
                         break;
                 }
 
-                // After the final block is sent, EOT is repeated until ACK, at most 31 sends. This
-                // happens whatever reply the block itself received.
-                if (_lastBlock)
+                // After the final block is acknowledged, EOT is repeated until ACK, at most 31 sends.
+                if (_lastBlock && _cResult == ASCII_ACK)
                 {
                     _retry = 0;
                     do
