@@ -416,7 +416,8 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                 _filter.Clear();
                 if (pvItems.Length == 0)
                 {
-                    CommandState = PWCommandState.Success;
+                    if (CommandState != PWCommandState.Error)
+                        CommandState = PWCommandState.Success;
                     return;
                 }
                 _filter.AddFilterItems(pvItems);
@@ -459,7 +460,6 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
             {
                 return;
             }
-            _filter.CommandAckReceived();
             if (pvCommand.Ack_Code != AckCode.HN_OK)
             {
                 SendableCommand.ErrorMessage = "AckOK expected, " + pvCommand.Ack_Code.ToString() + " received";
@@ -469,6 +469,7 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
             {
                 Trace.WriteLine("HN_OK received");
             }
+            _filter.CommandAckReceived();
         }
 
         

@@ -443,7 +443,8 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                 // With no reply items the command is done once the ack arrives.
                 if (pvItems.Length == 0)
                 {
-                    this.CommandState = PWCommandState.Success;
+                    if (this.CommandState != PWCommandState.Error)
+                        this.CommandState = PWCommandState.Success;
                     return;
                 }
 
