@@ -288,9 +288,14 @@ namespace Valnelix.IO.Queue
                 // values are served first.
                 for (int priorityQueue = 0; priorityQueue <= (int)PWRequestPriority.DoNotCare; ++priorityQueue)
                 {
-                    // A queue whose head command is already canceled is skipped and the next
-                    // priority is tried; the canceled head stays in its queue.
-                    if (_NormalQueues[(PWRequestPriority)priorityQueue].HasItems && _NormalQueues[(PWRequestPriority)priorityQueue].Peek().RequestProtocol.CommandState != PWCommandState.Canceled)
+                    // Canceled commands at the head of a queue are removed first, then the next
+                    // live command of that queue is taken.
+                    var pq = _NormalQueues[(PWRequestPriority)priorityQueue];
+                    while (pq.HasItems && pq.Peek().RequestProtocol.CommandState == PWCommandState.Canceled)
+                    {
+                        pq.RemoveItemByHandler(pq.Peek().GetHandle());
+                    }
+                    if (pq.HasItems && pq.Peek().RequestProtocol.CommandState != PWCommandState.Canceled)
                     {
                         if (_NormalQueues == null)
                         {
@@ -316,8 +321,12 @@ namespace Valnelix.IO.Queue
             {
                 if (_RealTimeQueue != null)
                 {
-                    // A canceled head command blocks the real-time queue, because null is returned
-                    // and nothing is removed.
+                    // Canceled commands at the head of the real-time queue are removed before the
+                    // next live command is taken.
+                    while (_RealTimeQueue.HasItems && _RealTimeQueue.Peek().RequestProtocol.CommandState == PWCommandState.Canceled)
+                    {
+                        _RealTimeQueue.RemoveItemByHandler(_RealTimeQueue.Peek().GetHandle());
+                    }
                     if (_RealTimeQueue.HasItems && _RealTimeQueue.Peek().RequestProtocol.CommandState != PWCommandState.Canceled)
                     {
                         return _RealTimeQueue.Dequeue();
