@@ -401,7 +401,7 @@ namespace Valnelix.IO.Queue
                 set
                 {
                     _CantAssignUntil = value;
-                    Trace.WriteLine(string.Format("Post delay ({2:mm:ss.fff}): Start: {0:mm:ss.fff} Until {1:mm:ss.fff}", DateTime.Now, value, value - DateTime.Now));
+                    Trace.WriteLine(string.Format("Post delay ({2:mm\\:ss\\.fff}): Start: {0:mm:ss.fff} Until {1:mm:ss.fff}", DateTime.Now, value, value - DateTime.Now));
                 }
             }
 
