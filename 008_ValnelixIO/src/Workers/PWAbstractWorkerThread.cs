@@ -185,8 +185,11 @@ namespace Valnelix.IO.Workers
                     //wait for thread exit!
                     while (Running) { Thread.Sleep(100); }
 
-                    _lockEvent.Close();
-                    _lockEvent = null;
+                    ManualResetEvent lockEvent = Interlocked.Exchange(ref _lockEvent, null);
+                    if (lockEvent != null)
+                    {
+                        lockEvent.Close();
+                    }
                 }
             }
         }
