@@ -169,13 +169,14 @@ namespace Valnelix.IO.Ports
 		}
 
 		/// <summary>
-		/// Sets only the endpoint; NewLine and the buffers stay unset unless reached through the
-		/// parameterless constructor.
+		/// Sets the endpoint and the read buffer; NewLine and the write buffer stay unset unless
+		/// reached through the parameterless constructor.
 		/// </summary>
 		public EthernetPort(string hostname, int port)
 		{
 			Hostname = hostname;
 			Port = port;
+			_readBuffer = new byte[4096];
 
 		}
 		#endregion
@@ -408,7 +409,17 @@ namespace Valnelix.IO.Ports
 				IAsyncResult _asyncResult = null;
 
 				// start the write
-				BaseStream.BeginWrite(buffer, offset, count, ParseDataSent, new EthernetDataSentEventArgs(tag, buffer));
+				NetworkStream stream = BaseStream;
+				stream.BeginWrite(buffer, offset, count, delegate(IAsyncResult r)
+				{
+					try { stream.EndWrite(r); }
+					catch (Exception)
+					{
+						try { OnErrorReceived(this, new EthernetErrorReceivedEventArgs(tag, buffer)); } catch { }
+						return;
+					}
+					ParseDataSent(r);
+				}, new EthernetDataSentEventArgs(tag, buffer));
 
 				// define the receieve buffers
 				byte[] bufferRead = new byte[ReadBufferSize];
