@@ -203,11 +203,11 @@ namespace Valnelix.Net
       {
         // Bloody 401 response.. below navigator level, nobody seeems to know how to
         // handle that. We better integrated it in the request process.
-        if (!ex.Message.Contains("(401)") && !Http.UseProxy )
+        if (!ex.Message.Contains("(401)") && Http.UseProxy )
         {
-          if (skipproxy)
+          if (!skipproxy)
           {
-            return GetRequest(requrl, false);
+            return GetRequest(requrl, true);
           }
         }
 
