@@ -128,6 +128,7 @@ namespace Valnelix.Net
             Stream stream = null;
 
             string tempFile = System.IO.Path.GetTempFileName();
+            bool completed = false;
 
             try
             {
@@ -161,14 +162,15 @@ namespace Valnelix.Net
                             _eventArgs.CurrentByteCount = dataReceived;
                             _eventArgs.CurrentChunk = readData;
                             OnDataReceived(this, _eventArgs);
+                        }
 
-                            if (_eventArgs.Cancel)
-                            {
-                                break;
-                            }
+                        if (_eventArgs.Cancel)
+                        {
+                            break;
                         }
                     }
                 }
+                completed = true;
             }
             catch (WebException e)
             {
@@ -191,10 +193,18 @@ namespace Valnelix.Net
                 {
                     response.Close();
                 }
+
+                if ((!completed || !outputFile || _eventArgs.Cancel) && File.Exists(tempFile))
+                {
+                    File.Delete(tempFile);
+                }
             }
-            if (OnDownloadCancelled != null && _eventArgs.Cancel)
+            if (_eventArgs.Cancel)
             {
-                OnDownloadCancelled(this, new EventArgs());
+                if (OnDownloadCancelled != null)
+                {
+                    OnDownloadCancelled(this, new EventArgs());
+                }
                 return;
             }
             else if (OnDataReceived != null && !_eventArgs.Cancel)
