@@ -52,7 +52,7 @@ namespace Valnelix.Net.PTE.Objects
       IPWValue val1 = _element.Value;
       // When the other side is also an element, its slot value is compared instead of the wrapper.
       if (val2 is PWElement)
-        val2 = ((PWArrayElement)val2.Value).Value;
+        val2 = ((PWElement)val2).Element.Value;
       return val1.Equals(val2);
     }
 
@@ -123,7 +123,7 @@ namespace Valnelix.Net.PTE.Objects
       switch (name)
       {
         case "classname":
-          return _info.TypeName;
+          return this.Info.TypeName;
 
         default:
           return this.Info.ObjectType.RunCustomMethod(expr, this, name);
