@@ -109,7 +109,7 @@ namespace Valnelix.Net.PTE.Objects
           return _httpContext.Request.Url.GetLeftPart(UriPartial.Path);
 
         case "user":
-          return _httpContext.User.Identity.Name;
+          return _httpContext.User != null ? _httpContext.User.Identity.Name : "";
 
         default:
           return base.Member(expr, name);
@@ -140,9 +140,17 @@ namespace Valnelix.Net.PTE.Objects
           return false;
 
         StreamReader reader = new StreamReader(ist, enc);
-        _rawpost = reader.ReadToEnd();
+        char[] buf = new char[65537];
+        int total = 0, n;
+        while (total < buf.Length && (n = reader.Read(buf, total, buf.Length - total)) > 0)
+          total += n;
+        bool tooLong = total > 65536;
+        if (!tooLong)
+          _rawpost = new string(buf, 0, total);
         reader.Close();
         ist.Close();
+        if (tooLong)
+          return false;
       }
       return true;
     }
@@ -155,7 +163,7 @@ namespace Valnelix.Net.PTE.Objects
         if (this.GetRawPost())
         {
           string contenttype = _httpContext.Request.ContentType;
-          string[] parts = contenttype.Split(';');
+          string[] parts = (contenttype ?? "").Split(';');
 
           switch (parts[0].Trim().ToLower())
           {
