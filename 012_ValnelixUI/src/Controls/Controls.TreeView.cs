@@ -35,6 +35,11 @@ namespace Valnelix.UI.Controls
             _enabledItems = PWMenu.GetEnabledItems(this);
             PWMenu.EnableItems(this, PWMenu.ContextMenuItem.None);
             base.OnBeforeLabelEdit(e);
+            if (e.CancelEdit)
+            {
+                IsEditingLabel = false;
+                PWMenu.EnableItems(this, _enabledItems);
+            }
         }
 
         /// <summary>
