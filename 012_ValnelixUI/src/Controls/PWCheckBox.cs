@@ -7,7 +7,7 @@ namespace Valnelix.UI.Controls {
 	/// </summary>
 	public class PWCheckBox : CheckBox, IBubbleEvent, ITabOrder {
 		private System.ComponentModel.IContainer components = null;
-		private	bool		_firstTimeInit;
+		private	bool		_firstTimeInit = true;
 		private	TabOrder	_tabOrder;
 
 		#region IDisposable Members
