@@ -11,7 +11,7 @@ using Valnelix.Util;
 namespace Valnelix.UI.Controls {
 	public class PWComboBox : ComboBox, IBubbleEvent, ITabOrder {
 		private TabOrder _tabOrder;
-		private bool _firstTimeInit;
+		private bool _firstTimeInit = true;
 
 		/// <summary>
 		/// Created lazily on first request, with this combo box as owner.
