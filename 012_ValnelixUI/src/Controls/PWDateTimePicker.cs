@@ -23,7 +23,7 @@ namespace Valnelix.UI.Controls {
 		private System.ComponentModel.IContainer components;
 
 		private TabOrder _tabOrder;
-		private bool _firstTimeInit;
+		private bool _firstTimeInit = true;
 
 		public TabOrder GetTabOrder() {
 			return _tabOrder;
