@@ -194,6 +194,11 @@ namespace Valnelix.UI.Controls
                     _lowImage.Dispose();
                     _lowImage = null;
                 }
+                if (_disabledImage != null)
+                {
+                    _disabledImage.Dispose();
+                    _disabledImage = null;
+                }
                 this.Recalculate();
             }
         }
@@ -211,6 +216,11 @@ namespace Valnelix.UI.Controls
             {
                 if (lowImage == value) return;
                 lowImage = value;
+                if (_lowImage != null)
+                {
+                    _lowImage.Dispose();
+                    _lowImage = null;
+                }
                 this.Recalculate();
             }
         }
@@ -411,7 +421,7 @@ namespace Valnelix.UI.Controls
                     // rectangle, the resting states into the plain one.
                     if (_mouseDown || (this.Focused && BubbleEvent.ShowFocus))
                     {
-                        graph.DrawImage(_pressedImage, _inflatedImageRect);
+                        graph.DrawImage(_pressedImage ?? buttonImage, _inflatedImageRect);
                     }
                     else if (_mouseOver)
                     {
@@ -432,7 +442,7 @@ namespace Valnelix.UI.Controls
                         }
                         else
                         {
-                            image = _lowImage;
+                            image = _lowImage ?? buttonImage;
                         }
                         graph.DrawImage(image, _imageRect);
                     }
