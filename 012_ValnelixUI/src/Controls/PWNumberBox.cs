@@ -19,7 +19,7 @@ namespace Valnelix.UI.Controls
 		#region Private members
 	
 		private string formatString;
-		private bool acceptNegative;
+		private bool acceptNegative = true;
 
 		private System.ComponentModel.IContainer components;
 		#endregion Private members
@@ -133,7 +133,7 @@ namespace Valnelix.UI.Controls
 						this.Text = text.Substring(1);
 						this.SelectionStart = Math.Max(0, start - 1);
 					}
-					else
+					else if(this.acceptNegative)
 					{
 						this.Text = "-" + text;
 						this.SelectionStart = start + 1;
