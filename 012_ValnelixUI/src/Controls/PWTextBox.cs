@@ -11,7 +11,7 @@ namespace Valnelix.UI.Controls {
 	/// bubbling.
 	/// </summary>
 	public class PWTextBox : System.Windows.Forms.TextBox, IBubbleEvent, ITabOrder {
-		private bool _firstTimeInit;
+		private bool _firstTimeInit = true;
 		private TabOrder _tabOrder;
 
 		public TabOrder GetTabOrder() {
