@@ -26,7 +26,7 @@ namespace Valnelix.UI {
       /// </summary>
       public static PWForm GetForm(Control control) {
          if(_form == null || control != null) {
-            Control c = control.Parent;
+            Control c = control == null ? null : control.Parent;
             while(c != null && !c.GetType().IsSubclassOf(typeof(PWForm))) {
                c = c.Parent;
             }
