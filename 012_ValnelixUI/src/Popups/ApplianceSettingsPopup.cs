@@ -513,26 +513,21 @@ namespace Valnelix.UI.Popups
                     _appliance.Name = tbName.Text.TrimEnd(new char[] { });
 
                 DialogResult res = DialogResult.None;
+                CheckState producerState = ckProducesEnergy.CheckState;
                 foreach (PWAppliance tempAppliance in _appliances)
                 {
                     PWAppliance appliance = tempAppliance;
+                    ckProducesEnergy.CheckState = producerState;
 
                     PWModule module = appliance.Module;
                     // For a bidirectional logger that is not a Valnelix ZigBee module, the box is
-                    // forced to Indeterminate. This also changes the box for the appliances that
-                    // follow in the loop.
+                    // forced to Indeterminate. The box is restored for each appliance in the
+                    // loop.
                     if (module != null && module.LogsBidirectional && !module.IsValnelixZigBee)
                         ckProducesEnergy.CheckState = CheckState.Indeterminate;
 
                     if (!ckProducesEnergy.Enabled)
                         ckProducesEnergy.CheckState = CheckState.Indeterminate;
-
-                    // Only store isproducer if explicitly set by user
-                    if (ckProducesEnergy.CheckState != CheckState.Indeterminate && module != null && module.IsProducer != ckProducesEnergy.Checked)
-                    {
-                        module.IsProducer = ckProducesEnergy.Checked;
-                        PWCore.EraseModuleLog(module);
-                    }
 
                     // History is rewritten when the producer box was set explicitly and differs,
                     // or when a type other than the blank multi-edit entry was picked and differs
@@ -572,8 +567,8 @@ namespace Valnelix.UI.Popups
                         }
                         // Compares against the stored producer flag before it is changed below, so
                         // a re-read is requested only when the producer state really flips; an
-                        // Indeterminate box counts as not checked here.
-                        bool needReRead = module != null && appliance.IsProducer != (ckProducesEnergy.CheckState == CheckState.Checked);
+                        // Indeterminate box never requests one.
+                        bool needReRead = module != null && ckProducesEnergy.CheckState != CheckState.Indeterminate && appliance.IsProducer != ckProducesEnergy.Checked;
                         int tariffCode = appliance.TariffType;
                         int tariffType = tariffCode;
                         bool isProducer = appliance.IsProducer;
@@ -648,6 +643,13 @@ namespace Valnelix.UI.Popups
 
                     //----------------------------------------------------------------------------------
                     // Finish
+
+                    // Only store isproducer if explicitly set by user
+                    if (ckProducesEnergy.CheckState != CheckState.Indeterminate && module != null && module.IsProducer != ckProducesEnergy.Checked)
+                    {
+                        module.IsProducer = ckProducesEnergy.Checked;
+                        PWCore.EraseModuleLog(module);
+                    }
 
                     if (ckDoNotSwitchOff.CheckState != CheckState.Indeterminate)
                         appliance.DoNotSwitchOff = ckDoNotSwitchOff.Checked;
