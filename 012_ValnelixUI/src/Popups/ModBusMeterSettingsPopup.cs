@@ -165,7 +165,7 @@ namespace Valnelix.UI.Popups
                 return false;
 
             // Save the log interval
-            if (Core.PWApplication.F_5IntervalSubmeters && (int)cbLogInterval.SelectedValue == 5)
+            if (Core.PWApplication.F_5IntervalSubmeters && cbLogInterval.SelectedValue is int && (int)cbLogInterval.SelectedValue == 5)
             {
                 // Only the 5- and 15-minute choices are persisted here; choosing 60 stores nothing
                 // and the module keeps its previous LogInterval. The table is altered before the
@@ -175,7 +175,7 @@ namespace Valnelix.UI.Popups
                 _module.Store();
             }
 
-            if (Core.PWApplication.F_15IntervalSubmeters && (int)cbLogInterval.SelectedValue == 15)
+            if (Core.PWApplication.F_15IntervalSubmeters && cbLogInterval.SelectedValue is int && (int)cbLogInterval.SelectedValue == 15)
             {
                 PWMinuteLog.AlterTable(15);
                 _module.LogInterval = 15;
