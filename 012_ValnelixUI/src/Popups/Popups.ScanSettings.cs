@@ -155,7 +155,8 @@ namespace Valnelix.UI.Popups
                     trigger.AddToParent(mod);
                 }
 
-                trigger = PWTrigger.CreateFromModule(mod, 1u, PWTranslate.T(nam));
+                else
+                    trigger = PWTrigger.CreateFromModule(mod, 1u, PWTranslate.T(nam));
 
             }
 
