@@ -607,17 +607,17 @@ namespace Valnelix.UI.Popups
 
 					string ev = ck.Tag.ToString();
 
-					// Each checked type overwrites changed with the latest AddEventHandler result,
-					// so the file is rewritten only when the last checked handler reported a
-					// change, or when the file did not exist before.
-					changed = PWCore.AddEventHandler(_object, ref script, ev);
+					// The file is rewritten when any checked handler reported a change, or when
+					// the file did not exist before.
+					changed |= PWCore.AddEventHandler(_object, ref script, ev);
 
 					// Every entry gets a leading comma, so checking "a" and "b" gives ",a,b".
 					// Readers split with RemoveEmptyEntries, so the leading comma is harmless.
-					// With nothing checked EventTypes is left unchanged.
+					// With nothing checked EventTypes becomes empty.
 					events = events + String.Format(",{0}", ev);
-					_object.EventTypes = events;
 				}
+
+				_object.EventTypes = events;
 
 				if(changed)
 					File.WriteAllText(fname, script);
