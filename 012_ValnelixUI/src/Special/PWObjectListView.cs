@@ -95,14 +95,14 @@ namespace Valnelix.UI.Special {
                 if (ch.Index == 0) {
                     continue;
                 }
-                // AddApplianceItem adds a sub-item only when the column text is non-null. The
-                // other Add methods put "" into every column, so their sub-items always line up
-                // with the columns.
+                // Like the other Add methods, AddApplianceItem puts "" into a column whose text is
+                // null, so the sub-items always line up with the columns.
                 string txt = Util.SetApplianceColumn(ch.Name, appl, mod, r);
-                if (txt != null) {
-                    ListViewItem.ListViewSubItem sub = lvi.SubItems.Add(txt);
-                    sub.Name = ch.Name;
+                if (txt == null) {
+                    txt = "";
                 }
+                ListViewItem.ListViewSubItem sub = lvi.SubItems.Add(txt);
+                sub.Name = ch.Name;
             }
             if (lv.OnItemUpdated != null) {
                 lv.OnItemUpdated(lvi, appl);
@@ -227,10 +227,9 @@ namespace Valnelix.UI.Special {
                 }
                 string nm = ch.Name;
                 // For a full update every column is rewritten. For a status update only columns
-                // that are in _fastModuleCols and have a named sub-item are rewritten. A full
-                // update with a column that has no sub-item reaches the indexer with that missing
-                // name.
-                if (!mod.IsStatusUpdate || (_fastModuleCols.Contains(nm) && lvi.SubItems.ContainsKey(nm))) {
+                // that are in _fastModuleCols are rewritten. A column that has no named sub-item
+                // is skipped in either case.
+                if (lvi.SubItems.ContainsKey(nm) && (!mod.IsStatusUpdate || _fastModuleCols.Contains(nm))) {
                     string txt = Util.SetModuleColumn(nm, mod);
                     if (txt != null && lvi.SubItems[nm].Text != txt) {
                         lvi.SubItems[nm].Text = txt;
@@ -717,9 +716,8 @@ namespace Valnelix.UI.Special {
         private System.Windows.Forms.ToolStripMenuItem miProperties;
         #endregion
         /// <summary>
-        /// The control subscribes to Util's static update events here and never unsubscribes, so
-        /// the static events keep every instance reachable. Util_onObjectInfoUpdate returns early
-        /// once the control is detached or disposed.
+        /// The control subscribes to Util's static update events here and unsubscribes in Dispose.
+        /// Util_onObjectInfoUpdate returns early once the control is detached or disposed.
         /// </summary>
         public PWObjectListView()
             : base() {
@@ -741,6 +739,22 @@ namespace Valnelix.UI.Special {
             ListViewItemSorter = new ListViewItemComparer();
             this.KeyPress += new KeyPressEventHandler(PWObjectListView_KeyPress);
             this.GotFocus += new EventHandler(PWObjectListView_GotFocus);
+        }
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                Util.onGroupInfoUpdate -= Util_onGroupInfoUpdate;
+                Util.onApplianceInfoUpdate -= Util_onApplianceInfoUpdate;
+                Util.onModuleInfoUpdate -= Util_onModuleInfoUpdate;
+                Util.onTriggerInfoUpdate -= Util_onTriggerInfoUpdate;
+                Util.onScheduleInfoUpdate -= Util_onScheduleInfoUpdate;
+                Util.onNetworkInfoUpdate -= Util_onNetworkInfoUpdate;
+                Util.onStretchInfoUpdate -= Util_onStretchInfoUpdate;
+                Util.onGatewayInfoUpdate -= Util_onGatewayInfoUpdate;
+                if (tmUpdater != null) {
+                    tmUpdater.Stop();
+                }
+            }
+            base.Dispose(disposing);
         }
         /// <summary>
         /// Entry i of tps sets the sort type for column i. Clear wipes these types, so they must be
