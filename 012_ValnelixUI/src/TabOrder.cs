@@ -37,7 +37,7 @@ namespace Valnelix.UI {
 				for (int i = 0; i < _taborder.Count; i++) {
 					Control c = _taborder[i];
 					try {
-						if (c == null || c.IsDisposed || !c.Enabled || !c.Visible) {
+						if (c == null || c.IsDisposed || !c.Enabled || !c.Visible || (IsHost(c) && ((ITabOrder)c).GetTabOrder().ActiveCount == 0)) {
 							continue;
 						}
 						++n;
@@ -142,7 +142,7 @@ namespace Valnelix.UI {
 				}
 				ctrl = _taborder[i];
 				try {
-					if (ctrl.IsDisposed || !ctrl.Enabled || !ctrl.Visible) {
+					if (ctrl.IsDisposed || !ctrl.Enabled || !ctrl.Visible || (IsHost(ctrl) && ((ITabOrder)ctrl).GetTabOrder().ActiveCount == 0)) {
 						continue; // control is niet actief; zoek door gaan naar de volgende
 					} else {
 						break; // we hebben onze kandidaat!
@@ -193,7 +193,7 @@ namespace Valnelix.UI {
 				}
 				ctrl = _taborder[i];
 				try {
-					if (ctrl.IsDisposed || !ctrl.Enabled || !ctrl.Visible) {
+					if (ctrl.IsDisposed || !ctrl.Enabled || !ctrl.Visible || (IsHost(ctrl) && ((ITabOrder)ctrl).GetTabOrder().ActiveCount == 0)) {
 						continue; // control is niet actief; zoek door gaan naar de volgende
 					} else {
 						break; // we hebben onze kandidaat!
