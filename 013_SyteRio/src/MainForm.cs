@@ -209,6 +209,8 @@ namespace SyteRio
 					{
 						// Puts the previous database back before rethrowing, so a failed restore
 						// leaves the original in place.
+						if (File.Exists(PWSettings.DatabasePath))
+							File.Delete(PWSettings.DatabasePath);
 						File.Move(oldFile, PWSettings.DatabasePath);
 						throw;
 					}
@@ -318,6 +320,8 @@ namespace SyteRio
 			switch (previous)
 			{
 				case Action.BACKUP:
+					// The timer only handles completion while the action is BACKUP.
+					_action = Action.BACKUP;
 					PWBackup.CancelBackup();
 					break;
 			}
