@@ -114,6 +114,7 @@ namespace SyteRio
 
       private static void ConvertToSqLite()
       {
+         string oldDBPath = null;
          try
          {
             // if we are starting the conversion, but we don't have a database set?
@@ -141,7 +142,7 @@ namespace SyteRio
             // close database in order to convert to Sqlite
             PWCore.Close();
 
-            string oldDBPath = PWSettings.DatabasePath;
+            oldDBPath = PWSettings.DatabasePath;
             // Swaps the extension: "C:\data\em.mdb" becomes "C:\data\em.db3". A path without '.'
             // makes LastIndexOf return -1, so Substring throws and the catch below reports it.
             string newDBPath = oldDBPath.Substring(0, oldDBPath.LastIndexOf('.')) + ".db3";
@@ -159,10 +160,16 @@ namespace SyteRio
             // Reached only after the import succeeds, so an earlier failure leaves the original
             // file under its own name.
             PWFile.Move(oldDBPath, oldDBPath + ".old", true);
+            oldDBPath = null;
             PWCore.Close();
          }
          catch (Exception ex)
          {
+            if (oldDBPath != null)
+            {
+               try { PWCore.Close(); } catch { }
+               PWSettings.DatabasePath = oldDBPath;
+            }
             MessageBox.Show(null, "Error during database conversion: " + ex.Message, "Valnelix", MessageBoxButtons.OK, MessageBoxIcon.Error);
             return;
          }
