@@ -60,6 +60,8 @@ namespace NorlaVan
 				_SedResetList.Remove(mod);
 				Cmd.ResetModule(mod, mod.ResetDelay, 1);
 			}
+         lock (_awakeAnnounceQueue)
+         {
          if (!_awakeAnnounceQueue.Contains(mod))
 			{
 				// A node heard from in the last 60 seconds is not re-queued, so a chatty node
@@ -72,12 +74,19 @@ namespace NorlaVan
                _awakeAnnounceQueue.Enqueue(mod);
 				}
 			}
+         }
          // Only nodes already waiting for log reads get the priority slot, which lets the log
          // thread catch them while they are awake.
+         lock (_logmodulesQueue)
+         {
+            lock (_logSedQueue)
+            {
          if (!_logSedQueue.Contains(mod) && _logmodulesQueue.Contains(mod))
 			{
             _logSedQueue.Enqueue(mod);
 			}
+            }
+         }
 		}
 
 		internal static void Clear()
@@ -218,6 +227,7 @@ namespace NorlaVan
 					if (_ionetw != null) { _ionetw.CloseSerialPort(); }
 					_ionetw = null;
 					scanPort(name);
+					if (name != null && _networks.ContainsKey(name)) { _ionetw = _networks[name]; }
 				}
 				if (_ionetw == null) { return null; }
 				// Opening can fail when another process holds the port; clearing the selection
@@ -256,7 +266,7 @@ namespace NorlaVan
 			while (!mod.IsOnline)
 			{
 				RequestFullInfo(mod);
-				if (mod.IsOnline || MessageBox.Show("NC offline, retry?", "NorlaVan", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
+				if (!mod.IsOnline && MessageBox.Show("NC offline, retry?", "NorlaVan", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
 				{
 					if (MessageBox.Show("Read node list from database?", "NorlaVan", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes )
 					{
@@ -370,9 +380,10 @@ namespace NorlaVan
 					{
 						try
 						{
-							if (_awakeAnnounceQueue.Count > 0)
+							mod = null;
+							lock (_awakeAnnounceQueue) { if (_awakeAnnounceQueue.Count > 0) { mod = _awakeAnnounceQueue.Dequeue(); } }
+							if (mod != null)
 							{
-                        mod = _awakeAnnounceQueue.Dequeue();
 								// An announce older than 4 seconds is dropped, since the node is
 								// probably asleep again.
 								if (DateTime.Now.Subtract(mod.LastAnnounce).TotalSeconds > 4) { continue; }
