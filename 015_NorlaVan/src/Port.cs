@@ -74,7 +74,7 @@ namespace NorlaVan
                     Info.IPAddress = "";
                     if (match.Groups[4].Value.Length > 0)
                     {
-                        Info.Device = match.Groups[4].Value;
+                        Info.Device = "/dev/" + match.Groups[4].Value;
                     }
                     else
                     {
