@@ -29,6 +29,7 @@ namespace NorlaVan
         internal PortsForm()
         {
             InitializeComponent();
+            _selectedPort = null;
             this.Icon = Properties.Resources.calberix;
 
             lvPorts.LargeImageList = Valnelix.Images.Util.GetImageList(32);
