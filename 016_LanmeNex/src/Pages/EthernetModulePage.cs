@@ -411,10 +411,9 @@ namespace LanmeNex.Pages
                 }
 
 
-                // The name is checked before tbName is read. A device without a name gets the
-                // generated name and ignores what was typed; otherwise the typed name is kept with
+                // An empty name box gets the generated name; otherwise the typed name is kept with
                 // every character outside letters, digits and _ , . - @ : removed.
-                if (String.IsNullOrEmpty(setting.Name))
+                if (String.IsNullOrEmpty(tbName.Text))
                     setting.Name = String.Format("{0}@{1}:{2}", setting.Model, setting.Host, setting.Port);
                 else
                     setting.Name = Regex.Replace(tbName.Text, "[^a-zA-Z0-9_\\,\\.\\-\\@\\:]", "");
