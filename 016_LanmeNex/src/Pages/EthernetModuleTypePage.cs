@@ -88,6 +88,9 @@ namespace LanmeNex.Pages
             var Index = cbModuleTypeDefinition.SelectedIndex;
             WizardUtils.RemoveEthernetSettingElement(CurrentEthernetSetting, ModuleSettingsXmlDoc);
             cbModuleTypeDefinition.Items.Remove(cbModuleTypeDefinition.SelectedItem);
+            // no ethernet settings left? add one
+            if (cbModuleTypeDefinition.Items.Count == 0)
+                btNew_Click(null, null);
             UpdateFields(null);
             cbModuleTypeDefinition.SelectedIndex = Index < cbModuleTypeDefinition.Items.Count
                                                     ? Index : cbModuleTypeDefinition.Items.Count - 1;
@@ -105,7 +108,15 @@ namespace LanmeNex.Pages
             XmlDocument modsettings = new XmlDocument();
             // External resources referenced by the chosen file are not fetched while loading.
             modsettings.XmlResolver = null;
-            modsettings.Load(dlg.FileName);
+            try
+            {
+                modsettings.Load(dlg.FileName);
+            }
+            catch (Exception ex) when (ex is XmlException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                PWMessageBox.Show(this, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             int imports = 0;
             int replaces = 0;
             foreach (EthernetSettings setting in WizardUtils.GetEthernetSettings(modsettings))
