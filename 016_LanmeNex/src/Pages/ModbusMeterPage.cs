@@ -250,7 +250,15 @@ namespace LanmeNex.Pages
             {
                 ModBusSettings settings = cbModel.SelectedItem as ModBusSettings;
                 if (settings != null)
-                    tbName.Text = string.Format("{0}_{1:x2}", settings.Name, GetBusAddress());
+                {
+                    try
+                    {
+                        tbName.Text = string.Format("{0}_{1:x2}", settings.Name, GetBusAddress());
+                    }
+                    catch
+                    {
+                    }
+                }
             }
         }
 
@@ -261,8 +269,8 @@ namespace LanmeNex.Pages
 
         /// <summary>
         /// Accepts "0x"-prefixed hex (e.g. "0x1f" gives 31) or plain decimal. byte.Parse throws on
-        /// empty, malformed or values above 255; SaveFields turns that into an error message, while
-        /// tbAddress_Leave and Test let it propagate.
+        /// empty, malformed or values above 255; SaveFields and Test turn that into an error message,
+        /// while tbAddress_Leave then proposes no name.
         /// </summary>
         private byte GetBusAddress()
         {
@@ -278,10 +286,11 @@ namespace LanmeNex.Pages
 				return;
 
 			ModBusSettings settings = cbModel.SelectedItem as ModBusSettings;
-			byte busAddress = GetBusAddress();
+			byte busAddress;
 
 			try
 			{
+				busAddress = GetBusAddress();
                 // A previous test device is unhooked before being disconnected, so its late
                 // replies cannot overwrite the new test's values.
                 if (_device != null && _device.IsConnected)
