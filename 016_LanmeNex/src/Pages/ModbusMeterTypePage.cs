@@ -820,7 +820,15 @@ namespace LanmeNex.Pages
             XmlDocument xmlDoc = new XmlDocument();
             // With no resolver, the file is loaded without fetching external DTDs or entities.
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(dlg.FileName);
+            try
+            {
+                xmlDoc.Load(dlg.FileName);
+            }
+            catch (XmlException ex)
+            {
+                PWMessageBox.Show(this, _F("Error:\n{0}", ex.Message), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
 
             int imported = 0, overwriten = 0;
 
