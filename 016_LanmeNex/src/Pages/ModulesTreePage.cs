@@ -24,8 +24,8 @@ namespace LanmeNex.Pages
             lvMeterModules.Columns.Add("model", _T("{Model}"), 82, HorizontalAlignment.Left, null);
             lvMeterModules.Columns.Add("address", _T("{Address}"), 42, HorizontalAlignment.Right, null);
             lvMeterModules.SmallImageList = Util.GetImageList(20);
-            // The first column, the meter name, is given a byte type for sorting.
-            lvMeterModules.SetColumnType(0, typeof(byte));
+            // The first column, the meter name, is given a string type for sorting.
+            lvMeterModules.SetColumnType(0, typeof(string));
         }
 
         private void ModulesTreePage_OnShow(object sender, PageHandledEventArgs e)
@@ -310,6 +310,7 @@ namespace LanmeNex.Pages
                 md.Parent.ModBusDevices.Remove(md);
                 WizardUtils.SetEthernetDeviceElement(md.Parent, MetersXmlDoc);
                 ModulelessMeters.ModBusDevices.Add(md);
+                md.Parent = ModulelessMeters;
                 WizardUtils.SetEthernetDeviceElement(ModulelessMeters, MetersXmlDoc);
             }
             BuildList();
