@@ -24,8 +24,8 @@ namespace ObteRen
         /// </summary>
         public static MainForm MainInstance { get; private set; }
         /// <summary>
-        /// Secondary windows, one per extra network, each running on its own thread. Additions lock
-        /// the list, but removals in Count, CloseAll and FormClosing do not.
+        /// Secondary windows, one per extra network, each running on its own thread. Additions and
+        /// removals in FormClosing lock the list, but removals in Count and CloseAll do not.
         /// </summary>
         private static List<MainForm> _instances = new List<MainForm>();
 
@@ -520,7 +520,10 @@ namespace ObteRen
                     pwctl.Exit(true);
                 }
             }
-            _instances.Remove(this);
+            lock (_instances)
+            {
+                _instances.Remove(this);
+            }
         }
 
         private void MainForm_LicenseClicked(object sender, LinkLabelLinkClickedEventArgs e)
