@@ -27,7 +27,7 @@ namespace ObteRen.Pages
                 UpdateWizardPage.AutoUpdate = ckAutoUpdate.Checked;
                 UpdateWizardPage.AutoActivate = ckRebuild.Checked;
                 UpdateWizardPage.AutoRestartSourceAfterPreparation = ckAutoStartSource.Checked;
-                if ((UpdateWizardPage.AutoRestartSourceAfterPreparation)&&(PWSettings.RestartProg != null))
+                if (UpdateWizardPage.AutoRestartSourceAfterPreparation)
                 {
                     PWSettings.RestartProg = PWApplication.Paths.MainApplicationExe(PWSettings.ApplicationPath).FullName;
                 }
