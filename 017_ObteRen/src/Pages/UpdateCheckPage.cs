@@ -158,6 +158,7 @@ namespace ObteRen.Pages
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error) != DialogResult.Retry)
                     {
                         Application.Exit();
+                        return false;
                     }
                     pbModules.Percentage = 0;                    
                     continue;
@@ -312,6 +313,10 @@ namespace ObteRen.Pages
                                     break;
                             }
                         }
+                    }
+                    else
+                    {
+                        _status = 10;
                     }
                     break;
                 case 7: //Next update
