@@ -131,7 +131,7 @@ namespace SyteRio
                                 break;
                             buf = buf.Substring(nl + 1);
                         }
-                        _logbuf = new StringBuilder(buf);
+                        _logbuf.Clear().Append(buf);
                     }
                     _logbuf.Append(msg);
 
@@ -164,7 +164,7 @@ namespace SyteRio
                     // Drops everything after the last newline so a progress line overwrites
                     // itself. For example, "Adding...\n40%..." becomes "Adding...\n50%...". If
                     // there is no newline, n is -1 and the whole buffer is replaced.
-                    _logbuf = new StringBuilder(buf.Substring(0, n + 1));
+                    _logbuf.Length = n + 1;
                     _logbuf.Append(buf2);
 
                     _logUpdated = true;
