@@ -249,6 +249,18 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void ParallelSendingGoesOnAfterAPostSendDelay()
+        {
+            _net = PWNetworks.Instance.OpenPWNetworkInterface(_stick.PortName, PWSendingMode.Async);
+            PWModuleInterface module = _net.AddModuleByMacId(0x000D6F0000000003);
+            _net.Settings(PWModuleType.NR).SendDelay = 50;
+
+            // more requests than the parallel sender has threads
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(PWCommandState.Success, Run(h => module.SendModuleInfoRequest(null, h, PWRequestPriority.Normal)).CommandState);
+        }
+
+        [Fact]
         public void ClockIsReadInTheLayoutOfTheModulesVersion()
         {
             Open();
