@@ -304,14 +304,17 @@ namespace Valnelix.Tests.IO
             Assert.NotNull(_net.GetModuleByMacId(0x000D6F0000000009));
         }
 
-        [Fact]
-        public void FirmwareImageIsSentByXmodemAndValidated()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FirmwareImageIsSentByXmodemAndValidated(bool nakLastBlock)
         {
             Open();
             byte[] image = new byte[300];
             for (int i = 0; i < image.Length; i++)
                 image[i] = (byte)(i * 7);
             System.IO.MemoryStream received = new System.IO.MemoryStream();
+            bool naked = false;
             _stick.Raw = (code, stream) =>
             {
                 if (code != "000B")
@@ -335,6 +338,13 @@ namespace Valnelix.Tests.IO
                         sum += block[i];
                     Assert.Equal(0xFF, block[1] + block[2]);
                     Assert.Equal(sum, block[131]);
+                    // the first arrival of the last (third) block is refused
+                    if (nakLastBlock && !naked && received.Length == 256)
+                    {
+                        naked = true;
+                        stream.WriteByte(0x15);
+                        continue;
+                    }
                     received.Write(block, 3, 128);
                     Thread.Sleep(20);
                     stream.WriteByte(0x06);
