@@ -101,6 +101,31 @@ namespace Valnelix.Tests.Update
         }
 
         [Fact]
+        public void TickingAutoRestartSetsTheMainProgramToRestart()
+        {
+            string restartProg = PWSettings.RestartProg;
+            bool autoRestart = UpdateWizardData.AutoRestartSourceAfterPreparation;
+            PWSettings.RestartProg = null;
+            MainForm form = new MainForm();
+            try
+            {
+                Show(form);
+                Assert.True(Pump(() => form.pgWelcomePage.Visible, 20));
+                form.GotoPage(form.pgPreparationPage);
+                ((CheckBox)form.pgPreparationPage.Controls.Find("ckAutoStartSource", true)[0]).Checked = true;
+                form.GoBack();
+                Assert.Equal(PWApplication.Paths.MainApplicationExe(PWSettings.ApplicationPath).FullName, PWSettings.RestartProg);
+            }
+            finally
+            {
+                form.Close();
+                form.Dispose();
+                PWSettings.RestartProg = restartProg;
+                UpdateWizardData.AutoRestartSourceAfterPreparation = autoRestart;
+            }
+        }
+
+        [Fact]
         public void UpdateCheckReportsThatThePortalRefusesTheLicence()
         {
             // Not a licence: a hash that no portal knows, so that the check goes to the portal,
