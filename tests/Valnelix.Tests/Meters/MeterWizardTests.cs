@@ -86,8 +86,8 @@ namespace Valnelix.Tests.Meters
             return wizard;
         }
 
-        /// <summary>New Ethernet module on the tree; a new module type (brand, model) for it; host and port; saved.</summary>
-        private static void AddEthernetModule(MainForm wizard, int port)
+        /// <summary>New Ethernet module on the tree; a new module type (brand, model) for it; host and port; a name if given; saved.</summary>
+        private static void AddEthernetModule(MainForm wizard, int port, string name = null)
         {
             Click(wizard.pgModulesTreePage, "btNewModule_Click");
             Assert.True(wizard.pgEthernetModulePage.Visible);
@@ -99,6 +99,7 @@ namespace Valnelix.Tests.Meters
             Assert.True(wizard.pgEthernetModulePage.Visible);
             Field<TextBox>(wizard.pgEthernetModulePage, "tbHost").Text = "127.0.0.1";
             Field<Valnelix.UI.Controls.PWNumberBox>(wizard.pgEthernetModulePage, "tbPort").Value = port;
+            if (name != null) Field<TextBox>(wizard.pgEthernetModulePage, "tbName").Text = name;
             Click(wizard.pgEthernetModulePage, "btSave_Click");
             Assert.True(wizard.pgModulesTreePage.Visible);
         }
@@ -150,11 +151,13 @@ namespace Valnelix.Tests.Meters
         }
         #endregion
 
-        [Fact]
-        public void AnEthernetModuleIsAddedWithItsTypeHostAndPort()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Hall")]
+        public void AnEthernetModuleIsAddedWithItsTypeHostAndPort(string name)
         {
             MainForm wizard = Open();
-            AddEthernetModule(wizard, _standIn.Port);
+            AddEthernetModule(wizard, _standIn.Port, name);
 
             MeterWizardData data = (MeterWizardData)wizard.WizardData;
             EthernetSettings type = WizardUtils.GetEthernetSettingByName(data.ModuleSettingsXmlDoc, "Acme-GW1");
@@ -163,8 +166,8 @@ namespace Valnelix.Tests.Meters
             Assert.Equal("127.0.0.1", module.Host);
             Assert.Equal(_standIn.Port, module.Port);
             Assert.Equal(type.Guid, module.ModelGuid);
-            // A new module is named after its type, host and port.
-            Assert.Equal("GW1@127.0.0.1:" + _standIn.Port, module.Name);
+            // A new module is named after its type, host and port, unless a name is typed.
+            Assert.Equal(name ?? "GW1@127.0.0.1:" + _standIn.Port, module.Name);
             // The tree shows it.
             TreeView tree = Field<TreeView>(wizard.pgModulesTreePage, "tvEthernetModules");
             Assert.Contains(module, new List<TreeNode>(Enumerate(tree.Nodes)).ConvertAll(n => n.Tag));
