@@ -132,6 +132,10 @@ namespace Valnelix.Tests.Backup
                     Assert.True(DialogDriver.Pump(() => PWBackup.LastError.Length > 0, 30));
                     Assert.False(Get(form, "btCancel").Visible);
                     Assert.True(Get(form, "btBackup").Enabled && Get(form, "btRestore").Enabled);
+                    // the end is told, and the partial backup is deleted
+                    Assert.True(DialogDriver.Pump(() => driver.Messages.Count > 0, 10));
+                    Assert.Equal(PWBackup.LastError == "aborted" ? "Backup aborted." : "Backup error:\n" + PWBackup.LastError, driver.Messages[0]);
+                    Assert.False(File.Exists(f.File("big.lemn")));
                 }
                 form.Close();
             }
