@@ -59,6 +59,8 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal("Meter gateway", back.Gateway.Name);
                 Assert.Equal("SER-1", back.Gateway.Serial);
                 Assert.Equal(502, back.Gateway.Port);
+                // never seen since it was stored
+                Assert.False(back.Gateway.Online);
                 Assert.Same(back.Gateway, PWGateway.GetBySerial("modbus", "SER-1"));
             }
         }
@@ -98,6 +100,9 @@ namespace Valnelix.Tests.Dal
                 PWFormattedLogDataList f = PWMinuteLog.FormatDataPerInterval(rows, PWEnum.LogViewType.Statistics, PWEnum.LogDataType.ELECTRICITY, 15);
                 Assert.Equal(1.15, f.totalusage, 6);
                 Assert.Equal(Hour.Date.AddDays(1), f.list[f.list.Count - 1].date.AddMinutes(15));
+                // one slot per quarter of the day, each once
+                Assert.Equal(96, f.list.Count);
+                Assert.Equal(Hour.Date, f.list[0].date);
             }
         }
 
@@ -146,6 +151,8 @@ namespace Valnelix.Tests.Dal
                 PWFormattedEnvironmentDataList f = PWSenseLog.FormatData(PWSenseLog.GetData(new List<PWModule> { mod }, Hour.Date, Hour.Date, 60),
                     Hour.Date, Hour.Date, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Statistics, PWEnum.LogDataType.Climate);
                 Assert.Equal(21.0, f.maxtemperature);
+                // the empty hours of the day don't count in the average
+                Assert.Equal(21.0, f.averagetemperature, 6);
             }
         }
 
