@@ -25,9 +25,10 @@ namespace Valnelix.Tests.ExternalDevices
             Assert.Equal(ModBusFunction.ReadHoldingRegisters, parsed.Function);
             Assert.Equal(request.Data, parsed.Data);
 
-            // Shorter than the header, or more data than the header's length: no frame.
+            // Shorter than the header, more or less data than the header's length: no frame.
             Assert.Null(ModbusUtil.ParseModbusFrame(new byte[] { 0, 0, 0, 0, 0 }));
             Assert.Null(ModbusUtil.ParseModbusFrame(new byte[] { 0, 0, 0, 0, 0, 2, 0x0A, 0x03, 0x00 }));
+            Assert.Null(ModbusUtil.ParseModbusFrame(new byte[] { 0, 0, 0, 0, 0, 7, 0x0A, 0x03, 0x04, 0x00, 0x01 }));
             // A response's data longer than its byte count: no response.
             var frame = new ModbusFrame();
             frame.Data = new byte[] { 0x0A, 0x03, 0x02, 0x00, 0x01, 0x02, 0x03 };
