@@ -118,6 +118,14 @@ namespace Valnelix.Tests.Charts
             Assert.Equal(12, c.list.Count);
             for (int i = 0; i < 12; i++)
                 Assert.Equal(a.list[i].date, c.list[i].date);
+
+            // a comparison that lies wholly before the main list
+            a = LogData(LogViewType.Usage, new DateTime(2024, 3, 5), 4);
+            c = LogData(LogViewType.Usage, new DateTime(2024, 3, 1), 3);
+            Assert.True(PWGraph.SaveComparativeXY(path, a, c, 500, 300, true, 1, null));
+            Assert.Equal(a.list.Count, c.list.Count);
+            for (int i = 0; i < a.list.Count; i++)
+                Assert.Equal(a.list[i].date, c.list[i].date);
         }
 
         [Fact]
