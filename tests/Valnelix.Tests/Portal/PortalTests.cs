@@ -115,7 +115,11 @@ namespace Valnelix.Tests.Portal
             Assert.Equal(nc.MACAddress, update.GetAttribute("MACID"));
             Assert.Equal("2026-05-10", update.GetAttribute("NewFWVersion"));
 
+            // A readme listed before the image is passed over.
+            XmlElement readme = reply.CreateElement("NodeUpdate");
+            readme.SetAttribute("FileName", update.GetAttribute("FileName").Replace(PWPortal.StripName(update.GetAttribute("FileName")), "readme.rtf"));
             PWPortal.UpdateFiles.Clear();
+            PWPortal.UpdateFiles.Add(readme);
             PWPortal.UpdateFiles.Add(update);
             PWPortal.DownloadFirmware();
             string image = PWPortal.FirmwareFiles[PWModule.TYPE_NC + "_9000-0112-01"];
