@@ -74,6 +74,27 @@ namespace Valnelix.Tests.UI
 		}
 
 		[Fact]
+		public void AFormWhoseOnlyTabStopHoldsNothingActiveShowsWithNoControlToFocus()
+		{
+			using (PWForm form = new PWForm())
+			{
+				PWUserControl host = new PWUserControl();
+				PWTextBox box = new PWTextBox();
+				box.Enabled = false;
+				host.Controls.Add(box);
+				host.GetTabOrder().AddToTabOrder(box);
+				form.Controls.Add(host);
+				form.GetTabOrder().AddToTabOrder(host);
+				// the first show looks for the first control of the tab order
+				form.Show();
+				Application.DoEvents();
+				Assert.Null(form.GetTabOrder().FirstInTabOrder);
+				Assert.Null(form.GetTabOrder().LastInTabOrder);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void MessageBoxWithTimeoutGivesItsDefault()
 		{
 			DateTime start = DateTime.Now;
