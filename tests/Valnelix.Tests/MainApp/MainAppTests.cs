@@ -283,8 +283,10 @@ namespace Valnelix.Tests.MainApp
             }
         }
 
-        [Fact]
-        public void PersonalInfoConfirmedOnTheSettingsScreenIsStored()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PersonalInfoConfirmedOnTheSettingsScreenIsStored(bool shareInfo)
         {
             using (CoreFolder folder = new CoreFolder())
             {
@@ -307,17 +309,31 @@ namespace Valnelix.Tests.MainApp
                         Assert.True(PumpUntil(() => asked.Contains("Check info and confirm."), 5000));
 
                         ValdeTor.Controls.PersonalInfoPanel info = (ValdeTor.Controls.PersonalInfoPanel)Find(panel, "ctPersonalInfo");
-                        info.InfoControls["SendInfo"].CheckBox.Checked = true;
-                        info.InfoControls["FirstName"].TextBox.Text = "Ann";
-                        info.InfoControls["PostalCode"].TextBox.Text = "1234AB";
-                        info.InfoControls["EmailAddress"].TextBox.Text = "ann@example.org";
+                        if (shareInfo)
+                        {
+                            info.InfoControls["SendInfo"].CheckBox.Checked = true;
+                            info.InfoControls["FirstName"].TextBox.Text = "Ann";
+                            info.InfoControls["PostalCode"].TextBox.Text = "1234AB";
+                            info.InfoControls["EmailAddress"].TextBox.Text = "ann@example.org";
+                        }
+                        else
+                        {
+                            // Usage data only: the address is asked for the update e-mails.
+                            info.InfoControls["SendInfo"].CheckBox.Checked = false;
+                            ((ValdeTor.Controls.PersonalInfoPanel)Find(panel, "ctUsageData")).InfoControls["DataPostalCode"].TextBox.Text = "1234AB";
+                            ValdeTor.Controls.PersonalInfoPanel updates = (ValdeTor.Controls.PersonalInfoPanel)Find(panel, "ctEmailUpdate");
+                            Assert.True(updates.Visible);
+                            updates.InfoControls["ReceiveUpdate"].CheckBox.Checked = true;
+                            Assert.True(updates.InfoControls["ReceiveUpdate"].CheckBox.Checked);
+                            updates.InfoControls["EmailAddress"].TextBox.Text = "ann@example.org";
+                        }
                         Invoke(Find(panel, "btSave"), "OnClick", EventArgs.Empty);
                         form.Close();
                     }
 
-                    Assert.Equal("Ann", PWPersonalInfo.GetByName("FirstName").Value);
+                    Assert.Equal(shareInfo ? "Ann" : "True", PWPersonalInfo.GetByName(shareInfo ? "FirstName" : "ReceiveUpdate").Value);
                     Assert.Equal("ann@example.org", PWPersonalInfo.GetByName("EmailAddress").Value);
-                    Assert.False(PWSettings.DoNotSendInfo);
+                    Assert.Equal(!shareInfo, PWSettings.DoNotSendInfo);
                     Assert.True(PWSetting.GetByName("ConfirmedV2").Bool);
                 }
                 finally
