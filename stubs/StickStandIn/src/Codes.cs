@@ -7,7 +7,7 @@ using System.IO;
 namespace StickStandIn
 {
 	/// <summary>
-	/// Reads the IO stack's own code table (embedded at build time from 008_ValnelixIO/src/Properties):
+	/// Reads the IO stack's own code table (embedded at build time from Valnelix/IO/Properties):
 	/// "C;code;interface;from command group version;implementation" and
 	/// "F;module type;firmware timestamp;base version;command group version".
 	/// </summary>

@@ -2,7 +2,7 @@
 // ResourceFrm resources (four image lists in the .NET Framework ImageListStreamer format, which Mono
 // reads but cannot write, and the form icon) and the translation table. Run once under Mono from the
 // repository root; the outputs are committed:
-//   mcs -r:System.Drawing.dll -r:System.Windows.Forms.dll 007_Valnelix/tools/ResourceGen.cs -out:/tmp/ResourceGen.exe
+//   mcs -r:System.Drawing.dll -r:System.Windows.Forms.dll tools/ResourceGen.cs -out:/tmp/ResourceGen.exe
 //   mono /tmp/ResourceGen.exe
 using System;
 using System.Collections.Generic;
@@ -17,8 +17,8 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 static class ResourceGen {
-    const string Images = "007_Valnelix/src/Images/";
-    const string UI = "012_ValnelixUI/src/";
+    const string Images = "Valnelix/Images/";
+    const string UI = "Valnelix/UI/";
 
     static void Main() {
         // Valnelix.Images.Images: the bitmaps, sized as their names say.
@@ -58,7 +58,7 @@ static class ResourceGen {
         SortedSet<string> codes = new SortedSet<string>(StringComparer.Ordinal);
         Regex code = new Regex("\"(\\{[A-Za-z](?:[^\"\\\\]|\\\\.)*\\})\"");
         foreach (string f in Directory.GetFiles(".", "*.cs", SearchOption.AllDirectories)) {
-            if (!Regex.IsMatch(f, @"^\./0\d\d_[^/]+/src/")) continue;
+            if (Regex.IsMatch(f, @"^\./(tests|stubs|tools|bin)/|/obj/")) continue;
             foreach (Match m in code.Matches(File.ReadAllText(f))) codes.Add(m.Groups[1].Value);
         }
         StringBuilder sb = new StringBuilder("Code\ten\n");
