@@ -403,9 +403,8 @@ namespace Valnelix.IO.Ports
 
 			try
 			{
-				// WaitOne returns true when the read completes, so despite the name, true here
-				// means a reply arrived in time.
-				bool _timedOut = false;
+				// WaitOne returns true when the read completes: a reply arrived in time.
+				bool _replied = false;
 				IAsyncResult _asyncResult = null;
 
 				// start the write
@@ -428,8 +427,8 @@ namespace Valnelix.IO.Ports
 				_asyncResult = BaseStream.BeginRead(bufferRead, 0, ReadBufferSize, ParseDataReceived, new EthernetDataReceivedEventArgs(tag, bufferRead, buffer));
 
 				// wait till the data comes back in
-				_timedOut = _asyncResult.AsyncWaitHandle.WaitOne(CommandTimeout, false);
-				if (_timedOut == false)
+				_replied = _asyncResult.AsyncWaitHandle.WaitOne(CommandTimeout, false);
+				if (_replied == false)
 				{
 					OnTimeoutOccured(this, new EthernetTimeoutOccuredEventArgs(tag, buffer));
 				}
