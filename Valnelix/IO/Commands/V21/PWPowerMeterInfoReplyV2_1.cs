@@ -67,11 +67,11 @@ namespace Valnelix.IO.Commands.V21
             {
                 if (Module.Specialized != null && Module.Specialized is PWNRInterface)
                 {
-                    PWNRInterface Sense = (PWNRInterface)Module.Specialized;
+                    PWNRInterface meter = (PWNRInterface)Module.Specialized;
 
                     // Without calibration the method returns quietly, with no result and no error
                     // state.
-                    if (Sense.Calibration == null)
+                    if (meter.Calibration == null)
                     {
                         return;
                     }
@@ -82,12 +82,12 @@ namespace Valnelix.IO.Commands.V21
                     // an hourly rate before conversion to watts.
                     CorrectedPulses = CalcPulses.CorrectPulses((short)retValues[1],
                                                                PowerConsumptionTimeSpan.OneSecond,
-                                                               PowerConsumptionTimeSpan.OneHour, Sense.Calibration);
+                                                               PowerConsumptionTimeSpan.OneHour, meter.Calibration);
                     double Consumed1S = CalcPulses.CorrectedPulsesToWatt(CorrectedPulses);
 
                     CorrectedPulses = CalcPulses.CorrectPulses((short)retValues[2],
                                                                PowerConsumptionTimeSpan.EightSeconds,
-                                                               PowerConsumptionTimeSpan.OneHour, Sense.Calibration);
+                                                               PowerConsumptionTimeSpan.OneHour, meter.Calibration);
                     double Consumed8S = CalcPulses.CorrectedPulsesToWatt(CorrectedPulses);
 
                     Result = new PWPowerMeterInfoResult(Consumed1S, Consumed8S, (uint)retValues[3], (uint)retValues[4]);

@@ -62,9 +62,9 @@ namespace Valnelix.IO.Commands.V23
             {
                 if (Module.Specialized != null && Module.Specialized is PWNRInterface)
                 {
-                    PWNRInterface Sense = (PWNRInterface)Module.Specialized;
+                    PWNRInterface meter = (PWNRInterface)Module.Specialized;
 
-                    if (Sense.Calibration == null)
+                    if (meter.Calibration == null)
                     {
                         return;
                     }
@@ -80,12 +80,12 @@ namespace Valnelix.IO.Commands.V23
                     // 3600 seconds, i.e. one hour.
                     CorrectedPulses = CalcPulses.CorrectPulses((short)retValues[1],
                                                                1 + ucSwing,
-                                                               3600, Sense.Calibration);
+                                                               3600, meter.Calibration);
                     double Consumed1S = CalcPulses.CorrectedPulsesToWatt(CorrectedPulses);
 
                     CorrectedPulses = CalcPulses.CorrectPulses((short)retValues[2],
                                                                8 + ucSwing,
-                                                               3600, Sense.Calibration);
+                                                               3600, meter.Calibration);
                     double Consumed8S = CalcPulses.CorrectedPulsesToWatt(CorrectedPulses);
 
                     Result = new PWPowerMeterInfoResult(Consumed1S, Consumed8S, (uint)retValues[3], (uint)retValues[4]);
