@@ -741,8 +741,8 @@ namespace Valnelix.IO.Network
 
                     // Third-party group macs that are not yet known are added after the event has
                     // been raised. Other unknown group macs are not added.
-                    PWModuleInterface dummyModule = this.GetModuleByMacId(command.GroupMacId);
-                    if (dummyModule == null && PWModuleInterface.IsThirdParty(command.GroupMacId))
+                    PWModuleInterface groupModule = this.GetModuleByMacId(command.GroupMacId);
+                    if (groupModule == null && PWModuleInterface.IsThirdParty(command.GroupMacId))
                     {
                         this.AddModuleByMacId(command.GroupMacId);
                     }
