@@ -990,12 +990,12 @@ namespace Valnelix.Net.PTE.Parser
 				case "format":
 					// suppress any unparsed output
 					val = Evaluate(prog);
-					string trytwo = val.ToString();
+					string formatName = val.ToString();
 					// The syntax is "format NAME AS PATTERN". The name matches the keys that
 					// Format looks up.
 					prog.ExpectWord("AS");
 					val = Evaluate(prog);
-					_formats[trytwo] = new PWString(val.ToString());
+					_formats[formatName] = new PWString(val.ToString());
 					break;
 				case "exit":
 					if(!prog.EOLN)
