@@ -167,12 +167,12 @@ namespace Valnelix.IO.Queue
             // so the alone command waits until the pool drains.
             if (_CommandsOnline.Count < _MaxOnline)
             {
-                ISendableCommand X = Peek();
-                if (X != null)
+                ISendableCommand command = Peek();
+                if (command != null)
                 {
-                    if (_CommandsOnline.Contains(X.RequestProtocol.Sender.MacId)
-                        || ((X.ExecuteAlone
-                            || X.RequestProtocol.Sender.ModuleType == ModuleType.CirclePlus) && _CommandsOnline.Count > 0))
+                    if (_CommandsOnline.Contains(command.RequestProtocol.Sender.MacId)
+                        || ((command.ExecuteAlone
+                            || command.RequestProtocol.Sender.ModuleType == ModuleType.CirclePlus) && _CommandsOnline.Count > 0))
                     {
                         // module command is already working or
                         // Running alone and circleplus is active
@@ -181,35 +181,35 @@ namespace Valnelix.IO.Queue
                     }
                 }
 
-                X = null;
-                X = Dequeue();
-                if (X != null)
+                command = null;
+                command = Dequeue();
+                if (command != null)
                 {
                     // Normal commands take a MAC slot and go through the pool. Alone and
                     // CirclePlus commands are run to completion right here on the queue thread,
                     // part by part, and never enter _CommandsOnline.
-                    if (!(X.ExecuteAlone || X.RequestProtocol.Sender.ModuleType == ModuleType.CirclePlus))
+                    if (!(command.ExecuteAlone || command.RequestProtocol.Sender.ModuleType == ModuleType.CirclePlus))
                     {
 
                         lock (_CommandsOnline)
                         {
-                            _CommandsOnline.Add(X.RequestProtocol.Sender.MacId);
+                            _CommandsOnline.Add(command.RequestProtocol.Sender.MacId);
                         }
-                        _SendingQueue.Enqueue(X);
+                        _SendingQueue.Enqueue(command);
                         SignalConditionChanged();
                     }
                     else
                     {
-                        while (X.RequestProtocol.ProcessNextPart())
+                        while (command.RequestProtocol.ProcessNextPart())
                         {
                             Trace.WriteLine("ProcessNextPart: Part Alone ");
                         }
-                        if (X.PostSendDelay > 0)
+                        if (command.PostSendDelay > 0)
                         {
                             // Blocks pool assignment for the delay and also sleeps this thread, so
                             // nothing else is sent during it.
-                            _WorkerPool.CantAssignUntil = DateTime.Now.Add(new TimeSpan(0, 0, 0, 0, X.PostSendDelay));
-                            Thread.Sleep(X.PostSendDelay);
+                            _WorkerPool.CantAssignUntil = DateTime.Now.Add(new TimeSpan(0, 0, 0, 0, command.PostSendDelay));
+                            Thread.Sleep(command.PostSendDelay);
                         }
                     }
                 }
@@ -226,14 +226,14 @@ namespace Valnelix.IO.Queue
         /// </summary>
         private void AssignAndSend()
         {
-            ISendableCommand X = null;
+            ISendableCommand command = null;
             if (_SendingQueue.HasItems)
             {
                 lock (_WorkerPool)
                 {
                     if (_WorkerPool.CanAssignCommand)
                     {
-                        X = _SendingQueue.Dequeue();
+                        command = _SendingQueue.Dequeue();
                         NetworkHandleCallbackDelegate NetHandler = new NetworkHandleCallbackDelegate(NetworkHandleCallback);
                         ProcessNextPartCallbackDelegate ProcesHandler = new ProcessNextPartCallbackDelegate(ProcessNextPartCallback);
 
@@ -242,14 +242,14 @@ namespace Valnelix.IO.Queue
                         // setting _NetworkLock until this thread is about to wait on it.
                         _AckSyncLock.Reset();
                         _NetworkLock.Reset();
-                        _WorkerPool.AssignCommand(X, NetHandler, ProcesHandler);
+                        _WorkerPool.AssignCommand(command, NetHandler, ProcesHandler);
                         Trace.WriteLine("Waiting Netw");
 
                         _AckSyncLock.Set();
 
-                        if (!_NetworkLock.WaitOne(X.RequestProtocol.Sender.Settings.WaitForAckTimeout, false))
+                        if (!_NetworkLock.WaitOne(command.RequestProtocol.Sender.Settings.WaitForAckTimeout, false))
                         {
-                            Trace.WriteLine(X.CommandHandle.ToString() + "ERROR! Waiting Netw");
+                            Trace.WriteLine(command.CommandHandle.ToString() + "ERROR! Waiting Netw");
                         }
                         else
                         {
