@@ -134,16 +134,16 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                         _retrySyncObject.Set();
                     }
                 }
-                catch (Exception X)
+                catch (Exception ex)
                 {
                     Retry = false;
                     if (NetworkInterface != null)
                     {
-                        NetworkInterface.LogMessage("Delegate error: " + X.Message + ": " + X.StackTrace, PWMessageType.HostException);
+                        NetworkInterface.LogMessage("Delegate error: " + ex.Message + ": " + ex.StackTrace, PWMessageType.HostException);
                     }
                     if (_CommandState != PWCommandState.Error)
                     {
-                        SendableCommand.ErrorMessage = "Callback error. Exception: " + X.Message;
+                        SendableCommand.ErrorMessage = "Callback error. Exception: " + ex.Message;
                         // Recursive set happens only when not already Error, so a failing handler
                         // recurses at most once.
                         this.CommandState = PWCommandState.Error;
@@ -520,8 +520,8 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                         }
                         else if (pvObjects[i] is BCD)
                         {
-                            BCD O = (BCD)pvObjects[i];
-                            Data += O.Data;
+                            BCD bcd = (BCD)pvObjects[i];
+                            Data += bcd.Data;
                         }
                         else
                         {
