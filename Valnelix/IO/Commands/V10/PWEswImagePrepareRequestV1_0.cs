@@ -397,8 +397,8 @@ namespace Valnelix.IO.Commands.V10
                             _failcnt++;
                             if (_failcnt > RETRIES)
                             {
-                                byte[] _eot = {(byte) (_cResult = ASCII_CAN), (byte) (_cResult = ASCII_CAN) };
-                                WriteCommBlock(_eot);
+                                byte[] _can = {(byte) (_cResult = ASCII_CAN), (byte) (_cResult = ASCII_CAN) };
+                                WriteCommBlock(_can);
                                 _stop = true;
 							} 
                         }
@@ -414,8 +414,8 @@ namespace Valnelix.IO.Commands.V10
                         if (_ack.Length == 1 && _cResult == ASCII_CAN)
                         {
                             _cResult = ASCII_CAN;
-                            byte[] _eot = {(byte)(_cResult = ASCII_CAN), (byte)(_cResult = ASCII_CAN)};
-                            WriteCommBlock(_eot);
+                            byte[] _can = {(byte)(_cResult = ASCII_CAN), (byte)(_cResult = ASCII_CAN)};
+                            WriteCommBlock(_can);
                             _stop = true;
                         }
                         break;
@@ -423,8 +423,8 @@ namespace Valnelix.IO.Commands.V10
                         _failcnt++;
                         if (_failcnt > RETRIES)
                         {
-                            byte[] _eot = { (byte)(_cResult = ASCII_CAN), (byte)(_cResult = ASCII_CAN) };
-                            WriteCommBlock(_eot);
+                            byte[] _can = { (byte)(_cResult = ASCII_CAN), (byte)(_cResult = ASCII_CAN) };
+                            WriteCommBlock(_can);
                             _stop = true;
                         }
                         break;
