@@ -26,7 +26,7 @@ namespace Valnelix.IO.Results
         public bool CheckCRC(int[] schedule)
         {
             if (schedule.Length != 672) return (false);
-            int[] schulp = new int[672];
+            int[] schedulePulses = new int[672];
             PWNRInterface lNRint = null;
             PWModuleInterface lMod = null;
             foreach (PWNetworkInterface nwi in PWNetworks.Instance.NetworkList)
@@ -44,20 +44,20 @@ namespace Valnelix.IO.Results
             // per second using the module's calibration.
             for (int i = 0; i < schedule.Length; i++)
             {
-                if (schedule[i] == 0) schulp[i] = 0;
-                else if (schedule[i] == (-1)) schulp[i] = (-1);
+                if (schedule[i] == 0) schedulePulses[i] = 0;
+                else if (schedule[i] == (-1)) schedulePulses[i] = (-1);
                 else
                 {
                     double lPulses = CalcPulses.WattToCorrectedPulses(schedule[i], PowerConsumptionTimeSpan.OneSecond);
-                    ushort lCorrPulses = (ushort)CalcPulses.UncorrectPulses(lPulses, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, lNRint.Calibration.OffsetNoise, lNRint.Calibration.OffsetTotal, lNRint.Calibration.GainA, lNRint.Calibration.GainB);
+                    ushort lRawPulses = (ushort)CalcPulses.UncorrectPulses(lPulses, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, lNRint.Calibration.OffsetNoise, lNRint.Calibration.OffsetTotal, lNRint.Calibration.GainA, lNRint.Calibration.GainB);
                     // Odd slots get one added to the pulse count; slot 3 with 100 pulses
                     // contributes 101.
-                    schulp[i] = lCorrPulses + (i & 1);
+                    schedulePulses[i] = lRawPulses + (i & 1);
                 }
             }
             // Both sides are compared as hex strings, so the stored checksum and the computed one
             // must use the same formatting.
-            return ((PWHexEncoding.UInt16ToHexString(ScheduleCRC)) == CRC16.GetCRC16String(schulp));
+            return ((PWHexEncoding.UInt16ToHexString(ScheduleCRC)) == CRC16.GetCRC16String(schedulePulses));
         }
 
         internal PWClockInfoResult(ulong pvModuleMac, PWClockInfo pvClockInfo, ushort pvScheduleCheckSum)
