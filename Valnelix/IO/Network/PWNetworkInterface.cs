@@ -203,7 +203,7 @@ namespace Valnelix.IO.Network
                         this._modules = new Dictionary<ulong, PWModuleInterface>();
                         if (PWNetworks.Instance.Storage != null &&
                             this.MacId != 0 &&
-                            this.MacId != 18446744073709551615)
+                            this.MacId != ulong.MaxValue)
                         {
                             try
                             {

@@ -17,7 +17,7 @@ namespace Valnelix.IO.Results.Flash
     {
         internal static ulong SendReadDefaultLogRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, UInt16 blockNumber, PWModuleInterface module, Type resultType)
         {
-            return SendReadDefaultLogRequest(tag, resultHandler, priority, blockNumber, module, resultType, 1, 278528, 471032);
+            return SendReadDefaultLogRequest(tag, resultHandler, priority, blockNumber, module, resultType, 1, PowerLogFlash.LogStartAddress, 471032);
         }
         internal static ulong SendReadDefaultLogRequest(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, UInt16 blockNumber, PWModuleInterface module, Type resultType, UInt16 partCount, UInt32 minFlashConstraint, UInt32 maxFlashConstraint)
         {
