@@ -32,7 +32,7 @@ namespace Valnelix.IO.Results
             foreach (PWNetworkInterface nwi in PWNetworks.Instance.NetworkList)
             {
                 lMod = nwi.GetModuleByMacId(MacId);
-                if (lMod != null && lMod.Specialized != null && ((object)lMod.Specialized is PWNRInterface))
+                if (lMod != null && lMod.Specialized != null && (lMod.Specialized is PWNRInterface))
                 {
                     lNRint = (PWNRInterface)(lMod.Specialized);
                     break;

@@ -15,7 +15,7 @@ namespace Valnelix.IO.Utilities
 
         public static double CorrectPulses(short pvPulses, PowerConsumptionTimeSpan pvMeasured, PowerConsumptionTimeSpan pvTarget, PWModuleCalibrationInfoResult pvCalibration)
         {
-            return CorrectPulses(pvPulses, (double)(int)pvMeasured, (int)pvTarget, pvCalibration);
+            return CorrectPulses(pvPulses, (int)pvMeasured, (int)pvTarget, pvCalibration);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Valnelix.IO.Commands.V10
                 throw new FormatException();
 
             // The sample values only tell the factory which types to parse, in order.
-            object[] parsedData = new object[] { (ulong)0, (DateTime)new DateTime() };
+            object[] parsedData = new object[] { (ulong)0, new DateTime() };
 
             parsedData = PWCommandFactory.Instance.ParseData(ReceivedProtocol.Data, parsedData);
 

@@ -37,7 +37,7 @@ namespace Valnelix.IO.Commands.V10
         public virtual void ParseData()
         {
             object[] d = PWCommandFactory.Instance.ParseData(ReceivedProtocol.Data, new object[] { (UInt64)0, (byte)0, (byte)0, (byte)0, (byte)0 });
-            Result = new PWClockInfoResult((UInt64)d[0], new PWClockInfo((UInt16)(byte)d[3], (UInt16)(byte)d[2], (UInt16)(byte)d[1], (UInt16)(byte)d[4]));
+            Result = new PWClockInfoResult((UInt64)d[0], new PWClockInfo((byte)d[3], (byte)d[2], (byte)d[1], (byte)d[4]));
             ReceivedProtocol.ReceivedMac = Result.MacId;
         }
     }

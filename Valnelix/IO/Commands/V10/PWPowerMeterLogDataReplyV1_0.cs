@@ -69,9 +69,9 @@ namespace Valnelix.IO.Commands.V10
                 secValues = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data, secValues);
 
                 PWClockInfo ci = new PWClockInfo(
-                    (int)((byte)secValues[1]),
-                    (int)((byte)secValues[2]),
-                    (int)((ushort)secValues[3])
+                    (byte)secValues[1],
+                    (byte)secValues[2],
+                    (ushort)secValues[3]
                     );
 
                 int logInterval = (int)(secValues[4]);

@@ -27,7 +27,7 @@ namespace Valnelix.IO.Commands.V20
             // The bytes are passed to PWClockInfo as [3], [2], [1], [4], so the parsed byte order
             // is not the order the constructor takes them.
             this.Result = new Results.PWClockInfoResult((UInt64)PreParsed[0],
-                new PWClockInfo((UInt16)(byte)PreParsed[3], (UInt16)(byte)PreParsed[2], (UInt16)(byte)PreParsed[1], (UInt16)(byte)PreParsed[4])
+                new PWClockInfo((byte)PreParsed[3], (byte)PreParsed[2], (byte)PreParsed[1], (byte)PreParsed[4])
                 , (UInt16)PreParsed[6]);
             // The reply's MAC is taken from the parsed result so the reply can be matched to its
             // sender.
