@@ -571,9 +571,9 @@ namespace Valnelix.Core
             }
             foreach (PWModule mod in new List<PWModule>(mods))
             {
-                if ((mod.Type == 0) && PWSettings.NoMCUpdate)
+                if ((mod.Type == PWModule.TYPE_MC) && PWSettings.NoMCUpdate)
                     mods.Remove(mod);
-                if ((mod.Type == 1) && PWSettings.NoNCUpdate)
+                if ((mod.Type == PWModule.TYPE_NC) && PWSettings.NoNCUpdate)
                     mods.Remove(mod);
             }
 

@@ -444,7 +444,7 @@ namespace Valnelix.Dal
                             foreach (PWModule m in _modules)
                             {
                                 int mt = m.Type;
-                                if (mt != 0 && mt != 3 && mt != 5 && mt != 6 && mt != TYPE_LGZED)
+                                if (mt != TYPE_MC && mt != TYPE_SWITCH && mt != TYPE_SENSE && mt != TYPE_SCAN && mt != TYPE_LGZED)
                                     continue;
                                 _unassignables.Add(m);
                             }
@@ -470,7 +470,7 @@ namespace Valnelix.Dal
                             foreach (PWModule m in _modules)
                             {
                                 int mt = m.Type;
-                                if (mt != 3 && mt != 5 && mt != 6 && mt != TYPE_LGZED)
+                                if (mt != TYPE_SWITCH && mt != TYPE_SENSE && mt != TYPE_SCAN && mt != TYPE_LGZED)
                                     continue;
                                 _seds.Add(m);
                             }
@@ -495,7 +495,7 @@ namespace Valnelix.Dal
                             foreach (PWModule m in _modules)
                             {
                                 int mt = m.Type;
-                                if (mt != 6) continue;
+                                if (mt != TYPE_SCAN) continue;
                                 _scans.Add(m);
                             }
                         }
@@ -519,7 +519,7 @@ namespace Valnelix.Dal
                             foreach (PWModule m in _modules)
                             {
                                 int mt = m.Type;
-                                if (mt != 5) continue;
+                                if (mt != TYPE_SENSE) continue;
                                 _senses.Add(m);
                             }
                         }

@@ -2087,7 +2087,7 @@ namespace Valnelix.Core.Threads
                     return false;
                 // Type 0 is not sent a reset command; asking for the public network info counts as
                 // done.
-                if (mod.Type == 0)
+                if (mod.Type == PWModule.TYPE_MC)
                     PWIO.GetPublicNetworkInfoRequest(mod.Network);
                 else
                 {
