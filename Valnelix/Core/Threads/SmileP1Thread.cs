@@ -416,7 +416,7 @@ namespace Valnelix.Core.Threads
 								// skipped for that module.
 								if (mc.Type != (int)DeviceType.PWCentralGas)
 								{
-									if (mc.Type != -1)
+									if (mc.Type != PWModule.TYPE_UNKNOWN)
 									{
 										PWCore.dbgWrite("SmileP1Thread.RequestCurrentInfo: Wrong meter type for {0}. {1}, should be {2}", uuid, type, mc.Type);
 										continue;
@@ -428,7 +428,7 @@ namespace Valnelix.Core.Threads
 							case "electricity_consumed":
 								if (mc.Type != (int)DeviceType.PWCentral)
 								{
-									if (mc.Type != -1)
+									if (mc.Type != PWModule.TYPE_UNKNOWN)
 									{
 										PWCore.dbgWrite("SmileP1Thread.RequestCurrentInfo: Wrong meter type for {0}. {1}, should be {2}", uuid, type, mc.Type);
 										continue;
@@ -445,7 +445,7 @@ namespace Valnelix.Core.Threads
 							case "electricity_produced":
 								if (mc.Type != (int)DeviceType.PWCentral)
 								{
-									if (mc.Type != -1)
+									if (mc.Type != PWModule.TYPE_UNKNOWN)
 									{
 										PWCore.dbgWrite("SmileP1Thread.RequestCurrentInfo: Wrong meter type for {0}. {1}, should be {2}", uuid, type, mc.Type);
 										continue;
@@ -480,7 +480,7 @@ namespace Valnelix.Core.Threads
 							mc.LastSeenDate = logdate;
 						if (mc.Type != (int)DeviceType.PWCentral)
 						{
-							if (mc.Type != -1)
+							if (mc.Type != PWModule.TYPE_UNKNOWN)
 							{
 								PWCore.dbgWrite("SmileP1Thread.RequestCurrentInfo: Wrong meter type for {0}. {1}, should be {2}", uuid, type, mc.Type);
 								continue;
