@@ -81,8 +81,8 @@ namespace Valnelix.Core.Threads {
 					}
 					// The flash address of the current log record: 32 bytes per log address from
 					// the start of the log area.
-					if (info.Flash >= 278528) {
-						mod.LogAddress = (int)((info.Flash - 278528) >> 5);
+					if (info.Flash >= Constant.MIN_LOG_FLASH) {
+						mod.LogAddress = (int)((info.Flash - Constant.MIN_LOG_FLASH) >> 5);
 					}
 					if (info.Timestamp.HasValue) {
 						mod.FirmwareVersion = info.Timestamp.Value;
