@@ -92,8 +92,7 @@ namespace Valnelix.Util
 
 		public static DateTime UnixDateSecondsToUTCDateTime(double sec)
 		{
-			DateTime dt1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			return dt1970.AddSeconds(sec);
+			return Constant.UNIX_EPOCH.AddSeconds(sec);
 		}
 
 		public static int UtcDateTimeToUnixDateSeconds(DateTime utcDateTime)
@@ -105,10 +104,8 @@ namespace Valnelix.Util
 				utcDateTime = utcDateTime.ToUniversalTime();
 			}
 
-			DateTime dt1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 			// Dates before 1970 are clamped to 0 rather than returned as negative seconds.
-			return (int)Math.Max((utcDateTime - dt1970).TotalSeconds, 0.0);
+			return (int)Math.Max((utcDateTime - Constant.UNIX_EPOCH).TotalSeconds, 0.0);
 		}
 
 		private static string _baseMac = "000D6F0000000000";
