@@ -285,22 +285,22 @@ namespace Valnelix.Dal
             }
             else
             {
-                bool noskip = true;
-                bool novirtual = true;
+                bool allSkipInTotals = true;
+                bool allCentral = true;
                 foreach (PWAppliance a in appls)
                 {
-                    // noskip stays true only when every appliance is SkipInTotals, and novirtual
-                    // only when every one is "pwcentral".
-                    if (noskip && !a.SkipInTotals) noskip = false;
-                    if (novirtual && a.Type != "pwcentral") novirtual = false;
-                    if (!(noskip || novirtual)) break;
+                    // allSkipInTotals stays true only when every appliance is SkipInTotals, and
+                    // allCentral only when every one is "pwcentral".
+                    if (allSkipInTotals && !a.SkipInTotals) allSkipInTotals = false;
+                    if (allCentral && a.Type != "pwcentral") allCentral = false;
+                    if (!(allSkipInTotals || allCentral)) break;
                 }
                 foreach (PWAppliance a in appls)
                 {
                     // Central and skipped appliances are left out only when some other kind is
                     // present, so a list made only of those still gets totals.
-                    if ((!novirtual) && a.Type == "pwcentral") continue;
-                    if ((!noskip) && a.SkipInTotals) continue;
+                    if ((!allCentral) && a.Type == "pwcentral") continue;
+                    if ((!allSkipInTotals) && a.SkipInTotals) continue;
                     sb.Append(',').Append(a.Id);
                 }
                 if (sb.Length > 1)
