@@ -546,13 +546,13 @@ namespace Valnelix.Dal
     {
       int interval = (int)PWEnum.LogPeriodType.Week;
       PWFormattedEnvironmentDataList result = new PWFormattedEnvironmentDataList(dtype, 10);
-      DateTime until2 = from.Date;
+      DateTime weekStart = from.Date;
       // Steps back to the culture's first day of week; when DayOfWeek is below FirstDayOfWeek the
       // loop stops at once.
-      for (; until2.DayOfWeek > CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek; until2 = until2.AddDays(-1.0))
+      for (; weekStart.DayOfWeek > CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek; weekStart = weekStart.AddDays(-1.0))
       {
       }
-      result.firstdate = until2;
+      result.firstdate = weekStart;
       result.lastdate = until;
       result.viewtype = vtype;
       result.interval = interval;
