@@ -291,8 +291,7 @@ namespace Valnelix.Dal
     }
     public Hashtable Load(string tbl, int id, DateTime date)
     {
-      string who = PWDBObject.ToSQLDateTime(date);
-      data = PWDBObject.FetchRow(string.Format("SELECT * FROM [{0}] WHERE [ModuleID]={1} AND [LogDate]={2}", tbl, id, who));
+      data = PWDBObject.FetchRow(string.Format("SELECT * FROM [{0}] WHERE [ModuleID]={1} AND [LogDate]={2}", tbl, id, PWDBObject.ToSQLDateTime(date)));
       // No matching row means the next Store inserts; a found row fills the fields through _init.
       _newRow = (data == null);
       if (_newRow)
