@@ -1233,8 +1233,7 @@ namespace Valnelix.Core
                 }
                 License.PostRequest(License.UploadUrl, doc);
             }
-            int wait = 10000;
-            System.Threading.Thread.Sleep(wait);
+            System.Threading.Thread.Sleep(10000);
             return (License.ErrorCode == 0);
         }
 

@@ -582,8 +582,7 @@ namespace Valnelix.Core.Server
             string cacheFilename = string.Format("{0}{1}.png", Path.GetTempPath(), PWBin.MD5(cachekey + sb.ToString()));
             if (File.Exists(cacheFilename))
             {
-                DateTime now = DateTime.Now;
-                if (now.Subtract(File.GetLastWriteTime(cacheFilename)).TotalMinutes < 1)
+                if (DateTime.Now.Subtract(File.GetLastWriteTime(cacheFilename)).TotalMinutes < 1)
                 {
                     return cacheFilename;
                 }

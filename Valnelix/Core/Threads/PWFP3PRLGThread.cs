@@ -212,8 +212,7 @@ namespace Valnelix.Core.Threads
         }
 
         le.Date = DateTime.Parse(node.SelectSingleNode("LogDate").InnerText).ToUniversalTime();
-        int index = int.Parse(node.SelectSingleNode("IndexNo").InnerText);
-        le.Index = index;
+        le.Index = int.Parse(node.SelectSingleNode("IndexNo").InnerText);
 
         for (int i = 1; i <= 3; i++)
         {
