@@ -53,7 +53,7 @@ namespace Valnelix.Core
             comment += "\n\r\n\r";  // Skip 2 lines
             // Followed by two 8-character hex fields, version then timestamp, which CheckBackup
             // reads at offsets 0 and 8.
-            comment += PWBin.UInt32ToHexString((uint)1);   // Version Checksum
+            comment += PWBin.UInt32ToHexString(1);   // Version Checksum
             comment += PWBin.UInt32ToHexString((uint)PWFormat.UtcDateTimeToUnixDateSeconds(PWSettings.DatabaseVersion));
             return comment;
         }

@@ -1050,7 +1050,7 @@ namespace Valnelix.Core
                         "<UploadData2></UploadData2>");
                     XmlEditor.AddAttribute(customer.DocumentElement, "Type", "Request");
 
-                    XmlElement request = (XmlElement)customer.DocumentElement;
+                    XmlElement request = customer.DocumentElement;
                     XmlElement elmt = XmlEditor.AddChildElement(request, "Token");
                     List<string> elmtNames;
 
@@ -1201,7 +1201,7 @@ namespace Valnelix.Core
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(@"<?xml version=""1.0"" encoding=""utf-8""?><UploadData2></UploadData2>");
             XmlEditor.AddAttribute(doc.DocumentElement, "Type", "Data");
-            XmlElement root = (XmlElement)doc.DocumentElement;
+            XmlElement root = doc.DocumentElement;
             XmlElement elmt = XmlEditor.AddChildElement(root, "Token");
             if (addmetadata)
             {
