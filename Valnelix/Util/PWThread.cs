@@ -193,9 +193,9 @@ namespace Valnelix.Util
 			{
 				return false;
 			}
-			var len = _pauseTrigger.WaitOne(_pauseTimeout, true);
+			var resumed = _pauseTrigger.WaitOne(_pauseTimeout, true);
 			_pauseTimeout = 0;
-			return len;
+			return resumed;
 		}
 
 		/// <summary>
