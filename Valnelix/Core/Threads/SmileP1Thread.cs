@@ -357,8 +357,8 @@ namespace Valnelix.Core.Threads
                     PWModule mc = PWModule.GetByUuid(uuid);
                     // True only for a module created in this pass. Appliance lookup and linking
                     // happen only then; otherwise the existing appliance is used.
-                    bool mod = mc.Id == 0;
-                    if (mod)
+                    bool isNewModule = mc.Id == 0;
+                    if (isNewModule)
                         mc.Store();
 
                     // The same module is added only once to the result and to the gateway.
@@ -509,7 +509,7 @@ namespace Valnelix.Core.Threads
                     string lastTelegram = lt != null ? ParseMeterInfo(lt, ltd, mc) : "";
 
 					PWAppliance a;
-                    if (mod)
+                    if (isNewModule)
                     {
 						// A null serial makes the lookup go by the module name alone.
 						a = PWAppliance.GetBySerial(null, mc.Name);
