@@ -82,17 +82,17 @@ namespace Valnelix.Core.Server
             _port = port;
             _rootpath = new DirectoryInfo(root).FullName;
 
-            DateTime path = Directory.GetCreationTime(root);
+            DateTime creationTime = Directory.GetCreationTime(root);
             FileAttributes attr = File.GetAttributes(root + "\\sys\\mimetypes.txt");
             string mimetypesfile = FindPage("/sys/mimetypes.txt");
             string[] mimetypes = mimetypesfile.Length > 0 ? File.ReadAllLines(mimetypesfile) : new string[0];
-            string[] line;
+            string[] parts;
 
-            foreach (string lin in mimetypes)
+            foreach (string line in mimetypes)
             {
-                line = lin.Split(new char[] { '=' }, 2);
-                if (line.Length == 2)
-                    _mimeTypes.Add(line[0].Trim().ToLower(), line[1].Trim());
+                parts = line.Split(new char[] { '=' }, 2);
+                if (parts.Length == 2)
+                    _mimeTypes.Add(parts[0].Trim().ToLower(), parts[1].Trim());
             }
 
             _username = _settings.ContainsKey("server.user") ? _settings["server.user"].ToString() : "";
