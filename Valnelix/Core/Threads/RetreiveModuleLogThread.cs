@@ -282,7 +282,7 @@ namespace Valnelix.Core.Threads {
 		private static void ProcessModuleLogResult(PWModule mod, List<PWLogDataFlashEntry> ldata) {
 			List<PWModuleLog.LogEntry> list = new List<PWModuleLog.LogEntry>(ldata.Count);
 			int logaddress = 0;
-			bool yes = true;
+			bool allValid = true;
 			for (int i = 0; (i < ldata.Count) && !PWProcess.IsTerminating; i++) {
 				PWLogDataFlashEntry iole = ldata[i];
 				// Maps a flash address to a log address: offset from the log area start, 32 bytes
@@ -300,13 +300,13 @@ namespace Valnelix.Core.Threads {
 				switch ((PWModuleType)mod.Type) {
 					case PWModuleType.CirclePlus:
 					case PWModuleType.Circle:
-						yes = yes && ProcessPowerLogResult(mod, iole as PWCircleLogDataFlashEntry, logaddress, le as PWPowerModuleLog.PowerLogEntry);
+						allValid = allValid && ProcessPowerLogResult(mod, iole as PWCircleLogDataFlashEntry, logaddress, le as PWPowerModuleLog.PowerLogEntry);
 						break;
 					case PWModuleType.Sense:
-						yes = yes && ProcessSenseLogResult(mod, iole as PWSenseLogDataFlashEntry, logaddress, le as PWSensorModuleLog.SensorLogEntry);
+						allValid = allValid && ProcessSenseLogResult(mod, iole as PWSenseLogDataFlashEntry, logaddress, le as PWSensorModuleLog.SensorLogEntry);
 						break;
 					case PWModuleType.Scan:
-						yes = yes && ProcessScanLogResult(mod, iole as PWScanLogDataFlashEntry, logaddress, le as PWSensorModuleLog.SensorLogEntry);
+						allValid = allValid && ProcessScanLogResult(mod, iole as PWScanLogDataFlashEntry, logaddress, le as PWSensorModuleLog.SensorLogEntry);
 						break;
 					default:
 						continue;
@@ -314,11 +314,11 @@ namespace Valnelix.Core.Threads {
 				list.Add(le);
 			}
 			if (mod.IsSED && PWSettings.TraceToWindow) {
-				Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: LogResultHandler: {2} {3}", mod.Type, mod.RoomName, (object)logaddress, (object)yes);
+				Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: LogResultHandler: {2} {3}", mod.Type, mod.RoomName, (object)logaddress, (object)allValid);
 			}
 			// Entries are stored as complete when all were valid, or when the address is at least
 			// two below the module's current one.
-			mod.ProcessEntries(list, (ushort)logaddress, (yes || (logaddress < mod.LogAddress - 1)));
+			mod.ProcessEntries(list, (ushort)logaddress, (allValid || (logaddress < mod.LogAddress - 1)));
 
 			lock (mod.MissingLogAddresses) {
 				mod.MissingLogAddresses.Remove((ushort)logaddress);
@@ -329,7 +329,7 @@ namespace Valnelix.Core.Threads {
 			while ((mod.LastCompleteAddress < (logaddress - 1)) && !mod.MissingLogAddresses.Contains((ushort)(mod.LastCompleteAddress + 1))) {
 				mod.LastCompleteAddress++;
 			}
-			if (yes) {
+			if (allValid) {
 				// A fully valid reply one address past a gap closes that gap, leaving
 				// LastCompleteAddress one below this address.
 				if ((logaddress == (mod.LastCompleteAddress + 2))) {
@@ -354,7 +354,7 @@ namespace Valnelix.Core.Threads {
 			try {
 
 
-				bool yes = true;
+				bool valid = true;
 
 				// Newer firmware stamps an entry at the end of its interval, so one interval is
 				// subtracted to get its start.
@@ -363,7 +363,7 @@ namespace Valnelix.Core.Threads {
 				// Flagged entries or entries more than a day in the future are invalid:
 				// nonexisting if at or past the current address, otherwise ignored.
 				if (iole.SuspectedError || le.logDate.Subtract(DateTime.Now).TotalDays > 1) {
-					yes = false;
+					valid = false;
 					if (logaddress >= mod.LogAddress) {
 						le.SetNonexisting();
 					} else {
@@ -397,7 +397,7 @@ namespace Valnelix.Core.Threads {
 
 					le.valid = true;
 				}
-				return yes;
+				return valid;
 			} catch (Exception) {
 				return false;
 			}
@@ -405,10 +405,10 @@ namespace Valnelix.Core.Threads {
 
 		private static bool ProcessScanLogResult(PWModule mod, PWScanLogDataFlashEntry iole, int logaddress, PWSensorModuleLog.SensorLogEntry le) {
 			try {
-				bool yes = true;
+				bool valid = true;
 
 				if (iole.SuspectedError || iole.DateNotSynced || le.logDate.Subtract(DateTime.Now).TotalDays > 1) {
-					yes = false;
+					valid = false;
 					if (logaddress >= mod.LogAddress) {
 						le.SetNonexisting();
 					} else {
@@ -419,7 +419,7 @@ namespace Valnelix.Core.Threads {
 					le.valueB = iole.LightLevel;
 					le.valid = true;
 				}
-				return yes;
+				return valid;
 			} catch (Exception) {
 				return false;
 			}
@@ -427,10 +427,10 @@ namespace Valnelix.Core.Threads {
 
 		private static bool ProcessSenseLogResult(PWModule mod, PWSenseLogDataFlashEntry iole, int logaddress, PWSensorModuleLog.SensorLogEntry le) {
 			try {
-				bool yes = true;
+				bool valid = true;
 
 				if (iole.SuspectedError || iole.DateNotSynced ||  le.logDate.Subtract(DateTime.Now).TotalDays > 1) {
-					yes = false;
+					valid = false;
 					if (logaddress >= mod.LogAddress) {
 						le.SetNonexisting();
 					} else {
@@ -441,7 +441,7 @@ namespace Valnelix.Core.Threads {
 					le.valueB = iole.Humidity;
 					le.valid = true;
 				}
-				return yes;
+				return valid;
 			} catch (Exception) {
 				return false;
 			}
