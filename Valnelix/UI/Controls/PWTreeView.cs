@@ -43,7 +43,7 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The base handler runs first, and the menu is restored only afterwards. DisableEdit then
+        /// The base handler runs first, and the menu is restored only afterwards. EnableEditLater then
         /// schedules LabelEdit = true after 500 ms.
         /// </summary>
         protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
@@ -52,7 +52,7 @@ namespace Valnelix.UI.Controls
             IsEditingLabel = false;
             PWMenu.EnableItems(this, _enabledItems);
             IsDelayedEditing = false;
-            DisableEdit();
+            EnableEditLater();
         }
 
         private void xPWTreeView_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
@@ -217,7 +217,7 @@ namespace Valnelix.UI.Controls
             tmDelayedEdit.Start();
         }
 
-        public void DisableEdit()
+        public void EnableEditLater()
         {
             _tmcmd = 1;
             tmDelayedEdit.Interval = 500;
@@ -244,7 +244,7 @@ namespace Valnelix.UI.Controls
                         IsDelayedEditing = false;
                     }
                     break;
-                case 1: //1 is disable edit again
+                case 1: //1 is enable edit again
                     // Label editing is turned back on 500 ms after an edit ends.
                     LabelEdit = true;
                     break;
