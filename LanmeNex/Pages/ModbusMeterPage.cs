@@ -157,8 +157,8 @@ namespace LanmeNex.Pages
 							MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return false;
 					}
-					((ModBusDevice)setting).Model = (cbModel.SelectedItem as ModBusSettings).Name;
-					((ModBusDevice)setting).ModelGuid = (cbModel.SelectedItem as ModBusSettings).Guid;
+					setting.Model = (cbModel.SelectedItem as ModBusSettings).Name;
+					setting.ModelGuid = (cbModel.SelectedItem as ModBusSettings).Guid;
 					try
 					{
 						setting.ModBusAddress = GetBusAddress();
@@ -186,8 +186,8 @@ namespace LanmeNex.Pages
 					}
 					setting.Parent = tcpModule;
 					// Update the TcpModule with the ModbusDevice.
-					tcpModule.ModBusDevices.Remove((ModBusDevice)setting);
-					tcpModule.ModBusDevices.Add((ModBusDevice)setting);
+					tcpModule.ModBusDevices.Remove(setting);
+					tcpModule.ModBusDevices.Add(setting);
 
 					// Save the TcpModule.
 					WizardUtils.SetEthernetDeviceElement(tcpModule, MetersXmlDoc);
@@ -345,8 +345,8 @@ namespace LanmeNex.Pages
 
             // Energy is requested before power; replies arrive through device_ResponseParsed and
             // are only shown by the timer.
-            _device.RequestReadHoldingRegisters(settings, busAddress, (uint)settings.EnergyUsageRegister, (uint)settings.EnergyUsageLength);
-            _device.RequestReadHoldingRegisters(settings, busAddress, (uint)settings.PowerUsageRegister, (uint)settings.PowerUsageLength);
+            _device.RequestReadHoldingRegisters(settings, busAddress, settings.EnergyUsageRegister, settings.EnergyUsageLength);
+            _device.RequestReadHoldingRegisters(settings, busAddress, settings.PowerUsageRegister, settings.PowerUsageLength);
 		}
 
 		void device_ResponseParsed(object sender, ExternalDeviceResponseParsedEventArgs e)
