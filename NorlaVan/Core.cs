@@ -54,7 +54,7 @@ namespace NorlaVan
 		{
 			// A sleeping node can only be reached right after it announces itself, so a reset it
 			// is waiting for is sent here rather than from the info thread.
-			Module mod = Module.Get(((PWAbstractSpecialized)e.Module).Module);
+			Module mod = Module.Get(e.Module.Module);
 			if (_SedResetList.Contains(mod))
 			{
 				_SedResetList.Remove(mod);

@@ -200,7 +200,7 @@ namespace NorlaVan
 					// 0x044040 gives index 2. An address below the base yields a negative index.
 					LogIndex = (int)((Info.Flash - 0x044000 /*278528*/) >> 5);
 					RelayOpen = Info.RelayOpen;
-					LastContact = (DateTime)modinfo.Moment;
+					LastContact = modinfo.Moment;
 
 					// Every fresh module info triggers a clock request, so Clock is refreshed
 					// alongside the relay and firmware fields.
@@ -228,7 +228,7 @@ namespace NorlaVan
 					PowerInfo = powerinfo;
 					if (PowerInfo == null)
 						return false;
-					LastContact = (DateTime)powerinfo.Moment;
+					LastContact = powerinfo.Moment;
 					return true;
 				}
 			}
@@ -246,7 +246,7 @@ namespace NorlaVan
 				lock (this)
 				{
 					RelayOpen = setrelay.RelayOpenReplied;
-					LastContact = (DateTime)setrelay.Moment;
+					LastContact = setrelay.Moment;
 					return true;
 				}
 			}
@@ -264,7 +264,7 @@ namespace NorlaVan
 				lock (this)
 				{
 					Clock = (DateTime)clockinfo.ClockInfo;
-					LastContact = (DateTime)clockinfo.Moment;
+					LastContact = clockinfo.Moment;
 					return true;
 				}
 			}
@@ -284,7 +284,7 @@ namespace NorlaVan
 					CalibrationInfo = calinfo;
 					if (CalibrationInfo == null)
 						return false;
-					LastContact = (DateTime)calinfo.Moment;
+					LastContact = calinfo.Moment;
 					return true;
 				}
 			}
@@ -302,7 +302,7 @@ namespace NorlaVan
 				lock (this)
 				{
 					FeatureSet = features.SupportedFeatureSet;
-					LastContact = (DateTime)features.Moment;
+					LastContact = features.Moment;
 					return true;
 				}
 			}
