@@ -223,7 +223,7 @@ namespace ObteRen.Pages
             {
                 // The last refreshed item is remembered even when no update exists, so
                 // CheckWorkingModules can scroll to it.
-                ListViewItem Itm = this._lastupdateditem = (ListViewItem)Valnelix.UI.Util.RefreshModuleItem(this.lvModules, mod);
+                ListViewItem Itm = this._lastupdateditem = Valnelix.UI.Util.RefreshModuleItem(this.lvModules, mod);
 
                 FirmwareUpdate update = Valnelix.Core.PWPortal.GetFirmwareUpdate(mod);
                 if (Itm == null || update == null)

@@ -199,8 +199,8 @@ namespace ObteRen.Pages
 
                     Valnelix.Core.FirmwareUpdate fu = Valnelix.Core.PWPortal.GetFirmwareUpdate(mod);
                     // Only an update with image data counts as new firmware.
-                    if (fu != null && ((Valnelix.Dal.PWFirmwareUpdate)fu).ImageSize > 0)
-                        listItem.SubItems["newfirmware"].Text = ((Valnelix.Dal.PWFirmwareUpdate)fu).FirmwareDate;
+                    if (fu != null && fu.ImageSize > 0)
+                        listItem.SubItems["newfirmware"].Text = fu.FirmwareDate;
 
                     listItem.ForeColor = Color.Green;
                 }
@@ -226,7 +226,7 @@ namespace ObteRen.Pages
                         // A wake-up interval above zero means the module has not been configured
                         // yet.
                         if (fu != null && mod.WakeUpInterval > 0)
-                            ((Valnelix.Dal.PWFirmwareUpdate)fu).IsSkipped = true;
+                            fu.IsSkipped = true;
                     }
                     return;
                 }
