@@ -253,7 +253,7 @@ namespace SyteRio
       {
          try
          {
-            ((Form)MainForm.Instance).Close();
+            MainForm.Instance.Close();
          }
          catch
          {

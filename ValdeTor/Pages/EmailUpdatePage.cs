@@ -115,7 +115,7 @@ namespace ValdeTor.Pages
                 }
                 catch (PWPortalException ex)
                 {
-                    PWMessageBox.Show(this, String.Format("{0}\n{1}: {2}", _T("{An error occured}"), (object)ex.ErrorCode, _T(ex.Message)), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    PWMessageBox.Show(this, String.Format("{0}\n{1}: {2}", _T("{An error occured}"), ex.ErrorCode, _T(ex.Message)), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     e.Cancel = true;
                 }
                 catch (Exception ex)

@@ -438,7 +438,7 @@ namespace ZenmeVio.Panels
                             }
                             d = d.AddDays(1);
                             PWMessageBox.Show(this, _F("{No '{0}' tariff for date {1}.}", 
-                                ((PWItem)PWTariff.TypeList[tariffBad.TariffType.ToString()]).Title, d.ToShortDateString() ),
+                                PWTariff.TypeList[tariffBad.TariffType.ToString()].Title, d.ToShortDateString() ),
                                 MessageBoxButtons.OK, MessageBoxIcon.Information, PWSound.WarningNoAction, DialogResult.No);
                             MainForm.GotoScreen("btSettings");
                             SettingsScreen.ShowPanel("tariffs");

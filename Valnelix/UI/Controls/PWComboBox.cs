@@ -159,7 +159,7 @@ namespace Valnelix.UI.Controls {
 		public object SelectedValue {
 			get {
 				if (SelectedIndex >= 0) {
-					return base.SelectedItem is string ? base.SelectedItem : ((PWItem)SelectedItem).DataValue;
+					return base.SelectedItem is string ? base.SelectedItem : SelectedItem.DataValue;
 				} else {
 					return null;
 				}
@@ -211,7 +211,7 @@ namespace Valnelix.UI.Controls {
 		public string SelectedText {
 			get {
 				if (SelectedIndex >= 0) {
-					return ((PWItem)SelectedItem).Title;
+					return SelectedItem.Title;
 				} else {
 					return null;
 				}
