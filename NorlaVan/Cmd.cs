@@ -294,9 +294,7 @@ namespace NorlaVan
         {
             Core._status = string.Format("Scanning port {0}", port);
             Cmd cmd = new Cmd("ScanPort", null);
-            PWNetworkInterface ionetw = PWNetworks.Instance.OpenPWNetworkInterface(port, PWSendingMode.UnicastMode);
-
-            return ionetw;
+            return PWNetworks.Instance.OpenPWNetworkInterface(port, PWSendingMode.UnicastMode);
         }
 
         internal static Cmd RequestModuleInfoAndWait(PWModuleInterface iomod, int retries)

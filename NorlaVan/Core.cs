@@ -527,8 +527,7 @@ namespace NorlaVan
       private static object PWSettings_Get(string name)
       {
          if (!IsOpen || PWSetting.Root == null) { return null; }
-         PWSetting pwset = PWSetting.GetByName(name);
-         return pwset.Value;
+         return PWSetting.GetByName(name).Value;
       }
 
       internal static void ResetModule(Module mod, int delay)

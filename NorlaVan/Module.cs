@@ -89,8 +89,7 @@ namespace NorlaVan
 				IoMod = null;
 				return;
 			}
-			UInt64	v = PWBin.HexStringToUInt64(mac);
-			IoMod = network.AddModuleByMacId(v);
+			IoMod = network.AddModuleByMacId(PWBin.HexStringToUInt64(mac));
 			if (IoMod == null)
 				return;
 
