@@ -114,8 +114,7 @@ namespace Valnelix.UI {
 					int rank2 = _getRank(oy);
 					// The operands are swapped, so a higher rank sorts first: PWRoom, PWGroup,
 					// PWModule, PWAppliance, then unlisted types.
-					int cmp = rank2.CompareTo(rank1);
-					return r * cmp;
+					return r * rank2.CompareTo(rank1);
 				}
 			} else {
 				// A null sorts before a non-null, or after it when reversed.

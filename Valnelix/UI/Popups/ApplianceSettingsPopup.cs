@@ -618,9 +618,7 @@ namespace Valnelix.UI.Popups
                             // The copy takes the new type and, in single mode, the typed name, and
                             // the rest of the loop then edits the copy. The producer flag is not
                             // applied to the copy here.
-                            PWAppliance later = PWCore.CopyAppliance(appliance, cbType.SelectedValue != null ? cbType.SelectedValue.ToString() : appliance.Type, _appliances.Count > 1 ? appliance.Name : tbName.Text);
-
-                            appliance = later;
+                            appliance = PWCore.CopyAppliance(appliance, cbType.SelectedValue != null ? cbType.SelectedValue.ToString() : appliance.Type, _appliances.Count > 1 ? appliance.Name : tbName.Text);
                         }
                         else
                         {

@@ -789,9 +789,7 @@ namespace Valnelix.UI.Popups
 						// gets the ".pte" extension both in the box and on the object.
 						_object.EventScriptFile = GetScriptName();
 
-						string evs = _object.EventTypes;
-
-						List<string> evts = new List<string>(evs.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+						List<string> evts = new List<string>(_object.EventTypes.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
 						int i;
 

@@ -57,8 +57,7 @@ namespace Valnelix.UI.Special {
         public bool IsVisible(ListViewItem lvi) {
             try {
                 Rectangle r = lvi.Bounds;
-                Rectangle r2 = new Rectangle(0, 0, Width, Height);
-                r.Intersect(r2);
+                r.Intersect(new Rectangle(0, 0, Width, Height));
                 return r.Width > 0 || r.Height > 0;
             } catch { }
             return false;
