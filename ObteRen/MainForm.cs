@@ -142,9 +142,7 @@ namespace ObteRen
 
             // The form must be created on this thread, because Application.Run starts this
             // thread's message loop, which then owns the form.
-            MainForm mf = new MainForm(netw);
-
-            Application.Run(mf);
+            Application.Run(new MainForm(netw));
         }
 
         #region private static properties

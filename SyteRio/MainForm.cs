@@ -329,8 +329,7 @@ namespace SyteRio
 
     private void btImport_Click(object sender, EventArgs e)
 	{
-      PWPopupFrm frm = new ImportForm();
-      frm.ShowDialog(this);
+      new ImportForm().ShowDialog(this);
 	}
 
     private void tbTop_DoubleClick(object sender, EventArgs e)

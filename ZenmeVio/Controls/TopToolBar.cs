@@ -44,8 +44,7 @@ namespace ZenmeVio.Controls
             if ( System.IO.File.Exists( logoFile ) )
             {
                 // Show and set custom logo
-                Image icon = Image.FromFile( logoFile );
-                this.pbCustomLogo.Image = icon;
+                this.pbCustomLogo.Image = Image.FromFile( logoFile );
                 this.pbCustomLogo.Visible = true;
             }
             else

@@ -1536,8 +1536,7 @@ namespace ZenmeVio.Panels
                 this.tvAppliances.SelectedNode = PWLevelTreeView.FindNode(this.tvAppliances, oldnode);
 			if (this.tvAppliances.SelectedNode == null)
 			{
-				TreeNode node = this.tvAppliances.Nodes["appliances"];
-				this.tvAppliances.SelectedNode = node;
+				this.tvAppliances.SelectedNode = this.tvAppliances.Nodes["appliances"];
 			}
 			if (this.tvAppliances.SelectedNode == null) 
 				this.tvAppliances.SelectedNode = this.tvAppliances.Nodes[0];
