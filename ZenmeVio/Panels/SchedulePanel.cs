@@ -100,7 +100,7 @@ namespace ZenmeVio.Panels
 			this.pnWeek.BackColor = Color.White;
 			this.pnWeek.Location = new Point(225, 45);
 			this.pnWeek.Name = "pnWeek";
-			this.pnWeek.Size = new Size(DAY_LABEL_WIDTH + 96 * 6 + 1, HOUR_LABEL_HEIGHT + 7 * 24 + 1);
+			this.pnWeek.Size = new Size(DAY_LABEL_WIDTH + PWSchedule.VALUES_PER_DAY * 6 + 1, HOUR_LABEL_HEIGHT + 7 * 24 + 1);
 			this.pnWeek.Paint += new PaintEventHandler(pnWeek_Paint);
 			this.pnWeek.MouseDown += new MouseEventHandler(pnWeek_MouseDown);
 			// 
