@@ -1016,7 +1016,7 @@ namespace ZenmeVio.Panels
             {
 				if (this._prevViewType == LogViewType.Undefined) this._prevViewType = (LogViewType)this.cbViewType.SelectedValue;
 				PWModule module = obj as PWModule;
-				this.cbViewType.SelectedValue = module.Type == 5 ? LogViewType.ClimateChart : module.Type == 6 ? LogViewType.Gantt : LogViewType.Usage;
+				this.cbViewType.SelectedValue = module.Type == PWModule.TYPE_SENSE ? LogViewType.ClimateChart : module.Type == PWModule.TYPE_SCAN ? LogViewType.Gantt : LogViewType.Usage;
 				this.cbViewType.Enabled = false;
             }
 			else if (obj is PWAppliance)

@@ -347,7 +347,7 @@ namespace Valnelix.UI.Popups
                 {
                     // Relay options are off if any module lacks a relay, or if its type is above
                     // 1000 and not 1009.
-                    if (!appliance.Module.HasRelay || appliance.Module.Type > 1000 && appliance.Module.Type != 1009)
+                    if (!appliance.Module.HasRelay || appliance.Module.Type > 1000 && appliance.Module.Type != PWModule.TYPE_COMBIMETER)
                         ckDoNotSwitchOff.Enabled = ckDoRespondBroadcasts.Enabled = false;
                 }
             }
@@ -363,7 +363,7 @@ namespace Valnelix.UI.Popups
                 {
                     // Type 1009 keeps the reset button but locks the producer box, while other
                     // types above 1000 lock the reset button.
-                    if (_appliance.Module.Type == 1009)
+                    if (_appliance.Module.Type == PWModule.TYPE_COMBIMETER)
                         ckProducesEnergy.Enabled = false;
                     else if (_appliance.Module.Type > 1000)
                         btResetTotal.Enabled = false;
@@ -749,7 +749,7 @@ namespace Valnelix.UI.Popups
                     if (appliance != null && appliance.Module != null)
                     {
                         // Buffers are erased only for module types below 1000 or equal to 1009.
-                        if (appliance.Module.Type < 1000 || appliance.Module.Type == 1009)
+                        if (appliance.Module.Type < 1000 || appliance.Module.Type == PWModule.TYPE_COMBIMETER)
                         {
                             // Each module asks separately. Shift while answering Yes skips the
                             // remaining prompts, and Shift while answering No stops the loop.

@@ -185,7 +185,7 @@ namespace Valnelix.UI.Special
                     }
                     foreach (PWModule mod in room.Modules)
                     {
-                        if ((mod.Type == 5 || mod.Type == 6) && !IsFiltered(mod))
+                        if ((mod.Type == PWModule.TYPE_SENSE || mod.Type == PWModule.TYPE_SCAN) && !IsFiltered(mod))
                         {
                             AddNode(nd.Nodes, mod, mod.Name, Util.GetModuleImage(mod, ImageList));
                         }
