@@ -7,7 +7,7 @@ namespace Valnelix.UI.Layout { }
 namespace Valnelix.UI.Tools { }
 // CircleSettingsPopup
 namespace Valnelix.Language { }
-// Pages of the configuration wizard (014) and the update wizard (017)
+// Pages of the configuration wizard (ValdeTor) and the update wizard (ObteRen)
 namespace Valnelix.UI.Wizard.Animation { }
 namespace Valnelix.UI.Wizard.Pages { }
 
