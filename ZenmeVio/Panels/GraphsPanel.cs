@@ -191,7 +191,7 @@ namespace ZenmeVio.Panels
 		private string _appliancesTotalUsageText = "";
 		private string _applianceUsageText = "";
 		private string _centralUsageText = "";
-		private Boolean _usageToggleShowCupboard = false;
+		private Boolean _usageToggleShowCentral = false;
 
 		private void tvAppliances_OnMenuOpen(TreeNode targetNode, CancelEventArgs e)
 		{
@@ -1717,9 +1717,9 @@ namespace ZenmeVio.Panels
 				return;
 			if (this._showComparisonGraph)
 			{
-				this._usageToggleShowCupboard = this._centralUsageText != null && !this._usageToggleShowCupboard;
-				this.lbCurrentUsage.Text = this._usageToggleShowCupboard ? this._centralUsageText : this._applianceUsageText;
-				this.lbTotalUsage.Text = this._usageToggleShowCupboard ? this._centralTotalUsageText : this._appliancesTotalUsageText;
+				this._usageToggleShowCentral = this._centralUsageText != null && !this._usageToggleShowCentral;
+				this.lbCurrentUsage.Text = this._usageToggleShowCentral ? this._centralUsageText : this._applianceUsageText;
+				this.lbTotalUsage.Text = this._usageToggleShowCentral ? this._centralTotalUsageText : this._appliancesTotalUsageText;
 			}
 			else
 			{
