@@ -196,7 +196,7 @@ namespace NorlaVan
 					FirmwareDate = (DateTime)Info.Timestamp;
 					FirmwareVersion = PWFormat.ISODateString((DateTime)Info.Timestamp);
 					// Flash addresses start at 0x044000 and each log slot spans 32 bytes, so
-					// 0x044040 gives index 2. An address below the base yields a negative index.
+					// 0x044040 gives index 2. An address below the base wraps round (unsigned) to a large index.
 					LogIndex = (int)((Info.Flash - Constant.MIN_LOG_FLASH) >> 5);
 					RelayOpen = Info.RelayOpen;
 					LastContact = modinfo.Moment;

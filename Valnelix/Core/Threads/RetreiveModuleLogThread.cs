@@ -287,7 +287,7 @@ namespace Valnelix.Core.Threads {
 				PWLogDataFlashEntry iole = ldata[i];
 				// Maps a flash address to a log address: offset from the log area start, 32 bytes
 				// per address; e.g. 278528+96 gives 3.
-				logaddress = (int)(((((iole.FlashAddress - Constant.MIN_LOG_FLASH)) >> 5)));
+				logaddress = (int)((iole.FlashAddress - Constant.MIN_LOG_FLASH) >> 5);
 
 				if (logaddress < mod.FirstSeenLogAddress) {
 					continue;

@@ -295,7 +295,7 @@ namespace Valnelix.IO.Queue
                     {
                         pq.RemoveItemByHandler(pq.Peek().GetHandle());
                     }
-                    if (pq.HasItems && pq.Peek().RequestProtocol.CommandState != PWCommandState.Canceled)
+                    if (pq.HasItems)
                     {
                         if (_NormalQueues == null)
                         {
@@ -327,7 +327,7 @@ namespace Valnelix.IO.Queue
                     {
                         _RealTimeQueue.RemoveItemByHandler(_RealTimeQueue.Peek().GetHandle());
                     }
-                    if (_RealTimeQueue.HasItems && _RealTimeQueue.Peek().RequestProtocol.CommandState != PWCommandState.Canceled)
+                    if (_RealTimeQueue.HasItems)
                     {
                         return _RealTimeQueue.Dequeue();
                     }

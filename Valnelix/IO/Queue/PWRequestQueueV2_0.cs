@@ -181,7 +181,6 @@ namespace Valnelix.IO.Queue
                     }
                 }
 
-                command = null;
                 command = Dequeue();
                 if (command != null)
                 {
