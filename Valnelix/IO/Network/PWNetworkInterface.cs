@@ -111,6 +111,7 @@ namespace Valnelix.IO.Network
             {
                 if (this._NC == null)
                 {
+                    lock (this._LoadlockObject)
                     foreach (PWModuleInterface module in this.Modules.Values)
                     {
                         if (module.ModuleType == PWModuleType.NC)
@@ -189,8 +190,8 @@ namespace Valnelix.IO.Network
         /// Loaded lazily from storage on first access, under its own lock. Storage is skipped while
         /// MacId is 0 or all bits set (ulong.MaxValue), so an unknown controller gets an empty
         /// list. That empty list is then cached and never reloaded, even after MacId changes. Any
-        /// load error clears the list, so the list is either fully loaded or empty. Only creation
-        /// is locked; later reads and writes of the dictionary are not.
+        /// load error clears the list, so the list is either fully loaded or empty. Creation, and
+        /// the adds, removes and walks of this class, take the same lock.
         /// </summary>
         internal Dictionary<ulong, PWModuleInterface> Modules
         {
@@ -256,7 +257,9 @@ namespace Valnelix.IO.Network
         {
             get
             {
-                List<PWModuleInterface> toReturn = new List<PWModuleInterface>(this.Modules.Values);
+                List<PWModuleInterface> toReturn;
+                lock (this._LoadlockObject)
+                    toReturn = new List<PWModuleInterface>(this.Modules.Values);
                 toReturn.Add(this);
                 return toReturn;
             }
@@ -1243,6 +1246,7 @@ namespace Valnelix.IO.Network
                 return this;
             }
 
+            lock (this._LoadlockObject)
             if (this.Modules.ContainsKey(macToFind))
             {
                 return this.Modules[macToFind];
@@ -1401,7 +1405,7 @@ namespace Valnelix.IO.Network
 			this._RequestQueue.Start("Request Queue" + this.PortName);
 
 			// SetSendingMode passes false so that rebuilding the queue with a new sending mode
-			// does not overwrite the stored base version with the 2.0 it passes in.
+			// leaves the stored base version as it is (null while unknown).
 			if ( pvSetBaseVersion )
 			{
 				this._baseVersion = pvNewVersion;
@@ -1409,7 +1413,7 @@ namespace Valnelix.IO.Network
 		}
 
         /// <summary>
-        /// Parallel mode is refused for 1.x. The queue is always rebuilt as a 2.0 queue, without
+        /// Parallel mode is refused for 1.x. The queue is rebuilt for the base version, without
         /// changing the stored base version.
         /// </summary>
         public void SetSendingMode(PWSendingMode pvSendingMode)
@@ -1423,7 +1427,7 @@ namespace Valnelix.IO.Network
             this.SendingMode = pvSendingMode;
 
 
-            this.SetProtocolVersion(new PWSimpleVersion(2, 0), false);
+            this.SetProtocolVersion(this.BaseVersion, false);
         }
 
 
@@ -1588,6 +1592,7 @@ namespace Valnelix.IO.Network
                 return;
             }
 
+            lock (this._LoadlockObject)
             if (!this.Modules.ContainsKey(pvModule.MacId))
             {
                 this.Modules.Add(pvModule.MacId, pvModule);
@@ -1652,6 +1657,7 @@ namespace Valnelix.IO.Network
         public void RemoveModuleFromList(ulong pvMac)
         {
 
+            lock (this._LoadlockObject)
             if (this.Modules.ContainsKey(pvMac))
             {
                 this.Modules.Remove(pvMac);

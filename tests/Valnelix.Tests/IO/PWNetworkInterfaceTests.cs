@@ -141,6 +141,31 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void AStickOfBaseVersion1IsStillReadAfterTheSendingModeIsSet()
+        {
+            // The stack status says base version 1.0; from then on the stick frames without
+            // network handles.
+            _stick.Answer = (code, data, handle) =>
+            {
+                if (code == "000A")
+                    return new[] { LoopbackStick.Ack(handle, "00C1"), LoopbackStick.Frame("0011", handle, McMac + "0100" + "0100" + "01" + "010D6F0000000002" + "1234") };
+                if (code == "0023")
+                    return new[] { Framed("0000" + "00C1"), Framed("0024" + data.Substring(0, 16) + "180C0100" + "00044000" + "01" + "85" + "6000000001AB" + Firmware + "01") };
+                return new[] { Framed("0000" + "00C1") };
+            };
+            Open();
+            Assert.Equal(new PWSimpleVersion(1, 0), _net.BaseVersion);
+            // As the diagnostics tool sets it for any stick.
+            _net.SetSendingMode(PWSendingMode.Connected);
+
+            PWCommandResultEventArgs e = Run(h => _net.NCModule.SendModuleInfoRequest(null, h, PWRequestPriority.Normal));
+            Assert.Equal(PWCommandState.Success, e.CommandState);
+            PWModuleInfoResult info = (PWModuleInfoResult)e.CommandResult;
+            Assert.Same(_net.NCModule, info.Module);
+            Assert.Equal(0x44000u, info.Flash);
+        }
+
+        [Fact]
         public void ReplyWithBadCrcIsRefused()
         {
             Open();
