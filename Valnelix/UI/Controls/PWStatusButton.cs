@@ -19,8 +19,8 @@ namespace Valnelix.UI.Controls {
       }
       private ButtonStatus status = ButtonStatus.None;
       /// <summary>
-      /// Keyed by ButtonStatus names. It is filled by the first blink tick, so until then Status
-      /// always clears StatusImage.
+      /// Keyed by ButtonStatus names. It is filled by the first blink tick, or by the first Status
+      /// set before it.
       /// </summary>
       private Hashtable imageList = new Hashtable();
 
@@ -45,6 +45,9 @@ namespace Valnelix.UI.Controls {
                tmBlink.Enabled = false;
             }
             this.status = value;
+            if(imageList.Count == 0) {
+               tmBlink_Tick(this, EventArgs.Empty);
+            }
             if(imageList.ContainsKey(status.ToString())) {
                this.StatusImage = (Image)imageList[status.ToString()];
             } else {
@@ -58,11 +61,11 @@ namespace Valnelix.UI.Controls {
       [DefaultValue(typeof(int), "0")]
       public int BlinkInterval {
          get {
-            return this.tmBlink.Interval;
+            return tmBlink.Enabled ? this.tmBlink.Interval : 0;
          }
          set {
-            // Zero disables the timer but leaves Interval unchanged, so the getter still returns
-            // the previous value.
+            // Zero disables the timer but leaves Interval unchanged; the getter gives 0 while the
+            // timer is off.
             if(value == 0) {
                tmBlink.Enabled = false;
             } else {

@@ -95,6 +95,24 @@ namespace Valnelix.Tests.UI
 		}
 
 		[Fact]
+		public void StatusButtonShowsAStatusSetBeforeItEverBlinked()
+		{
+			using (PWStatusButton bt = new PWStatusButton())
+			{
+				// Not blinking: the interval reads 0, so the designer keeps none for the button.
+				Assert.Equal(0, bt.BlinkInterval);
+				bt.BlinkInterval = 400;
+				bt.BlinkInterval = 0;
+				Assert.Equal(0, bt.BlinkInterval);
+
+				bt.Status = PWStatusButton.ButtonStatus.Ok;
+				Assert.NotNull(bt.StatusImage);
+				bt.Status = PWStatusButton.ButtonStatus.None;
+				Assert.Null(bt.StatusImage);
+			}
+		}
+
+		[Fact]
 		public void MessageBoxWithTimeoutGivesItsDefault()
 		{
 			DateTime start = DateTime.Now;
