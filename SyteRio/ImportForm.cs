@@ -302,6 +302,8 @@ namespace SyteRio
                 WriteLogLn("Now select a backup file to add to this database.");
 
                 btImport.Title = _T("{Add}");
+                // Add waits for another backup to be selected.
+                btImport.Enabled = false;
 
                 // Ignore UUID by default for old databases.
                 ckIgnoreUuid.Checked = PWCore.OriginalDatabaseVersion.CompareTo("2011-06-02") < 0;
@@ -309,6 +311,7 @@ namespace SyteRio
             else
             {
                 btImport.Enabled = false;
+                btSave.Enabled = btNewDatabase.Enabled = btCancel.Enabled = false;
 
                 _importThread = new Thread(ImportThread);
                 _importThread.IsBackground = true;
@@ -322,6 +325,7 @@ namespace SyteRio
                     ProcessEvents();
                     Thread.Sleep(50);
                 }
+                btSave.Enabled = btNewDatabase.Enabled = btCancel.Enabled = true;
             }
 
             btSelectImportFile.Enabled = true;

@@ -54,12 +54,34 @@ namespace Valnelix.Tests.Backup
                     DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
                     Assert.True(MainFormTests.Get(form, "btImport").Enabled);
                     DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+                    // Add waits for the next backup: the imported one is the working database.
+                    Assert.False(MainFormTests.Get(form, "btImport").Enabled);
 
                     driver.File(b);
                     DialogDriver.Click(MainFormTests.Get(form, "btSelectImportFile"));
                     // defaults: rooms merged, appliances without a module left out; a prefix typed
                     MainFormTests.Get(form, "tbPrefix").Text = " B-";
+                    // While the add runs, Save, New and Cancel are off.
+                    System.Reflection.FieldInfo running = typeof(ImportForm).GetField("_importThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    Control save = MainFormTests.Get(form, "btSave");
+                    Control create = MainFormTests.Get(form, "btNewDatabase"), cancel = MainFormTests.Get(form, "btCancel");
+                    bool adding = false, otherEnabled = false, added = false;
+                    System.Threading.Thread watch = new System.Threading.Thread(() =>
+                    {
+                        for (; !added; System.Threading.Thread.Sleep(5))
+                        {
+                            if (running.GetValue(form) == null) continue;
+                            adding = true;
+                            otherEnabled |= save.Enabled || create.Enabled || cancel.Enabled;
+                        }
+                    });
+                    watch.Start();
                     DialogDriver.Click(MainFormTests.Get(form, "btImport"));
+                    added = true;
+                    watch.Join();
+                    Assert.True(adding);
+                    Assert.False(otherEnabled);
+                    Assert.True(save.Enabled);
 
                     driver.File(f.File("merged.lemn"));
                     DialogDriver.Click(MainFormTests.Get(form, "btSave"));
