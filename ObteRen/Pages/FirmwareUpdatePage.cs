@@ -502,15 +502,15 @@ namespace ObteRen.Pages
                     if (i != null)
                         i.ForeColor = Color.Gray;
                 }
-                // An unfinished MC or NC cancels navigation and sends the state machine back to
-                // the send stage.
-                if (mcsell || ncsell)
-                {
-                    OTAThread.StopThread(Network);
-                    PWMessageBox.Show(this, "{Please wait until the MC and/or NC have been updated.}", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    this._status = 2;
-                    e.Cancel = true;
-                }
+            }
+            // An unfinished MC or NC cancels navigation and sends the state machine back to
+            // the send stage.
+            if (mcsell || ncsell)
+            {
+                OTAThread.StopThread(Network);
+                PWMessageBox.Show(this, "{Please wait until the MC and/or NC have been updated.}", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                this._status = 2;
+                e.Cancel = true;
             }
         }
     }

@@ -145,6 +145,51 @@ namespace Valnelix.Tests.Update
             }
         }
 
+        [Fact]
+        public void NextWaitsWhileOnlyTheNCStillNeedsItsImage()
+        {
+            MainForm form = new MainForm();
+            PWNetwork netw = PWNetwork.Get(0);
+            netw.Store();
+            PWModule nc = PWModule.Get(0);
+            nc.MACAddress = "000D6F0000000002";
+            nc.Type = PWModule.TYPE_NC;
+            nc.Store();
+            netw.AddModule(nc);
+            nc.LastSessionInfoDate = DateTime.Now;
+            PWPortal.FirmwareUpdates.Add(nc, new FirmwareUpdate(nc, "", "2099-01-01", "nc.bin", 8));
+            ((UpdateWizardData)form.WizardData).Network = netw;
+            ((UpdateWizardData)form.WizardData).ModulesToUpdate.Add(nc);
+            List<string> boxes = new List<string>();
+            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
+            watch.Interval = 100;
+            watch.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                {
+                    if (f.GetType().Name != "MessageForm" || !f.Visible) continue;
+                    boxes.Add(string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    ((Button)f.AcceptButton).PerformClick();
+                    return;
+                }
+            };
+            try
+            {
+                form.Show();
+                form.GotoPage(form.pgFirmwareUpdatePage);
+                watch.Start();
+                form.ToNextPage();
+                Assert.True(form.pgFirmwareUpdatePage.Visible);
+                Assert.Contains(PWTranslate.T("{Please wait until the MC and/or NC have been updated.}"), Assert.Single(boxes));
+            }
+            finally
+            {
+                watch.Dispose();
+                form.Close();
+                form.Dispose();
+            }
+        }
+
         /// <summary>
         /// The update check behind the licence: NC online, inventory, module info, the portal's
         /// list as PWPortal keeps it and the download of its images; gives the Circles.
