@@ -428,7 +428,8 @@ namespace Valnelix.IO.Ports
 
 				// wait till the data comes back in
 				_replied = _asyncResult.AsyncWaitHandle.WaitOne(CommandTimeout, false);
-				if (_replied == false)
+				// A CommandTimeout of 0 waits for nothing, so it has no timeout to report.
+				if (_replied == false && CommandTimeout != 0)
 				{
 					OnTimeoutOccured(this, new EthernetTimeoutOccuredEventArgs(tag, buffer));
 				}
@@ -497,6 +498,8 @@ namespace Valnelix.IO.Ports
 			}
 			catch (Exception)
 			{
+				EthernetDataReceivedEventArgs e = result.AsyncState as EthernetDataReceivedEventArgs;
+				try { OnErrorReceived(this, new EthernetErrorReceivedEventArgs(e.Tag, e.RequestData)); } catch { }
 			}
 		}
 
