@@ -274,9 +274,9 @@ namespace ObteRen
             catch (PWException pwex)
             {
                 PWMessageBox.Show(null, pwex.Message);
-                // Closing in the constructor does not stop construction; pages are still created
-                // afterwards.
-                this.Close();
+                // The window has no handle yet, so it closes once it loads; pages are still
+                // created afterwards.
+                this.Load += delegate { this.Close(); };
             }
             CreatePages();
         }

@@ -126,6 +126,40 @@ namespace Valnelix.Tests.Update
         }
 
         [Fact]
+        public void AMissingDatabaseIsReportedAndTheWindowClosesOnLoad()
+        {
+            PWSettings.DatabasePath = _f.File("missing.db3");
+            string shown = null;
+            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
+            watch.Interval = 100;
+            watch.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                {
+                    if (f.GetType().Name != "MessageForm" || !f.Visible) continue;
+                    shown = "";
+                    foreach (Control c in f.Controls) shown += c.Text + "|";
+                    ((Button)f.AcceptButton).PerformClick();
+                    return;
+                }
+            };
+            watch.Start();
+            MainForm form = new MainForm();
+            try
+            {
+                Assert.Contains("missing.db3", shown);
+                Show(form);
+                Assert.True(Pump(() => form.IsDisposed || !form.Visible, 5));
+            }
+            finally
+            {
+                watch.Dispose();
+                form.Close();
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void UpdateCheckReportsThatThePortalRefusesTheLicence()
         {
             // Not a licence: a hash that no portal knows, so that the check goes to the portal,
