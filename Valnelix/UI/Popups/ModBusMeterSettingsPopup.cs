@@ -167,9 +167,7 @@ namespace Valnelix.UI.Popups
             // Save the log interval
             if (Core.PWApplication.F_5IntervalSubmeters && cbLogInterval.SelectedValue is int && (int)cbLogInterval.SelectedValue == 5)
             {
-                // Only the 5- and 15-minute choices are persisted here; choosing 60 stores nothing
-                // and the module keeps its previous LogInterval. The table is altered before the
-                // module is stored with the new interval.
+                // The table is altered before the module is stored with the new interval.
                 PWMinuteLog.AlterTable(5);
                 _module.LogInterval = 5;
                 _module.Store();
@@ -179,6 +177,12 @@ namespace Valnelix.UI.Popups
             {
                 PWMinuteLog.AlterTable(15);
                 _module.LogInterval = 15;
+                _module.Store();
+            }
+
+            if (cbLogInterval.SelectedValue is int && (int)cbLogInterval.SelectedValue == 60)
+            {
+                _module.LogInterval = 60;
                 _module.Store();
             }
 
