@@ -92,16 +92,12 @@ namespace Valnelix.Tests.Update
             Assert.True(Pump(() => !running(), seconds), "still running");
         }
 
-        [Fact]
-        public void FirmwareUpdateBringsTheStickCirclesTheUpdateFolderImage()
+        /// <summary>A timer, to be started, that notes the texts of each message box shown and
+        /// answers it with its default button.</summary>
+        private static System.Windows.Forms.Timer AnswerBoxes(List<string> boxes)
         {
-            StartStick();
-            // The wizard's window opens the database and the stick's network (PWCore.Init).
-            MainForm form = new MainForm();
-            List<string> boxes = new List<string>();
             System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
             watch.Interval = 100;
-            // Every box is answered with its default button (Yes to the activation warning).
             watch.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)
@@ -112,6 +108,18 @@ namespace Valnelix.Tests.Update
                     return;
                 }
             };
+            return watch;
+        }
+
+        [Fact]
+        public void FirmwareUpdateBringsTheStickCirclesTheUpdateFolderImage()
+        {
+            StartStick();
+            // The wizard's window opens the database and the stick's network (PWCore.Init).
+            MainForm form = new MainForm();
+            List<string> boxes = new List<string>();
+            // Every box is answered with its default button (Yes to the activation warning).
+            System.Windows.Forms.Timer watch = AnswerBoxes(boxes);
             try
             {
                 form.Show();
@@ -161,18 +169,7 @@ namespace Valnelix.Tests.Update
             ((UpdateWizardData)form.WizardData).Network = netw;
             ((UpdateWizardData)form.WizardData).ModulesToUpdate.Add(nc);
             List<string> boxes = new List<string>();
-            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
-            watch.Interval = 100;
-            watch.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                {
-                    if (f.GetType().Name != "MessageForm" || !f.Visible) continue;
-                    boxes.Add(string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
-                    ((Button)f.AcceptButton).PerformClick();
-                    return;
-                }
-            };
+            System.Windows.Forms.Timer watch = AnswerBoxes(boxes);
             try
             {
                 form.Show();
