@@ -36,8 +36,7 @@ namespace Valnelix.Tests.IO
             answer.Start();
 
             EthernetPort port = new EthernetPort("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port);
-            if (commandTimeout != 0)
-                port.CommandTimeout = commandTimeout;
+            port.CommandTimeout = commandTimeout;
             EthernetDataReceivedEventArgs received = null;
             EthernetErrorReceivedEventArgs error = null;
             bool timedOut = false;

@@ -94,7 +94,7 @@ namespace Valnelix.Tests.Update
 
         /// <summary>A timer, to be started, that notes the texts of each message box shown and
         /// answers it with its default button.</summary>
-        private static System.Windows.Forms.Timer AnswerBoxes(List<string> boxes)
+        internal static System.Windows.Forms.Timer AnswerBoxes(List<string> boxes)
         {
             System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
             watch.Interval = 100;
@@ -163,7 +163,6 @@ namespace Valnelix.Tests.Update
             nc.MACAddress = "000D6F0000000002";
             nc.Type = PWModule.TYPE_NC;
             nc.Store();
-            netw.AddModule(nc);
             nc.LastSessionInfoDate = DateTime.Now;
             PWPortal.FirmwareUpdates.Add(nc, new FirmwareUpdate(nc, "", "2099-01-01", "nc.bin", 8));
             ((UpdateWizardData)form.WizardData).Network = netw;

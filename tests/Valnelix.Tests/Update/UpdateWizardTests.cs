@@ -129,25 +129,13 @@ namespace Valnelix.Tests.Update
         public void AMissingDatabaseIsReportedAndTheWindowClosesOnLoad()
         {
             PWSettings.DatabasePath = _f.File("missing.db3");
-            string shown = null;
-            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer();
-            watch.Interval = 100;
-            watch.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                {
-                    if (f.GetType().Name != "MessageForm" || !f.Visible) continue;
-                    shown = "";
-                    foreach (Control c in f.Controls) shown += c.Text + "|";
-                    ((Button)f.AcceptButton).PerformClick();
-                    return;
-                }
-            };
+            List<string> boxes = new List<string>();
+            System.Windows.Forms.Timer watch = FirmwareCheckTests.AnswerBoxes(boxes);
             watch.Start();
             MainForm form = new MainForm();
             try
             {
-                Assert.Contains("missing.db3", shown);
+                Assert.Contains("missing.db3", Assert.Single(boxes));
                 Show(form);
                 Assert.True(Pump(() => form.IsDisposed || !form.Visible, 5));
             }
